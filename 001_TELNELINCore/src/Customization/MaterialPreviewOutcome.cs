@@ -1,0 +1,12 @@
+namespace TELNELIN.Core.Customization;
+
+public enum MaterialPreviewOutcome
+{
+    /// <summary>
+    /// Dropped means the preview was discarded without being applied, which is distinct from
+    /// NeedsFullSync.
+    /// </summary>
+    Applied,
+    NeedsFullSync,
+    Dropped
+}

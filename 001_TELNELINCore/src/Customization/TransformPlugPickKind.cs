@@ -1,0 +1,7 @@
+namespace TELNELIN.Core.Customization;
+
+public enum TransformPlugPickKind
+{
+    PlugRow,
+    SceneObject
+}

@@ -1,0 +1,22 @@
+using System.Text.Json.Serialization;
+
+namespace TELNELIN.Core.Domain;
+
+// Value spellings carry the `telnelin-meta.json` wire contract and the persisted list rows.
+// Unity glue: `TELNELIN.Workflow.AssetCategory` - keep spellings in lock-step (the meta file is the contract).
+public enum AssetCategory
+{
+    /// <summary>
+    /// Renaming a member changes the stored spelling and breaks existing meta files and rows.
+    /// </summary>
+    Unknown,
+    Base,
+    Outfit,
+    Hair,
+    Accessory,
+    Retexture,
+    Gimmick,
+    Shader,
+    Plug,
+    World
+}

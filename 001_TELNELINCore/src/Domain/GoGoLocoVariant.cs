@@ -1,0 +1,13 @@
+namespace TELNELIN.Core.Domain;
+
+public enum GoGoLocoVariant
+{
+    /// <summary>
+    /// None means GoGoLoco is not installed.
+    /// </summary>
+    None,
+
+    All,
+
+    Beyond
+}

@@ -1,0 +1,19 @@
+namespace TELNELIN.Core.Domain;
+
+public enum PlugSetting
+{
+    /// <summary>
+    /// Names the plug fields that can be reset one by one.
+    /// </summary>
+    Deformation,
+
+    Autorig,
+
+    Overrun,
+
+    Length,
+
+    Radius,
+
+    HipAvoidance
+}

@@ -1,0 +1,9 @@
+namespace TELNELIN.Core.Wardrobe;
+
+/// <summary>
+/// One file or folder an outfit asset owns in the project (spec §16.3).
+/// </summary>
+public sealed record OwnFileEntry(
+    string AssetGuid,
+    string ProjectPath,
+    bool IsFolder);

@@ -1,0 +1,59 @@
+namespace TELNELIN.Core.Wardrobe;
+
+/// <summary>
+/// Members are numbered implicitly from zero, in declaration order. ProjectNotProvisioned is 0 and
+/// also the default of an unset field.
+/// </summary>
+public enum WardrobeError
+{
+    ProjectNotProvisioned,
+    AssetFilesMissing,
+    NoPrefab,
+    BaseNotApplied,
+    BaseAlreadyApplied,
+    AlreadyApplied,
+    NotApplied,
+    InstanceNameCollision,
+    ImportTimedOut,
+    SetupFailed,
+    VerificationFailed,
+    SceneNotFresh,
+    SceneOutOfSync,
+    SceneAmbiguous,
+    AssetArchiveCorrupt,
+    AssetFilesInUse,
+    PackageInstallFailed,
+    SceneRootChoice,
+    PlugLinkFailed,
+    ImportCompileFailed,
+    ScenePromotionFailed,
+    BaseNotAvatar,
+    SwapIncomplete,
+    EditionSwitchIncomplete,
+    EditionPreviewLeftover,
+    LegacySdk2Base,
+    PackageSwapUnsafe,
+    ItemFilesChanged,
+    ProjectFolderUnreadable,
+    ProjectFileUnreadable,
+    ImportFailed,
+    ImportCancelled,
+    ImportLandingMissing,
+    CompileCulpritStale,
+    CompileCulpritNotInScene,
+    CompileCulpritInUse,
+    CompileCulpritFilesKept
+}
+
+/// <summary>
+/// Paths with a Plug prefix mirror non-Plug paths such as LinkedToBone and Shipped. A switch over
+/// this enum must handle both forms.
+/// </summary>
+public enum WearFittingPath
+{
+    SetupOutfit,
+    LinkedToBone,
+    Shipped,
+    PlugLinkedToHips,
+    PlugShipped
+}

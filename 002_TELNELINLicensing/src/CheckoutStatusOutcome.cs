@@ -1,0 +1,11 @@
+namespace TELNELIN.Licensing;
+
+/// <summary>
+/// Result of polling a checkout's status through the Worker.
+/// </summary>
+public enum CheckoutStatusOutcome
+{
+    Known,
+    UnknownCheckout,
+    Unreachable,
+}

@@ -1,0 +1,25 @@
+using TELNELIN.Core.History;
+
+namespace TELNELIN.App.ViewModels;
+
+/// <summary>
+/// Does a History step's edits need the Customize page re-armed?
+/// </summary>
+public static class CustomizeReload
+{
+    /// <summary>True when the restored domains include one the Customize page reads.</summary>
+    public static bool AfterRestore(IEnumerable<RecipeDomain> changed)
+    {
+        ArgumentNullException.ThrowIfNull(changed);
+        // Compares underlying enum values, so every domain numbered at or below ExpressionLinks
+        // counts, plus MaterialSetup. Casting to uint makes any negative value compare large, so
+        // it is excluded. A null argument throws.
+        return changed.Any(d => (uint)d <= (uint)RecipeDomain.ExpressionLinks || d == RecipeDomain.MaterialSetup);
+    }
+
+    /// <summary>Did the Avatar's ability bundles change (an edit session's save / its apply)?</summary>
+    public static bool AfterAbilityEditor(RecipeRevisions before, RecipeRevisions after) => before != after;
+}
+
+/// <summary>The avatar's recipe-edit revisions at one instant.</summary>
+public readonly record struct RecipeRevisions(int Toggles, int BuiltIns);
