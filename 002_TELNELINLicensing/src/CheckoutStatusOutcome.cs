@@ -5,7 +5,7 @@ namespace TELNELIN.Licensing;
 /// </summary>
 public enum CheckoutStatusOutcome
 {
-    Known,
+    Found,
     UnknownCheckout,
     Unreachable,
 }
