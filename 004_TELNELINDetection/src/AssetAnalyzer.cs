@@ -98,13 +98,13 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
 
         // A skeleton that carries the resolved base's complete body is that
         // base, whatever category the names vote for.
-        var completeBodyAsBase = verdict.Category != AssetCategory.Avatar && verdict.CompleteBody
+        var completeBodyAsBase = verdict.Category != AssetCategory.Base && verdict.CompleteBody
             && targetBase is not null && !baseRefused
             && matches.Any(m => string.Equals(m.Slug, targetBase, StringComparison.OrdinalIgnoreCase)
                                 && m.MatchedBones + m.MatchedBlendShapes > 0);
         // The override happens after ResolveBase, so base resolution still used the name-voted
         // verdict. The tier later forces review for this case.
-        var category = completeBodyAsBase ? AssetCategory.Avatar : verdict.Category;
+        var category = completeBodyAsBase ? AssetCategory.Base : verdict.Category;
 
         // A wearable with no resolved base takes the user's preferred base
         // when it is one of the refused candidates.
@@ -134,9 +134,9 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
             confidence = Math.Max(0d, confidence - 0.15);
         // This uses the name-voted verdict, so a body promoted by completeBodyAsBase does not get
         // the floor.
-        if (verdict.Category == AssetCategory.Avatar && verdict.CompleteBody && targetBase is not null && !baseRefused)
+        if (verdict.Category == AssetCategory.Base && verdict.CompleteBody && targetBase is not null && !baseRefused)
             confidence = Math.Max(confidence, RecognizedBodyFloor);
-        var baseUnknown = category == AssetCategory.Avatar && verdict.CompleteBody
+        var baseUnknown = category == AssetCategory.Base && verdict.CompleteBody
             && targetBase is null && !baseRefused;
         var outfitOnHostBody = category == AssetCategory.Outfit
             && matches.Any(m => m.MatchedBones + m.MatchedBlendShapes > 0 && IsBodyIdentity(m, db));
@@ -147,7 +147,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
 
         // Bodies whose base is unknown or contradicted always go to review.
         var tier = baseUnknown | outfitOnHostBody | completeBodyAsBase
-            ? DetectionTier.NeedsReview
+            ? DetectionTier.T3ManualFallback
             : DecideTier(category, confidence, baseRefused, corroborated, hasBaseEvidence, ranking);
 
         var notes = new List<string>(verdict.Reasons);
@@ -184,7 +184,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
         IReadOnlyList<PrefabCandidate> applyable = ranking.Main is { } main ? [main] : ranking.Candidates;
         // Full avatars are dropped for non-avatar ranking only when something smaller remains.
         // Otherwise the full avatars stay applyable.
-        if (rank != AssetCategory.Avatar)
+        if (rank != AssetCategory.Base)
         {
             var smallRungs = applyable.Where(c => !c.IsFullAvatar).ToList();
             if (smallRungs.Count > 0) applyable = smallRungs;
@@ -540,13 +540,13 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
         // Unknown, low confidence and uncorroborated results all go to review before any category
         // rule.
         if (category == AssetCategory.Unknown || confidence < FallbackThreshold || !corroborated)
-            return DetectionTier.NeedsReview;
+            return DetectionTier.T3ManualFallback;
 
         // These categories are never applied to a body, so they never reach Autonomous.
         if (category is AssetCategory.Texture or AssetCategory.Script or AssetCategory.Shader or AssetCategory.World)
-            return DetectionTier.NeedsConfirmation;
+            return DetectionTier.T2Heuristic;
         // An outfit with no base to fit goes to review.
-        if (category == AssetCategory.Outfit && !hasBaseEvidence) return DetectionTier.NeedsReview;
+        if (category == AssetCategory.Outfit && !hasBaseEvidence) return DetectionTier.T3ManualFallback;
         // A target is a main prefab or a hosting scene. With neither, confirmation is needed.
         var hasTarget = ranking.Main is not null || ranking.Scene is not null;
         // Any ambiguity forces a choice: a refused base, several prefabs, several scene roots, or
@@ -560,7 +560,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
                     StringComparison.Ordinal));
         // Autonomy needs 0.65, higher than the 0.55 review threshold. Results between the two ask
         // for confirmation.
-        if (!needsChoice && hasTarget && confidence >= 0.65) return DetectionTier.Autonomous;
-        return DetectionTier.NeedsConfirmation;
+        if (!needsChoice && hasTarget && confidence >= 0.65) return DetectionTier.T1HappyPath;
+        return DetectionTier.T2Heuristic;
     }
 }

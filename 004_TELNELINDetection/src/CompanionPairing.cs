@@ -162,7 +162,7 @@ public sealed class CompanionPairing : ICompanionPairing
         detection.Category == AssetCategory.Material;
 
     private static bool IsMeshSide(DetectionResult detection) =>
-        detection.Category is AssetCategory.Avatar or AssetCategory.Prop
+        detection.Category is AssetCategory.Base or AssetCategory.Prop
             or AssetCategory.Poiyomi or AssetCategory.ModifiedFile or AssetCategory.Clothing;
 
     /// A mesh already tied to this material by a non-model link is not paired again.

@@ -1,5 +1,4 @@
 using TELNELIN.Core.Domain;
-using SharpCompress.Archives;
 using System.Text.RegularExpressions;
 
 namespace TELNELIN.Detection;
@@ -330,7 +329,7 @@ public sealed partial class ExtractedAssetSurvey
                 // program asset.
                 if (prefabGuids.Contains(guid))
                 {
-                    prefabs[paths[guid]] = PrefabScan.Scan(stream, readHierarchy: true);
+                    prefabs[paths[guid]] = PrefabScan.Scan(stream, withGraph: true);
                     return;
                 }
                 if (sceneGuids.Contains(guid))

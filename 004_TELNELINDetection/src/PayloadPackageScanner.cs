@@ -181,7 +181,7 @@ public sealed class PayloadPackageScanner : IPayloadPackageScanner
 
     /// <inheritdoc />
     public PayloadSceneRoots? SceneRoots(IReadOnlyList<PayloadPackageFile> packageFiles,
-        string scenePath, string scenePackage, CancellationToken cancellationToken = default)
+        string scenePath, string? scenePackage, CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(packageFiles);
         ArgumentException.ThrowIfNullOrEmpty(scenePath);

@@ -95,7 +95,7 @@ public static partial class PrefabRanker {
         var choices = new List<PackageChoice>();
 
         // One candidate per install location (R3).
-        if (category == AssetCategory.Avatar) {
+        if (category == AssetCategory.Base) {
             if (hasSdk3Avatar) {
                 // Keep only prefabs that are or instantiate an SDK3 avatar.
                 var avatars = AvatarPrefabPaths(survey);
@@ -136,7 +136,7 @@ public static partial class PrefabRanker {
 
         // Scenes are looked at only for avatars with no decisive prefab and no prefab carrying a
         // descriptor.
-        var scene = category == AssetCategory.Avatar && main is null && !rankedCandidates.Any(c => c.IsFullAvatar)
+        var scene = category == AssetCategory.Base && main is null && !rankedCandidates.Any(c => c.IsFullAvatar)
             ? RankScenes(survey, shipped, nameTokens, hasSdk3Avatar) : null;
         if (scene?.Packages.Count > 1)
             // A scene spread over several packages offers the choice between them.

@@ -75,7 +75,7 @@ public static partial class ShaderDependencyScanner
             {
                 Family = family,
                 Version = markerVersion ?? (paths is null ? null : VersionFromPackage(family, paths, Path.Combine(root, relativePath))),
-                Kind = ShaderDependencyKind.UnityPackage,
+                Kind = ShaderDependencyKind.BundledPackage,
                 PackagePath = relativePath,
                 IsPro = isPro
             });
@@ -85,7 +85,7 @@ public static partial class ShaderDependencyScanner
             {
                 Family = payload.Family,
                 Version = (payload.Family == family ? markerVersion : null) ?? VersionFromPackage(payload.Family, paths!, Path.Combine(root, relativePath)),
-                Kind = ShaderDependencyKind.UnityPackage,
+                Kind = ShaderDependencyKind.BundledPackage,
                 PackagePath = relativePath,
                 PayloadRoots = [.. payload.Roots],
                 IsPro = payload.IsPro || (payload.Family == family && isPro)
@@ -109,7 +109,7 @@ public static partial class ShaderDependencyScanner
             findings.Add(new ShaderDependency
             {
                 Family = payload.Family,
-                Kind = payload.Family == family ? ShaderDependencyKind.UnityPackage : ShaderDependencyKind.EmbeddedCopy,
+                Kind = payload.Family == family ? ShaderDependencyKind.BundledPackage : ShaderDependencyKind.EmbeddedPayload,
                 PackagePath = package.RelativePath,
                 PayloadRoots = [.. payload.Roots],
                 Version = version,
@@ -124,7 +124,7 @@ public static partial class ShaderDependencyScanner
             {
                 Family = family,
                 Version = family == ShaderFamily.Unknown ? null : markerVersion,
-                Kind = ShaderDependencyKind.MaterialReference,
+                Kind = ShaderDependencyKind.MaterialRequirement,
                 PackagePath = package.RelativePath,
                 MaterialCount = references.Unknown,
                 IsPro = family != ShaderFamily.Unknown && IsProName(fileName)
@@ -204,7 +204,7 @@ public static partial class ShaderDependencyScanner
             {
                 Family = family,
                 Version = version,
-                Kind = ShaderDependencyKind.MaterialReference,
+                Kind = ShaderDependencyKind.MaterialRequirement,
                 PackagePath = relativePath,
                 MaterialCount = count,
                 IsPro = isPro
@@ -214,7 +214,7 @@ public static partial class ShaderDependencyScanner
             findings.Add(new ShaderDependency
             {
                 Family = family,
-                Kind = ShaderDependencyKind.EmbeddedCopy,
+                Kind = ShaderDependencyKind.EmbeddedPayload,
                 PackagePath = relativePath,
                 MaterialCount = count,
                 LockedMaterialCount = lockedCount
@@ -247,7 +247,7 @@ public static partial class ShaderDependencyScanner
             {
                 Family = payload.Family,
                 Version = version,
-                Kind = ShaderDependencyKind.EmbeddedCopy,
+                Kind = ShaderDependencyKind.EmbeddedPayload,
                 PayloadRoots = [.. payload.Roots],
                 IsPro = payload.IsPro
             });
@@ -311,8 +311,8 @@ public static partial class ShaderDependencyScanner
                 // other families also ship under a bare "Toon" segment.
                 var s when s.Equals("UnityChanToonShader", StringComparison.OrdinalIgnoreCase)
                         || s.Equals("UnityChanToonShaderVer2", StringComparison.OrdinalIgnoreCase)
-                        || (s.Equals("Toon", StringComparison.Ordinal) && Path.GetFileName(normalized).StartsWith("UCTS_", StringComparison.OrdinalIgnoreCase)) => ShaderFamily.UnityChanToon,
-                var s when s.Equals("SunaoShader", StringComparison.OrdinalIgnoreCase) => ShaderFamily.SunaoShader,
+                        || (s.Equals("Toon", StringComparison.Ordinal) && Path.GetFileName(normalized).StartsWith("UCTS_", StringComparison.OrdinalIgnoreCase)) => ShaderFamily.Uts,
+                var s when s.Equals("SunaoShader", StringComparison.OrdinalIgnoreCase) => ShaderFamily.Sunao,
                 _ => ShaderFamily.Unknown
             };
             if (family == ShaderFamily.Unknown)
@@ -547,7 +547,7 @@ public static partial class ShaderDependencyScanner
     [
         (LilToonNamePattern(), ShaderFamily.LilToon),
         (PoiyomiNamePattern(), ShaderFamily.Poiyomi),
-        (UtsNamePattern(), ShaderFamily.UnityChanToon),
-        (SunaoNamePattern(), ShaderFamily.SunaoShader)
+        (UtsNamePattern(), ShaderFamily.Uts),
+        (SunaoNamePattern(), ShaderFamily.Sunao)
     ];
 }

@@ -29,6 +29,18 @@ public sealed class AvatarTestException : Exception
         NdmfReport = ndmfReport;
     }
 
+    /// <summary>
+    /// A bridge failure that carries a build refusal and the dialogs Unity dismissed on the way, with
+    /// the failure kept as the inner exception.
+    /// </summary>
+    public AvatarTestException(AvatarTestError error, string message, Exception? inner, IReadOnlyList<BridgeDismissedDialog>? dismissedDialogs, BuildRefusal? refusal)
+        : base(message, inner)
+    {
+        Error = error;
+        Refusal = refusal;
+        DismissedDialogs = dismissedDialogs ?? [];
+    }
+
     public AvatarTestError Error { get; }
 
     /// <summary>

@@ -115,26 +115,26 @@ public sealed class AvatarTestService : IAvatarTestService
                 // status.
                 bootDefaults = await WaitForReadyAsync(projectPath, avatarRoot, progress, cancellationToken).ConfigureAwait(false);
             }
-            catch (BridgeException e) when (BuildCause.Pin(e.DetailCode) is { } misconfigured)
+            catch (BridgeException e) when (BuildCause.Pin(e.Detail) is { } misconfigured)
             {
                 // A project-scope misconfiguration is a per-project answer, not an editor health sample.
-                var misconfiguredRefusal = misconfigured.WithMenu();
+                var misconfiguredRefusal = BuildRefusal.For(misconfigured, null, null, e.Message);
                 throw new AvatarTestException(AvatarTestError.BuildBlocked, e.Message, e,
-                    misconfiguredRefusal?.Dialogs, misconfiguredRefusal);
+                    [], misconfiguredRefusal);
             }
             catch (BridgeException e) when (BuildRefusal.For(
-                BuildCause.Pin(e.DetailCode), Array.Empty<BridgeAutoDismissedDialog>(), null, e.Message) is { } editorRefusal)
+                BuildCause.Pin(e.Detail), Array.Empty<BridgeDismissedDialog>(), null, e.Message) is { } editorRefusal)
             {
                 // An editor-scope refusal: the editor connection stays live, only the start failed.
                 // Its auto-dismissed record is read best-effort, once.
-                IReadOnlyList<BridgeAutoDismissedDialog>? raced = null;
+                IReadOnlyList<BridgeDismissedDialog>? raced = null;
                 // The status read may itself fail on a dying wire; the refusal built without
                 // dialogs is then kept.
                 try { raced = (await _bridge.GetAvatarTestStatusAsync(cancellationToken).ConfigureAwait(false)).AutoDismissedDialogs; }
                 catch (BridgeException) { }
                 throw new AvatarTestException(AvatarTestError.StartFailed, e.Message, e,
                     raced, raced is null || raced.Count == 0 ? editorRefusal :
-                    BuildRefusal.For(BuildCause.Pin(e.DetailCode), raced, null, e.Message));
+                    BuildRefusal.For(BuildCause.Pin(e.Detail), raced, null, e.Message));
             }
             catch (OperationCanceledException)
             {
@@ -639,7 +639,7 @@ public sealed class AvatarTestService : IAvatarTestService
         public void Report(WardrobeStage value)
         {
             // Other wardrobe stages are dropped; only install and import map to a test stage.
-            if (value is WardrobeStage.InstallingPackages or WardrobeStage.ImportingPackages)
+            if (value is WardrobeStage.InstallingPackages or WardrobeStage.ImportingPackage)
                 _inner?.Report(AvatarTestStage.InstallingPackages);
         }
     }

@@ -16,6 +16,10 @@ public enum BridgeAttachmentMechanism
     /// actually uses.</summary>
     BakedConstraint,
 
+    /// <summary>Linked into the avatar's armature by a bone link, which moves it with the bone it
+    /// was linked to.</summary>
+    ArmatureLink,
+
     /// <summary>Something drives it, and it isn't one of the recognized positional mechanisms above: an
     /// animator, a gizmo or drag, or an unrecognized component we don't enumerate.</summary>
     Unverified

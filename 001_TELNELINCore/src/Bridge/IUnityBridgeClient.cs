@@ -404,7 +404,7 @@ public interface IUnityBridgeClient
     Task<BridgeViewportModalState> SetViewportModalValueAsync(double? amount,
         CancellationToken cancellationToken = default);
 
-    Task<BridgeTestStart> StartAvatarTestAsync(string avatarRootName,
+    Task<BridgeTestStart> StartAvatarTestAsync(BridgeTestStartRequest request,
         CancellationToken cancellationToken = default);
 
     /// <summary>

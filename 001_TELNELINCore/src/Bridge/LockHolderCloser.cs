@@ -48,7 +48,7 @@ public sealed class LockHolderCloser : ILockHolderCloser
         return holder.Kind switch
         {
             // The process must still be Unity, since Windows recycles pids.
-            LockHolderKind.Editor => CloseEditor(holder.ProcessId),
+            LockHolderKind.UnityEditor => CloseEditor(holder.ProcessId),
             LockHolderKind.UnityHub => TryCloseUnityHub(),
             _ => false,
         };

@@ -113,7 +113,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             {
                 // A non-object entry is kept as an unknown placeholder, so the list length still
                 // matches the array the bridge sent.
-                list.Add(new BridgeFxTransition(string.Empty, Array.Empty<BridgeFxCondition>(), Unknown: true));
+                list.Add(new BridgeFxTransition(string.Empty, Array.Empty<BridgeFxCondition>(), Unreadable: true));
                 continue;
             }
 
@@ -318,9 +318,9 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             {
                 if (e.ValueKind != JsonValueKind.Object) continue;
                 overrides.Add(new BridgeMenuOverrideSpec(
-                    MenuPath: Str(e, "path"),
+                    Path: Str(e, "path"),
                     Hide: Bool(e, "hide"),
-                    MoveToFolder: StrOrNull(e, "moveTo"),
+                    MoveTo: StrOrNull(e, "moveTo"),
                     IconPath: StrOrNull(e, "iconPath")));
             }
         }
@@ -350,8 +350,8 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             {
                 if (e.ValueKind != JsonValueKind.Object) continue;
                 renderers.Add(new BridgeRendererBlendshapes(
-                    RendererName: Str(e, "renderer"),
-                    BlendshapeNames: StrList(e, "blendshapes")));
+                    Renderer: Str(e, "renderer"),
+                    Blendshapes: StrList(e, "blendshapes")));
             }
         }
 
@@ -443,7 +443,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         }
 
         return new BridgeAssetPreview(
-            PngBytes: png,
+            Png: png,
             Width: Int(r, "width"),
             Height: Int(r, "height"),
             Source: StrOrNull(r, "source"));
@@ -477,7 +477,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
                 }
 
                 materials.Add(new BridgeProjectMaterial(
-                    AssetPath: assetPath,
+                    Path: assetPath,
                     Name: Str(item, "name"),
                     ShaderName: Str(item, "shaderName"),
                     Locked: Bool(item, "locked"),

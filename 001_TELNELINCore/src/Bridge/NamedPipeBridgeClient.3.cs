@@ -12,13 +12,13 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         CancellationToken cancellationToken = default)
     {
         ArgumentException.ThrowIfNullOrEmpty(avatarRootName);
-        // Read-only queries in this file use the fast timeout with wakeUnity true. Commands that
-        // change the scene use the scene or long timeout with wakeUnity false.
+        // Read-only queries in this file use the fast timeout with isIdempotent true. Commands that
+        // change the scene use the scene or long timeout with isIdempotent false.
         var result = await SendAsync(
             "listBoneChains",
             _options.FastCommandTimeout,
             Params(("avatarRoot", avatarRootName)),
-            wakeUnity: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
         var chains = new List<BridgeBoneChain>();
         // A reply that is not an object, or that lacks a chains array, yields an empty list rather
@@ -62,7 +62,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             Params(
                 ("avatarRoot", avatarRootName),
                 ("presets", presets)),
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         return new BridgeSyncPhysBonesResult(
@@ -90,7 +90,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "listBones",
             _options.FastCommandTimeout,
             fields,
-            wakeUnity: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var bones = new List<BridgeBone>();
@@ -279,7 +279,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "getTransform",
             _options.FastCommandTimeout,
             Params(("avatarRoot", avatarRootName), ("path", path)),
-            wakeUnity: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         return new BridgeTransformInfo(
@@ -333,7 +333,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "convertTransform",
             _options.FastCommandTimeout,
             fields,
-            wakeUnity: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         return new BridgeConvertedTransform(
@@ -358,7 +358,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "describeAttachment",
             _options.FastCommandTimeout,
             Params(("avatarRoot", avatarRootName), ("path", path)),
-            wakeUnity: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         return ParseAttachment(result);
@@ -377,7 +377,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "listAttachables",
             _options.FastCommandTimeout,
             Params(("avatarRoot", avatarRootName), ("path", path)),
-            wakeUnity: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var carriers = new List<BridgeAttachmentInfo>();
@@ -430,7 +430,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "attachToAnchor",
             _options.SceneCommandTimeout,
             fields,
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var resultPath = Str(result, "path");
@@ -483,7 +483,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "linkToBone",
             _options.SceneCommandTimeout,
             fields,
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var resultPath = Str(result, "path");
@@ -534,7 +534,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "planStandardSockets",
             _options.SceneCommandTimeout,
             fields,
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var existing = new List<BridgeStandardSocketExisting>();
@@ -597,7 +597,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "upgradeLegacyMaterials",
             _options.LongCommandTimeout,
             Params(("avatarRoot", avatarRootName), ("path", path)),
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeLegacyMaterialUpgrade(
             Int(result, "found"),
@@ -618,7 +618,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "matchProbeAnchors",
             _options.SceneCommandTimeout,
             Params(("avatarRoot", avatarRootName), ("items", items)),
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var renderers = new List<BridgeProbeAnchorRenderer>();
@@ -699,7 +699,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             "addStandardSockets",
             _options.SceneCommandTimeout,
             fields,
-            wakeUnity: false,
+            isIdempotent: false,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         // The created and skipped lists are parsed separately. A socket's bone is nullable only on

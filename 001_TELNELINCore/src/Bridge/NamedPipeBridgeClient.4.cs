@@ -231,13 +231,13 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     {
         ArgumentException.ThrowIfNullOrEmpty(avatarRootName);
 
-        // This read is marked batchable, unlike the writes, so it may share a round trip with
-        // other requests.
+        // This read is marked idempotent, unlike the writes, so it may be sent again after a
+        // dropped connection.
         var element = await SendAsync(
             "goGoLocoState",
             _options.SceneCommandTimeout,
             Params(("avatarRoot", avatarRootName)),
-            batchable: true,
+            isIdempotent: true,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         // A missing or unknown variant string is passed to FromWire as null or as it stands; its
@@ -487,43 +487,6 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             FollowedRows(element));
     }
 
-    public async Task<BridgeSyncAnchorsResult> SyncAnchorsAsync(
-        string avatarRootName,
-        IReadOnlyList<BridgeAnchorSpec> anchors,
-        CancellationToken cancellationToken = default)
-    {
-        ArgumentException.ThrowIfNullOrEmpty(avatarRootName);
-        ArgumentNullException.ThrowIfNull(anchors);
-
-        // A custom anchor's path is its stored root bone including the
-        // avatar's name — wire path form; the bridge resolves against a root
-        // whose name is deliberately ignored.
-        var wire = new List<Dictionary<string, object>>(anchors.Count);
-        foreach (var spec in anchors)
-        {
-            // Ids go out in the "n" format, 32 hex digits with no hyphens, which is the form the
-            // bridge receives for every id here.
-            wire.Add(new Dictionary<string, object>
-            {
-                ["id"] = spec.Id.ToString("n"),
-                ["path"] = spec.Path
-            });
-        }
-
-        var element = await SendAsync(
-            "syncAnchors",
-            _options.SceneCommandTimeout,
-            Params(("avatarRoot", avatarRootName), ("anchors", wire)),
-            cancellationToken: cancellationToken).ConfigureAwait(false);
-
-        return new BridgeSyncAnchorsResult(
-            Int(element, "applied"),
-            Int(element, "restored"),
-            StrList(element, "stalePaths"),
-            element.TryGetProperty("bonesMoved", out var moved) &&
-                moved.ValueKind == JsonValueKind.True);
-    }
-
     /// <summary>
     /// Socket rows of an array field; a row that is not an object stays out
     /// of the list.
@@ -633,50 +596,6 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         _ => throw new ArgumentException(
             "a socket spec cannot carry an unknown mode", nameof(mode))
     };
-
-    public async Task<BridgeSyncSocketsResult> SyncSocketsAsync(
-        string avatarRootName,
-        IReadOnlyList<BridgeSocketSpec> sockets,
-        CancellationToken cancellationToken = default)
-    {
-        ArgumentException.ThrowIfNullOrEmpty(avatarRootName);
-        ArgumentNullException.ThrowIfNull(sockets);
-
-        var wire = new List<Dictionary<string, object>>(sockets.Count);
-        foreach (var spec in sockets)
-        {
-            wire.Add(new Dictionary<string, object>
-            {
-                ["id"] = spec.Id.ToString("n"),
-                ["path"] = spec.Path,
-                ["position"] = Components(spec.Position),
-                ["rotation"] = Components(spec.Rotation),
-                ["scale"] = Components(spec.Scale),
-                ["deformation"] = spec.Deformation,
-                ["mode"] = SocketModeWire(spec.Mode),
-                ["legacyCompatible"] = spec.LegacyCompatible,
-                ["menuToggle"] = spec.MenuToggle,
-                ["menuName"] = spec.MenuName,
-                ["includeInAuto"] = spec.IncludeInAuto,
-                ["iconPath"] = spec.IconPath ?? string.Empty,
-                ["autonomy"] = spec.Autonomy is { } autonomy
-                    ? autonomy.ToString("n")
-                    : string.Empty
-            });
-        }
-
-        var element = await SendAsync(
-            "syncSockets",
-            _options.SceneCommandTimeout,
-            Params(("avatarRoot", avatarRootName), ("sockets", wire)),
-            cancellationToken: cancellationToken).ConfigureAwait(false);
-
-        return new BridgeSyncSocketsResult(
-            Int(element, "applied"),
-            Int(element, "restored"),
-            Str(element, "container"),
-            StrList(element, "stalePaths"));
-    }
 
     public async Task<BridgeSyncSocketOverridesResult> SyncSocketOverridesAsync(
         string avatarRootName,

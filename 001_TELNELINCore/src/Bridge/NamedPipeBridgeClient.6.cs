@@ -379,8 +379,8 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
 
                 // Only these three states end the wait. Failed builds come back as a normal return
                 // value, so callers must inspect State rather than rely on an exception.
-                if (status.State is BridgeBuildState.Succeeded or BridgeBuildState.EditorCheckFailed
-                    or BridgeBuildState.UploadFailed)
+                if (status.State is BridgeBuildState.Done or BridgeBuildState.Cancelled
+                    or BridgeBuildState.Failed)
                     return status;
             }
 

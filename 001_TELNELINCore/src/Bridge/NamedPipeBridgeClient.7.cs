@@ -156,7 +156,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         if (!string.IsNullOrEmpty(exclude)) parameters["exclude"] = exclude;
         if (depth is { } viewportDepth) parameters["depth"] = viewportDepth;
         var json = await SendAsync("viewportPick", _options.FastCommandTimeout,
-            parameters, retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            parameters, isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         // A miss returns a fixed empty pick: no path, triangle -1, no bone weights, depth and
         // depth count 0. No other field of the reply is read in that case.
         if (!Bool(json, "hit"))
@@ -204,7 +204,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         if (markers is { } set) parameters["markers"] = MarkersWireName(set);
         if (slot is { } faceRegion) parameters["slot"] = faceRegion;
         var json = await SendAsync("viewportSelect", _options.FastCommandTimeout,
-            parameters, retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            parameters, isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return Bool(json, "found");
     }
 
@@ -281,7 +281,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         CancellationToken cancellationToken = default)
     {
         return SendAsync("viewportTurntable", _options.FastCommandTimeout,
-            Params(("degreesPerSecond", degreesPerSecond)), retryable: true, cancellationToken: cancellationToken);
+            Params(("degreesPerSecond", degreesPerSecond)), isIdempotent: true, cancellationToken: cancellationToken);
     }
 
     // ---------------------------------------------------------------
@@ -289,15 +289,21 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     // ---------------------------------------------------------------
 
     /// <inheritdoc />
-    public async Task<BridgeTestStart> StartAvatarTestAsync(string avatarRootName,
+    public async Task<BridgeTestStart> StartAvatarTestAsync(BridgeTestStartRequest request,
         CancellationToken cancellationToken = default)
     {
-        // Null or empty names throw before anything is sent.
-        ArgumentException.ThrowIfNullOrEmpty(avatarRootName);
-        // Starting and stopping a test use the scene timeout and are not marked retryable, unlike
-        // the status and menu queries.
+        ArgumentNullException.ThrowIfNull(request);
+        // Starting and stopping a test use the scene timeout and are not marked idempotent, unlike
+        // the status and menu queries. What the request leaves null is left to the bridge.
+        var parameters = Params();
+        if (request.AvatarRoot is { Length: > 0 } avatar) parameters["avatar"] = avatar;
+        if (request.UsedAssetKeys is { } keys) parameters["usedAssetKeys"] = keys;
+        if (request.IgnoredAssetPaths is { } ignored) parameters["ignoredAssetPaths"] = ignored;
+        if (request.GestureDebounceMode is { } debounce) parameters["gestureDebounce"] = debounce;
+        if (request.StageId is { } stageId) parameters["stageId"] = stageId;
+        if (request.StageLabel is { } stageLabel) parameters["stageLabel"] = stageLabel;
         var r = await SendAsync("testStart", _options.SceneCommandTimeout,
-            Params(("avatar", avatarRootName)), cancellationToken: cancellationToken).ConfigureAwait(false);
+            parameters, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeTestStart(Bool(r, "entering"), Str(r, "note"));
     }
 
@@ -314,7 +320,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         CancellationToken cancellationToken = default)
     {
         var r = await SendAsync("testStatus", _options.FastCommandTimeout,
-            retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         var deriveMessage = (string?)null;
         var deriveReason = (string?)null;
         var deriveCause = (string?)null;
@@ -354,7 +360,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         CancellationToken cancellationToken = default)
     {
         var r = await SendAsync("testMenu", _options.FastCommandTimeout,
-            retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return ParseTestMenuItems(r);
     }
 
@@ -367,7 +373,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         var parameters = value is { } v
             ? Params(("address", address), ("value", v))
             : Params(("address", address));
-        // Firing a control is not marked retryable, while closing a radial on the same command is.
+        // Firing a control is not marked idempotent, while closing a radial on the same command is.
         var r = await SendAsync("testControl", _options.FastCommandTimeout, parameters,
             cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeTestControlResult(Str(r, "parameter"), Double(r, "value"));
@@ -380,7 +386,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         ArgumentException.ThrowIfNullOrEmpty(address);
         var r = await SendAsync("testControl", _options.FastCommandTimeout,
             Params(("address", address), ("close", true)),
-            retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeTestControlResult(Str(r, "parameter"), Double(r, "value"));
     }
 
@@ -391,7 +397,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         ArgumentException.ThrowIfNullOrEmpty(parameterName);
         var r = await SendAsync("testSetParam", _options.FastCommandTimeout,
             Params(("name", parameterName), ("value", value)),
-            retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeTestControlResult(Str(r, "parameter"), Double(r, "value"));
     }
 
@@ -408,7 +414,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         };
         var r = await SendAsync("testGesture", _options.FastCommandTimeout,
             Params(("hand", handWire), ("gesture", gesture)),
-            retryable: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeTestControlResult(Str(r, "parameter"), Double(r, "value"));
     }
 

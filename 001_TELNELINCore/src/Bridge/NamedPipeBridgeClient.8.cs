@@ -249,45 +249,9 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             Renamed: Int(response, "renamed"),
             Moved: Int(response, "moved"),
             Removed: Int(response, "removed"),
-            Touched: touched,
+            Anchors: touched,
             Blocked: AnchorRows(response, "blocked"),
             Stale: stale,
             Followed: FollowedRows(response));
-    }
-
-    /// <summary>
-    /// Mirrors SyncAnchorsAsync, but sockets carry parentPath instead of bonePath.
-    /// </summary>
-    public async Task<BridgeSyncSocketsResult> SyncSocketsAsync(string avatarRootName, IReadOnlyList<BridgeSocketSpec> sockets, CancellationToken cancellationToken = default)
-    {
-        ArgumentException.ThrowIfNullOrEmpty(avatarRootName);
-        ArgumentNullException.ThrowIfNull(sockets);
-        var rows = new List<Dictionary<string, object?>>(sockets.Count);
-        foreach (var socket in sockets)
-        {
-            rows.Add(new Dictionary<string, object?>
-            {
-                ["id"] = socket.Id.ToString("D"),
-                ["name"] = socket.Name,
-                ["parentPath"] = socket.ParentPath,
-                ["position"] = Components(socket.Position),
-                ["rotation"] = Components(socket.Rotation),
-                ["scale"] = Components(socket.Scale),
-            });
-        }
-        var arguments = Params(("avatarRoot", avatarRootName), ("sockets", rows));
-
-        var response = await SendAsync("syncSockets", _options.SceneCommandTimeout, arguments, false, null, null, false, false, cancellationToken).ConfigureAwait(false);
-
-        return new BridgeSyncSocketsResult(
-            Applied: Int(response, "applied"),
-            Created: Int(response, "created"),
-            Renamed: Int(response, "renamed"),
-            Moved: Int(response, "moved"),
-            Removed: Int(response, "removed"),
-            CreatedRows: SocketRows(response, "created"),
-            RenamedRows: SocketRows(response, "renamed"),
-            Blocked: SocketRows(response, "blocked"),
-            Conflicts: ConflictRows(response));
     }
 }

@@ -92,7 +92,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             Renamed: Int(data, "renamed"),
             Moved: Int(data, "moved"),
             Removed: Int(data, "removed"),
-            Paths: paths,
+            Sockets: paths,
             Stale: stale,
             MissingIcons: MissingIconRows(data));
     }

@@ -56,7 +56,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     /// <inheritdoc />
     public async Task<BridgePing> PingAsync(CancellationToken cancellationToken = default)
     {
-        var result = await SendAsync("ping", _options.FastCommandTimeout, fast: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await SendAsync("ping", _options.FastCommandTimeout, isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgePing(
             UnityVersion: Str(result, "unityVersion"),
             ProjectName: Str(result, "projectName"),
@@ -68,7 +68,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     /// <inheritdoc />
     public async Task<BridgeHello> HelloAsync(CancellationToken cancellationToken = default)
     {
-        var result = await SendAsync("hello", _options.FastCommandTimeout, fast: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await SendAsync("hello", _options.FastCommandTimeout, isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return ValidateHello(result);
     }
 
@@ -169,7 +169,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     /// <inheritdoc />
     public async Task<BridgeSceneState> GetSceneStateAsync(CancellationToken cancellationToken = default)
     {
-        var result = await SendAsync("debugSceneState", _options.SceneCommandTimeout, fast: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await SendAsync("debugSceneState", _options.SceneCommandTimeout, isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeSceneState(
             Path: Str(result, "path"),
             Dirty: Bool(result, "dirty"),
@@ -179,7 +179,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     /// <inheritdoc />
     public async Task<BridgeSceneSaveResult> SaveSceneAsync(CancellationToken cancellationToken = default)
     {
-        var result = await SendAsync("saveScene", _options.SceneCommandTimeout, fast: false, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await SendAsync("saveScene", _options.SceneCommandTimeout, isIdempotent: false, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeSceneSaveResult(
             Path: Str(result, "path"),
             Saved: Bool(result, "saved"));
@@ -188,7 +188,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     /// <inheritdoc />
     public async Task<bool> OpenSceneAsync(CancellationToken cancellationToken = default)
     {
-        var result = await SendAsync("openScene", _options.SceneCommandTimeout, fast: false, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await SendAsync("openScene", _options.SceneCommandTimeout, isIdempotent: false, cancellationToken: cancellationToken).ConfigureAwait(false);
         return Bool(result, "opened");
     }
 
@@ -200,7 +200,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
                 "importPackage",
                 _options.LongCommandTimeout,
                 Params(("path", packagePath)),
-                fast: false,
+                isIdempotent: false,
                 cancellationToken: cancellationToken)
             .ConfigureAwait(false);
 
@@ -217,7 +217,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     /// <inheritdoc />
     public async Task<BridgeCompileLedger> ListCompileErrorsAsync(CancellationToken cancellationToken = default)
     {
-        var result = await SendAsync("listCompileErrors", _options.FastCommandTimeout, fast: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await SendAsync("listCompileErrors", _options.FastCommandTimeout, isIdempotent: true, cancellationToken: cancellationToken).ConfigureAwait(false);
         return new BridgeCompileLedger(
             CompileFailed: Bool(result, "compileFailed"),
             CompileErrors: Int(result, "compileErrors"),
@@ -287,7 +287,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
                 "findPrefabs",
                 _options.SceneCommandTimeout,
                 string.IsNullOrEmpty(folderFilter) ? null : Params(("folder", folderFilter)),
-                fast: true,
+                isIdempotent: true,
                 cancellationToken: cancellationToken)
             .ConfigureAwait(false);
         return StrList(result, "paths");
@@ -301,7 +301,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         var parameters = string.IsNullOrEmpty(parentName)
             ? Params(("path", assetPath))
             : Params(("path", assetPath), ("parent", parentName));
-        var result = await SendAsync("instantiatePrefab", _options.SceneCommandTimeout, parameters, fast: false, cancellationToken: cancellationToken)
+        var result = await SendAsync("instantiatePrefab", _options.SceneCommandTimeout, parameters, isIdempotent: false, cancellationToken: cancellationToken)
             .ConfigureAwait(false);
         return new BridgeInstantiatedPrefab(
             Name: Str(result, "name"),
@@ -315,7 +315,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         var parameters = string.IsNullOrEmpty(root)
             ? Params(("scenePath", scenePath))
             : Params(("scenePath", scenePath), ("root", root));
-        var result = await SendAsync("promoteSceneAvatar", _options.LongCommandTimeout, parameters, fast: false, cancellationToken: cancellationToken)
+        var result = await SendAsync("promoteSceneAvatar", _options.LongCommandTimeout, parameters, isIdempotent: false, cancellationToken: cancellationToken)
             .ConfigureAwait(false);
 
         var roots = new List<BridgeSceneAvatarRoot>();
@@ -338,7 +338,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             PrefabPath: StrOrNull(result, "prefabPath"),
             Root: StrOrNull(result, "root"),
             Replaced: Bool(result, "replaced"),
-            AvatarRoots: roots,
+            Roots: roots,
             StrippedMissingScripts: Int(result, "strippedMissingScripts"),
             RootPath: StrOrNull(result, "rootPath"));
     }
@@ -353,7 +353,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         // The id is chosen on this side so that the pollDeferred and acknowledgement calls below
         // can name the same command.
         var requestId = NextId();
-        await SendAsync("setupOutfit", _options.SceneCommandTimeout, parameters, fast: false, requestId: requestId, cancellationToken: cancellationToken)
+        await SendAsync("setupOutfit", _options.SceneCommandTimeout, parameters, isIdempotent: false, requestId: requestId, cancellationToken: cancellationToken)
             .ConfigureAwait(false);
 
         // Poll until the deferred command settles or the deadline passes; a domain reload mid-poll leaves the outcome unknown.
@@ -442,7 +442,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
 
     /// <inheritdoc />
     public Task RefreshAssetsAsync(CancellationToken cancellationToken = default) =>
-        SendAsync("refresh", _options.SceneCommandTimeout, fast: false, cancellationToken: cancellationToken);
+        SendAsync("refresh", _options.SceneCommandTimeout, isIdempotent: false, cancellationToken: cancellationToken);
 
     /// <inheritdoc />
     /// <remarks>Sends one <c>refresh</c> with <c>wait:true</c> and, if it started a compile, waits for the script reload
@@ -474,7 +474,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
                         "refresh",
                         _options.SceneCommandTimeout,
                         Params(("wait", true)),
-                        fast: false,
+                        isIdempotent: false,
                         cancellationToken: cancellationToken)
                     .ConfigureAwait(false);
 
@@ -608,7 +608,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
     public Task DeleteObjectAsync(string objectName, CancellationToken cancellationToken = default)
     {
         ArgumentException.ThrowIfNullOrEmpty(objectName);
-        return SendAsync("deleteObject", _options.SceneCommandTimeout, Params(("name", objectName)), fast: false, cancellationToken: cancellationToken);
+        return SendAsync("deleteObject", _options.SceneCommandTimeout, Params(("name", objectName)), isIdempotent: false, cancellationToken: cancellationToken);
     }
 
     /// <inheritdoc />
@@ -689,7 +689,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         ArgumentException.ThrowIfNullOrEmpty(rootName);
         // Only null is rejected for path, so an empty path is still sent along with the root.
         ArgumentNullException.ThrowIfNull(path);
-        return SendAsync("deleteObject", _options.SceneCommandTimeout, Params(("root", rootName), ("path", path)), fast: false, cancellationToken: cancellationToken);
+        return SendAsync("deleteObject", _options.SceneCommandTimeout, Params(("root", rootName), ("path", path)), isIdempotent: false, cancellationToken: cancellationToken);
     }
 
     /// <inheritdoc />
@@ -701,7 +701,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
                 "syncToggles",
                 _options.SceneCommandTimeout,
                 Params(("avatarRoot", avatarRootName), ("toggles", toggles)),
-                fast: false,
+                isIdempotent: false,
                 cancellationToken: cancellationToken)
             .ConfigureAwait(false);
         return new BridgeSyncTogglesResult(

@@ -319,7 +319,7 @@ public sealed class ViewportPointerChannel
             // clear.
             if (gesture.DownHover is { } down)
             {
-                if (down.Kind == BridgeViewportHoverKind.Empty)
+                if (down.Kind == BridgeViewportHitKind.None)
                 {
                     _sink.ClearSelection();
                 }
@@ -462,8 +462,8 @@ public sealed class ViewportPointerChannel
 
         switch (key)
         {
-            case ViewportModalKey.X or ViewportModalKey.Y or ViewportModalKey.Z:
-                modal.CycleAxis((BridgeModalAxis)(key - ViewportModalKey.X), shift);
+            case ViewportModalKey.AxisX or ViewportModalKey.AxisY or ViewportModalKey.AxisZ:
+                modal.CycleAxis((BridgeModalAxis)(key - ViewportModalKey.AxisX), shift);
                 var after = modal;
                 var shown = await SerializedAsync(() => _sink.ConstrainModalAsync(modal.Axis, modal.Plane, modal.Space));
                 AdoptModal(after, shown);
@@ -807,7 +807,7 @@ public sealed class ViewportPointerChannel
             if (Space == _initialSpace)
             {
                 Space = _initialSpace == BridgeGizmoSpace.Local
-                    ? BridgeGizmoSpace.Global
+                    ? BridgeGizmoSpace.World
                     : BridgeGizmoSpace.Local;
                 return;
             }
@@ -826,8 +826,8 @@ public sealed class ViewportPointerChannel
         {
             switch (key)
             {
-                case >= ViewportModalKey.D0 and <= ViewportModalKey.D9:
-                    _typed += (char)('0' + (key - ViewportModalKey.D0));
+                case >= ViewportModalKey.Digit0 and <= ViewportModalKey.Digit9:
+                    _typed += (char)('0' + (key - ViewportModalKey.Digit0));
                     break;
                 case ViewportModalKey.Period:
                     if (_typed.Contains('.', StringComparison.Ordinal))

@@ -2,49 +2,6 @@ using TELNELIN.Core.Bridge;
 
 namespace TELNELIN.Core.Customization;
 
-/// <summary>One emitted row of the advanced tree, in catalog order within its section.</summary>
-/// <param name="Property">The bridge's property to read and bind on.</param>
-/// <param name="Kind">Widget kind: toggle | enum | range | float | color | texture | vector.</param>
-/// <param name="LabelEn">English label — raw property name for bridge-derived rows.</param>
-/// <param name="LabelJa">Japanese label; null falls back to en.</param>
-/// <param name="EnumOptions">Enum option labels (enum rows).</param>
-/// <param name="EnumValues">
-/// Engine values parallel to <see cref="EnumOptions"/> — a Toggle(_KEYWORD) option
-/// carries its keyword name here verbatim (<see cref="ShaderEnumDrawers"/>).
-/// </param>
-/// <param name="Min">Slider min (range rows).</param>
-/// <param name="Max">Slider max (range rows).</param>
-public sealed record AdvancedTreeRow(
-    BridgeShaderProperty Property,
-    string Kind,
-    string LabelEn,
-    string? LabelJa,
-    IReadOnlyList<string>? EnumOptions,
-    IReadOnlyList<double>? EnumValues,
-    double? Min,
-    double? Max);
-
-/// <summary>One emitted section of the advanced tree, catalog nesting preserved.</summary>
-/// <param name="Id">Catalog section id (graft-bucket for the synthesized fallback section).</param>
-/// <param name="LabelEn">English section label.</param>
-/// <param name="LabelJa">Japanese section label; null falls back to en.</param>
-/// <param name="EnableProperty">Property carrying the section enable toggle; null when always on.</param>
-/// <param name="EnableKeyword">Keyword-driven enable convention when no property is specified.</param>
-/// <param name="EnableValue">Live value of the enable property (absent for keyword/always-on).</param>
-/// <param name="Rows">This section's rows; empty for fold-target containers.</param>
-public sealed record AdvancedTreeSection(
-    string Id,
-    string LabelEn,
-    string? LabelJa,
-    string? EnableProperty,
-    string? EnableKeyword,
-    double? EnableValue,
-    IReadOnlyList<AdvancedTreeRow> Rows)
-{
-    /// <summary>Nested sections — catalog sections parented to this one.</summary>
-    public IReadOnlyList<AdvancedTreeSection> Children { get; init; } = Array.Empty<AdvancedTreeSection>();
-}
-
 /// <summary>
 /// Builds the advanced tree (plan G-5b-2) from the curated catalog and a live bridge
 /// snapshot: catalog sections bucket their properties (catalog widget hints win;

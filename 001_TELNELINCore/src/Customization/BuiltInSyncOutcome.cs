@@ -36,7 +36,7 @@ public static class BuiltInSyncOutcome
             // Only the first Hide override on the refused path is removed; any further ones with
             // the same path stay.
             var hide = project.BuiltInOverrides.FirstOrDefault(o =>
-                o.Kind == BuiltInPartOverrideKind.Hide && o.Path == refusal.Path);
+                o.Kind == BuiltInPartOverrideKind.Removed && o.Path == refusal.Path);
             // The refusal is journalled whether or not a Hide was found, and "reverted" records
             // which.
             journal?.Record(

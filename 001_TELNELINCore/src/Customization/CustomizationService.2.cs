@@ -92,7 +92,7 @@ public sealed partial class CustomizationService : ICustomizationService
         // checked against the editor.
         async Task<bool> AssetMissing(string? path)
             => !string.IsNullOrEmpty(path)
-               && !await cqg.AssetExistsAsync(path, cancellationToken).ConfigureAwait(false);
+               && !await _bridge.AssetExistsAsync(path, cancellationToken).ConfigureAwait(false);
 
         // Per-slot entries lose only their swap and are never removed here, even when nothing else
         // remains.
@@ -126,7 +126,7 @@ public sealed partial class CustomizationService : ICustomizationService
         string avatarRoot,
         CancellationToken cancellationToken)
     {
-        IReadOnlyList<BridgeRendererMaterials> current = await cqg.ListMaterialsAsync(
+        IReadOnlyList<BridgeRendererMaterials> current = await _bridge.ListMaterialsAsync(
             avatarRoot,
             new BridgeMaterialPropertyQuery(null, null, null, false),
             cancellationToken).ConfigureAwait(false);
@@ -218,7 +218,7 @@ public sealed partial class CustomizationService : ICustomizationService
         progress?.Report(CustomizationStage.StartingEditor);
         // The editor is started or joined before reading, so it may take a while on the first
         // call.
-        await cqh.StartAsync(project.UnityProjectPath, null, null, cancellationToken)
+        await _editorHost.StartAsync(project.UnityProjectPath, null, null, cancellationToken)
             .ConfigureAwait(false);
         progress?.Report(CustomizationStage.Reading);
 
@@ -249,7 +249,7 @@ public sealed partial class CustomizationService : ICustomizationService
         string avatarRoot,
         CancellationToken cancellationToken)
     {
-        IReadOnlyList<BridgeBoneChain> chains = await cqg.ListBoneChainsAsync(avatarRoot, cancellationToken)
+        IReadOnlyList<BridgeBoneChain> chains = await _bridge.ListBoneChainsAsync(avatarRoot, cancellationToken)
             .ConfigureAwait(false);
         // Our own "TELNELIN " containers hold generated bones and are hidden so they never read as
         // avatar chains.
@@ -355,7 +355,7 @@ public sealed partial class CustomizationService : ICustomizationService
         progress?.Report(CustomizationStage.StartingEditor);
         // If the editor can't be adopted, nothing is pruned or applied, and the result comes back
         // all zero.
-        if (!await cqh.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
+        if (!await _editorHost.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
             return new PhysBoneSyncResult(0, 0, 0, []);
 
         progress?.Report(CustomizationStage.Reading);
@@ -405,7 +405,7 @@ public sealed partial class CustomizationService : ICustomizationService
                 ?? throw new CustomizationException(CustomizationError.UnknownPreset, $"unknown PhysBones preset '{s.PresetId}'"))
             .ToList();
         progress?.Report(CustomizationStage.Syncing);
-        BridgeSyncPhysBonesResult result = await cqg.SyncPhysBonePresetsAsync(
+        BridgeSyncPhysBonesResult result = await _bridge.SyncPhysBonePresetsAsync(
             avatarRoot, specs, cancellationToken).ConfigureAwait(false);
         if (saveScene)
             await SaveSceneAfterSyncAsync("syncPhysBonePresets", cancellationToken).ConfigureAwait(false);

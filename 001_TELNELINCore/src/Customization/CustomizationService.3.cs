@@ -16,9 +16,9 @@ public sealed partial class CustomizationService : ICustomizationService
         var avatarRoot = RequireBase(project);
         RequireProvisioned(project);
         progress?.Report(CustomizationStage.StartingEditor);
-        await cqh.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
         progress?.Report(CustomizationStage.Reading);
-        var parts = await cqg.ListAvatarPartsAsync(avatarRoot, cancellationToken).ConfigureAwait(false);
+        var parts = await _bridge.ListAvatarPartsAsync(avatarRoot, cancellationToken).ConfigureAwait(false);
         // A rest override that the part's authored state already matches is retired.
         var syncedByRenderer = parts
             .Where(p =>
@@ -59,13 +59,13 @@ public sealed partial class CustomizationService : ICustomizationService
     }
 
     private string? OutfitNameFor(AvatarProject project, string path)
-        => OutfitOwnership.NameFor(project, path, cqi);
+        => OutfitOwnership.NameFor(project, path, _assets);
 
     private string SubjectFor(AvatarProject project, string path)
-        => OutfitOwnership.ItemRootName(project, path, cqi, "{0} ({1})") ?? HistorySubjects.Leaf(path);
+        => OutfitOwnership.ItemRootName(project, path, _assets, "{0} ({1})") ?? HistorySubjects.Leaf(path);
 
     private string SubjectFor(AvatarProject project, TransformOverride entry)
-        => OutfitOwnership.StoredObjectName(project, entry.Path, entry.DisplayName, cqi, "{0} ({1})");
+        => OutfitOwnership.StoredObjectName(project, entry.Path, entry.DisplayName, _assets, "{0} ({1})");
 
     public BuiltInPartOverride HidePart(Guid projectId, string path, string partName)
     {
@@ -170,7 +170,7 @@ public sealed partial class CustomizationService : ICustomizationService
         progress?.Report(CustomizationStage.StartingEditor);
         // When the editor cannot be adopted the sync reports zero work instead of starting it, and
         // no synced revision is recorded.
-        if (!await cqh.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
+        if (!await _editorHost.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
         {
             return new BuiltInSyncResult(0, 0, Array.Empty<string>(), Array.Empty<RefusedBuiltInPart>());
         }
@@ -181,7 +181,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var revision = project.BuiltInsRevision;
         var sceneWrites = _sceneTracker.Generation(projectId);
         var (hiddenPaths, restHiddenPaths, restShownPaths) = BuiltInOverrideLists.Split(project.BuiltInOverrides);
-        var avatarPaths = (await cqg.ListAvatarPartsAsync(avatarRoot, cancellationToken).ConfigureAwait(false)).Select(p => p.Path);
+        var avatarPaths = (await _bridge.ListAvatarPartsAsync(avatarRoot, cancellationToken).ConfigureAwait(false)).Select(p => p.Path);
         // Outfit roots that must be hidden are derived from the overrides, current avatar paths
         // and applied outfit instances, and sent together with the explicit hides.
         hiddenPaths.AddRange(
@@ -190,7 +190,7 @@ public sealed partial class CustomizationService : ICustomizationService
                 avatarPaths,
                 project.AppliedOutfits.Select(o => o.InstanceName)));
 
-        var result = await cqg.SyncBuiltinOverridesAsync(
+        var result = await _bridge.SyncBuiltinOverridesAsync(
             avatarRoot, hiddenPaths, restHiddenPaths, restShownPaths, cancellationToken).ConfigureAwait(false);
 
         // The scene is saved here, not by the bridge.
@@ -207,7 +207,7 @@ public sealed partial class CustomizationService : ICustomizationService
         fresh.BuiltInsSyncedRevision = revision;
         _sceneTracker.Record(fresh, SceneEditAreas.BuiltIns, saveScene, sceneWrites);
         // Refused parts lacking a part name get a display subject built from their path.
-        var refused = BuiltInSyncOutcome.Apply(fresh, result, cqj)
+        var refused = BuiltInSyncOutcome.Apply(fresh, result, _journal)
             .Select(r => r.PartName is { Length: > 0 } ? r : r with { PartName = SubjectFor(fresh, r.Path) })
             .ToList();
         // A refusal changes the stored overrides, so the revision moves past the synced one and a
@@ -313,7 +313,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var avatarRoot = RequireBase(project);
         RequireProvisioned(project);
         progress?.Report(CustomizationStage.StartingEditor);
-        if (!await cqh.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
+        if (!await _editorHost.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
         {
             return new BlendshapeSyncResult(0, 0, Array.Empty<string>());
         }
@@ -332,7 +332,7 @@ public sealed partial class CustomizationService : ICustomizationService
                 return new BridgeBlendshapeRendererSpec(g.Key, weights.AsReadOnly());
             })
             .ToList();
-        var result = await cqg.SyncBlendshapeWeightsAsync(avatarRoot, byRenderer, cancellationToken).ConfigureAwait(false);
+        var result = await _bridge.SyncBlendshapeWeightsAsync(avatarRoot, byRenderer, cancellationToken).ConfigureAwait(false);
 
         if (saveScene)
         {

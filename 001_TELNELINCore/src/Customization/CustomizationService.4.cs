@@ -59,7 +59,7 @@ namespace TELNELIN.Core.Customization {
 
             // The socket itself is excluded from the taken names, so renaming to its current name
             // keeps that name instead of numbering it.
-            string unique = OwnedObjectNames.Unique(name, OwnedObjectNames.Taken(project, exceptFor: socket));
+            string unique = OwnedObjectNames.Unique(name, OwnedObjectNames.Taken(project, except: socket));
             // The menu label follows the name only while it is still the same string as the name.
             if (string.Equals(socket.MenuName, socket.Name, StringComparison.Ordinal))
                 socket.MenuName = unique;
@@ -85,7 +85,7 @@ namespace TELNELIN.Core.Customization {
 
             // Uniqueness is enforced on update too, so the stored name can differ from the one
             // passed in; callers should use the returned socket.
-            existing.Name = OwnedObjectNames.Unique(socket.Name, OwnedObjectNames.Taken(project, exceptFor: existing));
+            existing.Name = OwnedObjectNames.Unique(socket.Name, OwnedObjectNames.Taken(project, except: existing));
             existing.BonePath = socket.BonePath;
             existing.BoneDisplayName = socket.BoneDisplayName ?? string.Empty;
             existing.Position = socket.Position;
@@ -412,7 +412,7 @@ namespace TELNELIN.Core.Customization {
             if (needsImport) {
                 // One deadline covers the whole import wait, measured from the time source.
                 DateTimeOffset deadline = _time.GetUtcNow() + _options.SceneCommandTimeout;
-                var missing = await IconStaging.ImportAsync(cqg, _time, deadline, iconPaths.Values, cancellationToken).ConfigureAwait(false);
+                var missing = await IconStaging.ImportAsync(_bridge, _time, deadline, iconPaths.Values, cancellationToken).ConfigureAwait(false);
                 if (missing != null)
                     throw new CustomizationException(CustomizationError.TextureImportTimedOut,
                         $"icon '{missing}' never appeared in the AssetDatabase after a refresh");
@@ -443,14 +443,14 @@ namespace TELNELIN.Core.Customization {
 
             // Adopting must succeed before any bridge command; a failure is reported as the editor
             // not running.
-            if (!await cqh.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
+            if (!await _editorHost.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false))
                 throw new CustomizationException(CustomizationError.EditorNotRunning, "the avatar's editor is not running");
 
             BridgeAttachResult result;
             try {
                 // Only the four listed bridge reasons are mapped to customization errors; any
                 // other BridgeException propagates unchanged.
-                result = await cqg.AttachToAnchorAsync(avatarRoot, path, anchorId, bonePath, cancellationToken).ConfigureAwait(false);
+                result = await _bridge.AttachToAnchorAsync(avatarRoot, path, anchorId, bonePath, cancellationToken).ConfigureAwait(false);
             } catch (BridgeException ex) when (ex.Code == BridgeErrorCode.CommandFailed && ex.Reason == "notAttachable") {
                 throw new CustomizationException(CustomizationError.NotAttachable, ex.Message, ex);
             } catch (BridgeException ex) when (ex.Code == BridgeErrorCode.CommandFailed && ex.Reason == "targetInsideObject") {
@@ -480,7 +480,7 @@ namespace TELNELIN.Core.Customization {
                 reread.AttachmentsRevision++;
             }
 
-            FollowedOverrides.Adopt(reread, result.Followed, _time.GetUtcNow(), cqi);
+            FollowedOverrides.Adopt(reread, result.Followed, _time.GetUtcNow(), _assets);
             // The anchor name is read from the re-read project; an anchor removed during the
             // bridge call leaves an empty name, not an exception.
             string attachedName = anchorId is { } onAnchor

@@ -45,8 +45,8 @@ public sealed partial class CustomizationService
             {
                 // Null targets move the source back to the avatar side; the call is made once per
                 // attachment, in record order.
-                var result = await _client.AttachToAnchorAsync(avatarRoot, sourcePath, null, null, cancellationToken).ConfigureAwait(false);
-                FollowedOverrides.Adopt(project, result.Followed, _time.GetUtcNow(), _assetRepository);
+                var result = await _bridge.AttachToAnchorAsync(avatarRoot, sourcePath, null, null, cancellationToken).ConfigureAwait(false);
+                FollowedOverrides.Adopt(project, result.Followed, _time.GetUtcNow(), _assets);
             }
             catch (BridgeException exception) when (exception.Code is BridgeErrorCode.CommandFailed or BridgeErrorCode.NotFound)
             {
@@ -83,7 +83,7 @@ public sealed partial class CustomizationService
     /// <summary>The display name of an applied outfit, formatted with a suffix when names collide.</summary>
     private string OutfitDisplayName(AvatarProject project, AppliedOutfit outfit)
     {
-        return OutfitOwnership.DisplayName(project, outfit, _assetRepository, "{0} ({1})");
+        return OutfitOwnership.DisplayName(project, outfit, _assets, "{0} ({1})");
     }
 
     /// <summary>Pushes every anchor, socket, socket override, plug override, and transform override the app holds for a provisioned avatar to its open editor, then records what the editor reported.</summary>
@@ -132,11 +132,11 @@ public sealed partial class CustomizationService
             anchors = await SyncUnlessLandedAsync(
                 landed, TransformSyncLedger.Verb.Anchors, AnchorSpecLists.Build(project.Anchors),
                 new BridgeSyncAnchorsResult(0, 0, 0, 0, 0, Array.Empty<BridgeAnchorPath>(), Array.Empty<BridgeAnchorInfo>(), Array.Empty<BridgeStaleAnchor>(), null),
-                specsValue => _client.SyncAnchorsAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
+                specsValue => _bridge.SyncAnchorsAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
             sockets = await SyncUnlessLandedAsync(
                 landed, TransformSyncLedger.Verb.Sockets, SocketSpecLists.Build(project.Sockets, iconPaths),
                 new BridgeSyncSocketsResult(0, 0, 0, 0, 0, Array.Empty<BridgeSocketPath>(), Array.Empty<BridgeStaleSocket>(), Array.Empty<BridgeMissingIcon>()),
-                specsValue => _client.SyncSocketsAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
+                specsValue => _bridge.SyncSocketsAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
             // Captured before the send so the same owned paths are removed from the refreshed
             // record after the save.
             ownedPathEntries = project.TransformOverrides
@@ -145,15 +145,15 @@ public sealed partial class CustomizationService
             // Transform overrides are always sent, never skipped through the ledger, and
             // owned-object paths are kept out of the specs because they are dropped from the
             // record below instead.
-            result = await _client.SyncTransformsAsync(avatarRoot, specs, cancellationToken).ConfigureAwait(false);
+            result = await _bridge.SyncTransformsAsync(avatarRoot, specs, cancellationToken).ConfigureAwait(false);
             socketOverrides = await SyncUnlessLandedAsync(
                 landed, TransformSyncLedger.Verb.SocketOverrides, SocketOverrideSpecLists.Build(project.SocketOverrides, iconPaths),
                 new BridgeSyncSocketOverridesResult(0, 0, 0, 0, string.Empty, Array.Empty<string>(), Array.Empty<BridgeMissingIcon>()),
-                specsValue => _client.SyncSocketOverridesAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
+                specsValue => _bridge.SyncSocketOverridesAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
             plugOverrides = await SyncUnlessLandedAsync(
                 landed, TransformSyncLedger.Verb.PlugOverrides, PlugOverrideSpecLists.Build(project.PlugOverrides),
                 new BridgeSyncPlugOverridesResult(0, 0, 0, 0, string.Empty, Array.Empty<string>()),
-                specsValue => _client.SyncPlugOverridesAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
+                specsValue => _bridge.SyncPlugOverridesAsync(avatarRoot, specsValue, cancellationToken)).ConfigureAwait(false);
         }
         catch
         {
@@ -169,9 +169,9 @@ public sealed partial class CustomizationService
         var anchorsChanged = PruneStaleAnchors(project, anchors.Stale);
         if (project.AttachmentsDirty || anchorsChanged)
         {
-            var sources = await _client.ListAttachablesAsync(avatarRoot, string.Empty, cancellationToken).ConfigureAwait(false);
+            var sources = await _bridge.ListAttachablesAsync(avatarRoot, string.Empty, cancellationToken).ConfigureAwait(false);
             var plans = AttachmentReconciler.Plan(project, sources);
-            attachableOutcomes = await AttachmentReconciler.ExecuteAsync(_client, avatarRoot, plans, _journal, cancellationToken).ConfigureAwait(false);
+            attachableOutcomes = await AttachmentReconciler.ExecuteAsync(_bridge, avatarRoot, plans, _journal, cancellationToken).ConfigureAwait(false);
         }
 
         // With saveScene false nothing is saved here, but pruning and adoption still update the
@@ -274,7 +274,7 @@ public sealed partial class CustomizationService
 
         if (attachableOutcomes is not null)
         {
-            AttachmentReconciler.Apply(refreshed, attachableOutcomes, _time.GetUtcNow(), _assetRepository);
+            AttachmentReconciler.Apply(refreshed, attachableOutcomes, _time.GetUtcNow(), _assets);
             if (saveScene)
             {
                 // The attachments revision counts as synced only when the scene was saved; an
@@ -288,8 +288,8 @@ public sealed partial class CustomizationService
             refreshed.AttachmentsRevision++;
         }
 
-        FollowedOverrides.Adopt(refreshed, anchors.Followed, _time.GetUtcNow(), _assetRepository);
-        FollowedOverrides.Adopt(refreshed, result.Followed, _time.GetUtcNow(), _assetRepository);
+        FollowedOverrides.Adopt(refreshed, anchors.Followed, _time.GetUtcNow(), _assets);
+        FollowedOverrides.Adopt(refreshed, result.Followed, _time.GetUtcNow(), _assets);
 
         Touch(refreshed);
         return new TransformSyncResult(
@@ -306,7 +306,7 @@ public sealed partial class CustomizationService
         BridgeHello hello;
         try
         {
-            hello = await _client.HelloAsync(cancellationToken).ConfigureAwait(false);
+            hello = await _bridge.HelloAsync(cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException)
         {
@@ -411,7 +411,7 @@ public sealed partial class CustomizationService
         await _editorHost.StartAsync(project.UnityProjectPath, null, null, cancellationToken).ConfigureAwait(false);
 
         progress?.Report(CustomizationStage.Reading);
-        return await _client.PlanStandardSocketsAsync(avatarRoot, StandardSocketSpecLists.ExcludedPaths(project), cancellationToken).ConfigureAwait(false);
+        return await _bridge.PlanStandardSocketsAsync(avatarRoot, StandardSocketSpecLists.ExcludedPaths(project), cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>Adds the chosen standard sockets to the provisioned avatar, installing the configurator package when needed, saves the scene, and records the set.</summary>
@@ -445,7 +445,7 @@ public sealed partial class CustomizationService
 
         progress?.Report(CustomizationStage.Syncing);
         var specs = StandardSocketSpecLists.Build(request, names, project);
-        var result = await _client.AddStandardSocketsAsync(avatarRoot, specs, cancellationToken).ConfigureAwait(false);
+        var result = await _bridge.AddStandardSocketsAsync(avatarRoot, specs, cancellationToken).ConfigureAwait(false);
 
         // Persist the scene before recording the set.
         await SaveSceneAfterSyncAsync("addStandardSockets", cancellationToken).ConfigureAwait(false);

@@ -30,10 +30,10 @@ public sealed partial class CustomizationService : ICustomizationService
         var names = StandardSocketSet.AllNames.Where(recorded.Names.Contains).ToList();
 
         progress?.Report(CustomizationStage.StartingEditor);
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
 
         progress?.Report(CustomizationStage.Syncing);
-        var result = await cqg.RemoveStandardSocketsAsync(avatarRoot, names, false, cancellationToken).ConfigureAwait(false);
+        var result = await _bridge.RemoveStandardSocketsAsync(avatarRoot, names, false, cancellationToken).ConfigureAwait(false);
 
         await SaveSceneAfterSyncAsync("removeStandardSockets", cancellationToken).ConfigureAwait(false);
 
@@ -46,7 +46,7 @@ public sealed partial class CustomizationService : ICustomizationService
         // Only rows for names the Editor actually removed are pruned.
         var pruned = PruneStandardSocketRows(fresh, result.Removed);
         Touch(fresh, new HistoryStep(HistoryStepKind.StandardSocketsRemove, result.Removed.Count.ToString(System.Globalization.CultureInfo.InvariantCulture)));
-        cqj?.Record(JournalEventKind.Action, "StandardSocketsRemoved", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "StandardSocketsRemoved", new Dictionary<string, string>
         {
             ["requested"] = names.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
             ["removed"] = result.Removed.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -84,7 +84,7 @@ public sealed partial class CustomizationService : ICustomizationService
 
         // Additions need the Configurator package; removals need none.
         if (toAdd.Count > 0) await EnsureConfiguratorAsync(project, cancellationToken).ConfigureAwait(false);
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
 
         var removed = 0;
         var added = 0;
@@ -92,19 +92,19 @@ public sealed partial class CustomizationService : ICustomizationService
         // pass.
         if (toRemove.Count > 0)
         {
-            var removal = await cqg.RemoveStandardSocketsAsync(avatarRoot, toRemove, false, cancellationToken).ConfigureAwait(false);
+            var removal = await _bridge.RemoveStandardSocketsAsync(avatarRoot, toRemove, false, cancellationToken).ConfigureAwait(false);
             removed = removal.Removed.Count;
         }
         if (toAdd.Count > 0)
         {
             // The specs are built from the project's current set, which holds every name being
             // added.
-            var addition = await cqg.AddStandardSocketsAsync(avatarRoot, StandardSocketSpecLists.Build(project.StandardSocketSet, toAdd, project), cancellationToken).ConfigureAwait(false);
+            var addition = await _bridge.AddStandardSocketsAsync(avatarRoot, StandardSocketSpecLists.Build(project.StandardSocketSet, toAdd, project), cancellationToken).ConfigureAwait(false);
             added = addition.Created.Count;
         }
 
         await SaveSceneAfterSyncAsync("restoreStandardSockets", cancellationToken).ConfigureAwait(false);
-        cqj?.Record(JournalEventKind.Action, "StandardSocketsRestored", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "StandardSocketsRestored", new Dictionary<string, string>
         {
             ["requestedRemove"] = toRemove.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
             ["removed"] = removed.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -132,14 +132,14 @@ public sealed partial class CustomizationService : ICustomizationService
         var installed = false;
         // Off never installs anything, and an Assets copy that already provides the variant is
         // used in place of the package.
-        if (variant != GoGoLocoVariant.Off && source == GoGoLocoSource.Package)
+        if (variant != GoGoLocoVariant.None && source == GoGoLocoSource.Package)
         {
             progress?.Report(CustomizationStage.InstallingPackages);
             installed = await EnsureGoGoLocoAsync(project, cancellationToken).ConfigureAwait(false);
         }
 
         progress?.Report(CustomizationStage.StartingEditor);
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
 
         progress?.Report(CustomizationStage.Syncing);
         var result = await SetGoGoLocoInSceneAsync(avatarRoot, variant, cancellationToken).ConfigureAwait(false);
@@ -153,7 +153,7 @@ public sealed partial class CustomizationService : ICustomizationService
         // variant rather than the shipped setup.
         fresh.GoGoLoco = variant;
         Touch(fresh, new HistoryStep(HistoryStepKind.GoGoLocoSet, GoGoLocoPackage.ToWire(variant)));
-        cqj?.Record(JournalEventKind.Action, "GoGoLocoSet", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "GoGoLocoSet", new Dictionary<string, string>
         {
             ["variant"] = GoGoLocoPackage.ToWire(variant),
             ["removed"] = result.Removed.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -184,14 +184,14 @@ public sealed partial class CustomizationService : ICustomizationService
 
         // Restore installs the package only when needed, like SetGoGoLocoAsync, but neither
         // reports progress nor writes history.
-        if (variant != GoGoLocoVariant.Off && RequireGoGoLocoSource(project, variant) == GoGoLocoSource.Package)
+        if (variant != GoGoLocoVariant.None && RequireGoGoLocoSource(project, variant) == GoGoLocoSource.Package)
             await EnsureGoGoLocoAsync(project, cancellationToken).ConfigureAwait(false);
 
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
         var result = await SetGoGoLocoInSceneAsync(avatarRoot, variant, cancellationToken).ConfigureAwait(false);
         if (!result.Unchanged) await SaveSceneAfterSyncAsync("restoreGoGoLoco", cancellationToken).ConfigureAwait(false);
 
-        cqj?.Record(JournalEventKind.Action, "GoGoLocoRestored", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "GoGoLocoRestored", new Dictionary<string, string>
         {
             ["variant"] = GoGoLocoPackage.ToWire(variant),
             ["removed"] = result.Removed.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -210,11 +210,11 @@ public sealed partial class CustomizationService : ICustomizationService
         if (project.BaseInstanceName is not { } avatarRoot) return;                                   // no avatar yet, nothing for it to restore
         RequireProvisioned(project);
 
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
-        var result = await cqg.RestoreShippedGoGoLocoAsync(avatarRoot, cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await _bridge.RestoreShippedGoGoLocoAsync(avatarRoot, cancellationToken).ConfigureAwait(false);
         if (!result.Unchanged) await SaveSceneAfterSyncAsync("restoreGoGoLoco", cancellationToken).ConfigureAwait(false);
 
-        cqj?.Record(JournalEventKind.Action, "GoGoLocoRestored", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "GoGoLocoRestored", new Dictionary<string, string>
         {
             ["variant"] = "shipped",
             ["removed"] = result.Removed.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -232,7 +232,7 @@ public sealed partial class CustomizationService : ICustomizationService
     {
         // Off needs no files, so the Assets folder is not searched and a conflicting copy is not
         // refused.
-        if (variant == GoGoLocoVariant.Off) return GoGoLocoSource.Package;
+        if (variant == GoGoLocoVariant.None) return GoGoLocoSource.Package;
         var folder = GoGoLocoCopy.FindAssetsCopy(project.UnityProjectPath!);
         if (folder is null) return GoGoLocoSource.Package;                                              // no copy: the package is the source
         var source = folder.SourceFor(variant);
@@ -251,7 +251,7 @@ public sealed partial class CustomizationService : ICustomizationService
     {
         try
         {
-            return await cqg.SetGoGoLocoAsync(avatarRoot, variant, cancellationToken).ConfigureAwait(false);
+            return await _bridge.SetGoGoLocoAsync(avatarRoot, variant, cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException e) when (e.Code == BridgeErrorCode.Precondition && e.Reason == "goGoLocoMissing")
         {
@@ -266,7 +266,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var avatarRoot = RequireBase(project);
         RequireProvisioned(project);
 
-        var state = await cqg.GetLollipopStateAsync(avatarRoot, path, cancellationToken).ConfigureAwait(false);
+        var state = await _bridge.GetLollipopStateAsync(avatarRoot, path, cancellationToken).ConfigureAwait(false);
         // The record is cloned so callers cannot change the project's stored row through the
         // returned state.
         var recorded = LollipopRows.Find(project, path)?.Clone();
@@ -285,11 +285,11 @@ public sealed partial class CustomizationService : ICustomizationService
         RequireProvisioned(project);
 
         progress?.Report(CustomizationStage.StartingEditor);
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
 
         progress?.Report(CustomizationStage.Syncing);
         var recorded = LollipopRows.Find(project, path);
-        var result = await cqg.SetupLollipopAsync(
+        var result = await _bridge.SetupLollipopAsync(
             avatarRoot, path, new BridgeLollipopSetupRequest("easy", null, LollipopRows.BodyPickOf(recorded)), cancellationToken).ConfigureAwait(false);
 
         // Without saving the scene the setup is gone on restart.
@@ -298,7 +298,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var fresh = RequireProject(projectId);
         var entry = LollipopRows.Record(fresh, path, result, "easy", _time.GetUtcNow());
         Touch(fresh, new HistoryStep(HistoryStepKind.LollipopMatch, SubjectFor(fresh, path)));
-        LollipopRows.Journal(cqj, "LollipopSkinMatched", result);
+        LollipopRows.Journal(_journal, "LollipopSkinMatched", result);
         return new LollipopSetupResult(entry.Clone(), result);
     }
 
@@ -328,7 +328,7 @@ public sealed partial class CustomizationService : ICustomizationService
             // null palette reaches the bridge unchecked on this path only; nothing is saved,
             // recorded or journaled, and the returned entry is a clone or a fresh row so the
             // project is never touched.
-            var p = await cqg.SetupLollipopAsync(
+            var p = await _bridge.SetupLollipopAsync(
                 avatarRoot, path, new BridgeLollipopSetupRequest(mode, colors, LollipopRows.BodyPickOf(recorded), true), cancellationToken).ConfigureAwait(false);
             // A new candidate row is built for an unrecorded path but never stored.
             var candidate = recorded?.Clone() ?? new LollipopSetup { Path = path, Mode = mode };
@@ -337,8 +337,8 @@ public sealed partial class CustomizationService : ICustomizationService
         // Only a saved recolor requires colors.
         ArgumentNullException.ThrowIfNull(colors);
 
-        await cqh.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
-        var result = await cqg.SetupLollipopAsync(
+        await _editorHost.StartAsync(project.UnityProjectPath!, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var result = await _bridge.SetupLollipopAsync(
             avatarRoot, path, new BridgeLollipopSetupRequest(mode, colors, LollipopRows.BodyPickOf(recorded)), cancellationToken).ConfigureAwait(false);
         await SaveSceneAfterSyncAsync("wholesomeSetup", cancellationToken).ConfigureAwait(false);
 
@@ -346,7 +346,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var fresh = RequireProject(projectId);
         var entry = LollipopRows.Record(fresh, path, result, mode, _time.GetUtcNow());
         Touch(fresh, new HistoryStep(HistoryStepKind.LollipopColors, SubjectFor(fresh, path)));
-        LollipopRows.Journal(cqj, "LollipopColorsSet", result);
+        LollipopRows.Journal(_journal, "LollipopColorsSet", result);
         return new LollipopSetupResult(entry.Clone(), result);
     }
 
@@ -364,16 +364,16 @@ public sealed partial class CustomizationService : ICustomizationService
         if (avatarRoot is null || project.UnityProjectPath is null || !Directory.Exists(project.UnityProjectPath)) return 0;
         // Only attaches to an Editor that can be adopted; this method never starts one, so with no
         // adoptable Editor it reports zero.
-        if (!await cqh.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false)) return 0;
+        if (!await _editorHost.TryAdoptAsync(project.UnityProjectPath, cancellationToken).ConfigureAwait(false)) return 0;
 
         IReadOnlyList<string> unrecorded;
         BridgeBoneList bones;
         try
         {
-            bones = await cqg.ListBonesAsync(avatarRoot, false, cancellationToken).ConfigureAwait(false);
+            bones = await _bridge.ListBonesAsync(avatarRoot, false, cancellationToken).ConfigureAwait(false);
             unrecorded = LollipopRows.Unrecorded(project, bones.Plugs);
         }
-        catch (BridgeException e) { LollipopRows.JournalSkipped(cqj, e, cqk); return 0; }
+        catch (BridgeException e) { LollipopRows.JournalSkipped(_journal, e, _appPaths); return 0; }
 
         var found = new List<(string Path, BridgeLollipopState? State, BridgeLollipopSetupResult? Baked)>();
         var skipped = 0;
@@ -381,16 +381,16 @@ public sealed partial class CustomizationService : ICustomizationService
         {
             try
             {
-                var state = await cqg.GetLollipopStateAsync(avatarRoot, path, cancellationToken).ConfigureAwait(false);
+                var state = await _bridge.GetLollipopStateAsync(avatarRoot, path, cancellationToken).ConfigureAwait(false);
                 // Skips plugs the Editor cannot see, plugs without the Configurator, and applied
                 // plugs whose live state cannot be turned into a record; only the last two kinds
                 // could otherwise be recorded wrong.
                 if (!state.Available || !state.Configurator || (state.Applied && !LollipopRows.CanRecordFromState(state))) { skipped++; continue; }
                 if (state.Applied) { found.Add((path, state with { Path = path }, null)); continue; }
-                var setup = await cqg.SetupLollipopAsync(avatarRoot, path, new BridgeLollipopSetupRequest("easy"), cancellationToken).ConfigureAwait(false);
+                var setup = await _bridge.SetupLollipopAsync(avatarRoot, path, new BridgeLollipopSetupRequest("easy"), cancellationToken).ConfigureAwait(false);
                 found.Add((path, null, setup));
             }
-            catch (BridgeException e) { LollipopRows.JournalSkipped(cqj, e, cqk); skipped++; }
+            catch (BridgeException e) { LollipopRows.JournalSkipped(_journal, e, _appPaths); skipped++; }
         }
         // The scene is saved only when at least one plug was set up here; adopting from live state
         // alone changes nothing in the scene.
@@ -418,7 +418,7 @@ public sealed partial class CustomizationService : ICustomizationService
         if (adopted.Count == 0) return 0;
         // One history step covers the whole batch, named after the first adopted path.
         Touch(fresh, new HistoryStep(HistoryStepKind.LollipopMatch, SubjectFor(fresh, adopted[0])));
-        cqj?.Record(JournalEventKind.Action, "LollipopsAdopted", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "LollipopsAdopted", new Dictionary<string, string>
         {
             ["adopted"] = adopted.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
             ["baked"] = baked.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -447,7 +447,7 @@ public sealed partial class CustomizationService : ICustomizationService
         foreach (var entry in project.LollipopSetups.ToList())
         {
             BridgeLollipopState state;
-            try { state = await cqg.GetLollipopStateAsync(avatarRoot, entry.Path, cancellationToken).ConfigureAwait(false); }
+            try { state = await _bridge.GetLollipopStateAsync(avatarRoot, entry.Path, cancellationToken).ConfigureAwait(false); }
             catch (BridgeException e) when (e.Code == BridgeErrorCode.NotFound) { stale.Add(entry.Path); continue; }
             // An unavailable plug is neither replayed nor marked stale, so its record stays for a
             // later pass.
@@ -462,7 +462,7 @@ public sealed partial class CustomizationService : ICustomizationService
 
             try
             {
-                var result = await cqg.SetupLollipopAsync(avatarRoot, entry.Path, LollipopRows.ReplayRequestOf(entry), cancellationToken).ConfigureAwait(false);
+                var result = await _bridge.SetupLollipopAsync(avatarRoot, entry.Path, LollipopRows.ReplayRequestOf(entry), cancellationToken).ConfigureAwait(false);
                 fallbacks.Add((entry.Path, LollipopRows.IsPoiyomiFallback(result.BodyFallback)));
                 applied++;
             }
@@ -472,7 +472,7 @@ public sealed partial class CustomizationService : ICustomizationService
         // The journal entry is written only when something was applied or found stale, so a clean
         // pass leaves no trace.
         if (applied > 0 || stale.Count > 0)
-            cqj?.Record(JournalEventKind.Action, "LollipopsReconciled", new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Action, "LollipopsReconciled", new Dictionary<string, string>
             {
                 ["rows"] = project.LollipopSetups.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 ["applied"] = applied.ToString(System.Globalization.CultureInfo.InvariantCulture),
@@ -488,7 +488,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var packages = StandardSocketSpecLists.ConfiguratorPackage(_versions);
         // Only install failures of these three kinds become PackageInstallFailed; cancellation and
         // any other exception pass through as they are.
-        try { return await cqh.EnsurePackagesAsync(project.UnityProjectPath!, packages, cancellationToken).ConfigureAwait(false); }
+        try { return await _editorHost.EnsurePackagesAsync(project.UnityProjectPath!, packages, cancellationToken).ConfigureAwait(false); }
         catch (Exception e) when (e is InvalidOperationException or IOException or HttpRequestException)
         {
             throw new CustomizationException(CustomizationError.PackageInstallFailed, $"could not install wholesomevr.sps-configurator into the project: {e.Message}", e);
@@ -500,7 +500,7 @@ public sealed partial class CustomizationService : ICustomizationService
         var packages = GoGoLocoPackage.Package(_versions);
         // Returns whether a package was installed, which SetGoGoLocoAsync reports as
         // packageInstalled.
-        try { return await cqh.EnsurePackagesAsync(project.UnityProjectPath!, packages, cancellationToken).ConfigureAwait(false); }
+        try { return await _editorHost.EnsurePackagesAsync(project.UnityProjectPath!, packages, cancellationToken).ConfigureAwait(false); }
         catch (Exception e) when (e is InvalidOperationException or IOException or HttpRequestException)
         {
             throw new CustomizationException(CustomizationError.GoGoLocoInstallFailed, $"could not install gogoloco into the project: {e.Message}", e);

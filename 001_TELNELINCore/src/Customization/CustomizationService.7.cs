@@ -1,9 +1,7 @@
 using System.Globalization;
 using System.IO.Compression;
 using System.Text;
-using TELNELIN.Core.Assets;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Build;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.History;
 using TELNELIN.Core.Storage;
@@ -74,6 +72,10 @@ public sealed partial class CustomizationService : ICustomizationService
     /// left unset and passes.
     /// </summary>
     internal static bool cqn(double? v) => v != null && !double.IsFinite(v.Value);
+
+    /// <summary>Some but not all four tiling values are set; a tiling is sent only whole.</summary>
+    private static bool PartialTiling(MaterialTextureEntry t)
+        => new[] { t.ScaleX, t.ScaleY, t.OffsetX, t.OffsetY }.Count(v => v is not null) is > 0 and < 4;
 
     private static readonly TimeSpan ImportProbeInterval = TimeSpan.FromMilliseconds(500);
 
@@ -204,7 +206,7 @@ public sealed partial class CustomizationService : ICustomizationService
         progress?.Report(CustomizationStage.StartingEditor);
         // The editor must be up before the visibility probe below; otherwise a first import would
         // always look invisible.
-        _ = await cqh.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
+        _ = await _editorHost.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
 
         // If the file is already on disk but the AssetDatabase doesn't show it, the copy is
         // skipped and the code falls through to refresh and wait.
@@ -220,7 +222,7 @@ public sealed partial class CustomizationService : ICustomizationService
         }
 
         progress?.Report(CustomizationStage.ImportingTexture);
-        await cqg.RefreshAssetsAsync(cancellationToken).ConfigureAwait(false);
+        await _bridge.RefreshAssetsAsync(cancellationToken).ConfigureAwait(false);
         // Bounded poll until the AssetDatabase shows the new asset.
         var deadline = _time.GetUtcNow() + _options.SceneCommandTimeout;
         // The probe runs before the deadline check, so at least one probe follows the refresh even
@@ -249,7 +251,7 @@ public sealed partial class CustomizationService : ICustomizationService
     {
         try
         {
-            return await cqg.AssetExistsAsync(assetPath, cancellationToken).ConfigureAwait(false);
+            return await _bridge.AssetExistsAsync(assetPath, cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException exception) when (
             exception.Code is BridgeErrorCode.BridgeUnreachable
@@ -265,7 +267,7 @@ public sealed partial class CustomizationService : ICustomizationService
     /// done, so the change does not live only in the editor's in-memory scene.</summary>
     private async Task SaveSceneAfterSyncAsync(string command, CancellationToken cancellationToken)
     {
-        var save = await cqg.SaveSceneAsync(cancellationToken).ConfigureAwait(false);
+        var save = await _bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false);
         _ = save.Saved;
     }
 
@@ -310,7 +312,7 @@ public sealed partial class CustomizationService : ICustomizationService
 
         // Tiling components may be null, but any value given must be finite. Vectors, by contrast,
         // need all four components finite.
-        if (entry.Textures.Any(t => cqm(t) || cqn(t.ScaleX) || cqn(t.ScaleY) || cqn(t.OffsetX) || cqn(t.OffsetY))
+        if (entry.Textures.Any(t => PartialTiling(t) || cqn(t.ScaleX) || cqn(t.ScaleY) || cqn(t.OffsetX) || cqn(t.OffsetY))
             || entry.Vectors.Any(v => string.IsNullOrEmpty(v.Name) || !double.IsFinite(v.X) || !double.IsFinite(v.Y) || !double.IsFinite(v.Z) || !double.IsFinite(v.W))
             || entry.KeywordsOn.Any(string.IsNullOrWhiteSpace) || entry.KeywordsOff.Any(string.IsNullOrWhiteSpace)
             || (entry.ShaderName is not null && entry.ShaderName.Length == 0)
@@ -370,7 +372,7 @@ public sealed partial class CustomizationService : ICustomizationService
         => project.MaterialGroupCustomizations.FirstOrDefault(c => string.Equals(c.OriginalMaterialPath, originalMaterialPath, StringComparison.Ordinal));
 
     private AvatarProject RequireProject(Guid projectId)
-        => cqf.Find(projectId) ?? throw new CustomizationException(CustomizationError.ProjectNotFound, $"avatar project {projectId} does not exist");
+        => _projects.Find(projectId) ?? throw new CustomizationException(CustomizationError.ProjectNotFound, $"avatar project {projectId} does not exist");
 
     /// <summary>
     /// A null base name means no base is applied; customization refuses to run without one.

@@ -21,9 +21,9 @@ public sealed partial class CustomizationService : ICustomizationService
         RequireProvisioned(project);
         progress?.Report(CustomizationStage.StartingEditor);
         // The editor session must be running before the bridge is asked for blend shape state.
-        await editorSessions.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
+        await _editorHost.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
         progress?.Report(CustomizationStage.Reading);
-        var raw = await bridgeController.ListBlendshapeStateAsync(proj, cancellationToken).ConfigureAwait(false);
+        var raw = await _bridge.ListBlendshapeStateAsync(proj, cancellationToken).ConfigureAwait(false);
 
         // Names referenced by an ability toggle are flagged.
         var referenced = project.Toggles.SelectMany(t => t.Blendshapes).Select(b => b.Name)

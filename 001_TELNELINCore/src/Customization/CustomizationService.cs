@@ -244,14 +244,14 @@ public sealed partial class CustomizationService : ICustomizationService
         return new MaterialSlotView(
             renderer.Path, renderer.Name, slot.Slot, slot.MaterialName!,
             originalPath, family, slot.Locked, colorValues,
-            hue, texture, effective?.Id, Active: renderer.Active,
+            hue, texture, effective?.Id, RendererActive: renderer.Active,
             LiveColors: slot.Colors, LiveFloats: slot.Floats, LiveTextures: slot.Textures,
-            ColorOverrides: effective?.Colors.ToDictionary(c => c.Name, c => c.Hex, StringComparer.Ordinal),
-            FloatOverrides: effective?.Floats.ToDictionary(f => f.Name, f => f.Value, StringComparer.Ordinal),
-            EffectiveOverride: effective,
+            OverrideColors: effective?.Colors.ToDictionary(c => c.Name, c => c.Hex, StringComparer.Ordinal),
+            OverrideFloats: effective?.Floats.ToDictionary(f => f.Name, f => f.Value, StringComparer.Ordinal),
+            OverrideEntry: effective,
             OutfitName: null,
             ShaderName: slot.ShaderName,
-            IsInherited: entry is null);
+            Linked: entry is null);
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ public static class MaterialPresetComposer
 
         // Portable scalar value controls.
         var portableControls = SlotsFor(family, static (control, kind) =>
-            kind is UnifiedControlKind.ControlMaterialProperty or UnifiedControlKind.Range
+            kind is UnifiedControlKind.Toggle or UnifiedControlKind.Range
             && MaterialPresetPortability.IsPortable(control));
 
         // Portable colour controls.

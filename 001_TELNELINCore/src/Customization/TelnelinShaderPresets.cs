@@ -61,7 +61,7 @@ public static class TelnelinShaderPresets
                     ["_EnableRimLighting"] = 0,
                     ["_MatcapEnable"] = 0
                 },
-                Keywords: ["_GLOSSYREFLECTIONS_OFF", "POI_MATCAP0"])
+                KeywordsOff: ["_GLOSSYREFLECTIONS_OFF", "POI_MATCAP0"])
         })
     ];
 }

@@ -75,5 +75,9 @@ internal sealed class TransformSyncLedger
             // a later landing for the same verb replaces the earlier one.
             Volatile.Write(ref _landed[(int)verb], specs);
         }
+
+        /// <summary>Whether the verb's last landed list holds the same specs, in the same order.</summary>
+        public bool Unchanged<T>(Verb verb, IReadOnlyList<T> specs)
+            => Volatile.Read(ref _landed[(int)verb]) is IReadOnlyList<T> landed && landed.SequenceEqual(specs);
     }
 }

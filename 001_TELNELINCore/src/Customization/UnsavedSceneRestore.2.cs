@@ -123,11 +123,11 @@ public sealed class UnsavedSceneRestore
                 && (_playModeHold?.TryHold(blocked, PlayModeSurface, resumeAfterPlayMode, latest?.UnityProjectPath) ?? false);
             // leave the refusal's own code on the record when it could not be held
             if (blocked != null && !held) error ??= JournalError.Code(blocked);
-            // A refusal that could not be held falls through to WillRetry, because the refused
+            // A refusal that could not be held falls through to Pending, because the refused
             // area is in pending.
             var outcome = held
                 ? (ForeignWindow.IsRefusal(blocked!) ? UnsavedSceneRestoreOutcome.HeldForWindow : UnsavedSceneRestoreOutcome.HeldForPlayMode)
-                : pending == SceneEditAreas.None ? UnsavedSceneRestoreOutcome.Restored : UnsavedSceneRestoreOutcome.WillRetry;
+                : pending == SceneEditAreas.None ? UnsavedSceneRestoreOutcome.Restored : UnsavedSceneRestoreOutcome.Pending;
             var fields = new Dictionary<string, string>
             {
                 ["outcome"] = outcome switch
@@ -218,11 +218,11 @@ public sealed class UnsavedSceneRestore
     /// </summary>
     private Task SyncAsync(Guid projectId, SceneEditAreas area, CancellationToken cancellationToken) => area switch
     {
-        SceneEditAreas.Transforms => _customization.SyncTransformsAsync(projectId, persist: true, cancellationToken: cancellationToken),
-        SceneEditAreas.Materials => _customization.SyncMaterialsAsync(projectId, persist: true, cancellationToken: cancellationToken),
-        SceneEditAreas.Blendshapes => _customization.SyncBlendshapesAsync(projectId, persist: true, cancellationToken: cancellationToken),
-        SceneEditAreas.BuiltIns => _customization.SyncBuiltInsAsync(projectId, persist: true, cancellationToken: cancellationToken),
-        SceneEditAreas.PhysBones => _customization.SyncPhysBonesAsync(projectId, persist: true, cancellationToken: cancellationToken),
+        SceneEditAreas.Transforms => _customization.SyncTransformsAsync(projectId, saveScene: true, cancellationToken: cancellationToken),
+        SceneEditAreas.Materials => _customization.SyncMaterialsAsync(projectId, saveScene: true, cancellationToken: cancellationToken),
+        SceneEditAreas.Blendshapes => _customization.SyncBlendshapesAsync(projectId, saveScene: true, cancellationToken: cancellationToken),
+        SceneEditAreas.BuiltIns => _customization.SyncBuiltInsAsync(projectId, saveScene: true, cancellationToken: cancellationToken),
+        SceneEditAreas.PhysBones => _customization.SyncPhysBonesAsync(projectId, saveScene: true, cancellationToken: cancellationToken),
         _ => Task.CompletedTask,
     };
 }

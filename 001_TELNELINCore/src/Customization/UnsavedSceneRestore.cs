@@ -3,22 +3,6 @@ using TELNELIN.Core.Domain;
 namespace TELNELIN.Core.Customization;
 
 /// <summary>
-/// What restoring the unsaved scene amounted to, in the two terms a detection needs
-/// and no display copy should have to parse.
-/// </summary>
-public enum UnsavedSceneRestoreOutcome
-{
-    /// <summary>No save existed, or it restored nothing.</summary>
-    Nothing,
-
-    /// <summary>Everything it restored is scene-owned; nothing remains to detect.</summary>
-    Settled,
-
-    /// <summary>The restore stays pending; its areas are what detection looks at before the first save.</summary>
-    Pending,
-}
-
-/// <summary>
 /// What restoring the unsaved scene did: its outcome, the areas it restored, and the
 /// areas still pending.
 /// </summary>

@@ -59,6 +59,9 @@ public sealed class OutfitAttachment
     /// empty string counts as no bone.
     /// </summary>
     public bool IsBone => !string.IsNullOrEmpty(BonePath);
+
+    /// <summary>True when the attachment is parented to an anchor.</summary>
+    public bool IsAnchor => AnchorId is not null;
 }
 
 /// <summary>Where an outfit is attached: an anchor, a bone, or neither.</summary>

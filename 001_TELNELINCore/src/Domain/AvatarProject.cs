@@ -161,6 +161,9 @@ public sealed class AvatarProject : IFormatStamped
     public string? StudioBackground { get; set; }
     public Guid? LightingPresetId { get; set; }
 
+    /// <summary>How the avatar test debounces hand gestures for this avatar.</summary>
+    public GestureDebounceMode GestureDebounceMode { get; set; }
+
     /// <summary>When the project was last touched: the later of LastOpenedAt and UpdatedAt.</summary>
     public DateTimeOffset LastUsedAt => LastOpenedAt is { } opened && opened > UpdatedAt ? opened : UpdatedAt;
 }

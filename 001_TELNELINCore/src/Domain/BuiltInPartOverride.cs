@@ -1,3 +1,5 @@
+using TELNELIN.Core.Bridge;
+
 namespace TELNELIN.Core.Domain;
 
 /// <summary>A change to the visibility of a part the avatar already has.</summary>

@@ -36,6 +36,9 @@ public sealed class MaterialTextureEntry
     public double? OffsetX { get; set; }
 
     public double? OffsetY { get; set; }
+
+    /// <summary>True when all four scale and offset values are set.</summary>
+    public bool HasTiling => ScaleX.HasValue && ScaleY.HasValue && OffsetX.HasValue && OffsetY.HasValue;
 }
 
 public sealed class MaterialVectorEntry
@@ -58,19 +61,22 @@ public abstract class MaterialOverrideSet
 
     public string OriginalMaterialPath { get; set; } = string.Empty;
 
+    /// <summary>The library asset whose material this overrides, when it is known.</summary>
+    public Guid? MaterialAssetId { get; set; }
+
     public string? ShaderName { get; set; }
 
     public string? SwapMaterialPath { get; set; }
 
     public int? RenderQueue { get; set; }
 
-    public IList<MaterialColorEntry> Colors { get; set; } = [];
+    public List<MaterialColorEntry> Colors { get; set; } = [];
 
-    public IList<MaterialFloatEntry> Floats { get; set; } = [];
+    public List<MaterialFloatEntry> Floats { get; set; } = [];
 
-    public IList<MaterialVectorEntry> Vectors { get; set; } = [];
+    public List<MaterialVectorEntry> Vectors { get; set; } = [];
 
-    public IList<MaterialTextureEntry> Textures { get; set; } = [];
+    public List<MaterialTextureEntry> Textures { get; set; } = [];
 
     public IList<string> KeywordsOn { get; set; } = [];
 

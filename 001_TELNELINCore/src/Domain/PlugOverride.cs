@@ -56,6 +56,22 @@ public sealed class PlugOverride
     /// <summary>UTC last-edit time.</summary>
     public DateTimeOffset UpdatedAt { get; set; } = DateTimeOffset.UtcNow;
 
+    /// <summary>Whether this layer sets <paramref name="setting"/>; a length or radius counts as
+    /// set when either its value or its Auto flag is, since the two travel together.</summary>
+    public bool Has(PlugSetting setting) => setting switch
+    {
+        PlugSetting.Deformation => Deformation is not null,
+        PlugSetting.Autorig => Autorig is not null,
+        PlugSetting.Overrun => Overrun is not null,
+        PlugSetting.Length => Length is not null || AutoLength is not null,
+        PlugSetting.Radius => Radius is not null || AutoRadius is not null,
+        PlugSetting.HipAvoidance => HipAvoidance is not null,
+        _ => false,
+    };
+
+    /// <summary>Whether the layer holds anything: a removal or any setting.</summary>
+    public bool HasAnyField() => Removed is true || Enum.GetValues<PlugSetting>().Any(Has);
+
     /// <summary>
     /// Clears ONE knob back to "do not set", so the next apply leaves the character alone
     /// for it. AutoLength/AutoRadius clear as a PAIR with their slider.

@@ -43,8 +43,8 @@ public sealed record PlugShippedValues(
 
         // An untouched setting keeps the scene value as its twin; a touched one gets null, which
         // Matches treats as no twin.
-        static bool? Written(bool priorValue, bool untouched) => untouched ? priorValue : null;
-        static double? Written(double priorValue, bool untouched) => untouched ? priorValue : null;
+        // Local functions cannot be overloaded, so one generic form serves the bool and double twins.
+        static T? Written<T>(T priorValue, bool untouched) where T : struct => untouched ? priorValue : null;
         // A null edit counts every setting as untouched, so every twin is the scene's value.
         bool Untouched(PlugSetting setting) => edit?.Has(setting) != true;
         // Each axis's two fields ride together — a touched axis means neither twin is the scene's,

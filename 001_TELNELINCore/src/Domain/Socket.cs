@@ -102,6 +102,19 @@ public sealed class SocketOverride
     /// </summary>
     public bool HasAnyField() => Removed is true || Deformation is not null || Mode is not null || LegacyCompatible is not null || MenuToggle is not null || MenuName is not null || IncludeInAuto is not null || IconSourcePath is not null;
 
+    /// <summary>Whether this layer sets <paramref name="setting"/>.</summary>
+    public bool Has(SocketSetting setting) => setting switch
+    {
+        SocketSetting.Deformation => Deformation is not null,
+        SocketSetting.Mode => Mode is not null,
+        SocketSetting.LegacyCompatible => LegacyCompatible is not null,
+        SocketSetting.MenuToggle => MenuToggle is not null,
+        SocketSetting.MenuName => MenuName is not null,
+        SocketSetting.IncludeInAuto => IncludeInAuto is not null,
+        SocketSetting.Icon => IconSourcePath is not null,
+        _ => false,
+    };
+
     /// <summary>Takes one setting back off the override.</summary>
     public void Clear(SocketSetting setting)
     {

@@ -34,6 +34,67 @@ public enum HistoryStepKind {
 
     /// <summary>The project's master size changed.</summary>
     SizeChanged,
+
+    // The members below came from HistoryStepKind.cs, the copy the callers use.
+    /// <summary>
+    /// Members may be appended, but renaming one orphans history already saved under its old
+    /// spelling.
+    /// </summary>
+    Opened,
+    MaterialEdit,
+    MaterialRelink,
+    MaterialReset,
+    PhysicsPresetSet,
+    PhysicsPresetRemove,
+    PartHide,
+    PartShow,
+    PartRest,
+    BlendshapeSet,
+    BlendshapeReset,
+    TransformEdit,
+    TransformReset,
+    TransformResetComponent,
+    TransformResetAll,
+    AnchorSet,
+    AnchorRemove,
+    Attach,
+    Detach,
+    SocketSet,
+    SocketRemove,
+    SocketEdit,
+    SocketReset,
+    ShippedSocketRemove,
+    ShippedSocketRestore,
+    StandardSocketsAdd,
+    StandardSocketsRemove,
+    PlugEdit,
+    PlugReset,
+    PlugRemove,
+    PlugRestore,
+    LollipopMatch,
+    LollipopColors,
+    AbilityAdd,
+    AbilityEdit,
+    AbilityRemove,
+    AbilityMove,
+    MenuEdit,
+    MenuReset,
+    GoGoLocoSet,
+    UploadOptionSet,
+    UploadBiasSet,
+    BaseWorn,
+    BaseRemoved,
+    OutfitWorn,
+    OutfitRemoved,
+    OutfitSwapped,
+    /// <summary>
+    /// Replayed and BaseEditionChanged record whole-project changes, not single edits.
+    /// </summary>
+    Replayed,
+    BaseEditionChanged,
+    /// <summary>An outfit switch ability created or updated by the toggle service.</summary>
+    OutfitSwitchCreate,
+    OutfitSwitchUpdate,
 }
 
 /// <summary>

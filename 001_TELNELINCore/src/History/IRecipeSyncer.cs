@@ -46,6 +46,11 @@ public interface IRecipeSyncer {
         CancellationToken cancellationToken) => Task.FromResult<BaseEditionScene?>(null);
 
     /// <summary>
+    /// The scene root the avatar test builds: the worn base's instance; null when no base is worn.
+    /// </summary>
+    Task<string?> EffectiveAvatarRootAsync(Guid projectId, CancellationToken cancellationToken);
+
+    /// <summary>
     /// Releases the project's suppressed wardrobe notices; <paramref name="tell"/>
     /// says whether the release is announced. The default does nothing.
     /// </summary>

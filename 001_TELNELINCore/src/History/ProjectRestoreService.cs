@@ -187,7 +187,7 @@ public sealed partial class ProjectRestoreService : IProjectRestoreService
         {
             // On success the held notices are released and reconciled against where the project
             // landed.
-            syncer.ReleaseWardrobeNotices(projectId, reconcile: true);
+            syncer.ReleaseWardrobeNotices(projectId, tell: true);
             return outcome;
         }
 
@@ -209,7 +209,7 @@ public sealed partial class ProjectRestoreService : IProjectRestoreService
             return cursor;
         }, foldFailure: true, progress, cancellationToken).ConfigureAwait(false);
         // After going back the held notices are released without reconciling.
-        syncer.ReleaseWardrobeNotices(projectId, reconcile: false);
+        syncer.ReleaseWardrobeNotices(projectId, tell: false);
 
         // When both the move and the return fail, the error names both failures. Otherwise the
         // move's error stays, but the changed and failed lists describe the return.

@@ -1,5 +1,6 @@
 using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;
+using TELNELIN.Core.Storage;
 using TELNELIN.Core.Toggles;
 using TELNELIN.Core.Wardrobe;
 
@@ -13,15 +14,18 @@ public sealed class ServiceRecipeSyncer : IRecipeSyncer
     ICustomizationService customization;
     IToggleService toggles;
     IWardrobeService wardrobe;
+    IAvatarProjectRepository? projects;
 
     public ServiceRecipeSyncer(
         ICustomizationService customization,
         IToggleService toggles,
-        IWardrobeService wardrobe)
+        IWardrobeService wardrobe,
+        IAvatarProjectRepository? projects = null)
     {
         this.customization = customization;
         this.toggles = toggles;
         this.wardrobe = wardrobe;
+        this.projects = projects;
     }
 
     public Task SyncWardrobeAsync(
@@ -32,7 +36,13 @@ public sealed class ServiceRecipeSyncer : IRecipeSyncer
         => wardrobe.RestoreWardrobeAsync(projectId, changes, progress, cancellationToken);
 
     public Task<BaseEditionScene> ReadBaseSceneAsync(Guid projectId, CancellationToken cancellationToken)
-        => wardrobe.ReadBaseEditionAsync(projectId, cancellationToken: cancellationToken);
+        => wardrobe.ReadBaseEditionAsync(projectId, null, cancellationToken: cancellationToken);
+
+    /// <summary>
+    /// The worn base's instance name, which is the avatar root every other sync names too.
+    /// </summary>
+    public Task<string?> EffectiveAvatarRootAsync(Guid projectId, CancellationToken cancellationToken)
+        => Task.FromResult(projects?.Find(projectId)?.BaseInstanceName);
 
     /// <summary>
     /// Passes the flag through to the wardrobe, which decides whether the notices it held back get
@@ -42,20 +52,20 @@ public sealed class ServiceRecipeSyncer : IRecipeSyncer
         => wardrobe.ReleaseHeldNotices(projectId, tell);
 
     /// <summary>
-    /// Materials, built-ins, blendshapes, physbones and transforms are all synced with commit set,
+    /// Materials, built-ins, blendshapes, physbones and transforms are all synced with saveScene set,
     /// so each call saves as well as pushing state to its service.
     /// </summary>
     public Task SyncMaterialsAsync(Guid projectId, CancellationToken cancellationToken)
-        => customization.SyncMaterialsAsync(projectId, commit: true, cancellationToken: cancellationToken);
+        => customization.SyncMaterialsAsync(projectId, saveScene: true, cancellationToken: cancellationToken);
 
     public Task SyncBuiltInsAsync(Guid projectId, CancellationToken cancellationToken)
-        => customization.SyncBuiltInsAsync(projectId, commit: true, cancellationToken: cancellationToken);
+        => customization.SyncBuiltInsAsync(projectId, saveScene: true, cancellationToken: cancellationToken);
 
     public Task SyncBlendshapesAsync(Guid projectId, CancellationToken cancellationToken)
-        => customization.SyncBlendshapesAsync(projectId, commit: true, cancellationToken: cancellationToken);
+        => customization.SyncBlendshapesAsync(projectId, saveScene: true, cancellationToken: cancellationToken);
 
     public Task SyncPhysBonesAsync(Guid projectId, CancellationToken cancellationToken)
-        => customization.SyncPhysBonesAsync(projectId, commit: true, cancellationToken: cancellationToken);
+        => customization.SyncPhysBonesAsync(projectId, saveScene: true, cancellationToken: cancellationToken);
 
     /// <summary>
     /// Toggles go through their own service with a null second argument and false, unlike the
@@ -65,7 +75,7 @@ public sealed class ServiceRecipeSyncer : IRecipeSyncer
         => toggles.SyncAsync(projectId, null, false, cancellationToken);
 
     public Task SyncTransformsAsync(Guid projectId, CancellationToken cancellationToken)
-        => customization.SyncTransformsAsync(projectId, commit: true, cancellationToken: cancellationToken);
+        => customization.SyncTransformsAsync(projectId, saveScene: true, cancellationToken: cancellationToken);
 
     /// <summary>
     /// Standard sockets take the set that was in place before the revert, so the service can work

@@ -1,3 +1,4 @@
+using System.Text;
 using TELNELIN.Core.Domain;
 
 namespace TELNELIN.Core.Import;

@@ -60,8 +60,8 @@ public interface IPayloadPackageScanner
 
     /// <summary>
     /// The object paths (relative to the scene root) that one package's definition of
-    /// <paramref name="scenePath"/> says are scene roots.
+    /// <paramref name="scenePath"/> says are scene roots; null when that cannot be told.
     /// </summary>
-    public PayloadSceneRoots SceneRoots(IReadOnlyList<PayloadPackageFile> packageFiles,
+    public PayloadSceneRoots? SceneRoots(IReadOnlyList<PayloadPackageFile> packageFiles,
         string scenePath, string? scenePackage, CancellationToken cancellationToken = default) => null;
 }

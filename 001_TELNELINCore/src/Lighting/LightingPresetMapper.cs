@@ -30,21 +30,21 @@ public static class LightingPresetMapper
         // Coerce runs on the clone, so the caller's preset is never changed by mapping.
         LightingPresetValues.Coerce(p);
 
-        // BakedIrradiance is null rather than false when not baked, so a non-baked look sends no
+        // Baked is null rather than false when not baked, so a non-baked look sends no
         // value for it.
         return new BridgeViewportLighting(
-            Preset: "custom",
+            Mode: "custom",
             World: WorldWord(p.World),
-            Key: new BridgeKeyLight(p.KeyYaw, p.KeyPitch, p.KeyColor, p.KeyIntensity, p.KeyShadows),
+            KeyLight: new BridgeKeyLight(p.KeyYaw, p.KeyPitch, p.KeyColor, p.KeyIntensity, p.KeyShadows),
             Ambient: new BridgeAmbientLight(p.AmbientSky, p.AmbientEquator, p.AmbientGround, p.AmbientIntensity),
             WorldLightsIntensity: p.WorldLightsIntensity,
             PostFx: new BridgePostFx(
                 Enabled: p.PostFxEnabled && !postFxQuickOff,
-                Bloom: p.BloomIntensity,
-                Threshold: p.BloomThreshold,
-                Grade: p.Tone == LightingTone.Aces ? "aces" : "neutral",
+                BloomIntensity: p.BloomIntensity,
+                BloomThreshold: p.BloomThreshold,
+                Tonemapper: p.Tone == LightingTone.Aces ? "aces" : "neutral",
                 Saturation: p.Saturation),
-            BakedIrradiance: IsBaked(p) ? true : null);
+            Baked: IsBaked(p) ? true : null);
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ public static class LightingPresetMapper
     /// The post chain sent with scene lighting.
     /// </summary>
     public static BridgePostFx SceneGlow { get; } = new(
-        Enabled: true, Bloom: 0.5,
-        Threshold: 1, Grade: "none", Saturation: 0);
+        Enabled: true, BloomIntensity: 0.5,
+        BloomThreshold: 1, Tonemapper: "none", Saturation: 0);
 
 }

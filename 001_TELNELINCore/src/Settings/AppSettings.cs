@@ -93,6 +93,12 @@ public sealed record AppSettings
     /// <summary>Whether the project-window socket-mode tip has been dismissed.</summary>
     public bool SocketModeTipSeen { get; init; }
 
+    /// <summary>Whether the first start's one-time steps have run.</summary>
+    public bool FirstLaunchHandled { get; init; }
+
+    /// <summary>When the first start began filling the library. <c>null</c> = not yet.</summary>
+    public DateTimeOffset? LibraryPrimingStartedAt { get; init; }
+
     /// <summary>The newest news date the user has seen. <c>null</c> = never read.</summary>
     public string? NewsReadThrough { get; init; }
 

@@ -45,7 +45,7 @@ public sealed class EnvironmentBootstrapper(
         // detectable editor or tool fails here.
         if (!status.Ready)
         {
-            throw new SetupStepException(SetupStepReason.EnvironmentCheck, $"environment bootstrap completed but the status check still reports not ready (unity: {status.Unity?.Version ?? "missing"}, vrc-get: {status.VrcGetPath ?? "missing"})");
+            throw new SetupStepException(SetupStepReason.EnvNotReady, $"environment bootstrap completed but the status check still reports not ready (unity: {status.Unity?.Version ?? "missing"}, vrc-get: {status.VrcGetPath ?? "missing"})");
         }
 
         progress?.Report(new SetupProgress(SetupStage.Ready));

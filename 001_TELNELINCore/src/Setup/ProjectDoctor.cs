@@ -73,7 +73,7 @@ public sealed class ProjectDoctor(KnownGoodVersions versions, IVrcGetTool vrcGet
         if (!UnresolvedEmbeddedPackages(projectPath).Any(p => string.Equals(p.Id, packageId, StringComparison.OrdinalIgnoreCase)))
             return false;
 
-        return ProjectRootRemoval.RemoveRoot(projectPath, "Packages/" + packageId);
+        return ProjectRootRemoval.RemoveRoot(projectPath, "Packages/" + packageId).Count > 0;
     }
 
     public async Task<ProjectDiagnosis> RepairAsync(string projectPath, IProgress<SetupProgress>? progress = null, CancellationToken cancellationToken = default)
@@ -364,7 +364,11 @@ public sealed class ProjectDoctor(KnownGoodVersions versions, IVrcGetTool vrcGet
                 continue;
 
             List<string> definedGuids = AssemblyDefinitions.EnumerateSafely(embeddedDirectory, "*.asmdef")
-                .SelectMany(AssemblyDefinitions.ReferenceGuids)
+                .SelectMany(definition =>
+                {
+                    using var stream = File.OpenRead(definition);
+                    return AssemblyDefinitions.ReferenceGuids(stream);
+                })
                 .Distinct(StringComparer.Ordinal)
                 .ToList();
             // A package that references no GUIDs has nothing that could fail to resolve.

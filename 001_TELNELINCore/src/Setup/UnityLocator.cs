@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text.Json;
-using TELNELIN.Core.Internal;
 using TELNELIN.Core.Settings;
 
 namespace TELNELIN.Core.Setup;

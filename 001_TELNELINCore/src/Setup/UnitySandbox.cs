@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Runtime.Versioning;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Specification;
 using TELNELIN.Core.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -49,12 +48,12 @@ public static class UnitySandbox
         var full = Path.GetFullPath(root);
         // The locator looks at the sandbox's editors, hub-data and hub-config.
         services.Replace(ServiceDescriptor.Singleton<IUnityLocator>(sp => new UnityLocator(sp.GetRequiredService<TELNELIN.Core.Settings.IAppSettingsService>(), EditorRoot(full), HubDataDirectory(full), HubConfigDirectory(full))));
-        services.Replace(ServiceDescriptor.Singleton<IUnityHubLocator>(sp => new UnityHubLocator(sp.GetRequiredService<TELNELIN.Core.Settings.IAppSettingsService>(), [HubExecutable(full)], findOnPath: false)));
+        services.Replace(ServiceDescriptor.Singleton<IUnityHubLocator>(sp => new UnityHubLocator(sp.GetRequiredService<TELNELIN.Core.Settings.IAppSettingsService>(), [HubExecutable(full)], consultRegistry: false)));
         services.Replace(ServiceDescriptor.Singleton<IUnityHubTerms>(_ => new UnityHubTerms(Path.Combine(HubDataDirectory(full), "firstTimeSettings.json"))));
         // Where Hub keeps the close-to-tray setting.
         services.Replace(ServiceDescriptor.Singleton<IUnityHubTraySettings>(_ => new UnityHubTraySettings(HubDataDirectory(full))));
         // Where serial and entitlement activation write their licenses.
-        services.Replace(ServiceDescriptor.Singleton<IUnityLicenseProbe>(_ => new UnityLicenseProbe(roots: [SerialLicenseDirectory(full)], entitlementRoot: EntitlementDirectory(full))));
+        services.Replace(ServiceDescriptor.Singleton<IUnityLicenseProbe>(_ => new UnityLicenseProbe(serialFolders: [SerialLicenseDirectory(full)], entitlementFolder: EntitlementDirectory(full))));
         // The one elevation the bootstrap step needs, with the user's answer replaced by the
         // absence of one — the only way a scenario can reach that step's failure path.
         services.Replace(ServiceDescriptor.Singleton<IElevatedProcessRunner>(_ => new DeclinedElevation()));

@@ -41,6 +41,38 @@ public sealed class SessionJournalService : ISessionJournal
         _sessionId = sessionId ?? Guid.NewGuid().ToString("N")[..12];
     }
 
+    /// <summary>
+    /// Appends one line, its data values scrubbed. Settings are read on every call, so switching
+    /// crash reporting off stops the journal at once; the first line of a session is preceded by
+    /// a <c>SessionStarted</c> line. A failed write never reaches the caller.
+    /// </summary>
+    public void Record(JournalEventKind kind, string name, IReadOnlyDictionary<string, string>? data = null)
+    {
+        try
+        {
+            if (!settings.Current.CrashReportingEnabled)
+            {
+                return;
+            }
+
+            var at = _time.GetUtcNow().UtcDateTime.ToString("O");
+            lock (_gate)
+            {
+                if (!_sessionAnnounced)
+                {
+                    Append(new JournalRecord(1, at, _sessionId, JournalEventKind.Session, "SessionStarted", null));
+                    _sessionAnnounced = true;
+                }
+
+                Append(new JournalRecord(1, at, _sessionId, kind, name, Scrubbed(data)));
+            }
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or NotSupportedException)
+        {
+            // The journal must never take the recorded-against path down.
+        }
+    }
+
     /// <summary>The journal file inside <c>TelemetryDirectory</c>.</summary>
     private string JournalFile => Path.Combine(paths.TelemetryDirectory, "session-journal.jsonl");
 

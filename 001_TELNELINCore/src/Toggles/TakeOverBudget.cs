@@ -33,7 +33,7 @@ public static class TakeOverBudget
         var adoptedDenied = Denied(
             menuItems, trace, assetRows, hiddenMenuPaths, movedMenuPaths, adopted,
             descriptorBits, ParameterBudget.ProjectedCost(project.Toggles), maxBits,
-            OutfitSwitch.LiftedParts(project, promisesSked: false));
+            OutfitSwitch.LiftedParts(project, planning: false));
         return ToggleService.KeptForTakeOvers(project, adopted, adoptedDenied);
     }
 

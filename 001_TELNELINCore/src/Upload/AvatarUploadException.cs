@@ -10,16 +10,16 @@ public sealed class AvatarUploadException(
     AvatarUploadError error,
     string message,
     Exception? inner = null,
-    string? detail = null,
+    string? bridgeDetail = null,
     BridgeNdmfReportSummary? ndmfReport = null,
-    IReadOnlyList<BridgeDismissedDialog>? dismissedDialogs = null,
-    string? faultedPass = null,
-    string? faultedPiece = null
+    IReadOnlyList<BridgeDismissedDialog>? autoDismissedDialogs = null,
+    string? buildPass = null,
+    string? buildPiece = null
 ) : Exception(message, inner)
 {
     public AvatarUploadError Error { get; } = error;
-    public string? FaultedPass { get; } = faultedPass;
-    public string? FaultedPiece { get; } = faultedPiece;
+    public string? FaultedPass { get; } = buildPass;
+    public string? FaultedPiece { get; } = buildPiece;
     /// <summary>
     /// Stage and phase have internal setters so they can be filled in after construction, once the
     /// failing point is known.
@@ -30,10 +30,10 @@ public sealed class AvatarUploadException(
     public int? UploadStatus { get; init; }
     public UploadTransferFacts? Transfer { get; init; }
     public BuildRefusal? Refusal { get; init; }
-    public string? Detail { get; } = detail;
+    public string? Detail { get; } = bridgeDetail;
     public BridgeNdmfReportSummary? NdmfReport { get; } = ndmfReport;
     /// <summary>
     /// A null dialog list becomes empty, so callers can enumerate without a null check.
     /// </summary>
-    public IReadOnlyList<BridgeDismissedDialog> DismissedDialogs { get; } = dismissedDialogs ?? [];
+    public IReadOnlyList<BridgeDismissedDialog> DismissedDialogs { get; } = autoDismissedDialogs ?? [];
 }

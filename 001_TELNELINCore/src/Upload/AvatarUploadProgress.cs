@@ -7,5 +7,5 @@ namespace TELNELIN.Core.Upload;
 /// </summary>
 public sealed record AvatarUploadProgress(
     AvatarUploadStage Stage,
-    BridgeBuildProgress? Progress
+    BridgeBuildProgress? Progress = null
 );

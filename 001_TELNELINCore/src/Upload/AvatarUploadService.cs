@@ -77,7 +77,7 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
     public async Task<string> CaptureThumbnailAsync(Guid projectId, CancellationToken cancellationToken = default)
     {
         var path = CapturePathFor(_paths, projectId);
-        var framing = await _bridge.CaptureViewportAsync(path: path, cancellationToken: cancellationToken)
+        var framing = await _bridge.CaptureViewportAsync(outputPath: path, cancellationToken: cancellationToken)
             .ConfigureAwait(false);
         // The bridge may write the capture somewhere else. The copy puts it where the preview and
         // the upload read it. Paths are compared in full and without regard to case.
@@ -489,7 +489,7 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
 
         public void Report(WardrobeStage value)
         {
-            if (value is WardrobeStage.DownloadingPackages or WardrobeStage.InstallingPackages)
+            if (value is WardrobeStage.InstallingPackages)
             {
                 _inner?.Report(new AvatarUploadProgress(AvatarUploadStage.InstallingPackages));
             }
@@ -619,31 +619,31 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
                 && DecimationPresets.EffectiveTarget(project.DecimationTargetTriangles) is { } decimationTarget
                 ? new BridgeDecimationSpec(decimationTarget,
                     DecimationPresets.ToBiasEntries(project.DecimationBiases)) : null,
-            preferOverride: null,
-            physBoneMerge: project.PhysBoneTrimOnUpload == false ? false : null,
-            physBoneWeights: !isMetaOnly && project.OptimizeOnUpload && project.PhysBoneTrimOnUpload
+            PhysBoneMerge: null,
+            PhysBoneTrim: project.PhysBoneTrimOnUpload == false ? false : null,
+            PhysBoneWeights: !isMetaOnly && project.OptimizeOnUpload && project.PhysBoneTrimOnUpload
                 ? PhysBoneWeightPresets.ToWeightEntries(project.PhysBoneWeights, project.PhysBoneSelections)
                 : null,
-            textureQuality: !isMetaOnly && project.OptimizeOnUpload
+            TextureQuality: !isMetaOnly && project.OptimizeOnUpload
                 ? TextureQualityPresets.ToSpec(
                     project.CompressTexturesOnUpload, project.TextureBiases)
                 : null,
-            avatarHeight: !isMetaOnly && project.TargetHeightMeters is { } targetHeight
+            TargetHeight: !isMetaOnly && project.TargetHeightMeters is { } targetHeight
                 ? new BridgeAvatarHeightSpec(targetHeight, "total") : null,
-            skinnedMeshMerge: project.SkinnedMeshMergeOnUpload == false ? false : null,
-            legacyDpsLights: project.LegacyDpsLightsOnUpload == false ? false : null,
-            audioVariantTrim: project.AudioVariantTrimOnUpload == false ? false : null,
-            socketBudget: project.SocketBudgetOnUpload == false ? false : null,
-            socketWeights: !isMetaOnly && project.OptimizeOnUpload && project.SocketBudgetOnUpload
+            SkinnedMeshMerge: project.SkinnedMeshMergeOnUpload == false ? false : null,
+            LegacyDpsLights: project.LegacyDpsLightsOnUpload == false ? false : null,
+            AudioVariantTrim: project.AudioVariantTrimOnUpload == false ? false : null,
+            SocketBudget: project.SocketBudgetOnUpload == false ? false : null,
+            SocketWeights: !isMetaOnly && project.OptimizeOnUpload && project.SocketBudgetOnUpload
                 ? SocketWeightPresets.ToWeightEntries(project.SocketWeights, project.Sockets)
                 : null,
-            dormantOffAtRest: !project.PhysBoneTrimOnUpload || project.DormantPhysBonesOnUpload ? null : false,
-            offAtRest: offAtRest,
-            offAtRestKeeps: offAtRestKeeps,
-            foreignBlueprintIds: sentVrcIds,
-            targetRank: !isMetaOnly && project.OptimizeOnUpload && project.LiteVersion is { } liteVersion
+            DormantPhysBones: !project.PhysBoneTrimOnUpload || project.DormantPhysBonesOnUpload ? null : false,
+            OffAtRest: offAtRest,
+            OffAtRestKeep: offAtRestKeeps,
+            ForeignBlueprintIds: sentVrcIds,
+            TargetRank: !isMetaOnly && project.OptimizeOnUpload && project.LiteVersion is { } liteVersion
                 ? LiteVersionPlan.WireRank(liteVersion.TargetRank) : null,
-            expectedName: options.Name is null ? options.NewRecordName : null);
+            NewRecordName: options.Name is null ? options.NewRecordName : null);
 
         var run = new PipelineRun
         {
@@ -762,7 +762,7 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
                 status.Optimizations, status.Decimation, status.PhysBoneMerge,
                 status.PhysBoneTrim, status.SkinnedMeshMerge, status.LegacyDpsLights,
                 status.AudioVariantTrim, status.SocketBudget, status.OffAtRest, status.TargetRank,
-                AddedToLibrary: uploadKind == "new", DetailsOnly: isMetaOnly,
+                NewAvatar: uploadKind == "new", DetailsOnly: isMetaOnly,
                 isMetaOnly ? null : status.ParticleBudget);
         }
         catch (AvatarUploadException failure)
@@ -828,7 +828,7 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
                     materialPath => progress?.Report(new AvatarUploadProgress(
                         AvatarUploadStage.LockingMaterials,
                         new BridgeBuildProgress(BridgeBuildPhase.LockingMaterials,
-                            Path.GetFileNameWithoutExtension(materialPath)))),
+                            Path.GetFileNameWithoutExtension(materialPath), null, string.Empty))),
                     cancellationToken)
                 .ConfigureAwait(false);
         }
@@ -916,7 +916,7 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
                 // stale building step.
                 progress?.Report(new AvatarUploadProgress(lastStage ?? AvatarUploadStage.Preparing,
                     new BridgeBuildProgress(BridgeBuildPhase.DialogBlocked,
-                        ExceptionDetail: e.Message)));
+                        string.Empty, null, Diagnostic: e.Message)));
             }
 
             if (status is not null)
@@ -1469,7 +1469,7 @@ public sealed partial class AvatarUploadService : IAvatarUploadService
 
             if (shrinkPlan is { } plan)
             {
-                if (plan.SkipReason == ShrinkSkipReason.None)
+                if (plan.SkipReason == ShrinkRemovalSkipReason.None)
                 {
                     data["removeMeshRenderers"] = plan.Entries.Count.ToString(CultureInfo.InvariantCulture);
                     data["removeMeshShapes"]

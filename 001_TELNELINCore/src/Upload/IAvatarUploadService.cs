@@ -1,7 +1,5 @@
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Diagnostics;
 using TELNELIN.Core.Domain;
-using TELNELIN.Core.Patching;
 
 namespace TELNELIN.Core.Upload;
 

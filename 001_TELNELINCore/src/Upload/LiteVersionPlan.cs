@@ -41,7 +41,7 @@ public static class LiteVersionPlan
     /// honours the target, and at least one better rank.
     /// </summary>
     public static bool CanOffer(AvatarProject project, AvatarUploadOutcome outcome, string sourceRank, bool bridgeHonorsTargetRank) =>
-        outcome == AvatarUploadOutcome.Success && project.LiteVersion == null
+        outcome == AvatarUploadOutcome.Succeeded && project.LiteVersion == null
         && bridgeHonorsTargetRank && OfferedRanks(sourceRank).Count > 0;
 
     /// <summary>The newest lite copy of the source still present in the library.</summary>

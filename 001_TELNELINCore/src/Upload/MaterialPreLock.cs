@@ -20,7 +20,7 @@ public static class MaterialPreLock
         ArgumentNullException.ThrowIfNull(bridge);
         // The query passes no filters, so every renderer's slots come back, including rows no
         // editor has loaded.
-        List<BridgeRendererMaterials> renderers = await bridge.ListMaterialsAsync(
+        IReadOnlyList<BridgeRendererMaterials> renderers = await bridge.ListMaterialsAsync(
             avatarRoot, new BridgeMaterialPropertyQuery(null, null, null, false), cancellationToken).ConfigureAwait(false);
         // A slot qualifies when the bridge flags it pending, or when it is an unlocked Poiyomi
         // material; empty paths are dropped and a material shared by several slots is locked once.

@@ -1,5 +1,4 @@
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.I18n;
 
 namespace TELNELIN.Core.Upload;
 

@@ -84,7 +84,7 @@ public static class RemovalPlanning
                     var layout = await bridge.GetAvatarParametersAsync(root, cancellationToken).ConfigureAwait(false);
                     var lifted = OutfitSwitch.LiftedParts(project, false);
                     var coverage = AbilityEffects.Build(menu.Items, traced, lifted).BuildPieceCoverage(
-                        menu.Items, project, editorMeshes: null, clipResults: null);
+                        menu.Items, project, draft: null, onlyPath: null);
                     var takeover = TakeOverBudget.KeptSynced(
                         project, coverage, menu.Items, trace, layout.Parameters, hiddenPaths, movedPaths,
                         layout.UsedBits, layout.MaxBits);

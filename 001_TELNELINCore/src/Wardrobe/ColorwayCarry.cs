@@ -984,14 +984,4 @@ public enum ColorwayCarryKinds
     SamePrefab = 64,
 }
 
-/// <summary>
-/// How many remembered entries were adopted, and how many stale recipe entries went.
-/// </summary>
-public readonly record struct ColorwayCarryResult(int Adopted, int Withheld);
 
-/// <summary>
-/// Counts from bringing remembered abilities back onto a worn outfit.
-/// </summary>
-public readonly record struct ColorwayAbilityResult(
-    int Adopted, int Withheld, int Refused, int DroppedPieces,
-    bool MenuFilled = false, int PiecesDropped = 0, int RestsDropped = 0);

@@ -143,7 +143,7 @@ public sealed class CompileCulpritFinder
             // checked in broken-path order; the first unpinned root owned by a package wins.
             if (roots.FirstOrDefault(root => !pinned(root) && owned.Contains(root)) is { } hit)
             {
-                return new CompileCulprit("libraryItem", asset.Id, asset.Name, hit, roots, []);
+                return new CompileCulprit("libraryItem", asset.Id, asset.Name, hit, roots, [], Removable: false);
             }
         }
 
@@ -169,8 +169,8 @@ public sealed class CompileCulpritFinder
             ? roots.FirstOrDefault(root => !IsPinned(root))
             : folder;
         return named is null
-            ? new CompileCulprit("pinnedPackage", null, null, folder, roots, [])
-            : new CompileCulprit("unmapped", null, null, named, roots, []);
+            ? new CompileCulprit("pinnedPackage", null, null, folder, roots, [], Removable: false)
+            : new CompileCulprit("unmapped", null, null, named, roots, [], Removable: false);
     }
 
     /// <summary>
@@ -265,7 +265,7 @@ public sealed class CompileCulpritFinder
         // A culprit with no recorded entries gets neither the Smoke flag nor the TakeOff flag.
         var confident = entries.Count > 0; // No recorded bunch means no cull act can be designed honestly.
         return new CompileCulprit("libraryItem", asset.Id, asset.Name, folder, roots, entries,
-            Smoke: confident && !isBase && !takeOff) { TakeOff = confident && takeOff, IsBase = isBase };
+            Removable: confident && !isBase && !takeOff) { TakeOff = confident && takeOff, IsBase = isBase };
     }
 
     /// <summary>

@@ -2,24 +2,7 @@ using System.Security.Cryptography;
 
 namespace TELNELIN.Core.Wardrobe;
 
-/// <summary>
-/// Where a picker file came from, and the two accidents it has to survive.
-/// <para>
-/// A package may list a file the owner uploaded, but no one established the right to
-/// redistribute, so its bytes leave the account but not the machine. A file can also sit
-/// on disk without being the one named, which is the second
-/// thing this hit and the reason the leniency is conditioned. Building for an SDK 2 base
-/// with a package that's newer than the avatar SDK is the same shape as building a clipped
-/// wing for SDK 3, and it compiles. <see cref="Unknown"/> is what that costs.
-/// </para>
-/// </summary>
-public enum ImportEntryVerdict { Write, Present, Moved, Occupied, Unknown }
 
-/// <summary>
-/// Drift between the project's folder as the files argument election read it and now,
-/// as a value one caller can print.
-/// </summary>
-public enum WardrobeTapRefusal { NoBase, FilesMissing, NothingToWear }
 /// <summary>What <see cref="MissingMaterialEvidence"/> was asked about. Separated from it since the applied side needs both and would otherwise have to cross inside it, a method doing two things nobody else calls together.</summary>
 public enum MissingMaterialEvidence
 {
@@ -54,10 +37,6 @@ public enum OwnFileRestoreOutcome
 
 /// <summary>Whether an outfit Item's selected avatar archive's selected avatar base (both referenced by ID) matches our outfit Item's referenced base.</summary>    
 public enum OutfitCompatibility { Unknown, Compatible, Incompatible }
-/// <summary>
-/// Whether a reference's in project owner exists in this project.
-/// </summary>
-public enum ProjectReferenceVerdict { Clear, Referenced, Unreadable }
 /// <summary>What the cross-scene promotion match knows now.</summary>
 public enum ScenePromotionRefusal
 {

@@ -28,6 +28,9 @@ public interface IWardrobeService
 
     IReadOnlyList<string> PackagesTelnelinCannotFetch(Guid projectId);
 
+    /// <summary>Gets the project ready for an avatar test: its packages are installed, and the test is told which library items the avatar wears and which worn files are gone.</summary>
+    Task<WardrobeTestPreparation> PrepareForTestAsync(Guid projectId, IProgress<WardrobeStage>? progress = null, CancellationToken cancellationToken = default);
+
     IReadOnlyList<EmbeddedPackageDecision> PlanEmbeddedPackages(Guid projectId, Guid assetId);
 
     Task<MaterialAuditResult> AuditMaterialsAsync(Guid projectId, CancellationToken cancellationToken = default);

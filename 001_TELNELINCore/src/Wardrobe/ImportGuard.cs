@@ -340,5 +340,5 @@ public sealed class ProjectMetaIndexView
     internal ProjectMetaIndex Index { get; }
 
     public static ProjectMetaIndexView Build(string projectPath) =>
-        new(ProjectMetaIndex.Build(projectPath, shouldStop: null));
+        new(ProjectMetaIndex.Build(projectPath, skip: null));
 }

@@ -30,20 +30,3 @@ public sealed record MissingMaterialFinding(
     MissingMaterialEvidence Evidence,
     string MissingPackageName);
 
-/// <summary>
-/// Which kind of evidence a <see cref="MissingMaterialFinding" /> rests on.
-/// </summary>
-public enum MissingMaterialEvidence
-{
-    /// <summary>
-    /// Members take their numbers from their order, starting at zero; inserting or reordering
-    /// changes those numbers.
-    /// </summary>
-    CompiledMissing,
-
-    BuiltObserved,
-
-    Overhang,
-
-    Direct,
-}

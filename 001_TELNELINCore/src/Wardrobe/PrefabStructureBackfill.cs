@@ -253,19 +253,6 @@ public sealed class PrefabStructureBackfill(
                 .Order(StringComparer.Ordinal));
 }
 
-/// <summary>Caller-facing ways a scene promotion is refused before save.</summary>
-public enum ScenePromotionRefusal
-{
-    NoDescriptor,
-    AmbiguousRoot,
-    MissingScripts,
-    SaveFailed,
-    SceneOpenFailed,
-    BadPath,
-    SceneNotFound,
-    RootNotFound,
-    SceneLoaded,
-}
 
 public static class ScenePromotionRefusals
 {

@@ -42,7 +42,15 @@ public enum WardrobeError
     CompileCulpritStale,
     CompileCulpritNotInScene,
     CompileCulpritInUse,
-    CompileCulpritFilesKept
+    CompileCulpritFilesKept,
+    /// <summary>An import would write where the project's own file could not be read.</summary>
+    ImportTargetUnknown,
+    /// <summary>An import would overwrite a file the project holds under another GUID.</summary>
+    ImportTargetOccupied,
+    /// <summary>The editor stopped answering while an import ran.</summary>
+    EditorUnreachable,
+    /// <summary>The scene already holds the base instance a replay would place.</summary>
+    DuplicateSlot,
 }
 
 /// <summary>

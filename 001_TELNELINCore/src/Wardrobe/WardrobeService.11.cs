@@ -2,9 +2,7 @@ using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.Json;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Diagnostics;
 using TELNELIN.Core.Domain;
-using TELNELIN.Core.Library;
 using TELNELIN.Core.Setup;
 using TELNELIN.Core.Telemetry;
 using TELNELIN.Core.Toggles;
@@ -83,17 +81,17 @@ public sealed partial class WardrobeService : IWardrobeService
                     var effects = AbilityEffects.Build(inventory.Items, fxAbilities, OutfitSwitch.LiftedParts(project, false));
                     // The closure captures this read's inventory, so coverage is judged against
                     // the menu as it stood before any carry below changes the scene.
-                    gate = (p, toggle) => effects.Coverage(p, toggle, inventory);
+                    gate = (p, toggle) => effects.BuildPieceCoverage(inventory.Items, p, toggle);
                     gateState = "read";
                 }
                 catch (BridgeException ex)
                 {
                     gateState = "unread";
                     gateError = ex.JournalCode;
-                    if (_setupLog is not null)
+                    if (_appPaths is not null)
                     {
                         SetupLog.Write(
-                            _setupLog,
+                            _appPaths,
                             $"Colorway carry: the switch gate went unread ({ex.Reason ?? ex.JournalCode}), abilities carried with it open: {ex.Message}");
                     }
                 }
@@ -105,7 +103,7 @@ public sealed partial class WardrobeService : IWardrobeService
                 project,
                 worn,
                 parts?.Select(p => p.Path).ToList(),
-                _library.Find(worn.AssetId)?.Detection,
+                _assets.Find(worn.AssetId)?.Detection,
                 parts is null ? null : ColorwaySiblings.StructureOf(parts),
                 gate);
             // A default result means nothing was attempted, so no journal entry is written; any
@@ -188,7 +186,7 @@ public sealed partial class WardrobeService : IWardrobeService
     /// Starts the Unity editor on the project. Compile errors whose culprit the editor can't name are
     /// traced back to the installed library before the failure is rethrown.
     /// </summary>
-    private async Task StartEditorAsync(
+    private async Task EnsureEditorAsync(
         AvatarProject project,
         IProgress<WardrobeStage>? progress,
         CancellationToken cancellationToken,
@@ -204,7 +202,7 @@ public sealed partial class WardrobeService : IWardrobeService
             var options = acceptCompileErrorsIn is null || acceptCompileErrorsIn.Count <= 0
                 ? null
                 : new UnityLaunchOptions { AcceptCompileErrorsIn = acceptCompileErrorsIn };
-            await _editor.StartAsync(project.UnityProjectPath, options, null, cancellationToken).ConfigureAwait(false);
+            await _editorHost.StartAsync(project.UnityProjectPath, options, null, cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException ex) when (ex.Code == BridgeErrorCode.ProjectCompileErrors
             && CompileCulpritFinder.ShouldAskLibrary(ex.CompileCulprit))

@@ -2,19 +2,10 @@ using System.CodeDom.Compiler;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using TELNELIN.Core.Avatars;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Diagnostics;
 using TELNELIN.Core.Domain;
-using TELNELIN.Core.ExternalTools;
-using TELNELIN.Core.Git;
-using TELNELIN.Core.MagicaCloth;
-using TELNELIN.Core.Members;
 using TELNELIN.Core.Telemetry;
-using TELNELIN.Core.Unity;
 using TELNELIN.Core.Upload;
-using TELNELIN.Core.Workspace;
-using static TELNELIN.Core.Wardrobe.WardrobeFormat.Failures;
 
 namespace TELNELIN.Core.Wardrobe;
 
@@ -25,7 +16,7 @@ public sealed partial class WardrobeService : IWardrobeService
     /// usable reply came, and a failure record is set only when the editor reports that compilation
     /// failed.
     /// </summary>
-    private async Task<ImportOutcome> ImportAsync(
+    private async Task<ImportOutcome> ImportCopyAsync(
         AvatarProject project,
         string packagePath,
         string importPath,
@@ -60,13 +51,13 @@ public sealed partial class WardrobeService : IWardrobeService
         // footprint is looked up by project plus import path.
         ForgetFootprints(project);
         _footprints[FootprintKey(project, importPath)] = footprint;
-        journal?.Record(JournalEventKind.Action, "ImportFootprint", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "ImportFootprint", new Dictionary<string, string>
         {
             ["created"] = footprint.Created.Count.ToString(CultureInfo.InvariantCulture),
             ["kept"] = footprint.Kept.ToString(CultureInfo.InvariantCulture)
         });
 
-        var packageAssetId = CompileCulpritFinder.AssetForPackage(assets, packagePath)?.Id;
+        var packageAssetId = CompileCulpritFinder.AssetForPackage(_assets, packagePath)?.Id;
 
         // The pending import is written before the bridge call. A lost reply or a failed compile
         // leaves it in place, and it is cleared only when the compile did not fail or a rollback
@@ -96,7 +87,7 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         catch (BridgeException exception) when (exception.Code is BridgeErrorCode.Timeout or BridgeErrorCode.Reloading)
         {
-            journal?.Record(JournalEventKind.Milestone, "ImportReplied", new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Milestone, "ImportReplied", new Dictionary<string, string>
             {
                 ["import"] = "lost",
                 ["code"] = exception.JournalCode,
@@ -108,7 +99,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // A null reply is logged with the DialogBlocked code and treated like a lost import.
         if (response is null)
         {
-            journal?.Record(JournalEventKind.Milestone, "ImportReplied", new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Milestone, "ImportReplied", new Dictionary<string, string>
             {
                 ["import"] = "lost",
                 ["code"] = BridgeException.JournalCodeOf(BridgeErrorCode.DialogBlocked),
@@ -127,7 +118,7 @@ public sealed partial class WardrobeService : IWardrobeService
             _ => ImportVerdict.Unknown
         };
 
-        journal?.Record(JournalEventKind.Milestone, "ImportReplied", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "ImportReplied", new Dictionary<string, string>
         {
             ["import"] = response.Import ?? "none",
             ["compiled"] = response.Compiled.ToString(),
@@ -187,18 +178,18 @@ public sealed partial class WardrobeService : IWardrobeService
             // "unnamed". The rule runs on the thread pool so the caller is not blocked.
             verdict = names is null
                 ? new EditorToolVerdict(null, "unnamed")
-                : await Task.Run(() => GateEditorTool(names), cancellationToken).ConfigureAwait(false);
+                : await Task.Run(() => EditorToolJudge(projectPath!, names, failure.ErrorCount, failure.ImportedEntries, landing), cancellationToken).ConfigureAwait(false);
         }
         catch (Exception exception) when (exception is not OperationCanceledException)
         {
-            journal?.Record(JournalEventKind.Action, "EditorToolRuleFailed",
+            _journal?.Record(JournalEventKind.Action, "EditorToolRuleFailed",
                 new Dictionary<string, string> { ["error"] = exception.GetType().Name });
             verdict = new EditorToolVerdict(null, "unreadable");
         }
 
         if (verdict.Tool is not { } probeFailure)
         {
-            journal?.Record(JournalEventKind.Action, "EditorToolKept",
+            _journal?.Record(JournalEventKind.Action, "EditorToolKept",
             new Dictionary<string, string>
             {
                 ["reason"] = verdict.Declined!,
@@ -210,7 +201,7 @@ public sealed partial class WardrobeService : IWardrobeService
         var heal = await RollbackImportAsync(projectPath, probeFailure.Entries,
             RollbackCauseEditorTool, cancellationToken).ConfigureAwait(false);
 
-        journal?.Record(JournalEventKind.Milestone, "EditorToolLeftOut",
+        _journal?.Record(JournalEventKind.Milestone, "EditorToolLeftOut",
             new Dictionary<string, string>
             {
                 [RollbackCauseCulprit] = RollbackCauseEditorTool,
@@ -240,7 +231,7 @@ public sealed partial class WardrobeService : IWardrobeService
         };
 
         // The package file name without its extension is used when no asset matches the package.
-        var packageName = CompileCulpritFinder.AssetForPackage(assets, packagePath)?.Name
+        var packageName = CompileCulpritFinder.AssetForPackage(_assets, packagePath)?.Name
             ?? Path.GetFileNameWithoutExtension(packagePath);
         PostApplyNotices.Report(new EditorToolNotice(project.Id, probeFailure.Name, packageName));
 
@@ -277,16 +268,16 @@ public sealed partial class WardrobeService : IWardrobeService
     /// The bridge is tried up to three times. NotFound counts as success because the preview object
     /// is already gone. CancellationToken.None lets cleanup run even after the caller cancelled.
     /// </summary>
-    private async Task AssertInstanceCleanAsync(string probe)
+    private async Task RemoveProbeAsync(string probe)
     {
         BridgeException? last = null;
         for (var attempt = 0; attempt < 3; attempt++)
         {
             try
             {
-                await bridge.WaitForBridgeAsync(CleanupBridgeDeadline, CancellationToken.None)
+                await _bridge.WaitForBridgeAsync(CleanupBridgeDeadline, CancellationToken.None)
                     .ConfigureAwait(false);
-                await bridge.DeleteObjectAtPathAsync(probe, string.Empty, CancellationToken.None)
+                await _bridge.DeleteObjectAtPathAsync(probe, string.Empty, CancellationToken.None)
                     .ConfigureAwait(false);
                 return;
             }
@@ -300,7 +291,7 @@ public sealed partial class WardrobeService : IWardrobeService
             }
         }
 
-        journal?.Record(JournalEventKind.Action, "InstanceCleanupFailed", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "InstanceCleanupFailed", new Dictionary<string, string>
         {
             ["error"] = last is BridgeException failure ? failure.Code.ToString() : string.Empty,
             ["scoped"] = "probe"

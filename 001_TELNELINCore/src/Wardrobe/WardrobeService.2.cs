@@ -1,7 +1,5 @@
 using System.Globalization;
-using TELNELIN.Core.Available;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Catalog;
 using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.Import;
@@ -374,7 +372,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // plug and an idempotent link look the same.
         return new WearFitting(
             "PlugApplied",
-            claim is null ? WearFittingPath.Shipped : WearFittingPath.LinkedToHips,
+            claim is null ? WearFittingPath.Shipped : WearFittingPath.PlugLinkedToHips,
             new Dictionary<string, string>(StringComparer.Ordinal)
             {
                 ["wiring"] = claim is null ? "shipped" : "linkedToHips",
@@ -452,7 +450,7 @@ public sealed partial class WardrobeService : IWardrobeService
         {
             // A failed bone listing ends the whole pass; the wear that called it has already
             // succeeded.
-            LollipopRows.JournalSkipped(_journal, ex, _paths);
+            LollipopRows.JournalSkipped(_journal, ex, _appPaths);
             return;
         }
         foreach (var path in pending)
@@ -468,7 +466,7 @@ public sealed partial class WardrobeService : IWardrobeService
             }
             catch (BridgeException ex)
             {
-                LollipopRows.JournalSkipped(_journal, ex, _paths);
+                LollipopRows.JournalSkipped(_journal, ex, _appPaths);
                 // One failed setup skips that Plug only; the remaining Plugs are still tried.
                 continue;
             }
@@ -522,9 +520,9 @@ public sealed partial class WardrobeService : IWardrobeService
             var code = ex.Reason ?? ex.JournalCode;
             _journal?.Record(JournalEventKind.Action, "ProbeAnchorsSkipped",
                 new Dictionary<string, string>(StringComparer.Ordinal) { ["reason"] = code });
-            if (_paths is not null)
+            if (_appPaths is not null)
             {
-                SetupLog.Write(_paths, "Lighting anchor match skipped (" + code + "): " + ex.Message);
+                SetupLog.Write(_appPaths, "Lighting anchor match skipped (" + code + "): " + ex.Message);
             }
         }
     }
@@ -647,9 +645,9 @@ public sealed partial class WardrobeService : IWardrobeService
                         ["kind"] = kind,
                     }, ex), ex));
             }
-            if (_paths is not null)
+            if (_appPaths is not null)
             {
-                SetupLog.Write(_paths,
+                SetupLog.Write(_appPaths,
                     $"Colorway carry skipped ({string.Join(", ", kinds)}, {ex.Reason ?? ex.JournalCode}): {ex.Message}");
             }
             // A refusal counts as not carried; any other exception passes through to the caller.

@@ -17,7 +17,7 @@ public sealed partial class WardrobeService : IWardrobeService
     /// renderer path.
     /// </summary>
     private Task<BridgeSyncBlendshapesResult> PushBlendshapeWeightsAsync(AvatarProject project, CancellationToken cancellationToken) =>
-        bgk!.SyncBlendshapeWeightsAsync(
+        _bridge!.SyncBlendshapeWeightsAsync(
             project.BaseInstanceName!,
             [.. project.BlendshapeCustomizations
                 .GroupBy(c => c.RendererPath, StringComparer.Ordinal)
@@ -38,7 +38,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // The scene must match the recipe before listing, or empty slots could be attributed to
         // outfits the recipe no longer lists.
         await EnsureSceneMatchesRecipeAsync(project, null, cancellationToken).ConfigureAwait(false);
-        var renderers = await bgk!.ListMaterialsAsync(
+        var renderers = await _bridge!.ListMaterialsAsync(
             project.BaseInstanceName, new BridgeMaterialPropertyQuery(), cancellationToken).ConfigureAwait(false);
         var audited = MaterialAudit.Run(renderers);
         // TryRemove both reads and clears the pending upgrade record, so the upgrade is reported
@@ -77,7 +77,7 @@ public sealed partial class WardrobeService : IWardrobeService
 
         MissingMaterialFinding FindingFor(Guid assetId, string instanceName, int emptyCount)
         {
-            var asset = bgj!.Find(assetId);
+            var asset = _assets!.Find(assetId);
             var (evidence, companion) = MissingMaterialEvidenceFor(asset?.Detection);
             return new MissingMaterialFinding(assetId, asset?.Name, instanceName, emptyCount, evidence, companion);
         }
@@ -117,7 +117,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // actionable step.
         foreach (var linked in detection.LinkedCompanions)
         {
-            var companionAsset = bgj!.Find(linked.AssetId);
+            var companionAsset = _assets!.Find(linked.AssetId);
             var companionPath = companionAsset is null
                 ? null
                 : ResolveCompanionPackagePath(companionAsset, linked.PackagePath);
@@ -155,7 +155,7 @@ public sealed partial class WardrobeService : IWardrobeService
         CancellationToken cancellationToken,
         IReadOnlyCollection<string>? acceptCompileErrorsIn = null)
     {
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         var project = RequireProject(projectId);
         var entries = project.AppliedOutfits.Where(a => a.AssetId == assetId).ToList();
         if (entries.Count == 0)
@@ -163,7 +163,7 @@ public sealed partial class WardrobeService : IWardrobeService
             throw new WardrobeException(WardrobeError.NotApplied, $"asset {assetId} is not applied");
         }
 
-        var sceneName = bgj!.Find(assetId)?.Name ?? entries[0].InstanceName;
+        var sceneName = _assets!.Find(assetId)?.Name ?? entries[0].InstanceName;
         var step = new HistoryStep(HistoryStepKind.OutfitRemoved, sceneName);
         await EnsureEditorAsync(project, progress, cancellationToken, acceptCompileErrorsIn).ConfigureAwait(false);
         await EnsureSceneMatchesRecipeAsync(project, progress, cancellationToken).ConfigureAwait(false);
@@ -213,7 +213,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // Push the dropped rows to the scene for the domains that were in
         // step before the removal.
         await PushForgottenAsync(project, forgotten, inStep, progress, cancellationToken).ConfigureAwait(false);
-        bgm?.Record(
+        _journal?.Record(
             JournalEventKind.Milestone,
             "OutfitRemoved",
             new Dictionary<string, string>
@@ -392,11 +392,11 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         try
         {
-            return ColorwaySiblings.StructureOf(await bgk!.ListAvatarPartsAsync(baseInstance, cancellationToken).ConfigureAwait(false));
+            return ColorwaySiblings.StructureOf(await _bridge!.ListAvatarPartsAsync(baseInstance, cancellationToken).ConfigureAwait(false));
         }
         catch (BridgeException exception)
         {
-            bgm?.Record(
+            _journal?.Record(
                 JournalEventKind.Action,
                 "ColorwayCarrySkipped",
                 JournalError.WithBridgeCall(
@@ -420,11 +420,11 @@ public sealed partial class WardrobeService : IWardrobeService
         CancellationToken cancellationToken)
     {
         progress?.Report(WardrobeStage.Removing);
-        var query = await bgk!.QueryObjectByNameAsync(entry.InstanceName, project.BaseInstanceName, cancellationToken).ConfigureAwait(false);
+        var query = await _bridge!.QueryObjectByNameAsync(entry.InstanceName, project.BaseInstanceName, cancellationToken).ConfigureAwait(false);
         var target = ResolveSingleInstance(query, entry, project.BaseInstanceName);
         if (target is not null)
         {
-            await bgk.DeleteObjectAtPathAsync(target.Root, target.Path, cancellationToken).ConfigureAwait(false);
+            await _bridge.DeleteObjectAtPathAsync(target.Root, target.Path, cancellationToken).ConfigureAwait(false);
         }
 
         // The outfits still worn once this piece comes off.
@@ -462,7 +462,7 @@ public sealed partial class WardrobeService : IWardrobeService
             {
                 continue;
             }
-            var after = await bgk!.QueryObjectAtPathAsync(root, target?.Path ?? "", cancellationToken).ConfigureAwait(false);
+            var after = await _bridge!.QueryObjectAtPathAsync(root, target?.Path ?? "", cancellationToken).ConfigureAwait(false);
             if (target is not null && after.Exists)
             {
                 throw new WardrobeException(

@@ -13,9 +13,9 @@ public sealed partial class WardrobeService : IWardrobeService
     private async Task RemoveBaseCoreAsync(
         Guid projectId, StageTracker progress, CancellationToken cancellationToken)
     {
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         var project = RequireProject(projectId);
-        var baseName = project.BaseAssetId is { } baseId ? bgj.Find(baseId)?.Name : null;
+        var baseName = project.BaseAssetId is { } baseId ? _assets.Find(baseId)?.Name : null;
         baseName ??= project.BaseInstanceName ?? string.Empty;
         // The base name is worked out before this guard. The base is missing only when both the
         // asset id and the instance name are null, so a base with just an instance name can still
@@ -52,7 +52,7 @@ public sealed partial class WardrobeService : IWardrobeService
         ForgetInRecipe(project, outfits);
         var (orphanedToggles, strippedToggles) = OutfitAbilities.Prune(project, removedInstances);
         Touch(project, new HistoryStep(HistoryStepKind.BaseRemoved, baseName, ""));
-        bgm?.Record(JournalEventKind.Milestone, "BaseRemoved", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "BaseRemoved", new Dictionary<string, string>
         {
             ["discardedOutfits"] = discardedOutfits.ToString(CultureInfo.InvariantCulture),
             ["orphanedToggles"] = orphanedToggles.ToString(CultureInfo.InvariantCulture),
@@ -69,7 +69,7 @@ public sealed partial class WardrobeService : IWardrobeService
             await EnsureEditorAsync(project, progress, cancellationToken).ConfigureAwait(false);
             progress?.Report(WardrobeStage.Removing);
             // The root is the addressing base: its transform edits reach the recipe and the avatar may no longer wear a copy — removing it unaddressed would TRASH that user work. The exists-check happens under a LIVE editor, not for the editor's sake but because EnsureEditorAsync may itself have just RECOVERED from a lost reply that LANDED after the caller's 30 s budget (Unity's undo stack holds it across a domain reload), and the object may therefore not exist YET — the probe keeps that reconciliation this remove's job instead of deleting nothing.
-            var found = await bgk.QueryObjectAtPathAsync(project.BaseInstanceName, "", cancellationToken)
+            var found = await _bridge.QueryObjectAtPathAsync(project.BaseInstanceName, "", cancellationToken)
                                      .ConfigureAwait(false);
             // A match count above one stops the remove before anything is deleted. A null count
             // skips this check, so the existence probe alone decides.
@@ -81,7 +81,7 @@ public sealed partial class WardrobeService : IWardrobeService
             if (found.Exists)
                 try
                 {
-                    await bgk.DeleteObjectAtPathAsync(project.BaseInstanceName, "", cancellationToken)
+                    await _bridge.DeleteObjectAtPathAsync(project.BaseInstanceName, "", cancellationToken)
                                  .ConfigureAwait(false);
                 }
                 catch (BridgeException ex) when (ex.Code == BridgeErrorCode.NotFound)
@@ -128,7 +128,7 @@ public sealed partial class WardrobeService : IWardrobeService
     private async Task RestoreWardrobeCoreAsync(
         Guid projectId, WardrobeChanges changes, StageTracker progress, CancellationToken cancellationToken)
     {
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         // Any notices held from an earlier step for this project are dropped before the restore
         // starts, so only this restore's notices can be released at the end.
         _heldBaseNotices.TryRemove(projectId, out _);
@@ -189,12 +189,12 @@ public sealed partial class WardrobeService : IWardrobeService
                     WardrobeError.BaseNotApplied, "the recipe has no base to put the outfit back on");
             var asset = RequireAsset(piece.AssetId);
             await EnsurePayloadMaterializedAsync(
-                asset, progress, cancellationToken, quiet: false).ConfigureAwait(false);
+                asset, progress, cancellationToken, structuresNow: false).ConfigureAwait(false);
             // The wear's own recorded prefab remembers a DIFFERENT root than this piece's replay, so its package expectation cannot be the plan's; the picked-now arm it could have derived from therefore has no basis here either.
             var restorePlan = ResolveApplyPlan(
-                project, asset, piece.PrefabPath, piece.PackagePath, backfill: null, "picked");
+                project, asset, piece.PrefabPath, piece.PackagePath, sceneRoot: null, "picked");
             var (returned, _) = await WearOutfitAsync(
-                project, asset, restorePlan, quiet: false, progress, cancellationToken)
+                project, asset, restorePlan, recordLollipops: true, progress, cancellationToken)
                 .ConfigureAwait(false);
             // The restored outfit keeps its historical apply time rather than the time of the
             // replay.
@@ -202,13 +202,13 @@ public sealed partial class WardrobeService : IWardrobeService
             _committer.CommitInFlight(project);
             worn++;
         }
-        bgm?.Record(JournalEventKind.Milestone, "WardrobeRestored", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "WardrobeRestored", new Dictionary<string, string>
         {
             ["removed"] = removed.ToString(CultureInfo.InvariantCulture),
             ["worn"] = worn.ToString(CultureInfo.InvariantCulture)
         });
         // A carried hold lets a later step ship the collected heads in ONE sheet — and a hold that dies with a swallowed lost-reply becomes PERMANENT: the next apply overwrites the same memory and the heads file forever. The caller ships what it carried; a direct restore releases on the spot.
-        if (!changes.HoldNotices) ReleaseHeldNotices(projectId, applied: true);
+        if (!changes.HoldNotices) ReleaseHeldNotices(projectId, tell: true);
     }
 
     // MARK: - Explicit base edition
@@ -225,7 +225,7 @@ public sealed partial class WardrobeService : IWardrobeService
         if (edition == null)
         {
             await EnsureEditorAsync(project, progress, cancellationToken).ConfigureAwait(false);
-            return await BaseEditionScene.ReadAsync(bgk, worn, cancellationToken).ConfigureAwait(false);
+            return await BaseEditionScene.ReadAsync(_bridge, worn, cancellationToken).ConfigureAwait(false);
         }
         var detection = RequireAsset(baseId).Detection;
         // Only a detection that exists and reports no main scene goes further. A null detection or
@@ -235,17 +235,17 @@ public sealed partial class WardrobeService : IWardrobeService
         // A missing prefab, or the prefab already worn, gives nothing new to preview.
         if (prefab == null || prefab.Length == 0 || string.Equals(prefab, project.BasePrefabPath, StringComparison.Ordinal))
             return null;
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         await EnsureEditorAsync(project, progress, cancellationToken).ConfigureAwait(false);
         // Only INSTANTIATE the prefab edition (asset + probe create — the operation that proves identity without changing the avatar). Packages for it are ensured by the REAL apply's materialization, before that apply's own lost-reply guard restart — ensuring them here instead spends a restart on a project that may then back out, and a backed-out probe can never sweep the project's others anyway(the project-wide import(c29cb71) and its revert(b59fb8c) live in git history).
-        if (!await bgk.AssetExistsAsync(prefab, cancellationToken).ConfigureAwait(false)) return null;
+        if (!await _bridge.AssetExistsAsync(prefab, cancellationToken).ConfigureAwait(false)) return null;
         var stem = Path.GetFileNameWithoutExtension(prefab);
         // Existing scene roots share the probe's base name. Remove by name only the roots this read added and still using the source stem/duplicate pattern — never a pre-existing duplicate.
-        var rootsBefore = (await bgk.ListSceneRootsAsync(cancellationToken).ConfigureAwait(false)).Roots.ToHashSet(StringComparer.Ordinal);
+        var rootsBefore = (await _bridge.ListSceneRootsAsync(cancellationToken).ConfigureAwait(false)).Roots.ToHashSet(StringComparer.Ordinal);
         string probe;
         try
         {
-            probe = (await bgk.InstantiatePrefabAsync(prefab, parent: null, cancellationToken).ConfigureAwait(false)).Name;
+            probe = (await _bridge.InstantiatePrefabAsync(prefab, parentName: null, cancellationToken).ConfigureAwait(false)).Name;
         }
         catch (BridgeException)
         {
@@ -254,7 +254,7 @@ public sealed partial class WardrobeService : IWardrobeService
             await RemoveStrayProbesAsync(rootsBefore, stem).ConfigureAwait(false);
             throw;
         }
-        try { return await BaseEditionScene.ReadAsync(bgk, probe, cancellationToken).ConfigureAwait(false); }
+        try { return await BaseEditionScene.ReadAsync(_bridge, probe, cancellationToken).ConfigureAwait(false); }
         finally { await RemoveProbeAsync(probe).ConfigureAwait(false); }
     }
 
@@ -267,8 +267,8 @@ public sealed partial class WardrobeService : IWardrobeService
         {
             // Cleanup ignores the caller's token so that a cancelled read still gets its leftover
             // instance removed.
-            await bgk.WaitForBridgeAsync(CleanupBridgeDeadline, CancellationToken.None).ConfigureAwait(false);
-            roots = (await bgk.ListSceneRootsAsync(CancellationToken.None).ConfigureAwait(false)).Roots;
+            await _bridge.WaitForBridgeAsync(CleanupBridgeDeadline, CancellationToken.None).ConfigureAwait(false);
+            roots = (await _bridge.ListSceneRootsAsync(CancellationToken.None).ConfigureAwait(false)).Roots;
         }
         catch (BridgeException ex)
         {
@@ -313,7 +313,7 @@ public sealed partial class WardrobeService : IWardrobeService
     private async Task<bool> EnsureProjectPackagesCoreAsync(
         Guid projectId, StageTracker progress, CancellationToken cancellationToken)
     {
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         var project = RequireProject(projectId);
         // With no base there are no assets to plan for, so the method returns false without doing
         // any work.
@@ -323,11 +323,11 @@ public sealed partial class WardrobeService : IWardrobeService
         var projectAssemblyGuids = ProjectAssemblyGuidsFor(project);
         foreach (var assetId in BuildAssetIds(project))
         {
-            var asset = bgj.Find(assetId);
+            var asset = _assets.Find(assetId);
             if (asset == null) continue;
             // Each asset is materialized before its package scan is refreshed, so the plan is
             // built from the current detection.
-            await MaterializeAsync(asset, quiet: false, progress, cancellationToken).ConfigureAwait(false);
+            await MaterializeAsync(asset, required: true, progress, cancellationToken).ConfigureAwait(false);
             await RefreshPackageScanAsync(asset, cancellationToken).ConfigureAwait(false);
             plans.Add(PayloadPackagePolicy.PlanFor(asset.Detection, _versions, projectAssemblyGuids));
         }
@@ -337,16 +337,16 @@ public sealed partial class WardrobeService : IWardrobeService
     /// <summary>Recorded dependencies TELNELIN cannot fetch reproducibly.</summary>
     public IReadOnlyList<string>? PackagesTelnelinCannotFetch(Guid projectId)
     {
-        var project = bgi.Find(projectId);
+        var project = _projects.Find(projectId);
         if (project == null) return null;
         var unrepairable = new List<PayloadPackagePlan>();
         foreach (var assetId in BuildAssetIds(project))
         {
-            var d = bgj.Find(assetId)?.Detection;
-            // Any asset that is missing, not yet scanned to level 2 when bgp is set, or that
+            var d = _assets.Find(assetId)?.Detection;
+            // Any asset that is missing, not yet scanned to level 2 when _packageScanner is set, or that
             // references 32 or more packages makes the whole answer null (unknown) rather than
             // partial.
-            if (d == null || (bgp is not null && d.PackageScan < 2)
+            if (d == null || (_packageScanner is not null && d.PackageScan < 2)
                 || d.ReferencedPackageIds.Count >= 32)
                 return null;
             unrepairable.Add(PayloadPackagePolicy.PlanFor(d, _versions, projectAssemblyGuids: null));

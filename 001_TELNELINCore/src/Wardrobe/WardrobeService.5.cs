@@ -1,6 +1,7 @@
 using TELNELIN.Core.Bridge;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.Import;
+using TELNELIN.Core.Customization;
 using TELNELIN.Core.Setup;
 using TELNELIN.Core.Storage;
 
@@ -15,7 +16,7 @@ namespace TELNELIN.Core.Wardrobe
         {
             // The busy scope is disposed in finally, so it is closed even when an import throws or
             // is cancelled.
-            var busy = bgo?.Begin();
+            var busy = _busyTracker?.Begin();
             try
             {
                 var project = RequireProject(projectId);
@@ -30,7 +31,7 @@ namespace TELNELIN.Core.Wardrobe
 
                 foreach (var linked in detection.LinkedCompanions)
                 {
-                    var companion = bgj.Find(linked.AssetId);
+                    var companion = _assets.Find(linked.AssetId);
                     if (companion is null)
                     {
                         continue;
@@ -55,7 +56,7 @@ namespace TELNELIN.Core.Wardrobe
                 {
                     await EnsureCompanionImportedAsync(project, companion, progress, cancellationToken).ConfigureAwait(false);
                 }
-                bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "LinkedCompanionsImported", (System.Collections.Generic.Dictionary<string, string>?)null);
+                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "LinkedCompanionsImported", (System.Collections.Generic.Dictionary<string, string>?)null);
             }
             finally
             {
@@ -68,7 +69,7 @@ namespace TELNELIN.Core.Wardrobe
         {
             System.ArgumentException.ThrowIfNullOrEmpty(packageRelativePath, "packageRelativePath");
             System.ArgumentException.ThrowIfNullOrEmpty(probeAssetPath, "probeAssetPath");
-            var busy = bgo?.Begin();
+            var busy = _busyTracker?.Begin();
             try
             {
                 var project = RequireProject(projectId);
@@ -87,7 +88,7 @@ namespace TELNELIN.Core.Wardrobe
                 var companion = new CompanionImport(packageRelativePath, packagePath, probeAssetPath, StripRootsFor(packageRelativePath, asset.Detection, embedded), embedded);
                 await EnsureEditorAsync(project, progress, cancellationToken).ConfigureAwait(false);
                 await EnsureCompanionImportedAsync(project, companion, progress, cancellationToken).ConfigureAwait(false);
-                bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "AssetPackageImported", (System.Collections.Generic.Dictionary<string, string>?)null);
+                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "AssetPackageImported", (System.Collections.Generic.Dictionary<string, string>?)null);
             }
             finally
             {
@@ -143,7 +144,7 @@ namespace TELNELIN.Core.Wardrobe
 
             foreach (var linked in detection.LinkedCompanions)
             {
-                var companion = bgj.Find(linked.AssetId);
+                var companion = _assets.Find(linked.AssetId);
                 if (companion is null)
                 {
                     continue;
@@ -157,7 +158,7 @@ namespace TELNELIN.Core.Wardrobe
             // Skips when no package scanner is set, when nothing was detected, or when this
             // asset's package scan is already at version 2 or higher, so a payload is rescanned at
             // most once per version.
-            if (bgp is null || asset.Detection is not { PackageScan: < 2 })
+            if (_packageScanner is null || asset.Detection is not { PackageScan: < 2 })
             {
                 return;
             }
@@ -172,7 +173,7 @@ namespace TELNELIN.Core.Wardrobe
 
             // With no packages declared the scan is empty, yet it is still written and stamped
             // below so the asset is not rescanned each time.
-            var scan = onDisk.Count == 0 ? PayloadPackageScan.Empty : await Task.Run(() => bgp.Scan(onDisk, cancellationToken), cancellationToken).ConfigureAwait(false);
+            var scan = onDisk.Count == 0 ? PayloadPackageScan.Empty : await Task.Run(() => _packageScanner.Scan(onDisk, cancellationToken), cancellationToken).ConfigureAwait(false);
             // Each list is copied, so the asset and the stored record never share one list
             // instance.
             asset.Detection.ReferencedPackageIds = new List<string>(scan.PackageIds);
@@ -185,22 +186,22 @@ namespace TELNELIN.Core.Wardrobe
             // The stored record can be a different object from the asset passed in, so it is
             // updated and saved separately; an asset no longer in the library is only updated in
             // memory.
-            var current = bgj.Find(asset.Id);
+            var current = _assets.Find(asset.Id);
             if (current?.Detection is { } detection)
             {
                 detection.ReferencedPackageIds = new List<string>(scan.PackageIds);
                 detection.EmbeddedPackages = new List<EmbeddedPackage>(scan.EmbeddedPackages);
                 detection.AssemblyDefinitionGuids = new List<string>(scan.AssemblyDefinitionGuids);
                 detection.PackageScan = 2;
-                bgj.Upsert(current);
+                _assets.Upsert(current);
             }
-            bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "PayloadPackagesRescanned", new System.Collections.Generic.Dictionary<string, string> { ["packages"] = onDisk.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["count"] = scan.PackageIds.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["embedded"] = scan.EmbeddedPackages.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) });
+            _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "PayloadPackagesRescanned", new System.Collections.Generic.Dictionary<string, string> { ["packages"] = onDisk.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["count"] = scan.PackageIds.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["embedded"] = scan.EmbeddedPackages.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) });
         }
         private async System.Threading.Tasks.Task RefreshSceneScanAsync(TELNELIN.Core.Domain.Asset asset, System.Threading.CancellationToken cancellationToken)
         {
             // Runs only for assets that have a main scene and have not yet been scene-scanned with
             // SceneScan at 1 or above.
-            if (bgp is null || asset.Detection is not { } detection0 || !detection0.HasSceneMain() || detection0.SceneScan >= 1)
+            if (_packageScanner is null || asset.Detection is not { } detection0 || !detection0.HasSceneMain() || detection0.SceneScan >= 1)
             {
                 return;
             }
@@ -212,7 +213,7 @@ namespace TELNELIN.Core.Wardrobe
             var scenePath = detection0.MainScenePath;
             var scenePackage = detection0.MainScenePackage;
 
-            var measured = await Task.Run(() => bgp.FindSceneRoots(files, scenePath, scenePackage, cancellationToken), cancellationToken).ConfigureAwait(false);
+            var measured = await Task.Run(() => _packageScanner.SceneRoots(files, scenePath, scenePackage, cancellationToken), cancellationToken).ConfigureAwait(false);
             // A null result means the scan gave no answer, so nothing is stamped and the next call
             // tries again.
             if (measured is null)
@@ -226,16 +227,26 @@ namespace TELNELIN.Core.Wardrobe
             var changed = !roots.SequenceEqual(SceneRootsOf(detection0), StringComparer.Ordinal);
             Stamp(detection0);
 
-            var current = bgj.Find(asset.Id);
+            var current = _assets.Find(asset.Id);
             // The stored record is stamped only if its main scene path still matches the one
             // scanned, so roots measured for one scene never land on a record that now points at
             // another.
             if (current?.Detection is { } detection && string.Equals(detection.MainScenePath, scenePath, StringComparison.Ordinal))
             {
                 Stamp(detection);
-                bgj.Upsert(current);
+                _assets.Upsert(current);
             }
-            bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "SceneRootsRescanned", new System.Collections.Generic.Dictionary<string, string> { ["roots"] = measured.Absent ? "absent" : roots.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["changed"] = changed ? "true" : "false" });
+            _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "SceneRootsRescanned", new System.Collections.Generic.Dictionary<string, string> { ["roots"] = measured.Absent ? "absent" : roots.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["changed"] = changed ? "true" : "false" });
+
+            // Marks a detection as scene-scanned and, unless the payload lacked the roots, records
+            // what was measured: one root as the main root, several as the candidates to pick from.
+            void Stamp(DetectionResult target)
+            {
+                target.SceneScan = DetectionResult.CurrentSceneScan;
+                if (measured.Absent) return;
+                target.MainSceneRoot = roots.Count == 1 ? roots[0] : string.Empty;
+                target.CandidateSceneRoots = [.. roots];
+            }
         }
         private static System.Collections.Generic.IReadOnlyList<string> SceneRootsOf(DetectionResult detection)
         {
@@ -348,12 +359,12 @@ namespace TELNELIN.Core.Wardrobe
         {
             // Nothing to do if there is no extractor, the asset was never extracted, or the
             // extraction is still on disk.
-            if (bgn is null || asset.ExtractedPath is null || Directory.Exists(asset.ExtractedPath))
+            if (_extractionCache is null || asset.ExtractedPath is null || Directory.Exists(asset.ExtractedPath))
             {
                 return;
             }
             progress?.Report(WardrobeStage.ExtractingFiles);
-            var result = await bgn.EnsureExtractedAsync(asset.Id, cancellationToken).ConfigureAwait(false);
+            var result = await _extractionCache.EnsureExtractedAsync(asset.Id, cancellationToken).ConfigureAwait(false);
             // A payload that is not required may stay missing; its callers carry on without it.
             if (result.IsUsable || !@required)
             {
@@ -361,15 +372,15 @@ namespace TELNELIN.Core.Wardrobe
             }
             throw result.Outcome switch
             {
-                EnsureExtractedOutcome.ArchiveCorrupt => new WardrobeException(WardrobeError.ArchiveCorrupt, $"the stored archive for '{asset.Name}' did not re-extract to a payload matching its baseline ({result.FailureCode ?? "unknown"}) — the archive is damaged; re-import the original file", null),
-                EnsureExtractedOutcome.RebuildBlocked => new WardrobeException(WardrobeError.ExtractedFilesIncomplete, $"the files for '{asset.Name}' re-extracted but could not be put in place ({result.FailureCode ?? "unknown"}) — something is holding them; retry in a moment", null),
+                EnsureExtractedOutcome.ArchiveCorrupt => new WardrobeException(WardrobeError.AssetArchiveCorrupt, $"the stored archive for '{asset.Name}' did not re-extract to a payload matching its baseline ({result.FailureCode ?? "unknown"}) — the archive is damaged; re-import the original file", null),
+                EnsureExtractedOutcome.RebuildBlocked => new WardrobeException(WardrobeError.AssetFilesInUse, $"the files for '{asset.Name}' re-extracted but could not be put in place ({result.FailureCode ?? "unknown"}) — something is holding them; retry in a moment", null),
                 _ => new WardrobeException(WardrobeError.AssetFilesMissing, $"the extracted files for '{asset.Name}' are gone and cannot be rebuilt ({result.Outcome}) — re-import the asset", null),
             };
         }
 
-        private AvatarProject RequireProject(Guid projectId) => bgi.Find(projectId) ?? throw new WardrobeException(WardrobeError.ProjectNotProvisioned, $"avatar project {projectId} does not exist", null);
+        private AvatarProject RequireProject(Guid projectId) => _projects.Find(projectId) ?? throw new WardrobeException(WardrobeError.ProjectNotProvisioned, $"avatar project {projectId} does not exist", null);
 
-        private TELNELIN.Core.Domain.Asset RequireAsset(Guid assetId) => bgj.Find(assetId) ?? throw new WardrobeException(WardrobeError.AssetFilesMissing, $"asset {assetId} is not in the library", null);
+        private TELNELIN.Core.Domain.Asset RequireAsset(Guid assetId) => _assets.Find(assetId) ?? throw new WardrobeException(WardrobeError.AssetFilesMissing, $"asset {assetId} is not in the library", null);
 
         /// <summary><c>true</c> when something was installed.</summary>
         private async System.Threading.Tasks.Task<bool> EnsurePackagesAsync(AvatarProject project, System.Collections.Generic.IReadOnlyList<PayloadPackagePlan> plans, System.IProgress<WardrobeStage>? progress, System.Threading.CancellationToken cancellationToken)
@@ -393,7 +404,7 @@ namespace TELNELIN.Core.Wardrobe
                 var data = new System.Collections.Generic.Dictionary<string, string> { ["count"] = unknown.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) };
                 var pubs = TELNELIN.Core.Import.PublicPackageIds.Of(unknown);
                 if (pubs is not null && pubs.Count > 0) data["unknownPackages"] = string.Join(",", pubs);
-                bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "PayloadPackagesUnknown", data);
+                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "PayloadPackagesUnknown", data);
             }
 
             // No install means no Unity project is needed, so RequireUnityProject is checked only
@@ -407,7 +418,7 @@ namespace TELNELIN.Core.Wardrobe
             progress?.Report(WardrobeStage.InstallingPackages);
             try
             {
-                return await bgl.EnsurePackagesAsync(project.UnityProjectPath!, install, cancellationToken).ConfigureAwait(false);
+                return await _editorHost.EnsurePackagesAsync(project.UnityProjectPath!, install, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception error) when (error is InvalidOperationException or IOException or HttpRequestException)
             {
@@ -444,7 +455,7 @@ namespace TELNELIN.Core.Wardrobe
                     // recorded.
                     data["unreadableAt"] = ProjectRelative(root, unreadable[0]);
                 }
-                bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "UtsMaterialsConverted", data);
+                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "UtsMaterialsConverted", data);
             }
         }
 
@@ -456,7 +467,7 @@ namespace TELNELIN.Core.Wardrobe
 
         private PayloadPackagePlan GoGoLocoPackagePlan(AvatarProject project) => project.GoGoLoco switch
         {
-            GoGoLocoVariant.Stock or GoGoLocoVariant.Signed when GoGoLocoCopy.SourceFor(project.UnityProjectPath, project.GoGoLoco!.Value) == SceneCopySource.LinkedCompanion => new PayloadPackagePlan(GoGoLocoPackage.Package(_versions), Array.Empty<string>()),
+            GoGoLocoVariant.All or GoGoLocoVariant.Beyond when GoGoLocoCopy.SourceFor(project.UnityProjectPath, project.GoGoLoco!.Value) == GoGoLocoSource.Package => new PayloadPackagePlan(GoGoLocoPackage.Package(_versions), Array.Empty<string>()),
             _ => PayloadPackagePlan.Empty,
         };
 
@@ -478,13 +489,13 @@ namespace TELNELIN.Core.Wardrobe
 
             try
             {
-                BridgeHello? hello = await bgk.HelloAsync(cancellationToken).ConfigureAwait(false);
+                BridgeHello? hello = await _bridge.HelloAsync(cancellationToken).ConfigureAwait(false);
                 // The marker is cleared only when the editor answers and says compilation did not
                 // fail; a null answer or a failed compile leaves it in place.
                 if (hello is { CompileFailed: false })
                 {
                     _pendingImports.Clear(project.Id, null);
-                    bgm?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Action, "PendingImportCleared", new System.Collections.Generic.Dictionary<string, string> { ["why"] = "compiles" });
+                    _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Action, "PendingImportCleared", new System.Collections.Generic.Dictionary<string, string> { ["why"] = "compiles" });
                 }
             }
             catch (BridgeException)
@@ -501,7 +512,7 @@ namespace TELNELIN.Core.Wardrobe
 
         private TELNELIN.Core.Bridge.CompileCulprit? FindCompileCulprit(AvatarProject project, IReadOnlyList<string> brokenPaths)
         {
-            return new CompileCulpritFinder(bgj, _pendingImports, null, null).Find(project, brokenPaths);
+            return new CompileCulpritFinder(_assets, _pendingImports, null, null).Find(project, brokenPaths);
         }
     }
 }

@@ -25,7 +25,7 @@ public sealed partial class WardrobeService : IWardrobeService
         CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(culprit);
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         var project = RequireProject(projectId);
         RequireUnityProject(project);
 
@@ -38,7 +38,7 @@ public sealed partial class WardrobeService : IWardrobeService
             || pending?.AssetId is not { } recordedAsset
             || pending.Entries is not { Count: > 0 }
             || culprit.AssetId != recordedAsset
-            || bgj.Find(recordedAsset) is null
+            || _assets.Find(recordedAsset) is null
             || project.BaseAssetId == recordedAsset
             || project.AppliedOutfits.Any(o => o.AssetId == recordedAsset))
         {
@@ -92,7 +92,7 @@ public sealed partial class WardrobeService : IWardrobeService
         var project = RequireProject(projectId);
         RequireUnityProject(project);
         if (!culprit.TakeOff || culprit.AssetId is not { } assetId
-            || bgj.Find(assetId) is null
+            || _assets.Find(assetId) is null
             || project.BaseAssetId == assetId
             || !project.AppliedOutfits.Any(o => o.AssetId == assetId)
             || OwnFilesOf(project, assetId) is not { } own)
@@ -112,7 +112,7 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         var verdict = ProjectReferenceScan.Scan(
             project.UnityProjectPath!, own.Entries, guids, false, out _);
-        if (verdict != ProjectReferenceVerdict.Clean)
+        if (verdict != ProjectReferenceVerdict.Clear)
         {
             throw CompileCulpritRefusal(
                 WardrobeError.CompileCulpritInUse,
@@ -136,7 +136,7 @@ public sealed partial class WardrobeService : IWardrobeService
         StageTracker progress,
         CancellationToken cancellationToken)
     {
-        using var busy = bgo?.Begin();
+        using var busy = _busyTracker?.Begin();
         var project = RequireProject(projectId);
         // Roots are deduplicated case-insensitively, since several entries usually share one
         // owning root and paths are compared without case.
@@ -153,7 +153,7 @@ public sealed partial class WardrobeService : IWardrobeService
         foreach (var entry in project.AppliedOutfits
                      .Where(o => o.AssetId == assetId).ToList())
         {
-            var query = await bgk.QueryObjectByNameAsync(
+            var query = await _bridge.QueryObjectByNameAsync(
                 entry.InstanceName, project.BaseInstanceName,
                 cancellationToken).ConfigureAwait(false);
             BridgeObjectMatch? match;
@@ -174,7 +174,7 @@ public sealed partial class WardrobeService : IWardrobeService
                     WardrobeError.CompileCulpritNotInScene, "notFound");
             }
         }
-        bgm?.Record(JournalEventKind.Action, "CompileCulpritTakeOffStarted", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "CompileCulpritTakeOffStarted", new Dictionary<string, string>
         {
             ["pieces"] = project.AppliedOutfits.Count(o => o.AssetId == assetId)
                 .ToString(CultureInfo.InvariantCulture),
@@ -183,7 +183,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // outfit is off but before any delete, so the files are kept.
         if ((await RemoveOutfitCoreAsync(
                 projectId, assetId, progress, cancellationToken, ownRoots)
-                .ConfigureAwait(false)).Any(t => t.Instance is null))
+                .ConfigureAwait(false)).Any(t => t.Target is null))
         {
             throw CompileCulpritRefusal(
                 WardrobeError.CompileCulpritFilesKept, "instanceGone");
@@ -195,7 +195,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // a refusal here keeps the files.
         var verdict = ProjectReferenceScan.Scan(
             project.UnityProjectPath!, own.Entries, guids, true, out _);
-        if (verdict != ProjectReferenceVerdict.Clean)
+        if (verdict != ProjectReferenceVerdict.Clear)
         {
             throw CompileCulpritRefusal(
                 WardrobeError.CompileCulpritFilesKept,
@@ -241,7 +241,7 @@ public sealed partial class WardrobeService : IWardrobeService
     {
         // The refusal is journalled when it is built, so each thrown culprit refusal has exactly
         // one CompileCulpritRefused entry.
-        bgm?.Record(JournalEventKind.Action, "CompileCulpritRefused", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Action, "CompileCulpritRefused", new Dictionary<string, string>
         {
             ["error"] = error.ToString(),
             ["reason"] = reason,
@@ -299,7 +299,7 @@ public sealed partial class WardrobeService : IWardrobeService
             && (existing.AssetId != assetId
                 || !string.Equals(existing.PackagePath, packagePath, StringComparison.OrdinalIgnoreCase)))
         {
-            bgm?.Record(JournalEventKind.Action, "PendingImportKept", new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Action, "PendingImportKept", new Dictionary<string, string>
             {
                 ["why"] = "otherItem",
             });
@@ -349,7 +349,7 @@ public sealed partial class WardrobeService : IWardrobeService
         string cause,
         CancellationToken cancellationToken)
     {
-        var editorAlive = bgl.IsTrackedEditorAlive(project.UnityProjectPath!);
+        var editorAlive = _editorHost.IsTrackedEditorAlive(project.UnityProjectPath!);
         // The rollback is told whether the tracked editor is alive for this project, read just
         // before the delete starts.
         var result = await RollbackImportAsync(
@@ -369,7 +369,7 @@ public sealed partial class WardrobeService : IWardrobeService
         CancellationToken cancellationToken)
     {
         progress?.Report(WardrobeStage.SavingScene);
-        _ = (await bgk.SaveSceneAsync(cancellationToken).ConfigureAwait(false))
+        _ = (await _bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false))
             .Saved;
     }
 
@@ -385,7 +385,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // A project with no base instance name skips the scene check entirely.
         if (project.BaseInstanceName is null) return;
         progress?.Report(WardrobeStage.Verifying);
-        var roots = await bgk.ListSceneRootsAsync(cancellationToken)
+        var roots = await _bridge.ListSceneRootsAsync(cancellationToken)
             .ConfigureAwait(false);
         if (roots.Roots.Contains(
             project.BaseInstanceName, StringComparer.Ordinal)) return;
@@ -397,12 +397,12 @@ public sealed partial class WardrobeService : IWardrobeService
         if (sceneClass != "telnelinScene")
         {
             var step = await WorkspaceScene.EnsureActiveAsync(
-                bgk, cancellationToken).ConfigureAwait(false);
+                _bridge, cancellationToken).ConfigureAwait(false);
             sceneClass = step.SceneClass ?? sceneClass;
             var found = false;
             if (step.Outcome == WorkspaceSceneOutcome.Opened)
             {
-                roots = await bgk.ListSceneRootsAsync(cancellationToken)
+                roots = await _bridge.ListSceneRootsAsync(cancellationToken)
                     .ConfigureAwait(false);
                 found = roots.Roots.Contains(
                     project.BaseInstanceName, StringComparer.Ordinal);
@@ -410,7 +410,7 @@ public sealed partial class WardrobeService : IWardrobeService
                 // scene, so the miss reason names that class.
                 sceneClass = roots.ActiveScene ?? "telnelinScene";
             }
-            bgm?.Record(JournalEventKind.Milestone, "SceneCheckReopened",
+            _journal?.Record(JournalEventKind.Milestone, "SceneCheckReopened",
                 step.AddTo(new Dictionary<string, string>
                 {
                     ["found"] = found ? "true" : "false",
@@ -419,7 +419,7 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         var why = SceneMissReason.For(sceneClass);
         throw new WardrobeException(
-            WardrobeError.AlreadyProvisioned,
+            WardrobeError.SceneOutOfSync,
             $"the recipe says base '{project.BaseInstanceName}' is applied but the active " +
             $"scene does not contain it ({why ?? "active scene unknown"})")
         {
@@ -443,16 +443,16 @@ public sealed partial class WardrobeService : IWardrobeService
         BridgeInstantiatedPrefab instance;
         try
         {
-            instance = await bgk.InstantiatePrefabAsync(
+            instance = await _bridge.InstantiatePrefabAsync(
                 plan.PrefabPath, parentName, cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException first)
             when (first.Code == BridgeErrorCode.NotFound
                   && InstantiateRefusals.RefreshMayHeal(InstantiateRefusals.From(first)))
         {
-            var refreshWaited = await bgk.RefreshAssetsAndWaitAsync(
+            var refreshWaited = await _bridge.RefreshAssetsAndWaitAsync(
                 cancellationToken).ConfigureAwait(false);
-            bgm?.Record(JournalEventKind.Action, "InstantiateHealing", JournalError.WithReason(new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Action, "InstantiateHealing", JournalError.WithReason(new Dictionary<string, string>
             {
                 ["refreshWaited"] = refreshWaited ? "true" : "false",
             }, first));
@@ -473,7 +473,7 @@ public sealed partial class WardrobeService : IWardrobeService
             progress?.Report(WardrobeStage.Instantiating);
             try
             {
-                instance = await bgk.InstantiatePrefabAsync(
+                instance = await _bridge.InstantiatePrefabAsync(
                     plan.PrefabPath, parentName, cancellationToken).ConfigureAwait(false);
             }
             catch (BridgeException again)
@@ -489,7 +489,7 @@ public sealed partial class WardrobeService : IWardrobeService
                         .ConfigureAwait(false))
                     throw;
                 progress?.Report(WardrobeStage.Instantiating);
-                instance = await bgk.InstantiatePrefabAsync(
+                instance = await _bridge.InstantiatePrefabAsync(
                     plan.PrefabPath, parentName, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -535,7 +535,7 @@ public sealed partial class WardrobeService : IWardrobeService
                     packagePath, plan.StripRoots, StrippedPackageCacheDirectory);
                 repair = OwnFileRestore.Plan(
                     projectPath, strippedPath, plan.PrefabPath);
-                if (repair.Outcome == OwnFileRestoreOutcome.Ready)
+                if (repair.Outcome == OwnFileRestoreOutcome.Restore)
                     copy = UnityPackageStripper.KeepOnlyEntries(
                         strippedPath,
                         [.. repair.Entries.Select(e => e.AssetGuid)],
@@ -558,7 +558,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // A missing plan, non-ready outcome, missing landing or missing copy all skip the restore;
         // conflicts are journalled when the plan counted any.
         if (repair is null
-            || repair.Outcome != OwnFileRestoreOutcome.Ready
+            || repair.Outcome != OwnFileRestoreOutcome.Restore
             || repair.Landing is null
             || copy is null)
         {
@@ -570,11 +570,11 @@ public sealed partial class WardrobeService : IWardrobeService
             if (repair is not null && repair.Conflicts > 0)
                 skipped["conflicts"] = repair.Conflicts.ToString(
                     CultureInfo.InvariantCulture);
-            bgm?.Record(JournalEventKind.Action,
+            _journal?.Record(JournalEventKind.Action,
                 "OwnFilesRestoreSkipped", skipped);
             return false;
         }
-        bgm?.Record(JournalEventKind.Milestone, "OwnFilesRestored",
+        _journal?.Record(JournalEventKind.Milestone, "OwnFilesRestored",
             new Dictionary<string, string>
             {
                 ["trigger"] = trigger,
@@ -592,7 +592,7 @@ public sealed partial class WardrobeService : IWardrobeService
         if (outcome.ImportedPath is null) return false;
         await SettleImportAsync(
             project, package, outcome, repair.Landing,
-            progress, cancellationToken, editorEnsured: true)
+            progress, cancellationToken, rollBack: true)
             .ConfigureAwait(false);
         // Both cached copies are dropped once the import has settled, so
         // repairs do not pile up packages.

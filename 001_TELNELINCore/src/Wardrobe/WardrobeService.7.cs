@@ -14,12 +14,12 @@ public sealed partial class WardrobeService : IWardrobeService
         BridgeLegacyMaterialUpgrade result;
         try
         {
-            result = await bgk.UpgradeLegacyMaterialsAsync(avatarRoot, path, cancellationToken).ConfigureAwait(false);
+            result = await _bridge.UpgradeLegacyMaterialsAsync(avatarRoot, path, cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException e)
         {
             // Without an answer from the bridge there is nothing to upgrade.
-            bgm?.Record(JournalEventKind.Action, "LegacyMaterialsUpgradeSkipped",
+            _journal?.Record(JournalEventKind.Action, "LegacyMaterialsUpgradeSkipped",
                 new Dictionary<string, string> { ["reason"] = e.Reason ?? e.JournalCode });
             return;
         }
@@ -31,7 +31,7 @@ public sealed partial class WardrobeService : IWardrobeService
             return;
         }
 
-        bgm?.Record(JournalEventKind.Milestone, "LegacyMaterialsUpgraded",
+        _journal?.Record(JournalEventKind.Milestone, "LegacyMaterialsUpgraded",
             new Dictionary<string, string>
             {
                 ["upgraded"] = result.Upgraded.ToString(CultureInfo.InvariantCulture),
@@ -74,7 +74,7 @@ public sealed partial class WardrobeService : IWardrobeService
             var footprint = FootprintOf(project, importedCopy);
             rollback = await RollbackImportAsync(
                     unityPath, footprint.Created, RollbackCausePromotion, cancellationToken,
-                    retried: true, keptCount: footprint.Kept)
+                    recheck: true, kept: footprint.Kept)
                 .ConfigureAwait(false);
             // The footprints are forgotten once the rollback has used them, so a later rollback
             // cannot remove the same roots again.
@@ -145,13 +145,13 @@ public sealed partial class WardrobeService : IWardrobeService
             // Assets are only refreshed when a file was actually removed.
             if (deleted.Count > 0)
             {
-                await bgk.RefreshAssetsAsync(cancellationToken).ConfigureAwait(false);
+                await _bridge.RefreshAssetsAsync(cancellationToken).ConfigureAwait(false);
             }
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException
              or ArgumentException or BridgeException)
         {
-            bgm?.Record(JournalEventKind.Error, "ScenePromotionRemoveFailed",
+            _journal?.Record(JournalEventKind.Error, "ScenePromotionRemoveFailed",
                 new Dictionary<string, string> { ["error"] = e is BridgeException b ? b.JournalCode : e.GetType().Name });
         }
     }
@@ -305,7 +305,7 @@ public sealed partial class WardrobeService : IWardrobeService
 
         foreach (var decision in missing)
         {
-            bgm?.Record(JournalEventKind.Milestone, "EmbeddedPackageRestored",
+            _journal?.Record(JournalEventKind.Milestone, "EmbeddedPackageRestored",
                 new Dictionary<string, string> { ["id"] = decision.Package.Id });
         }
 
@@ -350,7 +350,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // unresolved guids.
         foreach (var decision in embedded.Where(d => d.Stripped))
         {
-            bgm?.Record(JournalEventKind.Milestone, "EmbeddedPackageStripped",
+            _journal?.Record(JournalEventKind.Milestone, "EmbeddedPackageStripped",
                 new Dictionary<string, string>
                 {
                     ["id"] = decision.Package.Id,
@@ -432,8 +432,8 @@ public sealed partial class WardrobeService : IWardrobeService
                 // Leaving out an editor tool is only tried when a rollback is allowed. When it
                 // succeeds, the import stands and no failure is reported.
                 if (compile is not null && rollBack
-                    && await LeaveOutEditorToolAsync(
-                        project, packagePath, imported, landing, compile, cancellationToken).ConfigureAwait(false))
+                    && await TryRollBackUnlistedEditorToolAsync(
+                        project, packagePath, imported ?? packagePath, compile, landing, cancellationToken).ConfigureAwait(false))
                 {
                     return;
                 }
@@ -486,7 +486,7 @@ public sealed partial class WardrobeService : IWardrobeService
 
     private void JournalPackageImportFailed(string outcome, string? error, bool landed)
     {
-        bgm?.Record(JournalEventKind.Milestone, "PackageImportFailed",
+        _journal?.Record(JournalEventKind.Milestone, "PackageImportFailed",
             new Dictionary<string, string>
             {
                 ["outcome"] = outcome,
@@ -517,7 +517,7 @@ public sealed partial class WardrobeService : IWardrobeService
         progress?.Report(WardrobeStage.RollingBackImport);
         return await RollbackImportAsync(
                 unityPath, footprint.Created, cause, cancellationToken,
-                retried: true, keptCount: footprint.Kept)
+                recheck: true, kept: footprint.Kept)
             .ConfigureAwait(false);
     }
 
@@ -598,8 +598,8 @@ public sealed partial class WardrobeService : IWardrobeService
     /// </summary>
     private string UnreadablePackage(string projectPath, string importPath, string? landing, ImportGuardPlan plan)
     {
-        // Any entry that is not Free names a project path the import could overwrite.
-        var held = plan.Entries.FirstOrDefault(e => e.Verdict != ImportEntryVerdict.Free)?.ProjectPath;
+        // Any entry that is not Write names a project path the import could overwrite.
+        var held = plan.Entries.FirstOrDefault(e => e.Verdict != ImportEntryVerdict.Write)?.ProjectPath;
         var landingFolder = landing is null
             ? null
             : Path.GetDirectoryName(landing.Replace('\\', '/'))?.Replace('\\', '/');
@@ -614,7 +614,7 @@ public sealed partial class WardrobeService : IWardrobeService
             }
         }
 
-        bgm?.Record(JournalEventKind.Action, "ImportGuardUnreadable",
+        _journal?.Record(JournalEventKind.Action, "ImportGuardUnreadable",
             new Dictionary<string, string>
             {
                 ["read"] = plan.Entries.Count.ToString(CultureInfo.InvariantCulture),

@@ -61,7 +61,7 @@ public sealed partial class WardrobeService : IWardrobeService
             var present = await ReadThroughDialogAsync(() => _bridge.AssetExistsAsync(assetPath, cancellationToken), false).ConfigureAwait(false);
             // Present means the import has landed; absent with a live editor means the old state
             // is still showing.
-            return present ? LandingProbe.New : LandingProbe.Old;
+            return present ? LandingProbe.Landed : LandingProbe.Absent;
         }
         catch (BridgeException exception) when (exception.Code is BridgeErrorCode.Timeout or BridgeErrorCode.Reloading)
         {
@@ -156,14 +156,14 @@ public sealed partial class WardrobeService : IWardrobeService
             !BridgeException.IsCancellation(exception) && !IsCompileCulpritRefusal(exception))
         {
             // A compile-culprit refusal is a consent prompt and writes no failure milestone.
-            _journal?.Record(JournalEventKind.Milestone, eventName, new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Milestone, eventName, JournalError.WithBridgeCall(JournalError.WithReason(new Dictionary<string, string>
             {
                 ["op"] = operation,
                 ["stage"] = stages.LastStage?.ToString() ?? "None",
                 ["error"] = exception is WardrobeException typed
                     ? typed.Error.ToString()
                     : (exception is BridgeException bridgeException ? bridgeException.JournalCode : exception.GetType().Name)
-            }.WithReason(exception).WithBridgeCall(exception));
+            }, exception), exception));
             // A bare rethrow keeps the original stack; the journal entry only adds a record and
             // never swallows the failure.
             throw;

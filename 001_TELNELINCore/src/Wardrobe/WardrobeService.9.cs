@@ -1,4 +1,3 @@
-using TELNELIN.Core.Abstractions;
 using TELNELIN.Core.Bridge;
 using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;

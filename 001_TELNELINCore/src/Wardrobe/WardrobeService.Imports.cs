@@ -22,7 +22,7 @@ public sealed partial class WardrobeService : IWardrobeService
         BridgeException held;
         try
         {
-            return await bgk.ImportPackageAsync(importPath, cancellationToken).ConfigureAwait(false);
+            return await _bridge.ImportPackageAsync(importPath, cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException ex) when (ex.Code == BridgeErrorCode.DialogBlocked)
         {
@@ -44,7 +44,7 @@ public sealed partial class WardrobeService : IWardrobeService
         var then = answered == EditorDialogWait.Answered
             ? started == false ? "resend" : "settle"
             : "failed";
-        bgm?.Record(JournalEventKind.Milestone, "ImportHeldByDialog", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "ImportHeldByDialog", new Dictionary<string, string>
         {
             ["dialog"] = held.Dialog ?? "unknownDialog",
             ["answered"] = WaitWord(answered),
@@ -79,7 +79,7 @@ public sealed partial class WardrobeService : IWardrobeService
             BridgeException held;
             try
             {
-                return await bgk.ImportPackageAsync(importPath, cancellationToken).ConfigureAwait(false);
+                return await _bridge.ImportPackageAsync(importPath, cancellationToken).ConfigureAwait(false);
             }
             catch (BridgeException ex) when (ex.Code == BridgeErrorCode.DialogBlocked && attempt < 3)
             {
@@ -87,7 +87,7 @@ public sealed partial class WardrobeService : IWardrobeService
             }
 
             // A dialog that cannot be settled ends the loop with that attempt's own failure.
-            if (!await bgl.SettleDialogAsync(held, cancellationToken).ConfigureAwait(false))
+            if (!await _editorHost.SettleDialogAsync(held, cancellationToken).ConfigureAwait(false))
                 throw held;
         }
     }
@@ -176,7 +176,7 @@ public sealed partial class WardrobeService : IWardrobeService
             {
                 try
                 {
-                    wait = await bgl
+                    wait = await _editorHost
                         .WaitForDialogAnswerAsync(held, linked.Token)
                         .ConfigureAwait(false);
                 }
@@ -211,7 +211,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // A wait that fails must leave the original failure alone.
         catch (Exception ex) when (!(ex is OperationCanceledException) || !cancellationToken.IsCancellationRequested)
         {
-            bgm?.Record(JournalEventKind.Milestone, "ReadWindowWaitFailed", new Dictionary<string, string>
+            _journal?.Record(JournalEventKind.Milestone, "ReadWindowWaitFailed", new Dictionary<string, string>
             {
                 ["method"] = held.Method ?? "unknown",
                 ["error"] = ex.GetType().Name
@@ -231,7 +231,7 @@ public sealed partial class WardrobeService : IWardrobeService
         _operationStages.Value?.LeaveWindowWait();
 
     private void RecordReadHeld(BridgeException held, EditorDialogWait answered, bool reasked) =>
-        bgm?.Record(JournalEventKind.Milestone, "ReadHeldByDialog", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "ReadHeldByDialog", new Dictionary<string, string>
         {
             ["dialog"] = held.Dialog ?? "unknownDialog",
             ["method"] = held.Method ?? "unknown",
@@ -249,7 +249,7 @@ public sealed partial class WardrobeService : IWardrobeService
         tracker?.EnterWindowWait();
         try
         {
-            return await bgl
+            return await _editorHost
                 .WaitForDialogAnswerAsync(held, cancellationToken)
                 .ConfigureAwait(false);
         }
@@ -312,7 +312,7 @@ public sealed partial class WardrobeService : IWardrobeService
             return null;
 
         var (compileFailed, count) = await WaitForCompileToSettleAsync(cancellationToken).ConfigureAwait(false);
-        bgm?.Record(JournalEventKind.Milestone, "ImportReplyLostChecked", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "ImportReplyLostChecked", new Dictionary<string, string>
         {
             ["compileFailed"] = compileFailed?.ToString() ?? "unknown"
         });
@@ -331,7 +331,7 @@ public sealed partial class WardrobeService : IWardrobeService
         IReadOnlyList<BridgeCompileError>? allNamed = null;
         try
         {
-            var ledger = await bgk.ListCompileErrorsAsync(cancellationToken).ConfigureAwait(false);
+            var ledger = await _bridge.ListCompileErrorsAsync(cancellationToken).ConfigureAwait(false);
             // Only the first 8 errors are carried for display; the full list and count are kept
             // separately.
             errors = [.. ledger.Errors.Take(8)];
@@ -390,7 +390,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // With no individual errors, one row still records the failure using its summary.
         if (failure.Errors.Count == 0)
         {
-            bgm?.Record(JournalEventKind.Milestone, "ImportCompileFailed", new Dictionary<string, string>(common)
+            _journal?.Record(JournalEventKind.Milestone, "ImportCompileFailed", new Dictionary<string, string>(common)
             {
                 ["file"] = string.Empty,
                 ["code"] = string.Empty,
@@ -399,7 +399,7 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         foreach (var error in failure.Errors)
         {
-            bgm?.Record(JournalEventKind.Milestone, "ImportCompileFailed", new Dictionary<string, string>(common)
+            _journal?.Record(JournalEventKind.Milestone, "ImportCompileFailed", new Dictionary<string, string>(common)
             {
                 ["file"] = error.File,
                 ["line"] = error.Line.ToString(CultureInfo.InvariantCulture),
@@ -470,7 +470,7 @@ public sealed partial class WardrobeService : IWardrobeService
         };
         if (kept is int keptCount)
             started["kept"] = keptCount.ToString(CultureInfo.InvariantCulture);
-        bgm?.Record(JournalEventKind.Action, "ImportRollbackStarted", started);
+        _journal?.Record(JournalEventKind.Action, "ImportRollbackStarted", started);
 
         var removed = new List<string>();
         var failed = new List<string>();
@@ -488,7 +488,7 @@ public sealed partial class WardrobeService : IWardrobeService
                 if (gone.Count > 0)
                 {
                     removed.Add(root);
-                    bgm?.Record(JournalEventKind.Action, "ImportRootRemoved", new Dictionary<string, string>
+                    _journal?.Record(JournalEventKind.Action, "ImportRootRemoved", new Dictionary<string, string>
                     {
                         ["root"] = root
                     });
@@ -497,7 +497,7 @@ public sealed partial class WardrobeService : IWardrobeService
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ArgumentException)
             {
                 failed.Add(root);
-                bgm?.Record(JournalEventKind.Action, "ImportRootRemoveFailed", new Dictionary<string, string>
+                _journal?.Record(JournalEventKind.Action, "ImportRootRemoveFailed", new Dictionary<string, string>
                 {
                     ["root"] = root,
                     ["error"] = ex.GetType().Name
@@ -519,7 +519,7 @@ public sealed partial class WardrobeService : IWardrobeService
             try
             {
                 // Refresh so the editor sees the removals before the compile state is probed.
-                await bgk.RefreshAssetsAsync(cancellationToken).ConfigureAwait(false);
+                await _bridge.RefreshAssetsAsync(cancellationToken).ConfigureAwait(false);
             }
             catch (BridgeException ex) when (ex.Code is BridgeErrorCode.Unreachable
                                                  or BridgeErrorCode.TimedOut
@@ -532,7 +532,7 @@ public sealed partial class WardrobeService : IWardrobeService
         }
 
         var result = new WardrobeRollbackResult(removed, failed, compileFailed, compileErrors);
-        bgm?.Record(JournalEventKind.Milestone, "ImportRolledBack", new Dictionary<string, string>
+        _journal?.Record(JournalEventKind.Milestone, "ImportRolledBack", new Dictionary<string, string>
         {
             ["removed"] = string.Join(";", removed),
             ["failed"] = string.Join(";", failed),
@@ -557,7 +557,7 @@ public sealed partial class WardrobeService : IWardrobeService
             cancellationToken.ThrowIfCancellationRequested();
             try
             {
-                var hello = await bgk.HelloAsync(cancellationToken).ConfigureAwait(false);
+                var hello = await _bridge.HelloAsync(cancellationToken).ConfigureAwait(false);
                 // A probe with no compile state ends the wait with the last known answer, which
                 // may still be a failure.
                 if (hello.CompileFailed is not bool compileFailed)
@@ -673,7 +673,7 @@ public sealed partial class WardrobeService : IWardrobeService
     {
         try
         {
-            await bgk.RefreshAssetsAndWaitAsync(cancellationToken).ConfigureAwait(false);
+            await _bridge.RefreshAssetsAndWaitAsync(cancellationToken).ConfigureAwait(false);
         }
         catch (BridgeException)
         {
@@ -685,7 +685,7 @@ public sealed partial class WardrobeService : IWardrobeService
     {
         try
         {
-            var hello = await bgk.HelloAsync(cancellationToken).ConfigureAwait(false);
+            var hello = await _bridge.HelloAsync(cancellationToken).ConfigureAwait(false);
             // Any time since import start means importing, even if the state also reads ready.
             return hello.MsSinceImportStarted is not null
                 ? ImportActivity.Importing
@@ -719,6 +719,6 @@ public sealed partial class WardrobeService : IWardrobeService
         };
         if (why is not null)
             details["why"] = why;
-        bgm?.Record(JournalEventKind.Milestone, "ImportLandingChecked", details);
+        _journal?.Record(JournalEventKind.Milestone, "ImportLandingChecked", details);
     }
 }

@@ -6,12 +6,9 @@ using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.History;
 using TELNELIN.Core.Import;
-using TELNELIN.Core.StandardSockets;
 using TELNELIN.Core.Setup;
-using TELNELIN.Core.Sockets;
 using TELNELIN.Core.Telemetry;
 using TELNELIN.Core.Toggles;
-using TELNELIN.Core.Transforms;
 
 namespace TELNELIN.Core.Wardrobe;
 
@@ -24,7 +21,7 @@ public sealed partial class WardrobeService : IWardrobeService
     {
         // The editor guard is disposed when the method exits, including on any exception thrown
         // below.
-        using var editorGuard = bgo?.Begin();
+        using var editorGuard = _busyTracker?.Begin();
         var project = RequireProject(projectId);
         if (project.BaseAssetId is not { } baseId || project.BasePrefabPath is null)
         {
@@ -38,7 +35,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // Replay targets a freshly created project: a base instance already in the scene refuses it.
         if (project.BaseInstanceName is not null)
         {
-            var existing = await bgk.QueryObjectAtPathAsync(
+            var existing = await _bridge.QueryObjectAtPathAsync(
                 project.BaseInstanceName,
                 string.Empty,
                 cancellationToken).ConfigureAwait(false);
@@ -122,7 +119,7 @@ public sealed partial class WardrobeService : IWardrobeService
         RecordTiedImport(project, baseAsset, baseTie, basePlan.Imported);
         // Base notices are held until the end of the replay and released only after every step
         // below has succeeded.
-        HoldBaseNotices(project, baseAsset);
+        HoldBaseNotices(project, baseAsset, keptEarlierFiles: false);
 
         // Outfits are instantiated in recipe order under the base instance; a failure midway
         // leaves earlier outfits in place and stops at the failing one.
@@ -143,7 +140,7 @@ public sealed partial class WardrobeService : IWardrobeService
                 progress?.Report(WardrobeStage.RunningSetupOutfit);
                 try
                 {
-                    _ = await bgk.SetupOutfitAsync(
+                    _ = await _bridge.SetupOutfitAsync(
                         instanceName, project.BaseInstanceName!, cancellationToken).ConfigureAwait(false);
                 }
                 catch (BridgeException setupProblem)
@@ -176,7 +173,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // Built-in overrides replay onto the base against its live parts.
         if (project.BuiltInOverrides.Count > 0)
         {
-            var parts = await bgk.ListAvatarPartsAsync(project.BaseInstanceName!, cancellationToken).ConfigureAwait(false);
+            var parts = await _bridge.ListAvatarPartsAsync(project.BaseInstanceName!, cancellationToken).ConfigureAwait(false);
             // The revision is bumped only when at least one override was pushed, and the synced
             // marker then follows it so the project is not seen as out of sync.
             if (await PushBuiltInOverridesAsync(project, parts, cancellationToken).ConfigureAwait(false) > 0)
@@ -193,13 +190,13 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         if (project.Anchors.Count > 0)
         {
-            _ = await bgk.SyncAnchorsAsync(
+            _ = await _bridge.SyncAnchorsAsync(
                 project.BaseInstanceName!, AnchorSpecLists.Build(project.Anchors), cancellationToken).ConfigureAwait(false);
         }
 
         if (project.StandardSocketSet is { } standardSet)
         {
-            _ = await bgk.AddStandardSocketsAsync(
+            _ = await _bridge.AddStandardSocketsAsync(
                 project.BaseInstanceName!,
                 StandardSocketSpecLists.Build(standardSet, project),
                 cancellationToken).ConfigureAwait(false);
@@ -211,7 +208,7 @@ public sealed partial class WardrobeService : IWardrobeService
         {
             try
             {
-                _ = await bgk.SetGoGoLocoAsync(
+                _ = await _bridge.SetGoGoLocoAsync(
                     project.BaseInstanceName!, goGoLoco, cancellationToken).ConfigureAwait(false);
             }
             catch (BridgeException gogoMiss)
@@ -221,7 +218,7 @@ public sealed partial class WardrobeService : IWardrobeService
                           GoGoLocoSource.Conflict)
             {
                 // A conflicting copy in the project skips the step; the journal records why.
-                bgm?.Record(
+                _journal?.Record(
                     JournalEventKind.Action, "GoGoLocoReplaySkipped",
                         new Dictionary<string, string>
                         {
@@ -237,7 +234,7 @@ public sealed partial class WardrobeService : IWardrobeService
         {
             try
             {
-                _ = await bgk.SetupLollipopAsync(
+                _ = await _bridge.SetupLollipopAsync(
                     project.BaseInstanceName!, lollipop.Path, LollipopRows.ReplayRequestOf(lollipop), cancellationToken).ConfigureAwait(false);
             }
             catch (BridgeException setupProblem)
@@ -257,7 +254,7 @@ public sealed partial class WardrobeService : IWardrobeService
         }
         if (project.Sockets.Count > 0)
         {
-            _ = await bgk.SyncSocketsAsync(
+            _ = await _bridge.SyncSocketsAsync(
                 project.BaseInstanceName!,
                 SocketSpecLists.Build(project.Sockets, iconPaths),
                 cancellationToken).ConfigureAwait(false);
@@ -271,9 +268,9 @@ public sealed partial class WardrobeService : IWardrobeService
         // bone layout.
         var reconcilePlans = AttachmentReconciler.Plan(project, null);
         var reconcileOutcomes = await AttachmentReconciler.ExecuteAsync(
-            bgk, project.BaseInstanceName!, reconcilePlans, bgm, cancellationToken).ConfigureAwait(false);
+            _bridge, project.BaseInstanceName!, reconcilePlans, _journal, cancellationToken).ConfigureAwait(false);
         AttachmentReconciler.Apply(
-            project, reconcileOutcomes, _time.GetUtcNow(), bgj);
+            project, reconcileOutcomes, _time.GetUtcNow(), _assets);
         // The transforms synced marker moves only when one of these collections is non-empty,
         // matching the pushes done above.
         if (project.Anchors.Count > 0 ||
@@ -309,7 +306,7 @@ public sealed partial class WardrobeService : IWardrobeService
         progress?.Report(WardrobeStage.LinkingPlug);
         try
         {
-            var state = await bgk.DescribeAttachmentAsync(
+            var state = await _bridge.DescribeAttachmentAsync(
                 project.BaseInstanceName!,
                 TELNELIN.Core.Bridge.ScenePathSegments.Escape(instanceName),
                 cancellationToken).ConfigureAwait(false);
@@ -354,7 +351,7 @@ public sealed partial class WardrobeService : IWardrobeService
             // than per icon.
             var deadline = _time.GetUtcNow() + _options.SceneCommandTimeout;
             var stuck = await IconStaging.ImportAsync(
-                bgk, _time, deadline, iconPaths.Values, cancellationToken).ConfigureAwait(false);
+                _bridge, _time, deadline, iconPaths.Values, cancellationToken).ConfigureAwait(false);
             if (stuck is not null)
             {
                 throw new WardrobeException(
@@ -387,7 +384,7 @@ public sealed partial class WardrobeService : IWardrobeService
             .Select(a => a.AssetId)
             .Distinct()
             .Where(id => id != candidate.Id && !inSwitch.Contains(id))
-            .Select(bgj.Find)
+            .Select(_assets.Find)
             .OfType<Asset>()
             .Where(a => a.Category == candidate.Category)
             .ToList();
@@ -531,7 +528,7 @@ public sealed partial class WardrobeService : IWardrobeService
         var extras = new List<CompanionImport>();
         foreach (var linked in detection.LinkedCompanions)
         {
-            var source = bgj.Find(linked.AssetId);
+            var source = _assets.Find(linked.AssetId);
             // Linked companions whose catalog asset or package file is gone are skipped silently
             // rather than failing the plan.
             if (source is null)

@@ -78,7 +78,7 @@ public sealed partial class WardrobeService : IWardrobeService
         _options = bridgeOptions ?? new BridgeClientOptions();
         _time = timeProvider ?? TimeProvider.System;
         _committer = committer ?? new ProjectCommitter(_projects,
-            new ProjectHistories(maxSteps: 64), timeProvider);
+            new ProjectHistories(cap: 64), timeProvider);
         _versions = versions ?? KnownGoodVersions.Load();
         _structures = structureBackfill ?? new PrefabStructureBackfill(_assets, _packageScanner, _journal);
         PostApplyNotices = postApplyNotices ?? new PostApplyNotices();
@@ -173,14 +173,14 @@ public sealed partial class WardrobeService : IWardrobeService
         if (plan.Scene == null && IsLegacySdk2Prefab(asset, plan.PrefabPath))
             throw LegacySdk2Base(plan.PrefabPath);
 
-        await EnsurePackagesAsync(project, plan.Packages, progress, cancellationToken).ConfigureAwait(false);
+        await EnsurePackagesAsync(project, [plan.Packages], progress, cancellationToken).ConfigureAwait(false);
         await EnsureEditorAsync(project, progress, cancellationToken).ConfigureAwait(false);
         plan = await EnsureInstantiableAsync(project, plan, progress, cancellationToken).ConfigureAwait(false);
-        var instance = await InstantiatePlanAsync(project, plan, link: null, progress, cancellationToken).ConfigureAwait(false);
+        var instance = await InstantiatePlanAsync(project, plan, parentName: null, progress, cancellationToken).ConfigureAwait(false);
         // A body that reports no Avatar descriptor is rejected, while a null answer (unknown) is
         // let through.
         if (instance.HasDescriptor == false)
-            throw await BaseNotAvatarAsync(project, asset, plan, instance.Name, progress, cancellationToken).ConfigureAwait(false);
+            throw await NotAnAvatarFailureAsync(project, instance.Name, plan, progress, cancellationToken, asset).ConfigureAwait(false);
         await SaveSceneAsync(progress, cancellationToken).ConfigureAwait(false);
 
         // The project record changes only after the instance is placed and the scene is saved, so
@@ -387,16 +387,16 @@ public sealed partial class WardrobeService : IWardrobeService
 
         // a payload missing from storage is fetched back first; forced when the colourway memory names this asset
         await EnsurePayloadMaterializedAsync(asset, progress, cancellationToken,
-            force: project.ColorwayAbilityMemory.Any(m => m.AssetId == assetId)).ConfigureAwait(false);
-        var plan = ResolveApplyPlan(project, asset, prefabPath, package: null,
+            structuresNow: project.ColorwayAbilityMemory.Any(m => m.AssetId == assetId)).ConfigureAwait(false);
+        var plan = ResolveApplyPlan(project, asset, prefabPath, packageOverride: null,
             sceneRoot: null, sceneRootSource: "picked");
         // The duplicate check uses the resolved plan's prefab path, so a null prefabPath is
         // compared as the default it resolves to.
         if (project.AppliedOutfits.Any(a => a.AssetId == assetId && string.Equals(a.PrefabPath, plan.PrefabPath, StringComparison.Ordinal)))
             throw new WardrobeException(WardrobeError.AlreadyApplied, $"prefab '{plan.PrefabPath}' of asset {assetId} is already applied");
 
-        var (entry, fitting) = await WearOutfitAsync(project, asset, plan, link: true, progress, cancellationToken).ConfigureAwait(false);
-        await CarryColorwaySettingsAsync(project, entry, progress, cancellationToken).ConfigureAwait(false);
+        var (entry, fitting) = await WearOutfitAsync(project, asset, plan, recordLollipops: true, progress, cancellationToken).ConfigureAwait(false);
+        await CarryColorwayAsync(project, entry, progress, cancellationToken).ConfigureAwait(false);
         Touch(project, new HistoryStep(HistoryStepKind.OutfitWorn, asset.Name));
         _journal?.Record(JournalEventKind.Milestone, fitting.Milestone, fitting.Data);
         return new WornOutfit(entry, fitting.AutoLinkedHumanBone, fitting.SetupOutfit, fitting.Path);

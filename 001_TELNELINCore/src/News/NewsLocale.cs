@@ -1,0 +1,8 @@
+namespace TELNELIN.Core.News;
+
+/// <summary>Which language's feed is read.</summary>
+public enum NewsLocale
+{
+    English,
+    Japanese,
+}

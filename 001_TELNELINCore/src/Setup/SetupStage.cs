@@ -1,0 +1,16 @@
+namespace TELNELIN.Core.Setup;
+
+/// <summary>
+/// The step a setup run is on, in the order a first run passes through them.
+/// </summary>
+public enum SetupStage
+{
+    CheckingEnvironment,
+    DownloadingUnityHub,
+    InstallingUnityHub,
+    WaitingForUnityHubSignIn,
+    InstallingUnityEditor,
+    InstallingVrcGet,
+    CreatingProject,
+    Ready
+}

@@ -1,0 +1,22 @@
+using System.Runtime.Versioning;
+using Microsoft.VisualBasic.FileIO;
+
+namespace TELNELIN.Core.Storage;
+
+/// <summary>The Windows recycle bin, through the shell's own file operation.</summary>
+[SupportedOSPlatform("windows")]
+public sealed class WindowsRecycleBin : IRecycleBin
+{
+    /// <inheritdoc />
+    public void MoveToRecycleBin(string path)
+    {
+        if (Directory.Exists(path))
+        {
+            FileSystem.DeleteDirectory(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+        }
+        else if (File.Exists(path))
+        {
+            FileSystem.DeleteFile(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+        }
+    }
+}
