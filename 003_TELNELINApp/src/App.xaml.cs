@@ -16,6 +16,7 @@ using TELNELIN.Core.Storage;
 using TELNELIN.Core.Telemetry;
 using TELNELIN.Core.Updates;
 using TELNELIN.Core.Wardrobe;
+using TELNELIN.Detection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -303,7 +304,7 @@ public partial class App : Application, IXamlMetadataProvider
         await RunStartupPassAsync("data doctor scan", static async () =>
         {
             var report = await Services.GetRequiredService<IDataDoctor>()
-                .RunAsync(DataDoctorDepth.StartupScan);
+                .RunAsync(DataDoctorDepth.RowsOnly);
             if (report.RecordsRepaired > 0 || report.NeedsAttention)
                 Services.GetRequiredService<ISessionJournal>().Record(JournalEventKind.Skip, "DataDoctorScan",
                     new Dictionary<string, string>(StringComparer.Ordinal)
@@ -481,7 +482,7 @@ public partial class App : Application, IXamlMetadataProvider
                 sp.GetRequiredService<IAppSettingsService>(),
                 sp.GetRequiredService<AppPaths>()),
             sp.GetRequiredService<IProblemReporter>(),
-            pendingSighting: () => sp.GetRequiredService<IUnityEditorHost>().OpenDialog())));
+            openDialog: () => sp.GetRequiredService<IUnityEditorHost>().OpenDialog())));
         // Usage options read the installed update channel, so IUpdateService is resolved the first
         // time the counter is built.
         services.AddSingleton<IUsageCounter>(sp => new UsageCounter(
@@ -490,7 +491,7 @@ public partial class App : Application, IXamlMetadataProvider
             UsageOptions.For(
                 sp.GetRequiredService<IUpdateService>().InstalledChannel,
                 AppVersion.Current),
-            new HttpUsageTransport()));
+            new HttpUsageTransport(sp.GetRequiredService<System.Net.Http.HttpClient>())));
         // The options are built once when the container is configured. Changing the environment
         // variable later has no effect in this process.
         services.AddSingleton<TELNELIN.Licensing.LicensingOptions>(CreateLicensingOptions());

@@ -86,7 +86,7 @@ public static class Program
         // last run rather than this one.
         PreviousSession = Marker.Begin(AppVersion.Current);
 
-        Microsoft.UI.Xaml.Application.Start(_ =>
+        Microsoft.UI.Xaml.Application.Start(p =>
         {
             var context = new Microsoft.UI.Dispatching.DispatcherQueueSynchronizationContext(
                 Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());

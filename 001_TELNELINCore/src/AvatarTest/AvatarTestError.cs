@@ -14,5 +14,8 @@ public enum AvatarTestError
     EditorExited,
     StopFailed,
     PlayModeExitFailed,
-    ResidueDetected
+    ResidueDetected,
+    BaseNotApplied,
+    MissingFiles,
+    PackagesUnavailable
 }

@@ -96,6 +96,7 @@ public sealed class AvatarTestService : IAvatarTestService
                     : new PackageStageRelay(progress);
                 // Without a wardrobe or recipe syncer the request carries nulls, and the bridge
                 // builds with its own defaults.
+                if (_wardrobe is not null) progress?.Report(AvatarTestStage.CheckingLibrary);
                 var forTest = _wardrobe is null
                     ? null
                     : await _wardrobe.PrepareForTestAsync(projectId, packageProgress, cancellationToken).ConfigureAwait(false);

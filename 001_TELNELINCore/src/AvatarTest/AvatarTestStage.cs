@@ -6,6 +6,7 @@ namespace TELNELIN.Core.AvatarTest;
 public enum AvatarTestStage
 {
     Starting,
+    CheckingLibrary,
     StartingEditor,
     InstallingPackages,
     SyncingToggles,
@@ -25,6 +26,7 @@ public static class AvatarTestStageLabels
     public static string Label(this AvatarTestStage stage) => stage switch
     {
         AvatarTestStage.Starting => "Starting the test",
+        AvatarTestStage.CheckingLibrary => "Checking the library",
         AvatarTestStage.StartingEditor => "Starting Unity",
         AvatarTestStage.InstallingPackages => "Installing packages",
         AvatarTestStage.SyncingToggles => "Syncing toggles",

@@ -14,5 +14,8 @@ public enum BridgeViewportHitKind
     PhysBone,
     Socket,
     Plug,
-    ItemBone
+    ItemBone,
+    Footprint,
+    Part,
+    Boundary
 }

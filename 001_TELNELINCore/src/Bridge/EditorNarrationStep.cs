@@ -30,6 +30,10 @@ public enum EditorNarrationStep
     WaitingOnUnityDialog,
     WaitingOnPackageDownload,
     WaitingOnUnityRepair,
-    OpeningDespiteScriptErrors
+    OpeningDespiteScriptErrors,
 
+    // Narrated with a count (EditorStartupNarration.Count): the worlds being switched off or claimed.
+    DisablingDisabledLayoutWorlds,
+    DisablingSystemLayoutWorlds,
+    DegreeWorldsPubliclyClaimed
 }

@@ -19,7 +19,7 @@ public sealed class EditorStartupStatus
     public event EventHandler<EditorStartupProgress?>? ProgressChanged;
 
     /// <summary>Raised when the blocking dialog appears, changes or goes.</summary>
-    public event EventHandler? DialogChanged;
+    public event EventHandler<string?>? DialogChanged;
 
     /// <summary>The classifier's token for the dialog holding the launch up, or null.</summary>
     public string? DialogToken { get { lock (_gate) return _dialog?.Token; } }
@@ -46,7 +46,7 @@ public sealed class EditorStartupStatus
             DialogContent = dialog is null ? null : content;
             LowDisk = dialog is null ? null : lowDisk;
         }
-        DialogChanged?.Invoke(this, EventArgs.Empty);
+        DialogChanged?.Invoke(this, dialog?.Token);
     }
 
     /// <summary>Brings the blocking dialog to the front; false when there is none.</summary>

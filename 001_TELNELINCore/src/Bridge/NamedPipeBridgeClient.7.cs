@@ -255,6 +255,9 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
         "socket" => BridgeViewportHitKind.Socket,
         "plug" => BridgeViewportHitKind.Plug,
         "itemBone" => BridgeViewportHitKind.ItemBone,
+        "footprint" => BridgeViewportHitKind.Footprint,
+        "part" => BridgeViewportHitKind.Part,
+        "boundary" => BridgeViewportHitKind.Boundary,
         _ => BridgeViewportHitKind.None,
     };
 

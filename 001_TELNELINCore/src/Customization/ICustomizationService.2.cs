@@ -7,7 +7,7 @@ namespace TELNELIN.Core.Customization;
 /// Upsert, Remove, Set and Reset methods change only the stored project settings, and nothing
 /// reaches the open scene until the matching Sync call runs.
 /// </summary>
-public interface ICustomizationService
+public partial interface ICustomizationService
 {
     /// <summary>
     /// May start the editor first, reported through StartingEditor, so the first call can take much

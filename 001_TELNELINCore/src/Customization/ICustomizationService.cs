@@ -10,7 +10,7 @@ namespace TELNELIN.Core.Customization;
 /// long-timeout bridge path before anything durable is persisted, and any scene
 /// edit makes the Base, overlay, and utility usability checks stale because they share
 /// the working scene. Finish never saves the scene — apply is left to the artist.</summary>
-public interface ICustomizationService
+public partial interface ICustomizationService
 {
     /// <summary>Applies every PhysBone target in one scene edit. Verification or
     /// confirmed per-component rollback leaves the project unchanged.</summary>

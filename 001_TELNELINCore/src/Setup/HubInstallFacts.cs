@@ -71,6 +71,8 @@ public sealed class HubInstallException : InvalidOperationException
         HubInstallVerdict.ExitNonZero => "exitNonZero",
         HubInstallVerdict.NotFoundAfterInstall => "notFoundAfterInstall",
         HubInstallVerdict.NoProcess => "noProcess",
+        HubInstallVerdict.Busy => "busy",
+        HubInstallVerdict.ProbeInconclusive => "probeInconclusive",
         _ => throw new ArgumentOutOfRangeException(nameof(verdict), verdict, null),
     };
 

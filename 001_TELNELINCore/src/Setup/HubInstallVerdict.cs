@@ -8,5 +8,9 @@ public enum HubInstallVerdict
 {
     ExitNonZero,
     NotFoundAfterInstall,
-    NoProcess
+    NoProcess,
+    /// <summary>Another installer already held the machine.</summary>
+    Busy,
+    /// <summary>The probe for another installer could not tell.</summary>
+    ProbeInconclusive
 }

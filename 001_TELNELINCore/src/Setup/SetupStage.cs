@@ -12,5 +12,9 @@ public enum SetupStage
     InstallingUnityEditor,
     InstallingVrcGet,
     CreatingProject,
-    Ready
+    Ready,
+    /// <summary>An editor repair run's own steps: the download, the install and the check after it.</summary>
+    Downloading,
+    Installing,
+    Verifying
 }

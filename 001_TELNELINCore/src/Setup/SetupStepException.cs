@@ -73,6 +73,9 @@ public sealed class SetupStepException : InvalidOperationException
         SetupStepReason.ProcessNotStarted => "processNotStarted",
         SetupStepReason.EditorRemoveFailed => "editorRemoveFailed",
         SetupStepReason.EditorInstallLowDisk => EditorInstallLowDiskToken,
+        SetupStepReason.EditorEvidenceUnconfirmed => "editorEvidenceUnconfirmed",
+        SetupStepReason.EditorEvidenceChanged => "editorEvidenceChanged",
+        SetupStepReason.EditorEvidenceStatError => "editorEvidenceStatError",
         _ => throw new ArgumentOutOfRangeException(nameof(reason), reason, null),
     };
 

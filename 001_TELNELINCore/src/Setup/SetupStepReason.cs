@@ -22,5 +22,8 @@ public enum SetupStepReason
     ProjectDirNotEmpty,
     InstallerSignatureInvalid,
     InstallerSignerMismatch,
-    ProcessNotStarted
+    ProcessNotStarted,
+    EditorEvidenceUnconfirmed,
+    EditorEvidenceChanged,
+    EditorEvidenceStatError
 }

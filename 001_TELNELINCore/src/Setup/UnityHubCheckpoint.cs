@@ -6,7 +6,11 @@ namespace TELNELIN.Core.Setup;
 /// </summary>
 public enum UnityHubCheckpoint
 {
+    /// <summary>No checkpoint: nothing in Unity Hub holds setup.</summary>
+    None,
     EditorInstall,
     License,
-    LicenseNotFoundYet
+    LicenseNotFoundYet,
+    /// <summary>Setup is done and the Hub's terms notice is shown without a pause.</summary>
+    ReadinessWithoutPrompt
 }

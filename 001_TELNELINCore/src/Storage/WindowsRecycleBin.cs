@@ -10,13 +10,20 @@ public sealed class WindowsRecycleBin : IRecycleBin
     /// <inheritdoc />
     public void MoveToRecycleBin(string path)
     {
-        if (Directory.Exists(path))
+        try
         {
-            FileSystem.DeleteDirectory(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+            if (Directory.Exists(path))
+            {
+                FileSystem.DeleteDirectory(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+            }
+            else if (File.Exists(path))
+            {
+                FileSystem.DeleteFile(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+            }
         }
-        else if (File.Exists(path))
+        catch (IOException e) when (Setup.SetupIoCause.IsFileInUse(e))
         {
-            FileSystem.DeleteFile(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+            throw new RecycleBinInUseException(path, e);
         }
     }
 }

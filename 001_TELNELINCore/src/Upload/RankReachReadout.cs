@@ -21,6 +21,19 @@ public static class RankReachReadout
     }
 
     /// <summary>
+    /// The pin sentence for the project's upload settings: the components decimation skipped
+    /// (<see cref="DecimationSkipPins"/>, decimation on when the project has an effective target). Null when
+    /// none were skipped.
+    /// </summary>
+    public static ReadoutSentence? DecimationSkipSentence(BridgeRankReach? reach, Domain.AvatarProject project)
+    {
+        ArgumentNullException.ThrowIfNull(project);
+        var pins = DecimationSkipPins(reach, project.OptimizeOnUpload, project.OffAtRestOnUpload,
+            DecimationPresets.EffectiveTarget(project.DecimationTargetTriangles) is not null);
+        return pins.Count > 0 ? new ReadoutSentence("Upload_PerfDecimationRankFormat", new ReadoutPins(pins)) : null;
+    }
+
+    /// <summary>
     /// The line after the decimation ratio: pins first (which components kept which triangles), then the
     /// residual verdict against the shipping estimate. Null when there is no decimation summary.
     /// </summary>

@@ -14,7 +14,11 @@ public enum MissingMaterialEvidence
     UnresolvedReferences,
     /// <summary>Both. An outfit's blend shapes are tuned against its blender, and a material that was there needs to come back 
     /// whether or not the mesh references it.</summary>
-    BrokenCompanionLink
+    BrokenCompanionLink,
+    /// <summary>The materials' shaders come as a separate download, one the library flags as harmful.</summary>
+    SeparateToxicShaders,
+    /// <summary>The materials' shaders come in a separate package.</summary>
+    SeparatePackageShaders
 }
 
 /// <summary>

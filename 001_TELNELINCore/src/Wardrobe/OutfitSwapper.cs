@@ -39,6 +39,44 @@ public sealed class OutfitSwapper
     }
 
     /// <summary>
+    /// Takes the outfits in <paramref name="takeOff"/> off, runs <paramref name="afterTakeOff"/>, then wears
+    /// each prefab of <paramref name="assetId"/> in order, all inside <paramref name="step"/>. A failure goes
+    /// back to where the group began; when that fails too the swap is reported as
+    /// <see cref="WardrobeError.SwapIncomplete"/> with the first failure inside.
+    /// </summary>
+    public async Task<IReadOnlyList<WornOutfit>> SwapAsync(
+        Guid projectId,
+        HistoryGroup step,
+        IReadOnlyList<Guid> takeOff,
+        Guid assetId,
+        IReadOnlyList<string> prefabPaths,
+        Func<Task> afterTakeOff,
+        IProgress<WardrobeStage>? progress = null,
+        CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(step);
+        ArgumentNullException.ThrowIfNull(takeOff);
+        ArgumentNullException.ThrowIfNull(prefabPaths);
+        ArgumentNullException.ThrowIfNull(afterTakeOff);
+        var worn = new List<WornOutfit>();
+        try
+        {
+            foreach (var off in takeOff)
+                await _wardrobe.RemoveOutfitAsync(projectId, off, progress, cancellationToken).ConfigureAwait(false);
+            await afterTakeOff().ConfigureAwait(false);
+            foreach (var path in prefabPaths)
+                worn.Add(await _wardrobe.ApplyOutfitAsync(projectId, assetId, path, progress, cancellationToken).ConfigureAwait(false));
+            return worn;
+        }
+        catch (Exception failure) when (failure is WardrobeException or BridgeException)
+        {
+            if (step.Before is { } before && !await RestoreAsync(projectId, before, progress, CancellationToken.None).ConfigureAwait(false))
+                throw new WardrobeException(WardrobeError.SwapIncomplete, $"the swap stopped ({failure.Message}) and going back failed", failure);
+            throw;
+        }
+    }
+
+    /// <summary>
     /// Goes back to <paramref name="index"/> and reports whether the project's history ended up there.
     /// </summary>
     private async Task<bool> RestoreAsync(

@@ -51,6 +51,10 @@ public enum WardrobeError
     EditorUnreachable,
     /// <summary>The scene already holds the base instance a replay would place.</summary>
     DuplicateSlot,
+    /// <summary>The item named in <see cref="WardrobeException.Subject"/> is not there, is in use, or already exists.</summary>
+    ItemNotFound,
+    ItemInUse,
+    ItemAlreadyExists,
 }
 
 /// <summary>

@@ -365,16 +365,16 @@ public sealed class BasePickerState
         CatalogSlug = string.Empty;
         // Preselecting a new base overrides the start answer entirely.
         if (_preselectNewBase) { Choice = BasePickerChoice.NewBase; return; }
-        if (start.Choice == ReviewBaseChoice.Detected && DetectedBasesOffered) { Choice = BasePickerChoice.DetectedBases; return; }
+        if (start.Choice == ReviewBaseChoice.DetectedBases && DetectedBasesOffered) { Choice = BasePickerChoice.DetectedBases; return; }
         // A specific start is honoured only for a listed slug; otherwise it falls through to
         // NotSpecific or None.
-        if (start.Choice == ReviewBaseChoice.Specific && start.Slug is { Length: > 0 } specific && _listed.Contains(specific))
+        if (start.Choice == ReviewBaseChoice.Base && start.Slug is { Length: > 0 } specific && _listed.Contains(specific))
         {
             Choice = BasePickerChoice.Catalog; CatalogSlug = specific; return;
         }
-        // None leaves the picker unanswered, making the student choose, for a new-base start or
-        // where NotSpecific is not offered.
-        if (start.Choice == ReviewBaseChoice.NewBase || !NotSpecificOffered) { Choice = BasePickerChoice.None; return; }
+        // None leaves the picker unanswered, making the student choose, where NotSpecific is not
+        // offered.
+        if (!NotSpecificOffered) { Choice = BasePickerChoice.None; return; }
         Choice = BasePickerChoice.NotSpecific;
     }
 }

@@ -597,7 +597,7 @@ public sealed partial class ViewportHost : UserControl
         }
         if (key == Windows.System.VirtualKey.T)
         {
-            sink.SelectGizmoMode(BridgeGizmoMode.Transform);
+            sink.SelectGizmoMode(BridgeGizmoMode.All);
             return true;
         }
         return false;
@@ -608,7 +608,7 @@ public sealed partial class ViewportHost : UserControl
     {
         return key switch
         {
-            Windows.System.VirtualKey.G => BridgeModalKind.Translate,
+            Windows.System.VirtualKey.G => BridgeModalKind.Move,
             Windows.System.VirtualKey.R => BridgeModalKind.Rotate,
             Windows.System.VirtualKey.S => BridgeModalKind.Scale,
             _ => null,
@@ -623,9 +623,9 @@ public sealed partial class ViewportHost : UserControl
     {
         switch (key)
         {
-            case Windows.System.VirtualKey.X: return ViewportModalKey.X;
-            case Windows.System.VirtualKey.Y: return ViewportModalKey.Y;
-            case Windows.System.VirtualKey.Z: return ViewportModalKey.Z;
+            case Windows.System.VirtualKey.X: return ViewportModalKey.AxisX;
+            case Windows.System.VirtualKey.Y: return ViewportModalKey.AxisY;
+            case Windows.System.VirtualKey.Z: return ViewportModalKey.AxisZ;
             case >= Windows.System.VirtualKey.Number0
                 and <= Windows.System.VirtualKey.Number9:
                 return ViewportModalKey.Digit0 + (key - Windows.System.VirtualKey.Number0);
@@ -641,7 +641,7 @@ public sealed partial class ViewportHost : UserControl
             case Windows.System.VirtualKey.Back:
                 return ViewportModalKey.Backspace;
             case Windows.System.VirtualKey.Enter:
-                return ViewportModalKey.Return;
+                return ViewportModalKey.Enter;
             case Windows.System.VirtualKey.Escape:
                 return ViewportModalKey.Escape;
             default:
@@ -687,7 +687,7 @@ public sealed partial class ViewportHost : UserControl
     {
         var result = BridgePointerModifiers.None;
         if (e.KeyModifiers.HasFlag(Windows.System.VirtualKeyModifiers.Control))
-            result |= BridgePointerModifiers.Control;
+            result |= BridgePointerModifiers.Ctrl;
         if (e.KeyModifiers.HasFlag(Windows.System.VirtualKeyModifiers.Shift))
             result |= BridgePointerModifiers.Shift;
         if (e.KeyModifiers.HasFlag(Windows.System.VirtualKeyModifiers.Menu))
@@ -701,9 +701,9 @@ public sealed partial class ViewportHost : UserControl
         // cross, other handles a move cursor, and any other hit a hand.
         InputCursor? next = hover?.Kind switch
         {
-            BridgeViewportHitKind.GizmoHandle when hover.Handle == "surface"
+            BridgeViewportHitKind.Handle when hover.Handle == "surface"
                 => _crossCursor ??= InputSystemCursor.Create(InputSystemCursorShape.Cross),
-            BridgeViewportHitKind.GizmoHandle
+            BridgeViewportHitKind.Handle
                 => _grabCursor ??= InputSystemCursor.Create(InputSystemCursorShape.SizeAll),
             not null and not BridgeViewportHitKind.None
                 => _handCursor ??= InputSystemCursor.Create(InputSystemCursorShape.Hand),

@@ -312,7 +312,7 @@ internal sealed partial class ViewportPresenter : IDisposable
             PublishMappingLocked();
         }
 
-        MappedSubresource map = _context.Map(_frameTexture, 0, MapMode.WriteDiscard, MapFlags.None);
+        MappedSubresource map = _context.Map(_frameTexture, 0, MapMode.WriteDiscard, Vortice.Direct3D11.MapFlags.None);
         try
         {
             int rowBytes = info.Width * 4;
@@ -392,7 +392,7 @@ internal sealed partial class ViewportPresenter : IDisposable
     }
 
     private static void BindSwapChain(SwapChainPanel panel, IDXGISwapChain1 swapChain) =>
-        panel.As<ISwapChainPanelNative>().SetSwapChain(swapChain.NativePointer);
+        CastExtensions.As<ISwapChainPanelNative>(panel).SetSwapChain(swapChain.NativePointer);
 
     private void ApplyCompositionScaleLocked()
     {
@@ -477,6 +477,36 @@ internal sealed partial class ViewportPresenter : IDisposable
             // a lost or missing device is not rebuilt on every present.
             _nextDeviceRetryAt = Environment.TickCount64 + DeviceRetryCooldownMs;
         }
+    }
+
+    /// <summary>
+    /// Builds the device, a composition swap chain of the panel's size with its sRGB back-buffer
+    /// view, and the pipeline, then hands the swap chain to the panel. Any stale device goes first.
+    /// </summary>
+    private void CreateDeviceLocked()
+    {
+        ReleaseDeviceLocked();
+        D3D11.D3D11CreateDevice(null, DriverType.Hardware, DeviceCreationFlags.BgraSupport, null,
+            out _device, out _context).CheckError();
+        using IDXGIDevice dxgiDevice = _device!.QueryInterface<IDXGIDevice>();
+        using IDXGIAdapter adapter = dxgiDevice.GetAdapter();
+        using IDXGIFactory2 factory = adapter.GetParent<IDXGIFactory2>();
+        _swapChain = factory.CreateSwapChainForComposition(_device, new SwapChainDescription1
+        {
+            Width = (uint)_appliedGeometry.Width,
+            Height = (uint)_appliedGeometry.Height,
+            Format = Format.R8G8B8A8_UNorm,
+            BufferCount = 2,
+            BufferUsage = Usage.RenderTargetOutput,
+            SampleDescription = new SampleDescription(1, 0),
+            Scaling = Scaling.Stretch,
+            SwapEffect = SwapEffect.FlipSequential,
+            AlphaMode = AlphaMode.Ignore,
+        });
+        CreateBackBufferViewLocked();
+        CreatePipelineLocked();
+        ApplyCompositionScaleLocked();
+        BindSwapChainLocked();
     }
 
     private void ReleaseDeviceLocked()

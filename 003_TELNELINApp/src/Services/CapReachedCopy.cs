@@ -1,4 +1,3 @@
-using TELNELIN.Core.Licensing;
 namespace TELNELIN.App.Services;
 /// <summary>
 /// The resource keys and reply values behind the cap-reached prompt — and the

@@ -203,7 +203,7 @@ public static class EditorNarrationStrings
     {
         WardrobeException { Error: WardrobeError.ImportCompileFailed, CompileFailure: { } failure }
             => strings.DescribeCompileFailure(failure),
-        WardrobeException { Error: WardrobeError.PromotionRefused, PromotionRefusal: { } refusal }
+        WardrobeException { Error: WardrobeError.ScenePromotionFailed, PromotionRefusal: { } refusal }
             => strings[$"Wardrobe_ErrorPromotion{refusal}"],
         WardrobeException { Error: WardrobeError.SceneOutOfSync, Reason: "otherSceneActive" or "untitledSceneActive" }
             => strings["Wardrobe_ErrorSceneOutOfSyncOtherScene"],

@@ -64,7 +64,7 @@ internal static class ExtractionFailureCopy
         return item.Status switch
         {
             ImportStatus.Failed => Text(strings, item.FailureReason, item.FailureFormat),
-            ImportStatus.WaitingForUnity when item.FailureReason == "archive-in-use"
+            ImportStatus.Downloaded when item.FailureReason == "archive-in-use"
                 => strings["Wardrobe_StatusWaitingInUse"],
             _ => null,
         };

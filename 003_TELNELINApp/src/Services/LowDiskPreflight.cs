@@ -60,7 +60,7 @@ internal static class LowDiskPreflight
             // Only Open anyway lets the open proceed; Cancelled and any other answer, such as
             // closing the prompt, refuse it.
             var result = answer == EditorLowDiskAnswer.OpenAnyway;
-            Log(result ? "openAnyway" : answer == EditorLowDiskAnswer.Cancelled ? "cancelled" : "closed", tries);
+            Log(result ? "openAnyway" : answer == EditorLowDiskAnswer.Cancel ? "cancelled" : "closed", tries);
             return result;
         }
 

@@ -52,6 +52,9 @@ public sealed class OnboardingTourController
 
     public static OnboardingTourController? Current { get; set; }
 
+    /// <summary>Whether the tour is on a step: started and not yet completed or skipped.</summary>
+    public bool IsRunning => step is not null;
+
     public async Task StartAsync(string entryPoint)
     {
         journal.Record(JournalEventKind.Lifecycle, "WizardStarted", new Dictionary<string, string> { ["entry"] = entryPoint });

@@ -15,7 +15,7 @@ public static class PieceSwitchCopy
     public static (bool Show, string? Key) EditorBlock(PieceSwitchBlock? block) => block switch
     {
         null => (false, null),
-        PieceSwitchBlock.FolderHidden => (true, "Abilities_DialogPieceSwitchFolderHiddenFormat"),
+        PieceSwitchBlock.FolderOnly => (true, "Abilities_DialogPieceSwitchFolderHiddenFormat"),
         _ => (true, "Abilities_DialogPieceSwitchVisibleFormat"),
     };
 
@@ -46,7 +46,7 @@ public static class PieceSwitchCopy
         // Every blocked switch is listed here, including those blocked by their folder.
         var line = format("Abilities_ErrorPieceSwitchNotHiddenFormat", [ability, string.Join(", ", blocked.Select(b => b.SwitchPath))]);
         // Folder-blocked switches are named a second time so the user sees why hiding them fails.
-        var folderOnly = blocked.Where(b => b.Block == PieceSwitchBlock.FolderHidden).Select(b => b.SwitchPath).ToList();
+        var folderOnly = blocked.Where(b => b.Block == PieceSwitchBlock.FolderOnly).Select(b => b.SwitchPath).ToList();
         return folderOnly.Count == 0
             ? line
             : line + " " + format("Abilities_ErrorPieceSwitchFolderOnlyFormat", [string.Join(", ", folderOnly)]);

@@ -86,7 +86,7 @@ public sealed class ProblemReporter : IProblemReporter, IProblemSink
             // or NeverSend without asking again.
             _settings.Update(s => s with
             {
-                ProblemReportMode = send ? ProblemReportMode.Send : ProblemReportMode.NeverSend
+                ProblemReportMode = send ? ProblemReportMode.Always : ProblemReportMode.Never
             });
         }
         _journal().Record(JournalEventKind.Degraded, "ProblemOfferAnswered",

@@ -122,8 +122,8 @@ internal static class SetupFailureCopy
     /// <summary>Where each point-of-use refusal's fix lands, by stage.</summary>
     private static Fix StageFix(SetupStage stage) => stage switch
     {
-        SetupStage.Prepare or SetupStage.Install => Fix.ChooseHub,
-        SetupStage.Tooling or SetupStage.Project => Fix.None,
+        SetupStage.DownloadingUnityHub or SetupStage.InstallingUnityHub => Fix.ChooseHub,
+        SetupStage.InstallingVrcGet or SetupStage.CreatingProject => Fix.None,
         _ => Fix.ChooseUnity,
     };
 
@@ -133,11 +133,11 @@ internal static class SetupFailureCopy
     private static (string Words, Fix Fix) StageCopy(SetupStage stage, ILocalizedStrings strings, string pinnedVersion)
         => stage switch
         {
-            SetupStage.Prepare or SetupStage.Install => (strings["CreateProject_FailedHub"], Fix.ChooseHub),
-            SetupStage.Editor or SetupStage.Version
+            SetupStage.DownloadingUnityHub or SetupStage.InstallingUnityHub => (strings["CreateProject_FailedHub"], Fix.ChooseHub),
+            SetupStage.InstallingUnityEditor
                 => (strings.Format("CreateProject_FailedEditorFormat", pinnedVersion), Fix.ChooseUnity),
-            SetupStage.Tooling => (strings["CreateProject_FailedTooling"], Fix.None),
-            SetupStage.Project => (strings["CreateProject_FailedProject"], Fix.None),
+            SetupStage.InstallingVrcGet => (strings["CreateProject_FailedTooling"], Fix.None),
+            SetupStage.CreatingProject => (strings["CreateProject_FailedProject"], Fix.None),
             _ => (strings.Format("CreateProject_FailedEnvironmentFormat", pinnedVersion), Fix.ChooseUnity),
         };
 
@@ -152,10 +152,10 @@ internal static class SetupFailureCopy
         // A null step and an unlisted reason both reach default and return null.
         switch (step?.Reason)
         {
-            case SetupStepReason.FolderNotEmpty:
+            case SetupStepReason.ProjectDirNotEmpty:
                 return (strings["CreateProject_FailedFolderNotEmpty"], Fix.None);
 
-            case SetupStepReason.EditorMissing:
+            case SetupStepReason.EditorNotPresentAfterInstall:
                 return (strings.Format("CreateProject_FailedEditorNotInstalledFormat", pinned), Fix.ChooseUnity);
 
             case SetupStepReason.EditorInstallFailed:
@@ -165,7 +165,7 @@ internal static class SetupFailureCopy
 
             // LowDisk without shortfall facts does not match here and falls to default, then to
             // the stage copy.
-            case SetupStepReason.LowDisk when step.LowDisk is { } lowDisk:
+            case SetupStepReason.EditorInstallLowDisk when step.LowDisk is { } lowDisk:
                 return (EditorLowDisk(lowDisk, strings, pinned), Fix.ChooseUnity);
 
             // Every evidence problem asks for a reinstall, and none offers a pick.
@@ -174,13 +174,13 @@ internal static class SetupFailureCopy
                 or SetupStepReason.EditorEvidenceStatError:
                 return (strings["CreateProject_FailedReinstall"], Fix.None);
 
-            case SetupStepReason.ToolingMissing or SetupStepReason.ToolingSuspect:
+            case SetupStepReason.VrcGetMissing or SetupStepReason.VrcGetHashMismatch:
                 return (strings["CreateProject_FailedTooling"], Fix.None);
 
             // A missing vrc-get outranks the step's own copy.
-            case SetupStepReason.VrcGetRepoDown
-                or SetupStepReason.VrcGetInstall
-                or SetupStepReason.VrcGetResolve:
+            case SetupStepReason.VrcGetRepoFailed
+                or SetupStepReason.VrcGetInstallFailed
+                or SetupStepReason.VrcGetResolveFailed:
                 if (step.VrcGet?.Cause == VrcGetCause.NotFound)
                 {
                     return (strings["CreateProject_FailedVrcGetNotFound"], Fix.None);
@@ -189,12 +189,12 @@ internal static class SetupFailureCopy
                 // own key.
                 return (strings[step.Reason switch
                 {
-                    SetupStepReason.VrcGetRepoDown => "CreateProject_FailedVrcGetRepo",
-                    SetupStepReason.VrcGetInstall => "CreateProject_FailedVrcGetInstall",
+                    SetupStepReason.VrcGetRepoFailed => "CreateProject_FailedVrcGetRepo",
+                    SetupStepReason.VrcGetInstallFailed => "CreateProject_FailedVrcGetInstall",
                     _ => "CreateProject_FailedVrcGetResolve",
                 }], Fix.None);
 
-            case SetupStepReason.EnvironmentMismatch:
+            case SetupStepReason.EnvNotReady:
                 return (strings.Format("CreateProject_FailedEnvironmentFormat", pinned), Fix.ChooseUnity);
 
             // Must stay ahead of the plain EditorRemoveFailed case, or a declined prompt would get
@@ -236,7 +236,7 @@ internal static class SetupFailureCopy
                         return (strings.Format("CreateProject_FailedEditorStillInstalledFormat", pinned, moved),
                             Fix.None);
                     }
-                    if (facts.VersionFolder == VersionFolderState.Present && facts.LeftoverFolder is { Length: > 0 } kept)
+                    if (facts.VersionFolder is { } folder && folder != VersionFolderState.Absent && facts.LeftoverFolder is { Length: > 0 } kept)
                     {
                         // Any LeftoverMove other than "declined" gets the plain leftover words.
                         bool declined = facts.LeftoverMove == "declined";
@@ -253,7 +253,7 @@ internal static class SetupFailureCopy
                     return (strings.Format("CreateProject_FailedEditorAlreadyInstalledFormat", pinned),
                         Fix.ChooseUnity);
 
-                case HubCause.ElevationRefused:
+                case HubCause.ElevationDeclined:
                     return (strings.Format("CreateProject_FailedEditorElevationDeclinedFormat", pinned), Fix.ChooseUnity);
             }
         }
@@ -336,7 +336,7 @@ internal static class SetupFailureCopy
         UnityEditorPick pick = UnityEditorExecutable.Inspect(picked, versions);
         string? refusal = pick.Verdict switch
         {
-            UnityEditorPickVerdict.WrongFile => strings["CreateProject_PickNotUnity"],
+            UnityEditorPickVerdict.NotUnity => strings["CreateProject_PickNotUnity"],
             UnityEditorPickVerdict.WrongVersion => pick.Version is { } v
                 ? strings.Format("CreateProject_PickWrongVersionFormat", v, versions.Unity.Version)
                 : strings.Format("CreateProject_PickUnknownVersionFormat", versions.Unity.Version),
@@ -346,7 +346,7 @@ internal static class SetupFailureCopy
         {
             // The reason tag separates a wrong version from an unreadable one, because only the
             // latter has no pick.Version.
-            string reason = pick.Verdict == UnityEditorPickVerdict.WrongFile
+            string reason = pick.Verdict == UnityEditorPickVerdict.NotUnity
                 ? "notUnity"
                 : pick.Version is null ? "unknownVersion" : "wrongVersion";
             return (false, refusal, reason);

@@ -15,12 +15,12 @@ namespace TELNELIN.App.Services;
 /// </summary>
 public static class StageRealign
 {
-    /// <summary>Did the Root domain change — the one change that needs the stream's root too.</summary>
+    /// <summary>Did the Base domain (the avatar itself) change — the one change that needs the stream's root too.</summary>
     public static bool ReplacesRoot(IReadOnlyCollection<RecipeDomain> changed)
     {
         ArgumentNullException.ThrowIfNull(changed);
-        // Only a Root change replaces the stream's root; any other domain leaves it alone.
-        return changed.Contains(RecipeDomain.Root);
+        // Only a Base change replaces the stream's root; any other domain leaves it alone.
+        return changed.Contains(RecipeDomain.Base);
     }
 
     /// <summary>

@@ -54,13 +54,13 @@ internal static class TryItFailureCopy
         {
             AvatarTestException
             {
-                Error: AvatarTestError.TestResidueFailed
+                Error: AvatarTestError.ResidueDetected
             } => strings["Preview_ErrorTestResidue"],
 
             // Started on a project Telnelin never set up.
             AvatarTestException
             {
-                Error: AvatarTestError.NotProvisioned
+                Error: AvatarTestError.ProjectNotProvisioned
             } => strings["Abilities_ErrorProjectNotProvisioned"],
 
             AvatarTestException

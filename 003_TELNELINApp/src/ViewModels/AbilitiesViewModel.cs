@@ -13,7 +13,10 @@ using Microsoft.UI.Xaml.Media.Animation;
 using TELNELIN.App.Services;
 using TELNELIN.Core;
 using TELNELIN.Core.Bridge;
+using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;
+using TELNELIN.Core.History;
+using TELNELIN.Core.Storage;
 using TELNELIN.Core.Toggles;
 
 namespace TELNELIN.App.ViewModels;
@@ -115,7 +118,7 @@ public sealed partial class AbilityRowViewModel : BoundObject
         {
             if (IsMenu) return _strings["Abilities_ChipMenu"];
             if (Node.Toggle is { } toggle)
-                return _strings[toggle.Kind == ToggleKind.Numeric ? "Abilities_ChipSlider" : "Abilities_ChipToggle"];
+                return _strings[toggle.Kind == ToggleKind.Slider ? "Abilities_ChipSlider" : "Abilities_ChipToggle"];
             // Sockets are objects the menu attaches, so they get their own word.
             if (IsSocket) return _strings["Abilities_ChipSocket"];
             // This is only reached when the node is neither a menu, a toggle nor a socket, so a
@@ -132,7 +135,7 @@ public sealed partial class AbilityRowViewModel : BoundObject
 
     /// <summary>The row's kind glyph: a folder, a slider-like control, or a toggle.</summary>
     public string KindGlyph => IsMenu ? "\uE8B7"
-        : IsSocket || Node.Toggle?.Kind == ToggleKind.Numeric
+        : IsSocket || Node.Toggle?.Kind == ToggleKind.Slider
           || Node.Item?.Type is "radialPuppet" or "twoAxisPuppet" or "fourAxisPuppet"
             ? "\uE9E9" : "\uEC12";
 
@@ -394,4 +397,927 @@ public sealed class FxAbilityRowViewModel
 
     public string Name { get; }
     public string DetailText { get; }
+}
+
+/// <summary>
+/// The Studio's Abilities panel: the selected avatar's menu as one tree of shipped items and
+/// custom toggles, its parameter budget, GoGo Loco and the outfit switch — edits go through
+/// <see cref="IToggleService"/> and are synced into the scene.
+/// </summary>
+public sealed partial class AbilitiesViewModel : BoundObject
+{
+    private const int ThumbnailSize = 96;
+
+    private readonly IToggleService _toggles;
+    private readonly ICustomizationService _customization;
+    private readonly IAvatarProjectRepository _projects;
+    private readonly IAssetRepository _assets;
+    private readonly IUnityBridgeClient _bridge;
+    private readonly ILocalizedStrings _strings;
+    private readonly Dictionary<string, AbilityRowViewModel> _rows = new(StringComparer.Ordinal);
+    private readonly HashSet<string> _expanded = new(StringComparer.Ordinal);
+    private BridgeMenuInventory? _inventory;
+    private IReadOnlyList<BridgeFxAbility>? _fx;
+    private AbilityEffects? _effects;
+    private BridgeGoGoLocoState? _goGoLoco;
+    private ToggleBudget? _budget;
+    private FreeableParameters _freeable = FreeableParameters.None;
+    private bool _panelOpen;
+    private bool _editorOnline;
+    private bool _shippedStale = true;
+    private ReasonKey? _syncSuspended;
+    private CancellationTokenSource? _syncCts;
+
+    public AbilitiesViewModel(
+        IToggleService toggles,
+        ICustomizationService customization,
+        IAvatarProjectRepository projects,
+        IAssetRepository assets,
+        IUnityBridgeClient bridge,
+        ILocalizedStrings strings,
+        TextureLibraryService textureLibrary,
+        TextureThumbnailService thumbnails)
+    {
+        _toggles = toggles;
+        _customization = customization;
+        _projects = projects;
+        _assets = assets;
+        _bridge = bridge;
+        _strings = strings;
+        TextureLibrary = textureLibrary;
+        Thumbnails = thumbnails;
+    }
+
+    public TextureLibraryService TextureLibrary { get; }
+
+    public TextureThumbnailService Thumbnails { get; }
+
+    /// <summary>Raised after <see cref="Roots"/> was rebuilt, so the page reconciles its tree.</summary>
+    public event EventHandler? TreeChanged;
+
+    public BoundCollection<AvatarProject> Avatars { get; } = [];
+
+    [ObservableProperty]
+    public partial AvatarProject? SelectedAvatar { get; set; }
+
+    /// <summary>The menu's top-level rows.</summary>
+    public IReadOnlyList<AbilityRowViewModel> Roots { get; private set; } = [];
+
+    /// <summary>FX abilities that no menu entry drives.</summary>
+    public IReadOnlyList<FxAbilityRowViewModel> NotInMenuRows { get; private set; } = [];
+
+    [ObservableProperty]
+    public partial bool IsBusy { get; set; }
+
+    [ObservableProperty]
+    public partial string BusyText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool IsGoGoLocoBusy { get; set; }
+
+    [ObservableProperty]
+    public partial int GoGoLocoIndex { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsSyncErrorOpen { get; set; }
+
+    [ObservableProperty]
+    public partial string SyncErrorText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool IsSkippedNoticeOpen { get; set; }
+
+    [ObservableProperty]
+    public partial string SkippedNoticeText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string AutoSyncStatusText { get; set; } = string.Empty;
+
+    /// <summary>Set by the page while a row is being dragged.</summary>
+    [ObservableProperty]
+    public partial bool DragActive { get; set; }
+
+    /// <summary>Whether the shipped list is held back because the editor is in Play Mode.</summary>
+    [ObservableProperty]
+    public partial bool ShippedHeldForPlayMode { get; set; }
+
+    public Visibility AutoSyncStatusVisibility => AutoSyncStatusText.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>Visible while the selected avatar carries ability edits the scene doesn't have.</summary>
+    public Visibility DirtyVisibility => Fresh() is { AbilitiesEdited: true } ? Visibility.Visible : Visibility.Collapsed;
+
+    public double BudgetValue => _budget?.TotalBits ?? 0;
+
+    public double BudgetMax => _budget?.MaxBits ?? 0;
+
+    public bool IsOverBudget => _budget?.ExceedsLimit ?? false;
+
+    public string BudgetText => _budget is { } budget
+        ? _strings.Format("Abilities_BudgetFormat", budget.TotalBits, budget.MaxBits)
+        : string.Empty;
+
+    public Visibility BudgetBarVisibility => _budget is { DescriptorKnown: true } ? Visibility.Visible : Visibility.Collapsed;
+
+    public string BudgetBreakdownText => _budget is { } budget
+        ? _strings.Format("Abilities_BudgetBreakdownFormat", budget.DescriptorBits, budget.ProjectedToggleBits, _freeable.Bits)
+        : string.Empty;
+
+    public Visibility BudgetBreakdownVisibility => BudgetBreakdownText.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
+
+    public Visibility EmptyHintVisibility =>
+        SelectedAvatar is not null && Roots.Count == 0 && !IsBusy ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>The avatar ships its own GoGo Loco (one TELNELIN did not add).</summary>
+    public Visibility GoGoLocoBuiltInVisibility =>
+        _goGoLoco is { Variant: GoGoLocoVariant.None, Instances.Count: > 0 } ? Visibility.Visible : Visibility.Collapsed;
+
+    public string GoGoLocoStatusText => _goGoLoco is { DisabledByTelnelin: > 0 } state
+        ? _strings.Format("Abilities_GoGoLocoDisabledFormat", state.DisabledByTelnelin)
+        : string.Empty;
+
+    public Visibility GoGoLocoStatusVisibility => GoGoLocoStatusText.Length > 0 ? Visibility.Visible : Visibility.Collapsed;
+
+    public string GoGoLocoWhyNot => ReasonText.Of(AbilitiesPanelWhyNot.GoGoLoco(
+        SelectedAvatar is not null, IsGoGoLocoBusy, IsBusy, BusyText, _syncSuspended), _strings) ?? string.Empty;
+
+    public string SyncWhyNot => ReasonText.Of(AbilitiesPanelWhyNot.Sync(
+        SelectedAvatar is not null, IsBusy, BusyText, IsGoGoLocoBusy, _syncSuspended), _strings) ?? string.Empty;
+
+    public string TestAbilitiesWhyNot => ReasonText.Of(AbilitiesPanelWhyNot.TestAll(
+        SelectedAvatar is not null, IsBusy, BusyText), _strings) ?? string.Empty;
+
+    public string OutfitSwitchDisabledReason =>
+        ReasonText.Of(OutfitSwitchWhyNot.Of(Fresh(), IsBusy, BusyText), _strings) ?? string.Empty;
+
+    public string NotInMenuHeaderText => _strings.Format("Abilities_NotInMenuHeaderFormat", NotInMenuRows.Count);
+
+    public Visibility NotInMenuVisibility => NotInMenuRows.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>The shipped list needs the editor: shown while it can't be read.</summary>
+    public Visibility ShippedGateVisibility =>
+        SelectedAvatar is not null && _inventory is null && !ShippedHeldForPlayMode ? Visibility.Visible : Visibility.Collapsed;
+
+    public Visibility ShippedPlayModeVisibility => ShippedHeldForPlayMode ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>A shipped list is shown but was read before the last base or editor change.</summary>
+    public Visibility ShippedStaleVisibility =>
+        _inventory is not null && _shippedStale ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>A drop on the panel's empty area moves a nested row to the top level.</summary>
+    public Visibility TopLevelDropVisibility => DragActive ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>The worn outfits a toggle can target, by asset id and name.</summary>
+    public IReadOnlyList<(Guid AssetId, string Name)> AppliedOutfitChoices =>
+        Fresh() is { } project
+            ? [.. project.AppliedOutfits.Select(o => (o.AssetId, AssetName(o.AssetId) ?? o.InstanceName))]
+            : [];
+
+    // ---- selection and loading ---------------------------------------
+
+    /// <summary>Lists the projects the panel can show.</summary>
+    public void Load()
+    {
+        Avatars.Clear();
+        foreach (var project in _projects.GetAll())
+        {
+            Avatars.Add(project);
+        }
+    }
+
+    partial void OnSelectedAvatarChanged(AvatarProject? value)
+    {
+        _inventory = null;
+        _fx = null;
+        _effects = null;
+        _goGoLoco = null;
+        _budget = null;
+        _shippedStale = true;
+        _rows.Clear();
+        _expanded.Clear();
+        Rebuild();
+        if (value is not null && _panelOpen)
+        {
+            RefreshShippedAsync().FireAndForget("abilities shipped read");
+        }
+    }
+
+    public void OnPanelOpened()
+    {
+        _panelOpen = true;
+        if (SelectedAvatar is not null && (_shippedStale || _inventory is null))
+        {
+            RefreshShippedAsync().FireAndForget("abilities shipped read");
+        }
+    }
+
+    public void OnPanelClosed() => _panelOpen = false;
+
+    public void NotifyEditorAvailability(bool online)
+    {
+        _editorOnline = online;
+        if (online && _panelOpen && SelectedAvatar is not null && _shippedStale)
+        {
+            RefreshShippedAsync().FireAndForget("abilities shipped read");
+        }
+    }
+
+    /// <summary>The editor answered again (after a restart): the shipped list may have changed.</summary>
+    public void NotifyEditorResponded()
+    {
+        _shippedStale = true;
+        OnPropertyChanged(nameof(ShippedStaleVisibility));
+        if (_panelOpen && SelectedAvatar is not null)
+        {
+            RefreshShippedAsync().FireAndForget("abilities shipped read");
+        }
+    }
+
+    /// <summary>The avatar's base changed: its shipped menu must be read again.</summary>
+    public void NotifyBaseChanged(Guid projectId)
+    {
+        if (SelectedAvatar?.Id != projectId)
+        {
+            return;
+        }
+
+        _inventory = null;
+        _fx = null;
+        _effects = null;
+        _shippedStale = true;
+        Rebuild();
+        if (_panelOpen)
+        {
+            RefreshShippedAsync().FireAndForget("abilities shipped read");
+        }
+    }
+
+    /// <summary>A history restore rewrote the project's records: re-read them.</summary>
+    public void OnProjectRestored(IEnumerable<RecipeDomain> changed) => Rebuild();
+
+    /// <summary>Re-reads the project before an editor dialog opens on it.</summary>
+    public void RefreshForEditor() => Rebuild();
+
+    /// <summary>Reads the shipped menu, its FX abilities, GoGo Loco and the budget from the editor.</summary>
+    public async Task RefreshShippedAsync()
+    {
+        if (SelectedAvatar is not { } avatar)
+        {
+            return;
+        }
+
+        var projectId = avatar.Id;
+        var inventory = await _toggles.TryGetMenuInventoryAsync(projectId);
+        var fx = await _toggles.TryGetAbilityEffectsAsync(projectId);
+        var goGoLoco = await _toggles.TryGetGoGoLocoStateAsync(projectId);
+        ToggleBudget? budget = null;
+        try
+        {
+            budget = await _toggles.GetBudgetAsync(projectId);
+        }
+        catch (Exception ex) when (ex is ToggleException or BridgeException)
+        {
+            // The budget bar stays hidden without a read.
+        }
+
+        if (SelectedAvatar?.Id != projectId)
+        {
+            return;
+        }
+
+        _inventory = inventory;
+        _fx = fx;
+        _effects = inventory is null ? null : AbilityEffects.Build(inventory.Items, fx ?? []);
+        _goGoLoco = goGoLoco;
+        _budget = budget;
+        _shippedStale = inventory is null;
+        ShippedHeldForPlayMode = false;
+        GoGoLocoIndexFromState();
+        Rebuild();
+    }
+
+    private void GoGoLocoIndexFromState()
+    {
+        var index = (int)(_goGoLoco?.Variant ?? GoGoLocoVariant.None);
+        if (GoGoLocoIndex != index)
+        {
+            _settingGoGoLocoIndex = true;
+            GoGoLocoIndex = index;
+            _settingGoGoLocoIndex = false;
+        }
+    }
+
+    private bool _settingGoGoLocoIndex;
+
+    /// <summary>The project as stored now (the selected instance may be older).</summary>
+    private AvatarProject? Fresh() => SelectedAvatar is { } avatar ? _projects.Find(avatar.Id) ?? avatar : null;
+
+    private Guid RequireProjectId() =>
+        SelectedAvatar?.Id ?? throw new ToggleException(ToggleError.ProjectNotFound, "no avatar selected");
+
+    private IReadOnlyList<BridgeMenuItem> ShippedItems => _inventory?.Items ?? [];
+
+    /// <summary>Rebuilds the rows from the stored project and the last shipped read, keeping each
+    /// row's identity and expanded state.</summary>
+    private void Rebuild()
+    {
+        var project = Fresh();
+        if (project is null)
+        {
+            Roots = [];
+            NotInMenuRows = [];
+            _freeable = FreeableParameters.None;
+        }
+        else
+        {
+            var root = MenuTree.Build(project.Toggles, ShippedItems, project.MenuOverrides, project.Sockets, project.SocketOverrides);
+            var seen = new HashSet<string>(StringComparer.Ordinal);
+            Roots = RowsOf(root, null, seen);
+            foreach (var gone in _rows.Keys.Where(k => !seen.Contains(k)).ToList())
+            {
+                _rows.Remove(gone);
+            }
+
+            var (hidden, moved) = HiddenMenuScope.PathsFrom(project.MenuOverrides);
+            _freeable = _inventory is null
+                ? FreeableParameters.None
+                : FreeableParameters.Compute(ShippedItems, _fx, _budget?.AssetParameters, hidden, moved);
+            NotInMenuRows = _effects is null ? [] : [.. _effects.NotInMenu.Select(a => new FxAbilityRowViewModel(this, a))];
+            foreach (var row in Roots)
+            {
+                row.NotifyMemoryChanged();
+            }
+        }
+
+        OnPropertyChanged(string.Empty);
+        TreeChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    private List<AbilityRowViewModel> RowsOf(MenuTreeNode node, AbilityRowViewModel? parent, HashSet<string> seen)
+    {
+        var rows = new List<AbilityRowViewModel>();
+        var interactive = _inventory is not null && !ShippedHeldForPlayMode;
+        foreach (var child in node.Children)
+        {
+            seen.Add(child.Path);
+            if (_rows.TryGetValue(child.Path, out var row))
+            {
+                row.Update(child, parent, interactive);
+            }
+            else
+            {
+                row = new AbilityRowViewModel(this, _strings, child, parent, interactive, _expanded.Contains(child.Path));
+                _rows[child.Path] = row;
+            }
+
+            row.SetChildren(RowsOf(child, row, seen));
+            rows.Add(row);
+        }
+
+        return rows;
+    }
+
+    public void SetExpanded(AbilityRowViewModel row, bool expanded)
+    {
+        row.IsExpanded = expanded;
+        if (expanded) _expanded.Add(row.Node.Path);
+        else _expanded.Remove(row.Node.Path);
+    }
+
+    // ---- edits ---------------------------------------
+
+    public void AddToggle(AbilityToggle toggle)
+    {
+        _toggles.AddToggle(RequireProjectId(), toggle);
+        AfterEdit();
+    }
+
+    public void UpdateToggle(AbilityToggle toggle)
+    {
+        _toggles.UpdateToggle(RequireProjectId(), toggle);
+        AfterEdit();
+    }
+
+    public void RemoveToggle(AbilityRowViewModel row, RemovedPieceRest rest)
+    {
+        if (row.Node.Toggle is not { } toggle)
+        {
+            return;
+        }
+
+        _toggles.RemoveToggle(RequireProjectId(), toggle.Id, rest);
+        AfterEdit();
+    }
+
+    /// <summary>The pieces the row's toggle holds hidden at rest, which its removal would leave hidden.</summary>
+    public IReadOnlyList<BuiltInPartOverride> RestHiddenPiecesOnRemove(AbilityRowViewModel row) =>
+        Fresh() is { } project && row.Node.Toggle is { } toggle
+            ? ToggleService.RestHiddenPiecesOnRemove(project, toggle.Id)
+            : [];
+
+    /// <summary>Turns an implicit menu folder into a custom menu toggle of its own.</summary>
+    public AbilityToggle MaterializeMenu(AbilityRowViewModel row)
+    {
+        if (row.Node.Toggle is { } existing)
+        {
+            return existing.Clone();
+        }
+
+        var toggle = new AbilityToggle
+        {
+            Name = row.Node.Name,
+            Page = MenuPaths.Parent(row.Node.Path),
+            Kind = ToggleKind.Menu,
+        };
+        return _toggles.AddToggle(RequireProjectId(), toggle).Clone();
+    }
+
+    public void HideShipped(AbilityRowViewModel row)
+    {
+        if (row.IsSocket && row.Node.SocketPath is { } socketPath)
+        {
+            _customization.RemoveShippedSocket(RequireProjectId(), socketPath);
+            AfterEdit();
+            return;
+        }
+
+        SetShippedOverride(new MenuOverride { Path = row.OverridePath, Hide = true });
+    }
+
+    public void RestoreShipped(AbilityRowViewModel row)
+    {
+        if (row.IsSocket && row.Node.SocketPath is { } socketPath)
+        {
+            _customization.RestoreShippedSocket(RequireProjectId(), socketPath);
+            AfterEdit();
+            return;
+        }
+
+        RestoreShipped(row.OverridePath);
+    }
+
+    public void RestoreShipped(string path)
+    {
+        _toggles.RemoveMenuOverride(RequireProjectId(), path);
+        AfterEdit();
+    }
+
+    public void SetShippedOverride(MenuOverride menuOverride)
+    {
+        _toggles.SetMenuOverride(RequireProjectId(), menuOverride);
+        AfterEdit();
+    }
+
+    public bool IsShippedHidden(string menuPath) =>
+        Fresh() is { } project && ToggleService.IsHiddenByOverride(project, menuPath);
+
+    /// <summary>Saves a socket's menu entry: its name and icon.</summary>
+    public void SaveSocketMenu(AbilityRowViewModel row, string name, string? iconSourcePath)
+    {
+        if (row.Node.SocketPath is not { } path)
+        {
+            return;
+        }
+
+        _customization.UpsertSocketOverride(RequireProjectId(), new SocketOverride
+        {
+            Path = path,
+            MenuName = name.Trim().Length > 0 ? name.Trim() : null,
+            IconSourcePath = iconSourcePath,
+        });
+        AfterEdit();
+    }
+
+    public void ResetSocketMenu(AbilityRowViewModel row)
+    {
+        if (row.Node.SocketPath is not { } path)
+        {
+            return;
+        }
+
+        var projectId = RequireProjectId();
+        _customization.ResetSocketSetting(projectId, path, SocketSetting.MenuName);
+        _customization.ResetSocketSetting(projectId, path, SocketSetting.Icon);
+        AfterEdit();
+    }
+
+    // ---- drag and drop ---------------------------------------
+
+    public static bool CanNestInto(AbilityRowViewModel dragged, AbilityRowViewModel target) =>
+        dragged != target && target.IsMenu && target.IsInteractive
+        && !MenuPaths.IsSelfOrDescendant(target.Node.Path, dragged.Node.Path);
+
+    public static bool CanPlaceBeside(AbilityRowViewModel dragged, AbilityRowViewModel target) =>
+        dragged != target && target.IsInteractive
+        && !MenuPaths.IsSelfOrDescendant(target.Node.Path, dragged.Node.Path);
+
+    public void NestInto(AbilityRowViewModel dragged, AbilityRowViewModel target) =>
+        MoveTo(dragged, target.Node.Path, null);
+
+    public void PlaceBeside(AbilityRowViewModel dragged, AbilityRowViewModel target, bool below)
+    {
+        var siblings = target.Parent?.Children ?? Roots;
+        var index = siblings.ToList().IndexOf(target) + (below ? 1 : 0);
+        var before = siblings.Skip(index).FirstOrDefault(r => r != dragged && r.Node.Toggle is not null)?.Node.Toggle?.Id;
+        MoveTo(dragged, target.Parent?.Node.Path ?? string.Empty, before);
+    }
+
+    public void MoveToTopLevel(AbilityRowViewModel dragged) => MoveTo(dragged, string.Empty, null);
+
+    /// <summary>A custom toggle moves to the page; a shipped entry gets a move override.</summary>
+    private void MoveTo(AbilityRowViewModel dragged, string page, Guid? insertBefore)
+    {
+        if (dragged.Node.Toggle is { } toggle)
+        {
+            _toggles.MoveToggle(RequireProjectId(), toggle.Id, page, insertBefore);
+            AfterEdit();
+            return;
+        }
+
+        SetShippedOverride(new MenuOverride
+        {
+            Path = dragged.OverridePath,
+            MoveTo = MenuPaths.Join(page, MenuPaths.Leaf(dragged.Node.Path)),
+            IconSourcePath = dragged.Node.Override?.IconSourcePath,
+        });
+    }
+
+    // ---- sync ---------------------------------------
+
+    public void SetSyncSuspended(ReasonKey? reason)
+    {
+        _syncSuspended = reason;
+        OnPropertyChanged(nameof(SyncWhyNot));
+        OnPropertyChanged(nameof(GoGoLocoWhyNot));
+    }
+
+    /// <summary>Pushes the avatar's abilities into the scene. A failure is thrown to the caller.</summary>
+    public async Task SyncAsync()
+    {
+        var projectId = RequireProjectId();
+        _syncCts?.Cancel();
+        var cts = _syncCts = new CancellationTokenSource();
+        IsBusy = true;
+        BusyText = _strings["Abilities_Syncing"];
+        try
+        {
+            var result = await _toggles.SyncAsync(projectId, cancellationToken: cts.Token);
+            IsSyncErrorOpen = false;
+            SkippedNoticeText = result.SkippedAbilities.Count > 0
+                ? _strings.Format("Abilities_SkippedFormat", string.Join(", ", result.SkippedAbilities.Select(s => s.Name)))
+                : string.Empty;
+            IsSkippedNoticeOpen = result.SkippedAbilities.Count > 0;
+        }
+        finally
+        {
+            IsBusy = false;
+            BusyText = string.Empty;
+            if (ReferenceEquals(_syncCts, cts))
+            {
+                _syncCts = null;
+            }
+        }
+
+        await RefreshShippedAsync();
+    }
+
+    /// <summary>The page is closing: a running sync stops.</summary>
+    public void StopSyncForClose()
+    {
+        _syncCts?.Cancel();
+        _syncCts = null;
+    }
+
+    private void AfterEdit()
+    {
+        Rebuild();
+        if (!_editorOnline || _syncSuspended is not null || IsBusy)
+        {
+            AutoSyncStatusText = _editorOnline ? _strings["Transform_AutoSyncQueued"] : string.Empty;
+            return;
+        }
+
+        AutoSyncAsync().FireAndForget("abilities auto sync");
+    }
+
+    private async Task AutoSyncAsync()
+    {
+        AutoSyncStatusText = _strings["Abilities_Syncing"];
+        try
+        {
+            await SyncAsync();
+        }
+        catch (Exception ex) when (ex is ToggleException or BridgeException or CustomizationException)
+        {
+            SyncErrorText = DescribeError(ex);
+            IsSyncErrorOpen = true;
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        finally
+        {
+            AutoSyncStatusText = string.Empty;
+        }
+    }
+
+    partial void OnAutoSyncStatusTextChanged(string value) => OnPropertyChanged(nameof(AutoSyncStatusVisibility));
+
+    partial void OnDragActiveChanged(bool value) => OnPropertyChanged(nameof(TopLevelDropVisibility));
+
+    partial void OnIsBusyChanged(bool value) => NotifyGates();
+
+    partial void OnBusyTextChanged(string value) => NotifyGates();
+
+    partial void OnIsGoGoLocoBusyChanged(bool value) => NotifyGates();
+
+    partial void OnShippedHeldForPlayModeChanged(bool value)
+    {
+        OnPropertyChanged(nameof(ShippedPlayModeVisibility));
+        OnPropertyChanged(nameof(ShippedGateVisibility));
+    }
+
+    private void NotifyGates()
+    {
+        OnPropertyChanged(nameof(SyncWhyNot));
+        OnPropertyChanged(nameof(GoGoLocoWhyNot));
+        OnPropertyChanged(nameof(TestAbilitiesWhyNot));
+        OnPropertyChanged(nameof(OutfitSwitchDisabledReason));
+        OnPropertyChanged(nameof(EmptyHintVisibility));
+    }
+
+    /// <summary>The user-facing text of a failure.</summary>
+    public string DescribeError(Exception error) => error switch
+    {
+        ToggleException toggle => _strings["Abilities_Error" + toggle.Error],
+        CustomizationException customization => _strings["Customize_Error" + customization.Error],
+        _ => error.Message,
+    };
+
+    // ---- GoGo Loco ---------------------------------------
+
+    partial void OnGoGoLocoIndexChanged(int value) => OnPropertyChanged(nameof(GoGoLocoWhyNot));
+
+    /// <summary>Installs the picked GoGo Loco variant (index 0 removes it).</summary>
+    public async Task PickGoGoLocoAsync(int index)
+    {
+        if (_settingGoGoLocoIndex || index < 0 || SelectedAvatar is not { } avatar
+            || (GoGoLocoVariant)index == (_goGoLoco?.Variant ?? GoGoLocoVariant.None))
+        {
+            return;
+        }
+
+        IsGoGoLocoBusy = true;
+        try
+        {
+            await _customization.SetGoGoLocoAsync(avatar.Id, (GoGoLocoVariant)index);
+            _goGoLoco = await _toggles.TryGetGoGoLocoStateAsync(avatar.Id);
+        }
+        catch (Exception ex) when (ex is CustomizationException or BridgeException)
+        {
+            SyncErrorText = DescribeError(ex);
+            IsSyncErrorOpen = true;
+        }
+        finally
+        {
+            IsGoGoLocoBusy = false;
+            GoGoLocoIndexFromState();
+            OnPropertyChanged(nameof(GoGoLocoStatusText));
+            OnPropertyChanged(nameof(GoGoLocoStatusVisibility));
+            OnPropertyChanged(nameof(GoGoLocoBuiltInVisibility));
+        }
+    }
+
+    // ---- what rows read ---------------------------------------
+
+    internal string? AssetName(Guid assetId) => _assets.Find(assetId)?.Name;
+
+    internal bool IsWorn(Guid assetId) => Fresh()?.AppliedOutfits.Any(o => o.AssetId == assetId) ?? false;
+
+    /// <summary>The shipped switches a toggle's pieces drive.</summary>
+    internal IReadOnlyList<string> DrivenSwitchPathsFor(AbilityToggle toggle) =>
+        _effects is not null && Fresh() is { } project && toggle.PieceTargets.Count > 0
+            ? PiecePlan(project, toggle).DrivenSwitchPaths
+            : [];
+
+    /// <summary>Where a shipped item comes from: the base or the outfit whose object holds it.</summary>
+    internal string ProvenanceFor(BridgeMenuItem item) => ProvenanceForComponent(item.ComponentPath);
+
+    internal string ProvenanceForComponent(string? componentPath)
+    {
+        if (Fresh() is not { } project || componentPath is not { Length: > 0 })
+        {
+            return string.Empty;
+        }
+
+        var outfit = project.AppliedOutfits.FirstOrDefault(o => o.InstanceName.Length > 0
+            && (componentPath == o.InstanceName || componentPath.StartsWith(o.InstanceName + "/", StringComparison.Ordinal)
+                || componentPath.Contains("/" + o.InstanceName + "/", StringComparison.Ordinal)));
+        return outfit is null ? string.Empty : AssetName(outfit.AssetId) ?? outfit.InstanceName;
+    }
+
+    internal string EffectsTextFor(BridgeMenuItem item) =>
+        _effects?.For(item) is { } summary ? FormatEffects(summary.ToggledObjects, summary.Blendshapes) : string.Empty;
+
+    internal string FormatEffects(IReadOnlyList<string> toggledObjects, IReadOnlyList<BridgeFxBlendshape> blendshapes) =>
+        string.Join(", ", toggledObjects.Select(ObjectDisplayName)
+            .Concat(blendshapes.Select(b => b.Name))
+            .Distinct(StringComparer.Ordinal));
+
+    internal string ObjectDisplayName(string path) => MenuText.Display(MenuPaths.Leaf(path));
+
+    /// <summary>The custom toggle that drives a hidden shipped item's parameter.</summary>
+    internal string? DrivenByToggleNameFor(BridgeMenuItem item) =>
+        _effects?.AdoptableParameter(item) is { Length: > 0 } parameter
+            ? DrivenByToggleName(parameter, null)
+            : _effects?.AdoptableByMenuPath(item) == true ? DrivenByToggleNameForSwitchPath(item.Path, null) : null;
+
+    /// <summary>Another custom toggle that already adopts <paramref name="parameter"/>.</summary>
+    public string? DrivenByToggleName(string parameter, Guid? except) =>
+        OtherToggles(except).FirstOrDefault(t => DrivenPlan(t)?.AdoptParameters.Contains(parameter, StringComparer.Ordinal) == true)?.Name;
+
+    public string? DrivenByToggleNameForSwitchPath(string switchPath, Guid? except) =>
+        OtherToggles(except).FirstOrDefault(t => DrivenPlan(t)?.AdoptMenuPaths.Contains(switchPath, StringComparer.Ordinal) == true)?.Name;
+
+    /// <summary>Another custom toggle that already picks the piece.</summary>
+    public string? PickedInToggleName(string piecePath, Guid? except) =>
+        OtherToggles(except).FirstOrDefault(t => t.PieceTargets.Any(p => string.Equals(p.Path, piecePath, StringComparison.Ordinal)))?.Name;
+
+    private IEnumerable<AbilityToggle> OtherToggles(Guid? except) =>
+        Fresh()?.Toggles.Where(t => t.Id != except) ?? [];
+
+    private PieceSwitchPlan? DrivenPlan(AbilityToggle toggle) =>
+        _effects is not null && Fresh() is { } project && toggle.PieceTargets.Count > 0
+            ? PiecePlan(project, toggle)
+            : null;
+
+    private PieceSwitchPlan PiecePlan(AvatarProject project, AbilityToggle toggle) =>
+        PieceSwitchGate.Plan(project, toggle, [.. toggle.PieceTargets.Select(p => p.Path)],
+            _effects!.BuildPieceCoverage(ShippedItems, project, toggle));
+
+    /// <summary>What adding <paramref name="piecePath"/> to the draft does to the switch covering it.</summary>
+    public (PieceCoverage? Coverage, PieceSwitchBlock? Block) PieceSwitchFor(string piecePath, AbilityToggle draft)
+    {
+        if (_effects is null || Fresh() is not { } project)
+        {
+            return (null, null);
+        }
+
+        var (coverage, blocked) = PieceSwitchGate.ForPiece(_effects, ShippedItems, project, piecePath, draft);
+        return (coverage, blocked?.Block);
+    }
+
+    internal bool FreesMemory(string menuPath) => _freeable.Frees(menuPath);
+
+    internal int FreedBitsFor(string menuPath) =>
+        _freeable.Kept.Any(k => k.MenuPath == menuPath) ? 0
+        : ShippedItems.Where(i => MenuPaths.IsSelfOrDescendant(i.Path, menuPath) && i.Parameter is { Length: > 0 })
+            .Select(i => i.Parameter).Distinct(StringComparer.Ordinal)
+            .Sum(p => _freeable.BitsByName.TryGetValue(p, out var bits) ? bits : 0);
+
+    internal KeptReason? KeptReasonFor(string menuPath) =>
+        _freeable.Kept.FirstOrDefault(k => k.MenuPath is { } path && MenuPaths.IsSelfOrDescendant(path, menuPath))?.Reason;
+
+    // ---- editor dialog reads ---------------------------------------
+
+    /// <summary>The worn outfits' pieces the editor can target, grouped per outfit.</summary>
+    public async Task<IReadOnlyList<AbilityPieceGroup>> GetPieceChoicesAsync()
+    {
+        if (Fresh() is not { } project)
+        {
+            return [];
+        }
+
+        var parts = await _customization.GetAvatarPartsAsync(project.Id);
+        var coverage = _effects?.BuildPieceCoverage(ShippedItems, project);
+        return [.. parts.GroupBy(p => p.OutfitName ?? string.Empty).Select(group =>
+        {
+            var outfit = project.AppliedOutfits.FirstOrDefault(o => o.InstanceName == group.Key);
+            return new AbilityPieceGroup(
+                outfit?.AssetId,
+                group.Key.Length > 0 ? (outfit is null ? null : AssetName(outfit.AssetId)) ?? group.Key : project.Name,
+                [.. group.Select(part =>
+                {
+                    PieceCoverage? cover = null;
+                    coverage?.TryGetValue(part.Path, out cover);
+                    return new AbilityPieceChoice(outfit?.AssetId, part.Path, part.Name, cover?.MenuPath,
+                        cover?.AdoptableParameter, cover?.AdoptableByMenuPath ?? false);
+                })]);
+        })];
+    }
+
+    /// <summary>The blendshapes the avatar's behaviour pairs with the picked pieces.</summary>
+    public IReadOnlyList<string> PairedBlendshapeSuggestions(IReadOnlyList<AbilityPieceChoice> pieces) =>
+        _effects is null
+            ? []
+            : [.. pieces.SelectMany(p => _effects.PairedBlendshapeNames(p.Path, sameOutfitFallback: true))
+                .Distinct(StringComparer.Ordinal)];
+
+    public async Task<IReadOnlyList<BridgeRendererBlendshapes>> GetBlendshapeRenderersAsync() =>
+        Fresh() is { BaseInstanceName: { Length: > 0 } root }
+            ? await _bridge.ListBlendshapesAsync(root)
+            : [];
+
+    public Task<IReadOnlyList<string>> GetProjectTexturesAsync() =>
+        SelectedAvatar is { } avatar
+            ? Task.Run(() => _customization.GetProjectTextures(avatar.Id))
+            : Task.FromResult<IReadOnlyList<string>>([]);
+
+    public Task<string?> GetProjectThumbnailAsync(string assetPath) =>
+        SelectedAvatar is { } avatar
+            ? Thumbnails.GetThumbnailAsync(avatar.Id, assetPath, ThumbnailSize)
+            : Task.FromResult<string?>(null);
+
+    /// <summary>A project asset path as a file on disk.</summary>
+    public string ResolveProjectTexturePath(string assetPath) =>
+        Fresh()?.UnityProjectPath is { } root
+            ? Path.Combine(root, assetPath.Replace('/', Path.DirectorySeparatorChar))
+            : assetPath;
+
+    // ---- outfit switch ---------------------------------------
+
+    public AvatarProject? OutfitSwitchProject() => Fresh();
+
+    /// <summary>What the outfit-switch dialog offers; null when the avatar can't have one.</summary>
+    public OutfitSwitchOffer? DescribeOutfitSwitch()
+    {
+        if (Fresh() is not { } project || !OutfitSwitch.CanOffer(project))
+        {
+            return null;
+        }
+
+        var inSwitch = OutfitSwitch.OutfitsInSwitch(project);
+        var items = OutfitSwitch.Candidates(project).Select(o => new OutfitSwitchItem(
+            o.AssetId,
+            AssetName(o.AssetId) ?? o.InstanceName,
+            OutfitSwitchOutfitWhyNot.Of(inSwitch.Contains(o.AssetId), OutfitSwitch.ClaimOf(project, o.AssetId)),
+            null,
+            OutfitSwitch.StartsAsOwnLook(o))).ToList();
+        return new OutfitSwitchOffer(items, OutfitSwitch.CurrentLooks(project),
+            OutfitSwitch.HasBaseClothingEntry(project), OutfitSwitch.HasSwitch(project));
+    }
+
+    private IReadOnlyDictionary<string, PieceCoverage>? Coverage(AvatarProject project) =>
+        _effects?.BuildPieceCoverage(ShippedItems, project);
+
+    /// <summary>The base's clothing the held outfits replace, and whether every one of them is
+    /// removed at build.</summary>
+    public (IReadOnlyList<OutfitSwitchBasePart> Parts, bool Every) OutfitSwitchBaseClothing(IReadOnlyList<Guid> held)
+    {
+        if (Fresh() is not { } project)
+        {
+            return ([], false);
+        }
+
+        var coverage = Coverage(project);
+        var parts = OutfitSwitch.BaseClothingPieces(project, held, coverage)
+            .Select(p => new OutfitSwitchBasePart(p.Path, p.DisplayName.Length > 0 ? p.DisplayName : ObjectDisplayName(p.Path)))
+            .ToList();
+        return (parts, parts.Count > 0 && OutfitSwitch.BaseClothingShipsRemovedParts(project, held, coverage));
+    }
+
+    public IReadOnlyList<string> OutfitSwitchHides(IReadOnlyCollection<string> parts) =>
+        Fresh() is { } project ? OutfitSwitch.SwitchesToHide(project, parts, Coverage(project)) : [];
+
+    public IReadOnlyList<string> OutfitSwitchOutfitHides(IReadOnlyCollection<Guid> outfits) =>
+        Fresh() is { } project ? OutfitSwitch.OutfitSwitchesToHide(project, outfits, Coverage(project)) : [];
+
+    /// <summary>The look the avatar starts in.</summary>
+    public string? OutfitSwitchDefaultName(IReadOnlyList<OutfitSwitchLook> looks, bool includeBaseClothing) =>
+        Fresh() is { } project && OutfitSwitch.DefaultLook(project, looks, includeBaseClothing) is { } index
+            && index >= 0 && index < looks.Count
+            ? looks[index].Name
+            : null;
+
+    public void SetOutfitSwitch(IReadOnlyList<OutfitSwitchLook> looks, bool includeBaseClothing, IReadOnlyCollection<string>? baseParts)
+    {
+        var project = Fresh() ?? throw new ToggleException(ToggleError.ProjectNotFound, "no avatar selected");
+        var outfits = looks.SelectMany(l => l.Items).Distinct()
+            .Select(id => new OutfitSwitchOutfit(id, AssetName(id) ?? id.ToString("N"))).ToList();
+        _toggles.SetOutfitSwitch(project.Id, new OutfitSwitchRequest(
+            outfits, includeBaseClothing, _strings["OutfitSwitch_MenuName"], _strings["OutfitSwitch_BaseClothingName"])
+        {
+            Looks = looks,
+            BaseParts = baseParts!,
+            Coverage = Coverage(project) ?? new Dictionary<string, PieceCoverage>(),
+        });
+        AfterEdit();
+    }
+
+    public void RemoveOutfitSwitch()
+    {
+        _toggles.RemoveOutfitSwitch(RequireProjectId());
+        AfterEdit();
+    }
+
+    /// <summary>The worn outfits' pieces a look can wear one by one.</summary>
+    public async Task<IReadOnlyList<AbilityPieceTarget>> OutfitSwitchPiecesAsync()
+    {
+        var groups = await GetPieceChoicesAsync();
+        return [.. groups.Where(g => g.OutfitAssetId is not null).SelectMany(g => g.Pieces)
+            .Select(p => new AbilityPieceTarget { OutfitAssetId = p.OutfitAssetId, Path = p.Path, DisplayName = p.DisplayName })];
+    }
+
+    /// <summary>The scene's performance numbers, for the switch's cost line.</summary>
+    public Task<BridgeScenePerformance?> MeasureOutfitSwitchCostAsync() =>
+        SelectedAvatar is { } avatar ? _toggles.TryMeasurePerformanceAsync(avatar.Id) : Task.FromResult<BridgeScenePerformance?>(null);
 }

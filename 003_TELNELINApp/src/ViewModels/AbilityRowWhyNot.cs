@@ -17,10 +17,10 @@ public static class AbilityRowWhyNot
     /// <summary>A custom entry, an implicit menu or a live shipped list can be edited; a pending socket move blocks it first.</summary>
     public static ReasonKey? Edit(bool custom, bool implicitMenu, bool shippedLive, bool socketPending, bool playMode = false)
         => socketPending ? new(SocketPendingKey)
-            : (custom || implicitMenu || shippedLive) ? null : new(NoLiveList(playMode));
+            : (custom || implicitMenu || shippedLive) ? null : NoLiveList(playMode);
 
     /// <summary>Hide counts the shipped list's rows, so it needs a live shipped list.</summary>
-    public static ReasonKey? Hide(bool shippedLive, bool playMode = false) => shippedLive ? null : new(NoLiveList(playMode));
+    public static ReasonKey? Hide(bool shippedLive, bool playMode = false) => shippedLive ? null : NoLiveList(playMode);
 
     /// <summary>The no-live-list reason, which in Play Mode names Play Mode.</summary>
     private static ReasonKey NoLiveList(bool playMode) => new(playMode ? ShippedPlayModeKey : ShippedNeedsProjectKey);

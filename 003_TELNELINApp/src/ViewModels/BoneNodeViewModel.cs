@@ -47,8 +47,14 @@ public sealed partial class BoneNodeViewModel : BoundObject
     /// <summary>The anchor this row serves, when it is one.</summary>
     public Guid? AnchorId { get; }
 
+    /// <summary>True on an anchor row.</summary>
+    public bool IsAnchor => AnchorId is not null;
+
     public bool IsSocket { get; }
     public Guid? SocketId { get; }
+
+    /// <summary>True on a socket this app added (it has a socket id); a shipped socket has none.</summary>
+    public bool IsOwnedSocket => SocketId is not null;
     public Visibility SocketGlyphVisibility => IsSocket ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>True on the plug row only.</summary>

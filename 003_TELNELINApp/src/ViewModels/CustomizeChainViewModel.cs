@@ -26,7 +26,7 @@ public sealed partial class CustomizeChainViewModel : BoundObject
         Detail = _owner.ChainPatternLabel(view);
         PresetOptions = new BoundCollection<ChainPresetOption>(
             view.Presets
-                .Select(p => new ChainPresetOption(p.Id, _owner.PresetLabel(p.Name)))
+                .Select(p => new ChainPresetOption(p.Id, _owner.PresetLabel(p.Id)))
                 .Append(_owner.CustomPresetOption));
         // Setting the preset and knobs raises change handlers; the flag keeps construction from
         // seeding knobs or notifying the owner.

@@ -221,7 +221,7 @@ public sealed partial class CustomizeMaterialViewModel : BoundObject
     {
         ShaderFamily.LilToon => "lilToon",
         ShaderFamily.Poiyomi => "Poiyomi",
-        ShaderFamily.UTS => "UTS",
+        ShaderFamily.Uts => "UTS",
         ShaderFamily.Sunao => "Sunao",
         _ => string.Empty,
     };
@@ -569,11 +569,11 @@ public sealed partial class CustomizeMaterialViewModel : BoundObject
         return new MaterialPresetSource(
             Family: View.Family,
             // The effective shader, so a mode swap is captured with its variant.
-            ShaderName: EffectiveShaderName,
-            Floats: floats,
-            Colors: new Dictionary<string, string>(ColorOverrides, StringComparer.Ordinal),
-            Vectors: VectorOverrides.ToDictionary(pair => pair.Key, pair => (double[])pair.Value.Clone(), StringComparer.Ordinal),
-            TextureTilings: TextureTilingOverrides.ToDictionary(pair => pair.Key, pair => (double[])pair.Value.Clone(), StringComparer.Ordinal),
+            EffectiveShaderName: EffectiveShaderName,
+            FloatOverrides: floats,
+            ColorOverrides: new Dictionary<string, string>(ColorOverrides, StringComparer.Ordinal),
+            VectorOverrides: VectorOverrides.ToDictionary(pair => pair.Key, pair => (double[])pair.Value.Clone(), StringComparer.Ordinal),
+            TilingOverrides: TextureTilingOverrides.ToDictionary(pair => pair.Key, pair => (double[])pair.Value.Clone(), StringComparer.Ordinal),
             LiveFloats: View.LiveFloats,
             LiveColors: View.LiveColors,
             Description: description);

@@ -35,13 +35,13 @@ public sealed partial class CustomizePartViewModel : BoundObject
         _suppress = true;
         // Only an Exclude override leaves the checkbox unticked; no override or any other kind
         // keeps it ticked.
-        IsIncluded = view.Override is not { Kind: BuiltInPartOverrideKind.Exclude };
+        IsIncluded = view.Override is not { Kind: BuiltInPartOverrideKind.Removed };
         // HideRest forces the eye shut and KeepPose forces it open; with no override or another
         // kind the eye follows the authored active state.
         RestVisible = view.Override?.Kind switch
         {
-            BuiltInPartOverrideKind.HideRest => false,
-            BuiltInPartOverrideKind.KeepPose => true,
+            BuiltInPartOverrideKind.RestHidden => false,
+            BuiltInPartOverrideKind.RestShown => true,
             _ => view.AuthoredActive,
         };
         _suppress = false;

@@ -344,14 +344,14 @@ public sealed partial class HistoryViewModel : BoundObject
                 => _strings[step.Detail == "shown" ? "History_DetailShown" : "History_DetailHidden"],
             // Component carries the transform component's name.
             HistoryStepKind.Transform => ComponentLabel(step.Detail),
-            HistoryStepKind.Preset => PresetLabel(step.Detail),
+            HistoryStepKind.PhysicsPresetSet => PresetLabel(step.Detail),
             HistoryStepKind.CustomizationBatch => FieldLabel(step.Detail),
             _ => step.Detail
         };
         string subject = step.Kind switch
         {
             HistoryStepKind.Customization => FieldLabel(step.Subject),
-            HistoryStepKind.BoundProperty => GoGoLocoLabel(step.Subject),
+            HistoryStepKind.GoGoLocoSet => GoGoLocoLabel(step.Subject),
             HistoryStepKind.HostToggle or HistoryStepKind.WardrobeToggle
                 => MenuText.Display(step.Subject),
             _ => step.Subject,
@@ -371,9 +371,9 @@ public sealed partial class HistoryViewModel : BoundObject
 
     private string ComponentLabel(string component) => component switch
     {
-        nameof(TELNELIN.Core.Editing.TransformComponent.Position) => _strings["Transform_PositionHeader"],
-        nameof(TELNELIN.Core.Editing.TransformComponent.Rotation) => _strings["Transform_RotationHeader"],
-        nameof(TELNELIN.Core.Editing.TransformComponent.Scale) => _strings["Transform_SizeHeader"],
+        nameof(TELNELIN.Core.Customization.TransformComponent.Position) => _strings["Transform_PositionHeader"],
+        nameof(TELNELIN.Core.Customization.TransformComponent.Rotation) => _strings["Transform_RotationHeader"],
+        nameof(TELNELIN.Core.Customization.TransformComponent.Scale) => _strings["Transform_SizeHeader"],
         _ => component,
     };
 

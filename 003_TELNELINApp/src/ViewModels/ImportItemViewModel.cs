@@ -77,32 +77,32 @@ public sealed partial class ImportItemViewModel : BoundObject
         _ => Item.Status switch
         {
             // A terminal extraction outcome's named copy.
-            ImportStatus.Queued or ImportStatus.Failed when
+            ImportStatus.Downloaded or ImportStatus.Failed when
                 ExtractionFailureCopy.StatusText(_strings, Item) is { } failureCopy => failureCopy,
             // Not "Couldn't read this file": this is a wrong password, not a
             // broken archive.
             ImportStatus.NeedsPassword when
                 Item.FailureReason == "archive-password-wrong" => _strings["Wardrobe_StatusWrongPassword"],
-            ImportStatus.NeedsReview => DetectedText(),
+            ImportStatus.Detected => DetectedText(),
             // Legacy SDK 2.0 _Base: the importer does not support the interim SDK,
             // so the row says so instead of implying the shortcut worked.
-            ImportStatus.ReadyToPromote when Item.Detection?.IsLegacySdk2Base() is true =>
+            ImportStatus.Ready when Item.Detection?.IsLegacySdk2Base() is true =>
                 _strings["Wardrobe_StatusReadyLegacySdk2"],
             // Informational warnings ride beside the copy without changing the
             // status. Paired companions: the hint names which models come along.
-            ImportStatus.ReadyToPromote when PairedOwnerNames() is { Length: > 0 } owners =>
+            ImportStatus.Ready when PairedOwnerNames() is { Length: > 0 } owners =>
                 string.Format(CultureInfo.CurrentCulture,
                     _strings["Wardrobe_StatusReadyPairedFormat"], owners),
-            ImportStatus.ReadyToPromote when Item.Detection?.CannotAutoSetup() is true =>
+            ImportStatus.Ready when Item.Detection?.CannotAutoSetup() is true =>
                 _strings["Wardrobe_StatusReadyCannotAutoSetup"],
             // A Made-for-Worlds avatar: world-only. A companion wins when both apply.
-            ImportStatus.ReadyToPromote when Item.Detection?.Category ==
+            ImportStatus.Ready when Item.Detection?.Category ==
                 AssetCategory.MadeForWorldsAvatar => _strings["Wardrobe_StatusReadyMadeForWorlds"],
-            ImportStatus.ReadyToPromote when Item.Detection?.NeedsSeparateMaterials() is true =>
+            ImportStatus.Ready when Item.Detection?.NeedsSeparateMaterials() is true =>
                 _strings["Wardrobe_StatusReadyNeedsMaterials"],
             // Bytes once the download has reported any; the gauge below carries
             // the live frames.
-            ImportStatus.DownloadingFromHub
+            ImportStatus.Downloading
                 when Download is { } progress && progress.BytesReceived > 0L =>
                 DownloadText(progress),
             // The naming convention ("OutfitImported" in the table).
@@ -186,7 +186,7 @@ public sealed partial class ImportItemViewModel : BoundObject
         var d = Item.Detection;
         // No detection, or a detection of the NeedsReview tier, gets the generic review copy
         // instead of a category.
-        if (d is null or { Tier: DetectionTier.NeedsReview })
+        if (d is null or { Tier: DetectionTier.T3ManualFallback })
         {
             return _strings["Wardrobe_StatusNeedsReview"];
         }
@@ -235,11 +235,11 @@ public sealed partial class ImportItemViewModel : BoundObject
     /// </summary>
     public ImportRowPhase Phase =>
         Activity != ImportActivity.None ? ImportRowPhase.Working
-        : Item.Status == ImportStatus.DownloadingFromHub ? ImportRowPhase.Downloading
+        : Item.Status == ImportStatus.Downloading ? ImportRowPhase.Downloading
         : Item.Status == ImportStatus.NeedsPassword ? ImportRowPhase.NeedsPassword
-        : Item.Status == ImportStatus.NeedsReview && (Item.AssetId is null && Item.Detection is not null)
+        : Item.Status == ImportStatus.Detected && (Item.AssetId is null && Item.Detection is not null)
             ? ImportRowPhase.NeedsReview
-        : Item.Status == ImportStatus.ReadyToPromote ? ImportRowPhase.Ready
+        : Item.Status == ImportStatus.Ready ? ImportRowPhase.Ready
         : Item.Status == ImportStatus.Failed ? ImportRowPhase.Failed
         : ImportRowPhase.Queued;
 
@@ -247,7 +247,7 @@ public sealed partial class ImportItemViewModel : BoundObject
     // confidence. The product line does not exist until the user gives it
     // something to say.
     private bool HasNoProductIdentity =>
-        Item is { Page: null, MetadataConfidence: MetadataConfidence.Unknown };
+        Item is { Page: null, MetadataConfidence: MetadataConfidence.None };
 
     /// <summary>
     /// Hidden while work or a download is running; otherwise hidden only when the metadata came
@@ -280,7 +280,7 @@ public sealed partial class ImportItemViewModel : BoundObject
 
     // Shown on every row that is not ready to promote.
     public Visibility InFlightVisibility =>
-        Item.Status != ImportStatus.ReadyToPromote ? Visibility.Visible : Visibility.Collapsed;
+        Item.Status != ImportStatus.Ready ? Visibility.Visible : Visibility.Collapsed;
 
     // Needs an archive path and the archive on disk.
     public Visibility ShowInFolderVisibility =>

@@ -16,8 +16,6 @@ using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.Web.WebView2.Core;
-using TELNELIN.Detection.Matching;
-using TELNELIN.Detection.Scanner;
 using Windows.Foundation;
 using Windows.UI;
 

@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.Input;
 using TELNELIN.App.Services;
 using TELNELIN.Core;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Geometry;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Windows.UI;

@@ -125,7 +125,7 @@ public sealed partial class MaterialStudioViewModel : BoundObject
                 ShaderPropertyCatalog.For(Material.View.Family), description))
             {
                 AdvancedSections.Add(new AdvancedSectionViewModel(
-                    Material, section, _strings, depth: 0, prefix: null));
+                    Material, section, _strings, depth: 0, parentChanged: null));
             }
         }
         catch (Exception ex) when (ex is CustomizationException or BridgeException)

@@ -59,7 +59,7 @@ public sealed partial class StudioControlViewModel : BoundObject
         _suppress = false;
         // Only enum kinds remember an applied index; -1 tells the restore paths that there is
         // nothing to put back.
-        _appliedEnumIndex = binding.Kind is UnifiedControlKind.Enum or UnifiedControlKind.ShaderOptimizerEnum
+        _appliedEnumIndex = binding.Kind is UnifiedControlKind.RenderingMode or UnifiedControlKind.Enum
             ? SelectedEnumIndex : -1;
     }
 
@@ -109,8 +109,8 @@ public sealed partial class StudioControlViewModel : BoundObject
         ? Visibility.Visible : Visibility.Collapsed;
     public Visibility RangeVisibility => IsSlider ? Visibility.Visible : Visibility.Collapsed;
 
-    private bool IsSlider => _binding.Kind is UnifiedControlKind.Slider or UnifiedControlKind.PackedSlider;
-    public Visibility EnumVisibility => _binding.Kind is UnifiedControlKind.Enum or UnifiedControlKind.ShaderOptimizerEnum
+    private bool IsSlider => _binding.Kind is UnifiedControlKind.Range or UnifiedControlKind.HdrIntensity;
+    public Visibility EnumVisibility => _binding.Kind is UnifiedControlKind.RenderingMode or UnifiedControlKind.Enum
         ? Visibility.Visible : Visibility.Collapsed;
     public Visibility TextureVisibility => _binding.Kind == UnifiedControlKind.Texture
         ? Visibility.Visible : Visibility.Collapsed;
@@ -127,7 +127,7 @@ public sealed partial class StudioControlViewModel : BoundObject
     partial void OnIsOnChanged(bool value)
     {
         if (_suppress || _binding.Kind != UnifiedControlKind.Toggle) return;
-        Push(() => _material.SetModuleFloat(_binding.Property, value ? _binding.EnableValue : 0, write: true));
+        Push(() => _material.SetModuleFloat(_binding.Property, value ? _binding.EnableValue : 0, commit: true));
     }
 
     partial void OnColorChanged(Color value)
@@ -146,7 +146,7 @@ public sealed partial class StudioControlViewModel : BoundObject
 
     partial void OnSelectedEnumIndexChanged(int value)
     {
-        if (_binding.Kind is not (UnifiedControlKind.Enum or UnifiedControlKind.ShaderOptimizerEnum)) return;
+        if (_binding.Kind is not (UnifiedControlKind.RenderingMode or UnifiedControlKind.Enum)) return;
         // An index outside the option list, such as the -1 a picker reports while its items
         // repopulate, is never written to the material.
         if (value >= 0 && value < _enumValues.Count)
@@ -155,9 +155,9 @@ public sealed partial class StudioControlViewModel : BoundObject
             // is the one later restored.
             _appliedEnumIndex = value;
             if (!_suppress)
-                Push(_binding.Kind == UnifiedControlKind.Enum
+                Push(_binding.Kind == UnifiedControlKind.RenderingMode
                     ? () => _material.SetLilRenderingMode((LilRenderingMode)(int)_enumValues[value])
-                    : () => _material.SetModuleFloat(_binding.Property, _enumValues[value], write: true));
+                    : () => _material.SetModuleFloat(_binding.Property, _enumValues[value], commit: true));
         }
         else if (!_suppress && _appliedEnumIndex >= 0)
         {
@@ -208,7 +208,7 @@ public sealed partial class StudioControlViewModel : BoundObject
         _suppress = true;
         Value = value;
         _suppress = false;
-        Push(_binding.Kind == UnifiedControlKind.PackedSlider
+        Push(_binding.Kind == UnifiedControlKind.HdrIntensity
             ? () => _material.SetModuleHdrIntensity(_binding, value, commit)
             : () => _material.SetModuleFloat(_binding.Property, value, commit));
     }
@@ -273,9 +273,9 @@ public sealed partial class StudioControlViewModel : BoundObject
     internal void Reseed()
     {
         _suppress = true;
-        var reseeded = _binding.Kind == UnifiedControlKind.Enum
+        var reseeded = _binding.Kind == UnifiedControlKind.RenderingMode
             ? (int)(LilToonRenderingModes.ModeOf(_material.EffectiveShaderName) ?? default)
-            : _binding.Kind == UnifiedControlKind.PackedSlider
+            : _binding.Kind == UnifiedControlKind.HdrIntensity
                 ? SliderIntensity(_binding, _material.ModuleHdrState(_binding))
             : _material.ModuleFloat(_binding.Property) ?? 0;
         IsOn = reseeded >= _binding.EnableValue - 0.5;
@@ -285,7 +285,7 @@ public sealed partial class StudioControlViewModel : BoundObject
         // NearestEnumIndex returns 0 for an empty option list, so non-enum controls hold index 0,
         // which the enum handler ignores for their kind.
         SelectedEnumIndex = NearestEnumIndex(reseeded);
-        _appliedEnumIndex = _binding.Kind is UnifiedControlKind.Enum or UnifiedControlKind.ShaderOptimizerEnum
+        _appliedEnumIndex = _binding.Kind is UnifiedControlKind.RenderingMode or UnifiedControlKind.Enum
             ? SelectedEnumIndex : -1;
         _suppress = false;
         // Raised after suppress is lifted so the override checkbox rereads the state now cleared.
@@ -318,7 +318,7 @@ public sealed partial class StudioControlViewModel : BoundObject
         CustomizeMaterialViewModel material, FamilyBinding binding, string label,
         ShaderCatalog? catalog, ILocalizedStrings strings)
     {
-        if (binding.Kind == UnifiedControlKind.Enum)
+        if (binding.Kind == UnifiedControlKind.RenderingMode)
         {
             var mode = LilToonRenderingModes.ModeOf(material.EffectiveShaderName);
             // A shader without a recognized rendering mode gets no enum control.
@@ -353,7 +353,7 @@ public sealed partial class StudioControlViewModel : BoundObject
                 System.Array.Empty<string>(), System.Array.Empty<double>(), 0,
                 CustomizePanelViewModel.ParseHex(hex));
         }
-        if (binding.Kind == UnifiedControlKind.PackedSlider)
+        if (binding.Kind == UnifiedControlKind.HdrIntensity)
         {
             // lilToon packed slider (CUS-PACK): _OutlineWidth carries the enable
             // switch in its alpha — read the INTENSITY channel into an ordinary
@@ -363,7 +363,7 @@ public sealed partial class StudioControlViewModel : BoundObject
                 System.Array.Empty<string>(), System.Array.Empty<double>(),
                 SliderIntensity(binding, state), default);
         }
-        if (binding.Kind == UnifiedControlKind.ShaderOptimizerEnum)
+        if (binding.Kind == UnifiedControlKind.Enum)
         {
             var prop = catalog?.Sections.SelectMany(s => s.Properties)
                 .FirstOrDefault(p => string.Equals(p.Name, binding.Property, StringComparison.Ordinal));

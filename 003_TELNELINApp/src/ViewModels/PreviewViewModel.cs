@@ -107,7 +107,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
     private BridgeGizmoMode _gizmoMode;
     private BridgeGizmoSpace _gizmoSpace;
     private BridgeSurfaceOptions? _gizmoSurface;
-    private BridgeGizmoPivot _gizmoPivot;
+    private BridgeGizmoPivot? _gizmoPivot;
     private CancellationTokenSource? _resizeDebounce;
     private CancellationTokenSource? _testStartCancel;
     private int _panelWidth;
@@ -549,7 +549,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
         try
         {
             _compileRemovable = [.. _projectDoctor.Diagnose(projectPath).Issues
-                .Where(i => i.Kind == ProjectIssueKind.EmbeddedPackage)
+                .Where(i => i.Kind == ProjectIssueKind.EmbeddedPackageUnresolved)
                 .Select(i => i.Detail)];
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or InvalidOperationException)
@@ -778,6 +778,55 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
         await AfterCompileFixAsync(result, culprit);
     }
 
+    /// <summary>Runs a compile culprit's offered fix (<paramref name="title"/> names it on the
+    /// stage) and starts the preview again. True only when the fix ran and the preview came up.</summary>
+    public async Task<bool> RetryCompileCulpritAsync(string title, string label, Func<IProgress<string>, Task> fix)
+    {
+        ArgumentNullException.ThrowIfNull(fix);
+        if (IsBusy || SelectedAvatar is null)
+        {
+            return false;
+        }
+
+        _journal.Record(JournalEventKind.Editor, "CompileCulpritRetryTaken", new Dictionary<string, string>
+        {
+            ["where"] = "start",
+            ["fix"] = label,
+        });
+        IsBusy = true;
+        ReportStage(title);
+        var live = true;
+        try
+        {
+            // As for a take-off, stage texts posted after the fix ended are dropped.
+            await fix(new Progress<string>(text =>
+            {
+                if (live)
+                {
+                    ReportStage(text);
+                }
+            }));
+        }
+        catch (Exception exception) when (exception is WardrobeException or BridgeException or IOException
+            or UnauthorizedAccessException)
+        {
+            live = false;
+            _busyStage.Report(null);
+            StatusText = EditorNarrationStrings.DescribeWardrobeError(_strings, exception);
+            return false;
+        }
+        finally
+        {
+            live = false;
+            IsBusy = false;
+        }
+
+        _busyStage.Report(null);
+        ClearCompileOffer();
+        await StartPreviewAsync();
+        return IsStreaming;
+    }
+
     private void OfferRefusedCulprit(CompileCulprit culprit, WardrobeError error)
     {
         // The refused take-off is not offered again. The culprit stays, so only the folder can
@@ -999,7 +1048,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
 
         // Every outcome except a clean retarget shows the reconnecting overlay. Post is used
         // because the retargeter may finish off the UI thread.
-        if (result.Outcome != StreamRetargetOutcome.Retargeted)
+        if (result.Outcome != StreamRetargetOutcome.Restarted)
         {
             Post(() =>
             {
@@ -1049,7 +1098,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
             // latest handshake (possibly null), and how long this wait has lasted.
             var decision = PreviewStartPolicy.Decide(!await TrackedEditorIsDeadAsync(cancellationToken), hello,
                 Stopwatch.GetElapsedTime(waitStart), stallBudget, UnityEditorHost.BusySignalThreshold);
-            if (decision.Step == PreviewStartStep.GiveUp)
+            if (decision.Step == PreviewStartStep.Fail)
             {
                 JournalStartWaitFailed(waitStart, timedOut, decision.Verdict, reissues, hello);
                 // The original timeout is rethrown, so the caller sees a Timeout code and skips
@@ -1302,11 +1351,11 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
     {
         var alignment = PreviewStartPolicy.Align(status, _desiredWidth, _desiredHeight, _framePlan.MaxFps,
             Volatile.Read(in _lightingBody), mayBeAdopted);
-        if (alignment.HasFlag(PreviewStreamAlignment.Configure))
+        if (alignment.HasFlag(PreviewStreamAlignment.Settings))
         {
             await _bridge.ConfigureViewportAsync(StreamSettings(), cancellationToken);
         }
-        else if (alignment.HasFlag(PreviewStreamAlignment.Backdrop))
+        else if (alignment.HasFlag(PreviewStreamAlignment.Background))
         {
             await _bridge.ConfigureViewportAsync(new BridgeViewportSettings(null, null, null, BackdropHtml), cancellationToken);
         }
@@ -1414,6 +1463,62 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
         catch
         {
             return false;
+        }
+    }
+
+    /// <summary>
+    /// Watches a running stream until its lifetime ends: every <see cref="WatchdogInterval"/> the
+    /// editor is asked for the viewport's status. An answer ends a recovery once the first frame is
+    /// in, sends the follow-ups still owed and retries a pending retarget, unless a Test transition
+    /// or editor work holds it. No answer from an editor whose process is gone leaves the stream for
+    /// the exited editor; any other missed answer shows the reconnecting overlay until one comes.
+    /// </summary>
+    private async Task WatchdogAsync(CancellationToken cancellationToken)
+    {
+        while (!cancellationToken.IsCancellationRequested)
+        {
+            try
+            {
+                await Task.Delay(WatchdogInterval, cancellationToken);
+                BridgeViewportStatus status;
+                try
+                {
+                    status = await _bridge.GetViewportStatusAsync(cancellationToken);
+                }
+                catch (BridgeException exception) when (!BridgeException.IsCancellation(exception))
+                {
+                    if (await TrackedEditorIsDeadAsync(cancellationToken))
+                    {
+                        StatusText = _strings["Preview_StatusEditorExited"];
+                        await LeaveForExitedEditorAsync();
+                        return;
+                    }
+
+                    IsRecovering = true;
+                    StatusText = _strings["Preview_StatusReconnecting"];
+                    continue;
+                }
+
+                if (!(_streamPreparing && status.PublishedFrames == 0))
+                {
+                    EndRestartRecovery();
+                }
+
+                await ResendPendingFollowUpsAsync(status, cancellationToken);
+                if (await _retarget.OnAnsweredStatusAsync(
+                        status.Streaming,
+                        StageRealign.HoldsRetarget(_testTransition, _editorBusy.IsBusy),
+                        ct => _bridge.StopViewportAsync(ct),
+                        ct => StartStreamAsync(ct),
+                        cancellationToken) is { } retargeted)
+                {
+                    ReportRetarget(retargeted, "watchdog");
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                break;
+            }
         }
     }
 
@@ -1545,7 +1650,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
 
     /// <summary>Arms the live transform gizmo; the mode is resent when the stream restarts.</summary>
     public async Task SetViewportGizmoAsync(BridgeGizmoMode mode, BridgeGizmoSpace space,
-        BridgeSurfaceOptions? surface = null, BridgeGizmoPivot pivot = BridgeGizmoPivot.None)
+        BridgeSurfaceOptions? surface = null, BridgeGizmoPivot? pivot = null)
     {
         // Stored even when not streaming; the gizmo follow-up resends it on the next start.
         _gizmoMode = mode;
@@ -2145,13 +2250,13 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
 
     private string TestStageText(AvatarTestStage stage) => stage switch
     {
-        AvatarTestStage.Syncing => _strings["Preview_StatusTestSyncing"],
+        AvatarTestStage.SyncingToggles => _strings["Preview_StatusTestSyncing"],
         AvatarTestStage.SyncingTransforms => _strings["Preview_StatusTestSyncingTransforms"],
         AvatarTestStage.SyncingParts => _strings["Preview_StatusTestSyncingParts"],
         AvatarTestStage.InstallingPackages => _strings["Preview_StatusTestInstallingPackages"],
         AvatarTestStage.StartingEditor => _strings["Preview_StatusTestStartingEditor"],
-        AvatarTestStage.Entering => _strings["Preview_StatusTestEntering"],
-        AvatarTestStage.Building => _strings["Preview_StatusTestBuilding"],
+        AvatarTestStage.Starting => _strings["Preview_StatusTestEntering"],
+        AvatarTestStage.BuildingAvatar => _strings["Preview_StatusTestBuilding"],
         AvatarTestStage.Stopping => _strings["Preview_StatusTestStopping"],
         AvatarTestStage.LeavingPlayMode => _strings["Preview_StatusTestLeavingPlayMode"],
         AvatarTestStage.SyncingCustomizations => _strings["Preview_StatusTestSyncingCustomizations"],
@@ -2529,7 +2634,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
     public Visibility BakedUnavailableNoteVisibility => BakedLightingUnavailable && !LightSceneMode
         && LightingPresetMapper.IsBaked(_lightingEditor!.Draft) ? Visibility.Visible : Visibility.Collapsed;
     public Visibility LightWorldLightsVisibility => !LightSceneMode
-        && _lightingEditor!.Draft.World is LightingWorld.CloudySky or LightingWorld.OverTheClouds
+        && _lightingEditor!.Draft.World is LightingWorld.Outdoor
             ? Visibility.Visible
             : Visibility.Collapsed;
 
@@ -2544,7 +2649,7 @@ public sealed partial class PreviewViewModel : BoundObject, IViewportFrameSource
     public string LightEffectsWhyNot => ReasonText.Of(LightingWhyNot.Effect(LightEffectsOn), _strings);
 
     public Visibility LightVolumesNoteVisibility => LightVolumesMissing && !LightSceneMode
-        && _lightingEditor!.Draft.World is LightingWorld.CloudySky or LightingWorld.OverTheClouds
+        && _lightingEditor!.Draft.World is LightingWorld.Outdoor
             ? Visibility.Visible
             : Visibility.Collapsed;
 

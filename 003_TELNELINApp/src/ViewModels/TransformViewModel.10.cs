@@ -90,10 +90,10 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     [
         SocketHeader(SocketSetting.Deformation, "Transform_SocketDeformationLabel"),
         SocketHeader(SocketSetting.Mode, "Transform_SocketModeLabel"),
-        SocketHeader(SocketSetting.Legacy, "Transform_SocketLegacyLabel"),
-        SocketHeader(SocketSetting.Menu, "Transform_SocketMenuLabel"),
+        SocketHeader(SocketSetting.LegacyCompatible, "Transform_SocketLegacyLabel"),
+        SocketHeader(SocketSetting.MenuToggle, "Transform_SocketMenuLabel"),
         SocketHeader(SocketSetting.MenuName, "Transform_SocketMenuNameLabel"),
-        SocketHeader(SocketSetting.Auto, "Transform_SocketAutoLabel"),
+        SocketHeader(SocketSetting.IncludeInAuto, "Transform_SocketAutoLabel"),
         SocketHeader(SocketSetting.Icon, "Transform_SocketIconLabel"),
     ];
 
@@ -116,7 +116,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     public SocketSettingHeaderViewModel SocketIconHeader => SocketSettingHeaders[6];
 
     public Visibility SocketsSectionVisibility =>
-        TransformPanelSections.AppliesTo(TransformSection.Sockets, SelectionKind)
+        TransformPanelSections.AppliesTo(TransformSection.Socket, SelectionKind)
             ? Visibility.Visible
             : Visibility.Collapsed;
 
@@ -225,8 +225,8 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             // gives an empty name, which hides the hint.
             string name = mode switch
             {
-                BridgeSocketMode.RingDirect => SocketModeNames[1],
-                BridgeSocketMode.RingWorld => SocketModeNames[2],
+                BridgeSocketMode.Hole => SocketModeNames[1],
+                BridgeSocketMode.Ring => SocketModeNames[2],
                 BridgeSocketMode.RingOneWay => SocketModeNames[3],
                 _ => string.Empty,
             };
@@ -357,7 +357,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         // The parent bone is expanded so the new child row exists in the tree when it gets
         // selected.
         bone.IsExpanded = true;
-        AfterRecipeEdit(rebuildToggles: false);
+        AfterRecipeEdit();
         // The selection moves to the new socket by its scene path after the recipe edit is
         // applied.
         SelectByPath(OwnedSocketScenePath(added));
@@ -377,7 +377,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     /// </summary>
     public bool CanAddStandardSockets => !TransformWhyNot.StandardSockets(IsAddingStandardSockets).HasValue;
 
-    public string StandardSocketsWhyNot => TransformWhyNot.StandardSockets(IsAddingStandardSockets).Of(_strings);
+    public string StandardSocketsWhyNot => ReasonText.Of(TransformWhyNot.StandardSockets(IsAddingStandardSockets), _strings);
 
     // Offered exactly when the record names something to remove.
     public Visibility RemoveStandardSocketsVisibility =>
@@ -394,7 +394,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
 
         IsAddingStandardSockets = true;
         // The first stage is shown at once, before the service reports any progress.
-        StandardSocketsStatusText = StageText(CustomizationStage.Extracting);
+        StandardSocketsStatusText = StageText(CustomizationStage.Reading);
         try
         {
             // Progress<T> posts its callbacks to the context it was created on, so the status text
@@ -450,9 +450,9 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         // button's visibility is re-evaluated.
         RefreshSelectedFromStore();
         OnPropertyChanged(nameof(RemoveStandardSocketsVisibility));
-        // Rebuilding the bone tree adds or drops sockets, and preserveSelection keeps the user on
+        // Rebuilding the bone tree adds or drops sockets, and the refresh keeps the user on
         // the same bone across the rebuild.
-        await RefreshBonesAsync(preserveSelection: true);
+        await RefreshBonesAsync();
     }
 
     public async Task RemoveStandardSocketsAsync()
@@ -485,15 +485,15 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         // rebuild the tree.
         RefreshSelectedFromStore();
         OnPropertyChanged(nameof(RemoveStandardSocketsVisibility));
-        await RefreshBonesAsync(preserveSelection: true);
+        await RefreshBonesAsync();
     }
 
     // Adding and removing share one banner, so the finishing-up line has to name which half is running.
     private string StageText(CustomizationStage stage, bool removing = false) => stage switch
     {
-        CustomizationStage.RunningBridge => _strings["Transform_StandardSocketsStageInstallingPackages"],
-        CustomizationStage.Snapshotting => _strings["Transform_StandardSocketsStageStartingEditor"],
-        CustomizationStage.Extracting => _strings["Transform_StandardSocketsStageReading"],
+        CustomizationStage.InstallingPackages => _strings["Transform_StandardSocketsStageInstallingPackages"],
+        CustomizationStage.StartingEditor => _strings["Transform_StandardSocketsStageStartingEditor"],
+        CustomizationStage.Reading => _strings["Transform_StandardSocketsStageReading"],
         _ => _strings[removing
             ? "Transform_StandardSocketsStageRemoving"
             : "Transform_StandardSocketsStageSyncing"],
@@ -559,7 +559,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             return;
         }
 
-        AfterRecipeEdit(rebuildToggles: false);
+        AfterRecipeEdit();
         SelectByPath(OwnedSocketScenePath(renamed));
     }
 

@@ -180,7 +180,8 @@ namespace TELNELIN.App.ViewModels
                 {
                     continue;
                 }
-                SocketShippedValues? values = SocketShippedValues.From(scene);
+                SocketShippedValues? values = SocketShippedValues.From(scene,
+                    project.SocketOverrides.FirstOrDefault(o => string.Equals(o.Path, scene.Path, StringComparison.Ordinal)));
                 if (values is not null)
                 {
                     shipped[scene.Path] = values;
@@ -307,21 +308,21 @@ namespace TELNELIN.App.ViewModels
 
         /// <summary>
         /// Indexes follow the mode picker order; anything outside 1 to 3, and a null bridge mode
-        /// below, falls back to Snap at 0.
+        /// below, falls back to Auto at 0.
         /// </summary>
         private static SocketMode ModeOf(int index) => index switch
         {
-            1 => SocketMode.Projected,
-            2 => SocketMode.Freeform,
-            3 => SocketMode.Mirror,
-            _ => SocketMode.Snap,
+            1 => SocketMode.Hole,
+            2 => SocketMode.Ring,
+            3 => SocketMode.RingOneWay,
+            _ => SocketMode.Auto,
         };
 
         private static int IndexOf(SocketMode mode) => mode switch
         {
-            SocketMode.Projected => 1,
-            SocketMode.Freeform => 2,
-            SocketMode.Mirror => 3,
+            SocketMode.Hole => 1,
+            SocketMode.Ring => 2,
+            SocketMode.RingOneWay => 3,
             _ => 0,
         };
 
@@ -329,9 +330,9 @@ namespace TELNELIN.App.ViewModels
         {
             return mode switch
             {
-                BridgeSocketMode.Projected => 1,
-                BridgeSocketMode.Freeform => 2,
-                BridgeSocketMode.Mirror => 3,
+                BridgeSocketMode.Hole => 1,
+                BridgeSocketMode.Ring => 2,
+                BridgeSocketMode.RingOneWay => 3,
                 _ => 0,
             };
         }
@@ -535,7 +536,7 @@ namespace TELNELIN.App.ViewModels
                 return;
             }
             TransformSelectionKind kind = value.Kind;
-            if (kind == TransformSelectionKind.PlugPick)
+            if (kind == TransformSelectionKind.Plug)
             {
                 SelectPlugPick(value.Path);
             }

@@ -89,11 +89,11 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private sealed record SurfaceSettings(
         SurfaceUpAxis Up, double Offset, bool KeepRotation)
     {
-        public static readonly SurfaceSettings Default = new(SurfaceUpAxis.X, 0, false);
+        public static readonly SurfaceSettings Default = new(SurfaceUpAxis.PlusY, 0, false);
         /// <summary>
         /// Sockets differ from the default only in using Y as the up axis.
         /// </summary>
-        public static readonly SurfaceSettings Socket = new(SurfaceUpAxis.Y, 0, false);
+        public static readonly SurfaceSettings Socket = new(SurfaceUpAxis.PlusZ, 0, false);
 
         public static SurfaceSettings Of(TransformOverride entry)
             => new(entry.SurfaceUp, entry.SurfaceOffset, entry.SurfaceKeepRotation);

@@ -46,7 +46,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 {
                     // Captures only the id, so a selection change during the batch does not
                     // redirect the work to another avatar.
-                    TransformSyncResult result = await Task.Run(() => RunSyncAsync(projectId, save));
+                    TransformSyncResult result = await Task.Run(() => _customization.SyncTransformsAsync(projectId, save));
                     ErrorText = string.Empty;
                     IsErrorOpen = false;
                     blocked = result.BlockedAnchors;

@@ -207,7 +207,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private string? AutoEditTargetOf(BridgeAttachmentInfo info) =>
         TransformPanelSections.AutoEditTarget(
             info.Path, info.EditablePath,
-            info.Reasons.Contains(BridgeAttachmentReason.EntryMetadata),
+            info.Reasons.Contains(BridgeAttachmentReason.VrcBodyConstraint),
             SelectedBone is null && _selectedObjectPath is not null);
 
     private void FollowEditTarget(BridgeAttachmentInfo info, string target)
@@ -315,7 +315,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             && OutfitOwns(project, above))
         {
             return TransformPanelSections.IsOldFormatLink(
-                info.Mechanism == BridgeAttachmentMechanism.MergeComponent, above,
+                info.Mechanism == BridgeAttachmentMechanism.ArmatureLink, above,
                 _attachablesRead, _attachables.Select(a => a.Path));
         }
         return false;

@@ -84,7 +84,6 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     /// </summary>
     public TimeSpan BusyReadBudget { get; set; } = new UnityLaunchOptions().MainThreadStallTimeout;
 
-    private string _lollipopSignature = string.Empty;
     private string _lollipopText = string.Empty;
     private string _plugSignature = string.Empty;
     private string _carriedPlugSignature = string.Empty;
@@ -106,7 +105,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private IReadOnlyList<BridgeAttachmentInfo> _attachables = Array.Empty<BridgeAttachmentInfo>();
     private string _objectsSignature = string.Empty;
     private BridgeGizmoMode _gizmoMode = BridgeGizmoMode.Move;
-    private BridgeGizmoPivot _gizmoPivot = BridgeGizmoPivot.Pivot;
+    private BridgeGizmoPivot _gizmoPivot = BridgeGizmoPivot.Origin;
     private readonly TransformSectionFolds _folds = new TransformSectionFolds();
     private string _socketSignature = string.Empty;
     private readonly Dictionary<string, BridgeSocketInfo> _sceneSocketsByPath = new(StringComparer.Ordinal);
@@ -244,18 +243,16 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     {
         ArgumentNullException.ThrowIfNull(changed);
         if (SelectedAvatar is null
-            || !changed.Any(d => d is RecipeDomain.Transform
-                or RecipeDomain.TransformOverride
-                or RecipeDomain.SocketOverride or RecipeDomain.PlugOverride))
+            || !changed.Any(d => d is RecipeDomain.Transforms))
         {
-            if (SelectedAvatar is not null && changed.Contains(RecipeDomain.Anchors))
+            if (SelectedAvatar is not null && changed.Contains(RecipeDomain.Attachments))
                 RefreshSelectedFromStore();
             return;
         }
         RefreshSelectedFromStore();
         UpdateAutoSyncStatus();
         if (_panelActive)
-            RefreshBonesAsync(userInitiated: true).FireAndForget("transform rig read");
+            RefreshBonesAsync().FireAndForget("transform rig read");
     }
 
     public void NotifyBaseChanged(Guid projectId)
@@ -272,7 +269,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         RefreshSelectedFromStore();
         // Order matters: the store is refreshed first so the rig read and the queued flush work
         // against the restored project, and viewport selection is raised last.
-        RefreshBonesAsync(userInitiated: true).FireAndForget("transform rig read");
+        RefreshBonesAsync().FireAndForget("transform rig read");
         FlushQueued();
         RaiseViewportSelection();
     }
@@ -295,7 +292,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         _editorAvailable = available;
         if (available)
         {
-            RefreshBonesAsync(userInitiated: true).FireAndForget("transform rig read");
+            RefreshBonesAsync().FireAndForget("transform rig read");
             FlushQueued();
         }
         else
@@ -354,7 +351,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         if (redirectPlugs && node is { IsPlug: true })
         {
             var pick = PlugPickAt(node.Path);
-            if (pick.Kind == TransformPlugPickKind.PlugController)
+            if (pick.Kind == TransformPlugPickKind.SceneObject)
             {
                 SelectObject(pick.Path);
                 return;

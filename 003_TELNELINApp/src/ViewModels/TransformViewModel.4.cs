@@ -1,11 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using TELNELIN.Core;
-using TELNELIN.App.Preview;
 using TELNELIN.Core.Bridge;
 using TELNELIN.Core.Domain;
-using TELNELIN.Core.Persistence;
 using TELNELIN.Core.Customization;
-using TELNELIN.Core.Diagnostics;
 using TELNELIN.Licensing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -42,8 +39,8 @@ public sealed partial class TransformViewModel
             // A stale answer must not pin the just-switched-to avatar's list to the old rig.
             if (token == _bonesRefreshToken)
             {
-                HandleReadFailure(e, "rigRead", targeted: false,
-                    toast: true);
+                HandleReadFailure(e, "rigRead", onSelection: false,
+                    showErrors: true);
                 UpdateGates();
             }
             return;

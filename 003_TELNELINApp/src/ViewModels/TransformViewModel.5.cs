@@ -101,7 +101,7 @@ namespace TELNELIN.App.ViewModels
             // Deferred means the editor is busy; PlayMode may be downgraded to Unknown below if no
             // hold can be taken.
             TransformReadVerdict verdict = TransformReadFailures.Classify(exception, _editorAvailable, onSelection);
-            if (verdict == TransformReadVerdict.Deferred)
+            if (verdict == TransformReadVerdict.EditorBusy)
             {
                 // Silent reads drop a busy failure without starting a busy spell or a recheck.
                 if (!showErrors)
@@ -117,18 +117,18 @@ namespace TELNELIN.App.ViewModels
                     return;
                 }
 
-                verdict = TransformReadVerdict.Unknown;
+                verdict = TransformReadVerdict.Show;
                 op = demoted;
             }
 
-            if (verdict == TransformReadVerdict.PlayMode)
+            if (verdict == TransformReadVerdict.HeldByUnityWindow)
             {
                 PlayModeHold? hold = _playModeHold;
                 // If there is no hold or it refuses, play mode is reported as an ordinary failure
                 // instead of being hidden.
                 if (hold == null || !hold.TryHold(exception, "transformRead", ResumeReadsAfterWindow, SelectedAvatar?.UnityProjectPath))
                 {
-                    verdict = TransformReadVerdict.Unknown;
+                    verdict = TransformReadVerdict.Show;
                 }
             }
 
@@ -140,9 +140,9 @@ namespace TELNELIN.App.ViewModels
                 case TransformReadVerdict.SelectionGone:
                     ClearSelection();
                     break;
-                case TransformReadVerdict.EditorGone:
+                case TransformReadVerdict.EditorNotReady:
                 // Editor gone and a held play mode are expected states, so no error is shown.
-                case TransformReadVerdict.PlayMode:
+                case TransformReadVerdict.HeldByUnityWindow:
                     break;
                 default:
                     if (showErrors)
@@ -181,7 +181,7 @@ namespace TELNELIN.App.ViewModels
                 });
             }
 
-            if (TransformReadFailures.DecideBusy(System.Diagnostics.Stopwatch.GetElapsedTime(startedAt), BusyReadBudget) == TransformBusyReadStep.Surface)
+            if (TransformReadFailures.DecideBusy(System.Diagnostics.Stopwatch.GetElapsedTime(startedAt), BusyReadBudget) == TransformBusyReadStep.GiveUp)
             {
                 // The spell's first op is reported in preference to the one that happened to cross
                 // the budget.

@@ -238,7 +238,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         }
         // Removing a plug only changes the recipe, so the project is not reloaded before the
         // avatar is reapplied.
-        AfterRecipeEdit(reloadBeforeApply: false);
+        AfterRecipeEdit();
     }
 
     public void RestoreShippedPlug()
@@ -255,7 +255,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             ShowError(error, "plugs");
             return;
         }
-        AfterRecipeEdit(reloadBeforeApply: false);
+        AfterRecipeEdit();
         // Reselecting by path after the reapply lets a selected plug, which went away while
         // removed, come back as the selection once the scene is read again.
         if (SelectedBone is { IsPlug: true })
@@ -270,7 +270,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         // This repeats the conditions of PlugAxisVisibility, so calling it while the button is
         // hidden does nothing.
         if (SelectedBone is null && SectionPlugPath is { } path && !IsPlugRemoved(path))
-            SelectByPath(path, asCarried: false);
+            SelectByPath(path, redirectPlugs: false);
     }
 
     /// <summary>
@@ -290,7 +290,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             ShowError(error, "plugs");
             return;
         }
-        AfterRecipeEdit(reloadBeforeApply: false);
+        AfterRecipeEdit();
         // The reapply does not raise this property, so the edited marker is cleared here by hand.
         OnPropertyChanged(nameof(PlugPoseEditedVisibility));
     }
@@ -313,7 +313,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             ShowError(error, "plugs");
             return;
         }
-        AfterRecipeEdit(reloadBeforeApply: false);
+        AfterRecipeEdit();
         // Reloading shows the value the setting falls back to now that the override no longer
         // holds it.
         LoadPlugSettings();
@@ -388,7 +388,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             LoadPlugSettings();
             return;
         }
-        AfterRecipeEdit(reloadBeforeApply: false);
+        AfterRecipeEdit();
         // The edited markers are refreshed after every successful write, since this setting may
         // now count as edited.
         RefreshPlugChips();

@@ -285,7 +285,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             plugPath,
             scene is not null ? scene.Owner : hoverOwner,
             scene?.ItemRoot ?? (SelectedAvatar is { } project ? OutfitOwnership.ItemRootAbove(project, plugPath) : null),
-            present: scene is not null,
+            sceneKnown: scene is not null,
             _bones is { } bones ? PlugPaths(bones) : new HashSet<string>());
     }
 
@@ -293,7 +293,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private void SelectPlugPick(string plugPath, string? hoverOwner = null)
     {
         TransformPlugPick pick = PlugPickAt(plugPath, hoverOwner);
-        if (pick.Kind == TransformPlugPickKind.Object)
+        if (pick.Kind == TransformPlugPickKind.SceneObject)
         {
             SelectObject(pick.Path);
             return;
@@ -301,7 +301,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
 
         // The selection is not broadcast here. An object pick goes through SelectObject, which
         // decides that itself.
-        SelectByPath(pick.Path, broadcast: false);
+        SelectByPath(pick.Path, redirectPlugs: false);
     }
 
     // Marks each plug row the section carries — the hierarchy's and the
@@ -472,10 +472,10 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         _syncingSelectedObject = true;
         try
         {
-            SelectedObject = ObjectRowAt(SelectedPath)
-                ?? (SelectedBone is null ? ObjectRowAt(_editEntryPath) : null) // an item opened from the object list extends that item's own row
+            SelectedObject = FindObject(SelectedPath)
+                ?? (SelectedBone is null ? FindObject(_editEntryPath) : null) // an item opened from the object list extends that item's own row
                 ?? (CarriedPlugPaths() is { Count: > 0 } carried // the first carried plug stands in for the row
-                    ? ObjectRowAt(carried[0])
+                    ? FindObject(carried[0])
                     : null);
         }
         finally
@@ -547,13 +547,13 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
 
         switch (kind)
         {
-            case BridgePointerKind.Press:
+            case BridgePointerKind.Down:
                 // A live drag exists only while a consumed press held a hovered path. Move events
                 // leave it as set.
                 _liveDragPath = result is { Consumed: true } ? result.Hover.Path : null;
                 break;
-            case BridgePointerKind.Release:
-            case BridgePointerKind.Leave:
+            case BridgePointerKind.Up:
+            case BridgePointerKind.Cancel:
                 _liveDragPath = null;
                 break;
         }
@@ -595,7 +595,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                     SelectObject(hover.Path);
                 }
                 return;
-            case BridgeViewportHitKind.Object:
+            case BridgeViewportHitKind.Mesh:
                 if (hover.Owner is not null)
                 {
                     SelectOwner(hover.Owner, hover.OwnerKind);
@@ -627,7 +627,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     // selects its skeleton row.
     private void SelectOwner(string owner, BridgeViewportOwnerKind? kind)
     {
-        if (kind == BridgeViewportOwnerKind.Object)
+        if (kind == BridgeViewportOwnerKind.SceneObject)
         {
             SelectObject(owner);
         }

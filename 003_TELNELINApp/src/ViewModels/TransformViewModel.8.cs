@@ -245,7 +245,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         ApplyGroupValue(group, local);
         if (group.Space == BridgeGizmoSpace.Local)
         {
-            group.Load(local);
+            group.Load(local, group.HasOverride);
         }
     }
 
@@ -333,7 +333,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
         var path = _panelActive ? SelectedPath : null;
         var markers = _panelActive
             ? new BridgeViewportMarkerSet(
-                PrimaryOnly ? BridgeViewportMarkers.PrimaryItem : BridgeViewportMarkers.AllItems,
+                PrimaryOnly ? BridgeViewportMarkers.Primary : BridgeViewportMarkers.All,
                 ShowItemBones)
             : BridgeViewportMarkerSet.None;
         ViewportSelectionChanged?.Invoke(this, new ViewportSelectionChangedEventArgs(path, markers));
@@ -383,16 +383,16 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
 
     private static SurfaceUpAxis SurfaceUpAxisOf(int index) => index switch
     {
-        1 => SurfaceUpAxis.NormalY,
-        2 => SurfaceUpAxis.NormalZ,
-        _ => SurfaceUpAxis.NormalX,
+        1 => SurfaceUpAxis.PlusZ,
+        2 => SurfaceUpAxis.MinusY,
+        _ => SurfaceUpAxis.PlusY,
     };
 
     private static BridgeSurfaceUp ToBridge(SurfaceUpAxis up) => up switch
     {
-        SurfaceUpAxis.NormalY => BridgeSurfaceUp.NormalY,
-        SurfaceUpAxis.NormalZ => BridgeSurfaceUp.NormalZ,
-        _ => BridgeSurfaceUp.NormalX,
+        SurfaceUpAxis.PlusZ => BridgeSurfaceUp.PlusZ,
+        SurfaceUpAxis.MinusY => BridgeSurfaceUp.MinusY,
+        _ => BridgeSurfaceUp.PlusY,
     };
 
     private void LoadSurfaceSettings()

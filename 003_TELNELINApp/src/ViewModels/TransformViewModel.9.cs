@@ -34,12 +34,12 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             // An empty socket or plug override marks a shipped item the user removed; the path is
             // listed once even if several empty overrides name it.
             var removedSockets = project.SocketOverrides
-                .Where(o => o.IsEmpty)
+                .Where(o => o.Removed is true)
                 .Select(o => o.Path)
                 .Distinct(StringComparer.Ordinal)
                 .ToList();
             var removedPlugs = project.PlugOverrides
-                .Where(o => o.IsEmpty)
+                .Where(o => o.Removed is true)
                 .Select(o => o.Path)
                 .Distinct(StringComparer.Ordinal)
                 .ToList();
@@ -59,7 +59,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 project.Sockets.Select(socket => new TransformSocketInput
                 {
                     Path = socket.Path,
-                    Id = socket.Id,
+                    OwnedId = socket.Id,
                     OwnerPath = socket.OwnerPath,
                     AncestorOwnerPaths = socket.AncestorOwnerPaths,
                     NeighborPath = socket.BonePath,
@@ -74,7 +74,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 .Concat(removedSockets.Where(p => !sceneSockets.Contains(p)).Select(p => new TransformSocketInput
                 {
                     Path = p,
-                    Removed = true,
+                    IsRemoved = true,
                 })),
                 _bones.Plugs.Select(plug => new TransformPlugInput
                 {
@@ -86,7 +86,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 .Concat(removedPlugs.Where(p => !scenePlugs.Contains(p)).Select(p => new TransformPlugInput
                 {
                     Path = p,
-                    Removed = true,
+                    IsRemoved = true,
                 })),
                 _bones.Bones.Select(bone => bone.Path)
                     .Concat(sceneSockets).Concat(scenePlugs)
@@ -95,7 +95,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 _bones.ItemBones.Select(i => new TransformItemBoneInput
                 {
                     Path = i.Path,
-                    ItemRootPath = i.ItemRootPath,
+                    ItemPath = i.ItemPath,
                     BackStop = i.Slot == TELNELIN.Core.Bridge.BridgeItemBoneSlot.Bone,
                 }),
                 ShowItemBones))
@@ -107,7 +107,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             // A changed outfit or anchor set rereads the attachables.
             var attachSignature = string.Join(
                 "|",
-                project.AppliedOutfits.Select(o => o.Path)
+                project.AppliedOutfits.Select(o => o.InstanceName)
                     .Append(AnchorSignature(project)));
             // Only a changed signature starts a read, so repeated refreshes with the same outfits
             // and anchors do not queue reads.
@@ -302,7 +302,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             where,
             row.IsRemoved ? _strings["Transform_ObjectRowRemovedText"] : string.Empty,
             hasOverride,
-            canAttach: row.Kind == TransformSelectionKind.Object && row.CanAttach,
+            canAttach: row.Kind == TransformSelectionKind.SceneObject && row.CanAttach,
             row.IsRemoved,
             row.SocketId,
             row.ParentPath.Length > 0 && mergedItem?.FullyLocked == true,
@@ -488,7 +488,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     public string SelectionKindText => SelectionKind switch
     {
         TransformSelectionKind.Bone => _strings["Transform_KindBone"],
-        TransformSelectionKind.Object => _strings["Transform_KindObject"],
+        TransformSelectionKind.SceneObject => _strings["Transform_KindObject"],
         TransformSelectionKind.Plug => _strings["Transform_KindPlug"],
         TransformSelectionKind.Socket => _strings["Transform_KindSocket"],
         TransformSelectionKind.Anchor => _strings["Transform_KindAnchor"],

@@ -56,7 +56,7 @@ namespace TELNELIN.App.ViewModels
             LollipopBlockPolicy.Of(_lollipopState?.Bridge).Reason switch
             {
                 LollipopBlockReason.PackageMissing => _strings["Transform_LollipopPackageMissingText"],
-                LollipopBlockReason.PoiyomiMissingWithFallback => _strings.Format(
+                LollipopBlockReason.PoiyomiFallback => _strings.Format(
                     "Transform_LollipopPoiyomiFallbackFormat",
                     _lollipopState?.Bridge?.Body?.MaterialName ?? _lollipopState?.Bridge?.Body?.Path ?? string.Empty,
                     _lollipopState?.Bridge?.Body?.Shader ?? string.Empty),
@@ -207,7 +207,7 @@ namespace TELNELIN.App.ViewModels
             LollipopSetupResult? result;
             try
             {
-                LollipopStatusText = LollipopStageText(CustomizationStage.Preparing);
+                LollipopStatusText = LollipopStageText(CustomizationStage.StartingEditor);
                 var progress = new Progress<CustomizationStage>(stage => LollipopStatusText = LollipopStageText(stage));
                 result = await Task.Run(() => _customization.MatchLollipopSkinAsync(project.Id, path, progress)).ConfigureAwait(true);
             }
@@ -364,6 +364,6 @@ namespace TELNELIN.App.ViewModels
         }
 
         private string LollipopStageText(CustomizationStage stage) =>
-            stage == CustomizationStage.Preparing ? _strings["Transform_LollipopStageStartingEditor"] : _strings["Transform_LollipopStageSyncing"];
+            stage == CustomizationStage.StartingEditor ? _strings["Transform_LollipopStageStartingEditor"] : _strings["Transform_LollipopStageSyncing"];
     }
 }

@@ -212,7 +212,7 @@ public sealed partial class TransformViewModel
         {
             // When no owned socket, override or shipped value gives a setting, it shows as true.
             SocketDeformation = owned?.Deformation ?? edit?.Deformation ?? shipped?.Deformation ?? true;
-            SocketModeIndex = IndexOf(owned?.Mode ?? edit?.Mode ?? shipped?.Mode);
+            SocketModeIndex = (owned?.Mode ?? edit?.Mode) is { } mode ? IndexOf(mode) : IndexOf(shipped?.Mode);
             SocketLegacyCompatible = owned?.LegacyCompatible ?? edit?.LegacyCompatible ?? shipped?.LegacyCompatible ?? true;
             SocketMenuToggle = owned?.MenuToggle ?? edit?.MenuToggle ?? shipped?.MenuToggle ?? true;
             SocketIncludeInAuto = owned?.IncludeInAuto ?? edit?.IncludeInAuto ?? shipped?.IncludeInAuto ?? true;
@@ -521,6 +521,22 @@ public sealed partial class TransformViewModel
             if (string.Equals(node.Path, selectedPath, StringComparison.Ordinal)) selected = node;
         }
         return selected;
+
+        // A socket row goes in after the anchors and sockets already placed under its parent, ahead
+        // of the bone children, as the anchor rows do; with no shown parent it is a root.
+        void InsertNode(BoneNodeViewModel node, BoneNodeViewModel? parent)
+        {
+            nodes[node.Path] = node;
+            if (parent is null)
+            {
+                roots.Add(node);
+                return;
+            }
+
+            inserted.TryGetValue(parent, out var index);
+            parent.Children.Insert(index, node);
+            inserted[parent] = index + 1;
+        }
     }
 
     private static BoneNodeViewModel? NearestShown(

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using TELNELIN.App.Services;
 using TELNELIN.Core;
 using TELNELIN.Core.AvatarTest;
@@ -57,9 +58,6 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private bool _busyRigReadOwed;
     private bool _busyObjectReadOwed;
     private CancellationTokenSource _busyReadRecheck;
-    private string _lollipopPath;
-    private LollipopState _lollipopState;
-    private BridgeLollipopColors _lollipopCommitted;
     private BridgeLollipopColors _lollipopPreviewPending;
     private bool _lollipopPreviewRunning;
     private bool _lollipopPreviewRefused;
@@ -97,6 +95,26 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private ImageSource _thumbnail;
     private int _thumbnailToken;
     private bool _isThumbnailLoading;
+
+    private string aza = string.Empty;
+    private string azb = string.Empty;
+    private IReadOnlyList<PlugSettingHeaderViewModel>? azr;
+
+    /// <summary>The avatar whose rig the panel edits; null when none is open.</summary>
+    [ObservableProperty]
+    public partial AvatarProject? SelectedAvatar { get; set; }
+
+    /// <summary>The bone, anchor or socket row picked in the tree.</summary>
+    [ObservableProperty]
+    public partial BoneNodeViewModel? SelectedBone { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsAvatarNotInScene { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsErrorOpen { get; set; }
+
+    partial void OnAnchorStateTextChanged(string value);
 
     public string AnchorName
     {
@@ -301,9 +319,9 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                     {
                         // Each dependent is attached elsewhere one at a time. A refusal is
                         // collected instead of thrown, so the other dependents are still tried.
-                        await Task.Run(() => _customization.AttachToAnchorAsync(project.Id, dependent.Path));
+                        await Task.Run(() => _customization.AttachToAnchorAsync(project.Id, dependent.Path, null));
                     }
-                    catch (CustomizationException ex) when (ex.Error == CustomizationError.Refused)
+                    catch (CustomizationException ex) when (ex.Error == CustomizationError.NotAttachable)
                     {
                         kept.Add(dependent.Name);
                     }

@@ -4,10 +4,7 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using TELNELIN.App.Services;
 using TELNELIN.Core.Domain;
-using TELNELIN.Core.Infrastructure;
 using TELNELIN.Core.Ledger;
-using TELNELIN.Core.Safety;
-using TELNELIN.Core.Slots;
 using TELNELIN.Core.Wardrobe;
 
 namespace TELNELIN.App.ViewModels;
@@ -129,7 +126,7 @@ public sealed partial class WardrobeAssetViewModel : BoundObject
         IsWearable && AvatarHasBase && !IsApplied && HasPrefab && IsPresent ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>Why a tap on this card does nothing, read from <see cref="CurrentTapRefusal"/>, with a fallback while it is tappable.</summary>
-    public WardrobeTapRefusal TapRefusal => CurrentTapRefusal ?? WardrobeTapRefusal.NotPresent;
+    public WardrobeTapRefusal TapRefusal => CurrentTapRefusal ?? WardrobeTapRefusal.FilesMissing;
 
     /// <summary>The refusal behind the card's tap, null while tappable: base shape → presence → prefab.</summary>
     public WardrobeTapRefusal? CurrentTapRefusal => WardrobeTapRefusals.Classify(AvatarHasBase, IsPresent, HasPrefab);

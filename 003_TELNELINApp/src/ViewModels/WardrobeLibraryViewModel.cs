@@ -94,7 +94,7 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
         intake.ItemChanged += (_, e) =>
         {
             // Only finished imports reload the library. Other status changes are ignored.
-            if (e.Item.Status == ImportStatus.Imported) _dispatcher.TryEnqueue(Load);
+            if (e.Item.Status == ImportStatus.Ready) _dispatcher.TryEnqueue(Load);
         };
         intake.CompanionPaired += (_, e) => _dispatcher.TryEnqueue(() => OnCompanionPaired(e));
         Load();
@@ -759,7 +759,7 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
         try
         {
             foreach (var decision in (_wardrobe.PlanEmbeddedPackages(projectId, asset.Id)).Where(d => d.Stripped))
-                if (decision.Outcome == EmbeddedPackageOutcome.Unresolved)
+                if (decision.Outcome == EmbeddedPackageOutcome.StrippedUnresolvedReference)
                 {
                     messages.Add(_strings.Format("Wardrobe_EmbeddedStrippedUnresolvedFormat", asset.Name, decision.Package.Id));
                     severity = InfoBarSeverity.Warning;
@@ -808,7 +808,7 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
     {
         ShaderFamily.LilToon => "lilToon",
         ShaderFamily.Poiyomi => "Poiyomi",
-        ShaderFamily.UnityChanToonShader => "UnityChan Toon Shader",
+        ShaderFamily.Uts => "UnityChan Toon Shader",
         ShaderFamily.Sunao => "Sunao Shader",
         _ => "?",
     };
@@ -900,8 +900,8 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
                 var presence = _ledger.CheckPresence(asset);
                 // The cheap check (no file contents) runs only on intact rows that have a
                 // baseline. A missing or unbaselined row is never marked corrupt here.
-                var corrupt = presence == AssetPresence.Intact && asset.Integrity is not null
-                              && _ledger.Verify(asset, checkFileContents: false).Status == IntegrityStatus.Corrupt;
+                var corrupt = presence == AssetPresence.Present && asset.Integrity is not null
+                              && _ledger.Verify(asset, deep: false).Status == IntegrityStatus.Corrupt;
                 var hasFiles = File.Exists(asset.ArchivePath) || Directory.Exists(asset.ExtractedPath);
                 // A path is only sent back when the row has no picture yet and the file exists.
                 // Null here means the thumbnail needs no change, not that it is missing.
@@ -1016,9 +1016,9 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
         {
             // The full check reads file contents, so it runs off the UI thread. Unlike the other
             // busy actions, it does not reload the library afterwards.
-            var report = await Task.Run(() => _ledger.Verify(row.Asset, checkFileContents: true));
+            var report = await Task.Run(() => _ledger.Verify(row.Asset, deep: true));
             // Missing files are not corruption — the two states carry different advice.
-            row.Presence = report.Status == IntegrityStatus.Missing ? AssetPresence.Missing : AssetPresence.Intact;
+            row.Presence = report.Status == IntegrityStatus.PayloadMissing ? AssetPresence.Missing : AssetPresence.Present;
             row.IsCorrupt = report.Status == IntegrityStatus.Corrupt;
             row.Refresh();
             return report;

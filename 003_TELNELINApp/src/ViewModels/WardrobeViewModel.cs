@@ -52,7 +52,7 @@ public sealed class WardrobeViewModel : BoundObject
     }
 
     static bool IsFinished(ImportItem item)
-        => item.Status is ImportStatus.Failed or ImportStatus.Imported;
+        => item.Status is ImportStatus.Failed or ImportStatus.Ready;
     /// <summary>
     /// The intake owns the rows; this model only mirrors its events.
     /// </summary>

@@ -971,7 +971,7 @@ public sealed partial class AbilityEditorDialog : ContentDialog
             string? thumbnail = assetPath != null
                 ? await _abilities.GetProjectThumbnailAsync(assetPath)
                 : file != null && File.Exists(file)
-                    ? await _abilities.Thumbnails.GetFileThumbnailAsync(file, 48, default)
+                    ? await _abilities.Thumbnails.GetFileThumbnailAsync(file, 48)
                     : null;
             // A newer choice may have replaced this one meanwhile.
             if (thumbnail != null && string.Equals(key, _iconBoxKey, StringComparison.Ordinal))

@@ -309,13 +309,13 @@ public sealed partial class AppSettingsOverlay : UserControl
         // entirely.
         var statusKey = license.Status switch
         {
-            LicenseStatus.None => null,
+            LicenseStatus.NoLicense => null,
             LicenseStatus.Active => "Settings_LicenseStatusActive",
-            LicenseStatus.Grace => "Settings_LicenseStatusGrace",
+            LicenseStatus.OfflineGrace => "Settings_LicenseStatusGrace",
             LicenseStatus.GraceExpired => "Settings_LicenseStatusGraceExpired",
             LicenseStatus.Lapsed => "Settings_LicenseStatusLapsed",
             LicenseStatus.Expired => "Settings_LicenseStatusExpired",
-            LicenseStatus.DeviceMismatch => "Settings_LicenseStatusMismatch",
+            LicenseStatus.ConditionsMismatch => "Settings_LicenseStatusMismatch",
             LicenseStatus.UnknownKey => "Settings_LicenseStatusUnknownKey",
             _ => null,
         };
@@ -334,12 +334,12 @@ public sealed partial class AppSettingsOverlay : UserControl
         AccountKeyRow.Visibility = keySupported ? Visibility.Visible : Visibility.Collapsed;
         // Key entry for a never-licensed session; a stored license is managed from the
         // actions row, with Reactivate only for a device mismatch or an unknown key.
-        AccountEntryPanel.Visibility = license.Status == LicenseStatus.None
+        AccountEntryPanel.Visibility = license.Status == LicenseStatus.NoLicense
             ? Visibility.Visible : Visibility.Collapsed;
         AccountActionsRow.Visibility = keySupported ? Visibility.Visible : Visibility.Collapsed;
         // Reactivate is offered only for the two statuses where retrying the stored key can help.
         AccountReactivateButton.Visibility =
-            license.Status is LicenseStatus.DeviceMismatch or LicenseStatus.UnknownKey
+            license.Status is LicenseStatus.ConditionsMismatch or LicenseStatus.UnknownKey
                 ? Visibility.Visible : Visibility.Collapsed;
         UpdateRenewalLine();
 
@@ -473,7 +473,7 @@ public sealed partial class AppSettingsOverlay : UserControl
         try
         {
             var outcome = await _license.ActivateAsync(key);
-            if (outcome == ActivationOutcome.Success)
+            if (outcome == ActivationOutcome.Activated)
             {
                 // Clearing the box before redrawing means a successful key is not left in the
                 // entry field once the panel switches to the stored-license rows.
@@ -501,28 +501,28 @@ public sealed partial class AppSettingsOverlay : UserControl
 
     /// <summary>
     /// Maps a non-success outcome to its localized error key. An
-    /// <see cref="ActivationOutcome.Invalid"/> key is re-validated to tell a lapsed,
+    /// <see cref="ActivationOutcome.KeyNotActivatable"/> key is re-validated to tell a lapsed,
     /// expired or dead key apart.
     /// </summary>
     private async Task<string> ActivationErrorKeyAsync(ActivationOutcome outcome, string key)
     {
-        if (outcome == ActivationOutcome.Invalid)
+        if (outcome == ActivationOutcome.KeyNotActivatable)
         {
-            // Invalid is the only outcome that costs a second round trip. Any validate result
+            // KeyNotActivatable is the only outcome that costs a second round trip. Any validate result
             // other than lapsed or expired is reported as a dead key.
-            var revalidated = await _licenseValidator.ValidateAsync(key, null);
+            var revalidated = await _licenseValidator.ValidateAsync(key, null!, new Dictionary<string, string>());
             return revalidated.Outcome switch
             {
-                ValidateOutcome.InvalidLapsed => "Settings_ActivateErrorLapsed",
-                ValidateOutcome.InvalidExpired => "Settings_ActivateErrorExpired",
+                ValidateOutcome.Lapsed => "Settings_ActivateErrorLapsed",
+                ValidateOutcome.Expired => "Settings_ActivateErrorExpired",
                 _ => "Settings_ActivateErrorDead",
             };
         }
-        // DeviceLimit and UnknownKey get their own messages. Every remaining non-success outcome
+        // LimitReached and UnknownKey get their own messages. Every remaining non-success outcome
         // is shown as "unreachable".
         return outcome switch
         {
-            ActivationOutcome.DeviceLimit => "Settings_ActivateErrorLimit",
+            ActivationOutcome.LimitReached => "Settings_ActivateErrorLimit",
             ActivationOutcome.UnknownKey => "Settings_ActivateErrorUnknown",
             _ => "Settings_ActivateErrorUnreachable",
         };
@@ -906,7 +906,7 @@ public sealed partial class AppSettingsOverlay : UserControl
             // A cancelled save dialog returns without showing any notice.
             if (chosen == null) return;
             var outcome = await report.BuildAsync(chosen, ViewModel.Version);
-            message = outcome == SupportReportOutcome.Success
+            message = outcome == SupportReportOutcome.Written
                 ? _strings["Settings_TelemetryExportDone"]
                 : ReportFailureText(outcome);
         }
@@ -915,7 +915,7 @@ public sealed partial class AppSettingsOverlay : UserControl
 
     /// <summary>The non-Success report outcomes, localized.</summary>
     private string ReportFailureText(SupportReportOutcome outcome) =>
-        outcome == SupportReportOutcome.TargetInUse
+        outcome == SupportReportOutcome.DestinationInUse
             ? _strings["Settings_ReportSaveInUse"]
             : _strings["Settings_ReportSaveFailed"];
 
@@ -976,7 +976,7 @@ public sealed partial class AppSettingsOverlay : UserControl
             var zipPath = System.IO.Path.Combine(paths.ReportsDirectory, "telnelin-report.zip");
             var outcome = await report.BuildAsync(zipPath, ViewModel.Version);
             // A failed build stops here, and no mail is opened without the report it refers to.
-            if (outcome != SupportReportOutcome.Success)
+            if (outcome != SupportReportOutcome.Written)
             {
                 await ShowNoticeAsync(
                     _strings["Settings_ReportProblemTitle"], ReportFailureText(outcome));

@@ -34,6 +34,7 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 using Windows.System;
 using Windows.UI.Core;
+using DispatcherQueueTimer = Microsoft.UI.Dispatching.DispatcherQueueTimer;
 using UpdateWork = TELNELIN.App.ViewModels.ShellWhyNot.UpdateWork;
 using WinUI = Microsoft.UI;
 using Xaml = Microsoft.UI.Xaml;
@@ -789,7 +790,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
 
     static bool NeedsManualReview(ImportItem? item) =>
         item is not null
-        && item.Status == ImportStatus.NeedsReview
+        && item.Status == ImportStatus.Detected
         && item.AssetId is null
         && item.Detection?.RoutesToManualFallback() is true;
 

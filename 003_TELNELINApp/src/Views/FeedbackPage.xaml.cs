@@ -111,13 +111,13 @@ public sealed partial class FeedbackPage : Page, ITitleBarHost
         var result = await WebViewStartup.StartAsync(_paths, browser, _environment, _paths.WebViewProfileDirectory, "feedback");
         // A later StartBrowserAsync (retry) supersedes this one; returning here leaves the newer
         // attempt's browser and panel state untouched.
-        if (result.Verdict == EmbeddedBrowserStart.Cancelled)
+        if (result.Verdict == EmbeddedBrowserStart.Withdrawn)
         {
             // Superseded - nothing to show, and the newer attempt's outcome is the one that counts.
             return;
         }
 
-        if (result.Verdict != EmbeddedBrowserStart.Ready || result.Core is not { } core)
+        if (result.Verdict != EmbeddedBrowserStart.Started || result.Core is not { } core)
         {
             // The cached environment is dropped after a failure so the next retry creates a fresh
             // one instead of reusing a broken one.

@@ -1669,7 +1669,7 @@ public sealed partial class HomePage : Page, ITitleBarHost
         // The bundle is inspected before any confirmation, so a file that is not a bundle, or is
         // from a newer format, is refused without the captain confirming first.
         var inspection = _importer.Inspect(bundlePath);
-        if (inspection.Outcome == AvatarImportOutcome.NotABundle)
+        if (inspection.Outcome == AvatarImportOutcome.NotATelnelinBundle)
         {
             Journal("ImportFailed", new Dictionary<string, string> { ["outcome"] = "notATelnelinBundle" });
             await ShowExportNoticeAsync(_strings["Home_ImportNotBundleTitle"], _strings["Home_ImportNotBundleMessage"]);
@@ -2394,7 +2394,7 @@ public sealed partial class HomePage : Page, ITitleBarHost
             {
                 // The hub sign-in step hands control to the setup control's panel and waits there,
                 // through the handoff delegate.
-                await ViewModel.CreateProjectAsync(name, path, progress, handoff: SetupSteps.WaitForHubSignInAsync, cts.Token);
+                await ViewModel.CreateProjectAsync(name, path, progress, onUnityHubSignInNeeded: SetupSteps.WaitForHubSignInAsync, cts.Token);
                 // The cancel action is cleared before the done panel, so closing the done panel
                 // closes the dialog normally.
                 _cancelProvisioning = null;

@@ -1,10 +1,4 @@
-using TELNELIN.App.Diagnostics;
-using TELNELIN.App.Views.Paths;
-using TELNELIN.App.Dialogs;
-using TELNELIN.App.Dialogs.SelectAssets;
-using TELNELIN.App.Navigation;
 using TELNELIN.App.Services;
-using TELNELIN.App.UI;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core;
 using Microsoft.UI;

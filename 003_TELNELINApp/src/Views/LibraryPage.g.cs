@@ -214,7 +214,7 @@ namespace TELNELIN.App.Views
                 }
                 if((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_TELNELIN_App_Controls_IntakeRowActions_Item(this.obj79, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_TELNELIN_App_Controls_IntakeRowActions_Item(this.obj79, obj, null);
                 }
             }
             private void Update_InFlightVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -266,7 +266,7 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj81, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj81, obj, null);
                 }
             }
             private void Update_ProductLinkVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -280,7 +280,7 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj83, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj83, obj, null);
                 }
             }
             private void Update_DuplicateVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -301,7 +301,7 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Image_Source(this.obj86, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_Image_Source(this.obj86, obj, null);
                 }
             }
             private void Update_ThumbnailVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -666,29 +666,29 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_InfoBar_Message(this.obj68, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_InfoBar_Message(this.obj68, obj, null);
                 }
             }
             private void Update_Library_BusyWhyNot(string obj, int phase)
             {
                 if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_TELNELIN_App_Controls_DisabledReason_Text(this.obj69, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_TELNELIN_App_Controls_DisabledReason_Text(this.obj90, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_TELNELIN_App_Controls_DisabledReason_Text(this.obj69, obj, null);
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_TELNELIN_App_Controls_DisabledReason_Text(this.obj90, obj, null);
                 }
             }
             private void Update_ImportFileButton(global::Microsoft.UI.Xaml.Controls.Button obj, int phase)
             {
                 if ((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TeachingTip_Target(this.obj70, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TeachingTip_Target(this.obj70, obj, null);
                 }
             }
             private void Update_HomeButton(global::Microsoft.UI.Xaml.Controls.Button obj, int phase)
             {
                 if ((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TeachingTip_Target(this.obj71, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TeachingTip_Target(this.obj71, obj, null);
                 }
             }
             private void Update_Intake(global::TELNELIN.App.ViewModels.WardrobeViewModel obj, int phase)
@@ -719,7 +719,7 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj75, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj75, obj, null);
                 }
             }
             private void Update_Textures(global::TELNELIN.App.ViewModels.LibraryTexturesViewModel obj, int phase)
@@ -751,14 +751,14 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | DATA_CHANGED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj88, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj88, obj, null);
                 }
             }
             private void Update_Textures_EmptyText(string obj, int phase)
             {
                 if ((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj89, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_TextBlock_Text(this.obj89, obj, null);
                 }
             }
             private void Update_Textures_EmptyVisibility(global::Microsoft.UI.Xaml.Visibility obj, int phase)
@@ -772,7 +772,7 @@ namespace TELNELIN.App.Views
             {
                 if ((phase & (NOT_PHASED | (1 << 0))) != 0)
                 {
-                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj90, obj, default(global::Microsoft.UI.Xaml.Data.PropertyPath));
+                    global::TELNELIN.App.Views.LibraryPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Controls_ItemsControl_ItemsSource(this.obj90, obj, null);
                 }
             }
 

@@ -326,7 +326,8 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         basePicker.Initialize(_fingerprints.Current, verdict?.TargetBaseCandidates ?? new List<string>(),
             ReviewBaseAnswer.ForStored(storedSlug, verdict, SelectedCategory()), needsNewBase, SelectedCategory() == AssetCategory.Clothing);
         if (categoryBox is not null)
-            categoryBox.SelectionChanged += (_, _) => basePicker.SetCurrentCategory(SelectedCategory(), passedCategoryCapture: true);
+            categoryBox.SelectionChanged += (_, _) => basePicker.Restart(
+                ReviewBaseAnswer.ForStored(storedSlug, verdict, SelectedCategory()), SelectedCategory() == AssetCategory.Clothing);
         var newBaseNameBox = new TextBox { Header = _strings["Wardrobe_ReviewNewBaseNameLabel"], Text = needsNewBase ? verdict!.SuggestedBaseName ?? string.Empty : string.Empty, MinWidth = 260 };
         var newBasePanel = new StackPanel { Spacing = 4, Visibility = Visibility.Collapsed, Children = { newBaseNameBox, new TextBlock { Text = _strings["Wardrobe_ReviewNewBaseHint"], TextWrapping = TextWrapping.Wrap, Opacity = 0.7 } } };
         panel.Children.Add(basePicker);

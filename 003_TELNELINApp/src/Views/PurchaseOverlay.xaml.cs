@@ -188,7 +188,7 @@ public sealed partial class PurchaseOverlay : UserControl
     // === Choosing ==========================================================================
 
     private BillingInterval SelectedInterval =>
-        YearlyToggle.IsChecked == true ? BillingInterval.Yearly : BillingInterval.Monthly;
+        YearlyToggle.IsChecked == true ? BillingInterval.Year : BillingInterval.Month;
 
     private void OnIntervalClick(object sender, RoutedEventArgs e)
     {
@@ -236,7 +236,7 @@ public sealed partial class PurchaseOverlay : UserControl
 
     private void UpdatePrices()
     {
-        var yearly = SelectedInterval == BillingInterval.Yearly;
+        var yearly = SelectedInterval == BillingInterval.Year;
         var unit = yearly ? _strings["Purchase_PerYear"] : _strings["Purchase_PerMonth"];
 
         // The fee note names the currency.
@@ -255,7 +255,7 @@ public sealed partial class PurchaseOverlay : UserControl
 
     private string AmountText(PurchaseProduct product, bool yearly, string usdMonthly, string usdYearly)
     {
-        var interval = yearly ? BillingInterval.Yearly : BillingInterval.Monthly;
+        var interval = yearly ? BillingInterval.Year : BillingInterval.Month;
         return _prices is not null
             ? FormatAmount(_prices.Currency, _prices.Amount(product, interval))
             : (yearly ? usdYearly : usdMonthly);
@@ -265,7 +265,7 @@ public sealed partial class PurchaseOverlay : UserControl
     {
         var amount = _prices is null
             ? usdEquivalent
-            : FormatMonthlyEquivalent(_prices.Currency, _prices.Amount(product, BillingInterval.Yearly));
+            : FormatMonthlyEquivalent(_prices.Currency, _prices.Amount(product, BillingInterval.Year));
         return string.Format(CultureInfo.CurrentCulture, _strings[resource], amount);
     }
 
@@ -404,12 +404,12 @@ public sealed partial class PurchaseOverlay : UserControl
                 "checkout");
             // Superseded means a newer OpenBrowserAsync call owns the host now, so this call
             // leaves the stage, the environment and the view alone.
-            if (started.Verdict == TELNELIN.Core.Browser.EmbeddedBrowserStart.Superseded)
+            if (started.Verdict == TELNELIN.Core.Browser.EmbeddedBrowserStart.Withdrawn)
             {
                 return;
             }
 
-            if (started.Verdict != TELNELIN.Core.Browser.EmbeddedBrowserStart.Ready || started.Core is not { } core)
+            if (started.Verdict != TELNELIN.Core.Browser.EmbeddedBrowserStart.Started || started.Core is not { } core)
             {
                 // The environment is dropped so the next start builds a new one rather than
                 // reusing one that failed.
@@ -548,7 +548,7 @@ public sealed partial class PurchaseOverlay : UserControl
             {
                 StatusText.Text = phase switch
                 {
-                    PurchasePhase.WaitingForWebhook => _strings["Purchase_WaitingForKey"],
+                    PurchasePhase.WaitingForKey => _strings["Purchase_WaitingForKey"],
                     PurchasePhase.Activating => _strings["Purchase_Activating"],
                     _ => _strings["Purchase_ConfirmingPayment"],
                 };
@@ -556,16 +556,16 @@ public sealed partial class PurchaseOverlay : UserControl
 
             // Cleared before the result is shown, so a close after this point no longer warns.
             _finishingInFlight = false;
-            if (result.Outcome == PurchaseCompletionOutcome.Completed)
+            if (result.Outcome == PurchaseCompletionOutcome.Activated)
             {
                 _portalUrl = result.PortalUrl;
                 ShowDone(upgraded: false);
                 return;
             }
 
-            // The FullyUsed case must be tested before the general ActivationFailed case, or it
+            // The LimitReached case must be tested before the general ActivationFailed case, or it
             // would get the generic activation copy.
-            var copy = result is { Outcome: PurchaseCompletionOutcome.ActivationFailed, Activation: ActivationOutcome.FullyUsed }
+            var copy = result is { Outcome: PurchaseCompletionOutcome.ActivationFailed, Activation: ActivationOutcome.LimitReached }
                 ? "Purchase_ActivationLimitReached"
                 : result is { Outcome: PurchaseCompletionOutcome.ActivationFailed }
                 ? "Purchase_ActivationFailed"
@@ -618,17 +618,17 @@ public sealed partial class PurchaseOverlay : UserControl
             switch (outcome)
             {
                 case UpgradeOutcome.Upgraded:
-                case UpgradeOutcome.AlreadyCommercial:
+                case UpgradeOutcome.NothingToUpgrade:
                     ShowDone(upgraded: true);
                     break;
 
-                case UpgradeOutcome.Processing:
+                case UpgradeOutcome.TimedOut:
                     // The upgrade is accepted but still pending, so it is shown as done with
                     // different body copy.
                     ShowDone(upgraded: true, bodyKey: "Purchase_UpgradeProcessing");
                     break;
 
-                case UpgradeOutcome.Payment:
+                case UpgradeOutcome.PaymentRequired:
                     ShowFailed("Purchase_UpgradePaymentRequired", RetryAction.RerunUpgrade);
                     break;
 

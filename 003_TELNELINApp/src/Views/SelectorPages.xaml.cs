@@ -20,7 +20,7 @@ public sealed partial class StudioPage
 {
     [System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2606")]
     [System.Diagnostics.DebuggerNonUserCode]
-    private class StudioPage_obj467_Bindings :
+    private partial class StudioPage_obj467_Bindings :
         global::Microsoft.UI.Xaml.IDataTemplateExtension,
         Microsoft.UI.Xaml.Markup.IDataTemplateComponent,
         Microsoft.UI.Xaml.Markup.IComponentConnector,

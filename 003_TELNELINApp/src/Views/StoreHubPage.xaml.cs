@@ -251,7 +251,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
 
         // A Busy start leaves this tab in the list and the rail, with a view that was never
         // started and no handlers wired. It is not closed, and its core stays null.
-        if (start.Verdict == EmbeddedBrowserStart.Busy) return EmbeddedBrowserStart.Busy;
+        if (start.Verdict == EmbeddedBrowserStart.Withdrawn) return EmbeddedBrowserStart.Withdrawn;
 
         // On failure the shared environment is dropped so the next attempt builds a fresh one
         // instead of reusing one that just failed. Passing force is what lets a failed pinned tab
@@ -261,7 +261,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
             _environment = null;
             CloseTab(tab, force: true);
             if (_tabs.Count == 0) ShowBrowserUnavailable(true);
-            return EmbeddedBrowserStart.Faulted;
+            return EmbeddedBrowserStart.Failed;
         }
 
         // Later tabs start against this stored environment, so they all share the one profile
@@ -317,7 +317,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
     {
         // The hover chip shows only for the active tab, so hovering over a background tab does not
         // change it.
-        HoverUrl.Attach(core, isActive: () => ReferenceEquals(tab, _activeTab));
+        HoverUrl.Attach(core, isCurrent: () => ReferenceEquals(tab, _activeTab));
 
         // target="_blank" and the like is handled in place: a page that
         // asks for a window gets a tab. A URI that does not parse is left
@@ -334,7 +334,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
                 args.Handled = true;
                 // Only a Faulted start opens the external browser. A Busy result keeps the
                 // half-made tab and launches nothing.
-                if (await CreateTabAsync(target, activate: true) == EmbeddedBrowserStart.Faulted
+                if (await CreateTabAsync(target, activate: true) == EmbeddedBrowserStart.Failed
                     && (target.Scheme == Uri.UriSchemeHttps || target.Scheme == Uri.UriSchemeHttp))
                     _ = Launcher.LaunchUriAsync(target);
             }
@@ -380,9 +380,9 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
         var state = core is not null
             ? StoreWhyNot.Browser.Ready
             : BrowserUnavailablePanel.Visibility == Visibility.Visible
-                ? StoreWhyNot.Browser.Unavailable
+                ? StoreWhyNot.Browser.Failed
                 : StoreWhyNot.Browser.Starting;
-        // The state is Ready only once the active tab has a core. Before that it is Unavailable
+        // The state is Ready only once the active tab has a core. Before that it is Failed
         // while the panel shows, and otherwise Starting.
         DisabledReason.SetText(BackButton, Say(StoreWhyNot.Back(state, core?.CanGoBack ?? false)));
         DisabledReason.SetText(ForwardButton, Say(StoreWhyNot.Forward(state, core?.CanGoForward ?? false)));

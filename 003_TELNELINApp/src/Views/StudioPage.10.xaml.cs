@@ -9,14 +9,11 @@ using TELNELIN.App.DesignSystem;
 using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core;
-using TELNELIN.Core.Ability;
 using TELNELIN.Core.Bridge;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.Telemetry;
-using TELNELIN.Core.Themes;
 using TELNELIN.Core.Upload;
 using TELNELIN.Core.Storage;
-using TELNELIN.Core.VrcAuth;
 using TELNELIN.Core.Wardrobe;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI;
@@ -49,7 +46,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         // these three, and no modal at all, fall back to Transform.GizmoMode.
         BridgeGizmoMode mode = modal?.Kind switch
         {
-            BridgeModalKind.Translate => BridgeGizmoMode.Move,
+            BridgeModalKind.Move => BridgeGizmoMode.Move,
             BridgeModalKind.Rotate => BridgeGizmoMode.Rotate,
             BridgeModalKind.Scale => BridgeGizmoMode.Scale,
             _ => Transform.GizmoMode,
@@ -57,7 +54,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         TransformModeMoveButton.IsChecked = mode == BridgeGizmoMode.Move;
         TransformModeRotateButton.IsChecked = mode == BridgeGizmoMode.Rotate;
         TransformModeScaleButton.IsChecked = mode == BridgeGizmoMode.Scale;
-        TransformModeAllButton.IsChecked = mode == BridgeGizmoMode.MoveRotateScale;
+        TransformModeAllButton.IsChecked = mode == BridgeGizmoMode.All;
         TransformSurfaceButton.IsChecked = mode == BridgeGizmoMode.Surface;
 
         // A running modal's space also overrides the stored space, for the same reason as the mode
@@ -260,6 +257,38 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             // Radial close is non-critical
         }
     }
+
+    /// <summary>
+    /// The Publish panel's readiness rows: whether the abilities are applied on the avatar, and
+    /// whether they fit the parameter budget; then the upload gate.
+    /// </summary>
+    private void RefreshGoLivePanel()
+    {
+        var unsynced = Abilities.DirtyVisibility == Visibility.Visible;
+        ReadySyncIcon.Glyph = unsynced ? WarningGlyph : ReadyGlyph;
+        ReadySyncText.Text = _strings[unsynced ? "Studio_GoLiveSyncPending" : "Studio_GoLiveSyncReady"];
+        ReadyBudgetIcon.Glyph = Abilities.IsOverBudget ? WarningGlyph : ReadyGlyph;
+        ReadyBudgetText.Text = Abilities.BudgetText;
+        GoLiveApplyButton.IsEnabled = unsynced && Vm.CanModify;
+        UpdateUploadGate();
+    }
+
+    /// <summary>Enables Upload only when nothing stops it, and says what does otherwise.</summary>
+    private void UpdateUploadGate()
+    {
+        var whyNot = ReasonText.Of(StudioWhyNot.Upload(
+            hasBase: Vm.SelectedAvatar?.BaseAssetId is not null,
+            modify: Vm.ModifyBlock,
+            abilitiesUnapplied: Abilities.DirtyVisibility == Visibility.Visible,
+            transformsUnapplied: Transform.DirtyVisibility == Visibility.Visible), _strings);
+        UploadButton.IsEnabled = whyNot is null;
+        UploadGateNote.Text = whyNot ?? string.Empty;
+        UploadGateNote.Visibility = whyNot is null ? Visibility.Collapsed : Visibility.Visible;
+        DisabledReason.SetText(UploadButton, whyNot);
+    }
+
+    private const string ReadyGlyph = "\uE73E";
+    private const string WarningGlyph = "\uE7BA";
 
     private void OnUploadClicked(object sender, RoutedEventArgs e)
     {
@@ -630,7 +659,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         {
             "face" => BridgeViewportPreset.Face,
             "feet" => BridgeViewportPreset.Feet,
-            _ => BridgeViewportPreset.Full,
+            _ => BridgeViewportPreset.FullBody,
         });
     }
 

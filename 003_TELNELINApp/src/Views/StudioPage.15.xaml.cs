@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
-using TELNELIN.App.Infrastructure;
 using TELNELIN.App.ViewModels;
 
 namespace TELNELIN.App.Views;

@@ -85,11 +85,9 @@ public sealed partial class StudioPage : Page, ITitleBarHost
 
     public void ConfigureTitleBar(TitleBar titleBar)
     {
-        titleBar.ExtendsContentIntoTitleBar = true;
-        SetTitleBar(titleBar);
+        App.MainWindow!.ExtendsContentIntoTitleBar = true;
+        App.MainWindow.SetTitleBar(titleBar);
     }
-
-    internal static DataTemplate CreateMaterialGroupTemplate() => LoadTemplate(MaterialGroupExpanderXaml);
 
     /// <summary>
     /// The group template embeds the section template, so both stay in step when the section markup

@@ -1,9 +1,5 @@
-using TELNELIN.App.Services.Import;
 using TELNELIN.App.ViewModels;
-using TELNELIN.Core.Rigging.Ability;
 using TELNELIN.Detection;
-using TELNELIN.Detection.Ability;
-using TELNELIN.Runtime.Identity;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -25,15 +21,6 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     /// string starts with this xmlns.
     /// </summary>
     private const string XamlPresentationNamespace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-
-    /// <summary>
-    /// The templates are static factories, so each call parses the XAML again and returns a new
-    /// instance.
-    /// </summary>
-    public StudioPage()
-    {
-        this.InitializeComponent();
-    }
 
     // Row of the bone tree; the data context is the TreeViewNode whose Content is a BoneNodeViewModel.
     private static DataTemplate CreateBoneNodeTemplate()

@@ -1,10 +1,8 @@
 using System.Threading;
 using TELNELIN.App;
 using TELNELIN.App.Controls;
-using TELNELIN.App.Models;
 using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
-using TELNELIN.Core.Models;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -34,11 +32,6 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     private CustomizationActionService? _actions;
     private DelayedValueCommitter?   _numericBouncer;
 
-    public StudioPage()
-    {
-        InitializeComponent();
-    }
-
     public void SetSession(SessionInfo session) => _session = session;
 
     public void Refresh()
@@ -47,7 +40,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         // subscribed only once however often the page refreshes.
         if (_actions is null)
         {
-            _actions = new CustomizationActionService(RuntimeServices.Instance.Items);
+            _actions = new CustomizationActionService(Abilities);
             _actions.Completed += OnActionCompleted;
             _actions.Faulted   += OnActionFaulted;
         }
@@ -56,7 +49,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         // patch them, and drop any open detail (its rows belong to the old
         // build).
         _expanded = null;
-        var view = StudioBuilder.Build(RuntimeServices.Instance.Items.CurrentItem);
+        var view = StudioBuilder.Build(Abilities);
         HeaderText.Text = view.HeaderText;
         // A null header collapses the block rather than leaving an empty line.
         HeaderText.Visibility = view.HeaderText is null
@@ -415,4 +408,122 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     private static void BindRow(DependencyObject target, DependencyProperty property, string rowProperty)
         => BindingOperations.SetBinding(target, property,
             new Binding { Path = new PropertyPath("Content." + rowProperty), Mode = BindingMode.OneWay });
+}
+
+/// <summary>The studio list's own elements, built in code, and the restore prompt's work.</summary>
+public sealed partial class StudioPage
+{
+    private static readonly TimeSpan RestoreWindow = TimeSpan.FromSeconds(6);
+    private static readonly TimeSpan NumericCommitDelay = TimeSpan.FromMilliseconds(300);
+
+    private readonly TextBlock HeaderText = new() { TextWrapping = TextWrapping.Wrap };
+    private readonly StudioInvitation Invitation = new();
+    private readonly ItemsControl SectionsList = new();
+    private readonly StackPanel RestoreHint = new() { Orientation = Orientation.Horizontal, Spacing = 8, Visibility = Visibility.Collapsed };
+    private readonly TextBlock RestoreHintText = new();
+    private readonly Button RestoreButton = new() { Content = "Undo" };
+    private readonly TextBlock RestorePromptText = new();
+    private readonly ToggleSwitch ReorderMode = new() { Header = "Reorder mode" };
+    private ApplyResult? _pendingUndo;
+    private ApplyResult? _fallbackRestore;
+    private CancellationTokenSource? _restoreDismissCts;
+
+    /// <summary>A staged inverse: the work that applies it and the text shown once it went through.</summary>
+    private sealed record ApplyResult(Action Apply, string SuccessText);
+
+    private StudioView BuildView() => StudioBuilder.Build(Abilities);
+
+    private void RefreshNumericBouncer()
+    {
+        // A value still waiting belongs to the rows of the old build: it is committed before they go.
+        _numericBouncer?.Flush();
+        _numericBouncer ??= new DelayedValueCommitter(NumericCommitDelay);
+    }
+
+    private void RefreshActionsState()
+    {
+        RestoreButton.IsEnabled = (_pendingUndo ?? _fallbackRestore) is not null;
+        ReorderMode.IsEnabled = _actions is not null && SectionsList.Items.Count > 1;
+    }
+
+    private void OnActionFaulted(object? sender, Exception error)
+    {
+        void Show()
+        {
+            HideRestorePrompt();
+            RestoreHintText.Text = error.Message;
+            RestoreButton.Visibility = Visibility.Collapsed;
+            RestoreHint.Visibility = Visibility.Visible;
+        }
+        if (!DispatcherQueue.TryEnqueue(Show))
+        {
+            Show();
+        }
+    }
+
+    /// <summary>Hides the prompt once the restore window has passed, unless a later result cancelled the watch.</summary>
+    private async Task WatchRestoreWindowAsync(CancellationToken token)
+    {
+        try
+        {
+            await Task.Delay(RestoreWindow, token);
+        }
+        catch (OperationCanceledException)
+        {
+            return;
+        }
+        _pendingUndo = null;
+        HideRestorePrompt();
+    }
+
+    /// <summary>
+    /// Runs a prompt button's staged work with the button disabled. On success the button comes
+    /// back enabled and the success text shows; a failure leaves it disabled with the failure's
+    /// wording, so the prompt stays.
+    /// </summary>
+    private Task ApplyPromptButtonWorkAsync(Button button, Func<ApplyResult?> work, CustomizationActionKind kind)
+    {
+        button.IsEnabled = false;
+        if (work() is not { } staged)
+        {
+            RestorePromptText.Text = "There is nothing to " + kind.ToString().ToLowerInvariant() + ".";
+            return Task.CompletedTask;
+        }
+        try
+        {
+            staged.Apply();
+        }
+        catch (Exception ex)
+        {
+            RestorePromptText.Text = ex.Message;
+            return Task.CompletedTask;
+        }
+        _pendingUndo = null;
+        _restoreDismissCts?.Cancel();
+        RestorePromptText.Text = staged.SuccessText;
+        button.IsEnabled = true;
+        Refresh();
+        return Task.CompletedTask;
+    }
+
+    private static void CopyToClipboard(string text)
+    {
+        var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+        package.SetText(text);
+        Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+    }
+
+    private static bool HasAncestorButton(DependencyObject source) => HasAncestor<ButtonBase>(source);
+
+    private static bool HasAncestorHandle(DependencyObject source) => HasAncestor<DragStructureRibbon>(source);
+
+    private static bool HasAncestor<T>(DependencyObject source) where T : DependencyObject
+    {
+        for (DependencyObject? at = source; at is not null; at = Microsoft.UI.Xaml.Media.VisualTreeHelper.GetParent(at))
+        {
+            if (at is T)
+                return true;
+        }
+        return false;
+    }
 }

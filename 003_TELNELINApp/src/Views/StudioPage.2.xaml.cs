@@ -295,13 +295,13 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             // elsewhere are not sent.
             if (ActiveCategoryKey == "transform")
             {
-                Vm.SetViewportSelectionAsync(args.Path, args.Markers).FireAndForget("viewport selection");
+                Vm.SetViewportSelectionAsync(args.Path, args.Markers ?? BridgeViewportMarkerSet.None).FireAndForget("viewport selection");
             }
         };
         Vm.Customize.PropertyChanged += (_, args) =>
         {
             // Leaving the detail view brings a card picked meanwhile into view.
-            if (args.PropertyName == nameof(CustomizeViewModel.Studio)
+            if (args.PropertyName == nameof(CustomizePanelViewModel.Studio)
                 && Vm.Customize.Studio is null
                 && _pickedStyleCard is { } card)
             {
@@ -366,18 +366,6 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     public bool IsProjectLoading => LeaveBlock != ProjectLeaveBlock.None;
 
     public Task CloseProjectAsync() => Vm.CloseProjectAsync();
-
-    public async Task OpenProjectAsync(Guid projectId)
-    {
-        var repository = App.Services.GetRequiredService<IAvatarProjectRepository>();
-        var project = repository.Get(projectId);
-
-        // History attaches only after the project is loaded, and is told whether the project has a
-        // base instance name.
-        await Vm.LoadProjectAsync(project);
-        await History.AttachAsync(projectId, project.BaseInstanceName is not null);
-        RefreshStageHeader(project);
-    }
 
     // Every hand-off into the editor — opening a project, bringing the stage
     // back up — offers the sidecar whatever was saved unsent, so an edit made
@@ -547,7 +535,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     private void ShowTransformSocket(string socketPath)
     {
         SetCategory(RailTransform);
-        Transform.SelectByPathWhenRead(socketPath, activate: true);
+        Transform.SelectByPathWhenRead(socketPath);
     }
 
     public event EventHandler? TourSkipRequested;

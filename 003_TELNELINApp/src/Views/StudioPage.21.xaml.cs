@@ -6,7 +6,7 @@ using Microsoft.UI.Xaml.Data;
 
 namespace TELNELIN.App.Views;
 
-public sealed partial class StudioPage : Page, TELNELIN.App.Controls.ITitleBarHost
+public sealed partial class StudioPage : Page, ITitleBarHost
 {
     // ---- Item layouts -------------------------------------------------------
     // Header and list bind once; visibility and thumbnail follow the item's

@@ -3,10 +3,7 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TELNELIN.App.LookEngine;
-using TELNELIN.App.Resources;
 using TELNELIN.App.Services;
-using TELNELIN.App.Services.Projection;
 using TELNELIN.App.ViewModels;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
@@ -20,7 +17,6 @@ using Windows.Storage.Pickers;
 using Windows.System;
 using Windows.UI.Core;
 using WinRT.Interop;
-using PanelOrbit = TELNELIN.App.ViewModels.PanelOrbit;
 #nullable disable
 namespace TELNELIN.App.Views{
     public sealed partial class StudioPage: Microsoft.UI.Xaml.Controls.Page, Microsoft.UI.Xaml.Markup.IComponentConnector, ITitleBarHost {

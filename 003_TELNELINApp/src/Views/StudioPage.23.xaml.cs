@@ -9,8 +9,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Graphics;
 using Windows.Storage.Pickers;
 using TELNELIN.App.ViewModels;
-using TELNELIN.Core.Capture;
-using TELNELIN.Core.Sessions;
 using WinRT.Interop;
 
 namespace TELNELIN.App.Views;

@@ -13,18 +13,10 @@ using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;
 using Microsoft.UI;
 using TELNELIN.App.Controls;
-using TELNELIN.App.Rendering;
 using TELNELIN.App.ViewModels;
-using TELNELIN.Core.Analysis;
-using TELNELIN.Core.Cinema;
-using TELNELIN.Core.Cropping;
-using TELNELIN.Core.Tweens;
-using TELNELIN.Detection.Geometry;
-using TELNELIN.Detection.Recording;
 using SharpGen.Runtime;
 using System.Numerics;
 using Windows.Foundation;
-using TELNELIN.App.Core.IO;
 
 namespace TELNELIN.App.Views;
 
@@ -42,31 +34,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     /// exactly as it hides the title-bar buttons.</summary>
     public StackPanel? CaptionButtonsElement => CaptionButtons;
 
-    public StudioPage()
-    {
-        // The view model is created before InitializeComponent, so markup that reads ViewModel
-        // while the component is set up finds it already assigned.
-        ViewModel = new StudioViewModel();
-        InitializeComponent();
-        // Loaded, not the constructor: the page's own title-bar host resolves through
-        // its window, which does not exist until the hierarchy mounts - the constructor
-        // body runs under InitializeComponent, before any parent is set.
-        Loaded += OnLoaded;
-        // The 3D exit is the Player's three-exit contract (plan, 5d): leaving play or
-        // plan goes toward a stopped, paused playhead. The page members exist by the
-        // time the Studio instance sets .Content (it builds the page first), while
-        // OnNavigatedTo is the Studio singleton's standing hook - it carries no page
-        // reference, and this page resolves its own title-bar host at that time.
-        ViewModel.LeaveToTimeline = LeaveToBrowseTimelineAsync;
-        // These callbacks are wired in the constructor, so they are in place before the page can
-        // raise any request through the view model.
-        ViewModel.PossessRequested = OnPossessRequested;
-        ViewModel.DepthVizRequested = OnDepthVizRequestedAsync;
-
-        // The CU painter grid and overlay follow the system colors, so a change in those colors
-        // has to repaint them.
-        SystemColorModel.ColorsChanged += OnSystemColorsChanged;
-    }
+    private readonly StackPanel CaptionButtons = new() { Orientation = Orientation.Horizontal };
 
     private void OnSystemColorsChanged(object? sender, EventArgs e)
     {

@@ -5,8 +5,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using TELNELIN.App.ViewModels;
-using TELNELIN.Launcher.Services;
-using TelnelinUiTokens = TELNELIN.Launcher.Services.UiTokens;
 using Windows.Graphics;
 using Windows.Storage.Pickers;
 using Windows.System;

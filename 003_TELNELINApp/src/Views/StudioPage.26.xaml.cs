@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
-using TELNELIN.App.Overlay;
 using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core;

@@ -1,13 +1,6 @@
 using TELNELIN.App.Controls;
-using TELNELIN.App.Motion;
 using TELNELIN.App.Services;
-using TELNELIN.App.Services.DrawMotion;
 using TELNELIN.App.ViewModels;
-using TELNELIN.App.ViewModels.HighLevel;
-using TELNELIN.App.ViewModels.HighLevel.GltfMaterials;
-using TELNELIN.App.ViewModels.HighLevel.RuntimeLighting;
-using TELNELIN.App.ViewModels.LowLevel;
-using TELNELIN.App.ViewModels.Step5;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;

@@ -4,12 +4,40 @@ using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml.Controls;
+using TELNELIN.App.Controls;
+using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
+using TELNELIN.Core.Bridge;
+using TELNELIN.Core.Wardrobe;
 
 namespace TELNELIN.App.Views
 {
     public sealed partial class StudioPage : Page, ITitleBarHost
     {
+        /// <summary>
+        /// Runs one Studio wardrobe action (wear, take off, install or switch a base). A compile
+        /// failure Unity traced to a project part offers that part's fix; any other wardrobe or
+        /// editor failure shows in the wardrobe error dialog. <paramref name="takesOff"/> is the
+        /// item the action takes off, if any.
+        /// </summary>
+        private async Task RunWardrobeOperationAsync(Func<Task> operation, Guid? takesOff = null)
+        {
+            try
+            {
+                await operation();
+            }
+            catch (BridgeException ex) when (ex.CompileCulprit is { } culprit
+                && CompileCulpritCopy.Offer(_strings, culprit) is { } offer)
+            {
+                await OfferWardrobeCompileCulpritAsync(culprit, offer, takesOff);
+            }
+            catch (Exception ex) when (ex is WardrobeException or BridgeException or IOException
+                or UnauthorizedAccessException)
+            {
+                await DialogGate.TryShowAsync(WardrobeErrorDialog(ex));
+            }
+        }
+
         // A piece that is itself a whole avatar is only worn after an explicit "apply anyway";
         // when something comes off in exchange, the swap runs as one history step.
         private async Task WearOutfitPiecesAsync(WardrobeAssetViewModel row,

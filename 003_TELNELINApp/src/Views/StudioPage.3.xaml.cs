@@ -139,6 +139,12 @@ public sealed partial class StudioPage : ITitleBarHost
         }
     }
 
+    /// <summary>How long a freshly opened tip is left alone before it may be closed and reopened elsewhere.</summary>
+    private static readonly TimeSpan TourTipSettle = TimeSpan.FromMilliseconds(400);
+
+    /// <summary>How long a scroll or a size change is waited out before the tip is re-checked.</summary>
+    private static readonly TimeSpan TourScrollSettle = TimeSpan.FromMilliseconds(150);
+
     private void OnTourViewportChanged(FrameworkElement sender, EffectiveViewportChangedEventArgs args) =>
         ScheduleTourRetry(TourScrollSettle);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;
+using TELNELIN.Core.Storage;
 using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
 
@@ -41,7 +42,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     /// Opens a project in the preview. A restart only happens when the preview is neither busy nor
     /// already streaming this project; otherwise only the header and library are resynced.
     /// </summary>
-    private async Task OpenProjectAsync(Guid projectId)
+    public async Task OpenProjectAsync(Guid projectId)
     {
         if (Vm.IsStreaming && Vm.SelectedAvatar?.Id == projectId)
         {

@@ -157,7 +157,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
                      .Where(i => (i.Asset.Category.IsWearable() || i.Asset.Category == AssetCategory.Preset) &&
                                  i.MatchesSearch(filter))
                      .Where(i => showIncompatible || i.IsApplied ||
-                                 Library.EvaluateCompatibility(i) != OutfitCompatibility.IncompatibleWithTarget)
+                                 Library.EvaluateCompatibility(i) != OutfitCompatibility.Incompatible)
                      .GroupBy(LibraryPage.GroupKeyFor)
                      .OrderBy(g => g.Key.Item1))
         {
@@ -219,7 +219,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         // rather than the clicked snapshot.
         row = await Library.RankStaleAsync(row);
 
-        if (Library.EvaluateCompatibility(row) == OutfitCompatibility.IncompatibleWithTarget
+        if (Library.EvaluateCompatibility(row) == OutfitCompatibility.Incompatible
             && !await ConfirmAsync(_strings["Wardrobe_IncompatibleDialogTitle"],
                 string.Format(CultureInfo.CurrentCulture, _strings["Wardrobe_IncompatibleDialogBodyFormat"],
                     row.Name, Library.TargetSlugDisplay(row) ?? _strings["Wardrobe_UnknownBase"],
@@ -244,7 +244,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             rememberWith = Array.Empty<string>();
         }
 
-        await ConfirmAndApplyPiecesAsync(row, pieces, takeOff, rememberWith);
+        await WearOutfitPiecesAsync(row, rememberWith, takeOff, pieces);
     }
 
     private static void RecordWardrobeTapRefused(string reason, string? why = null)
@@ -380,7 +380,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         if (row.IsLegacySdk2Base)
         {
             await DialogGate.TryShowAsync(WardrobeErrorDialog(
-                new WardrobeException(WardrobeError.ApplyFailed, "'" + row.Name + "' is a VRChat SDK2 avatar", null)));
+                new WardrobeException(WardrobeError.LegacySdk2Base, "'" + row.Name + "' is a VRChat SDK2 avatar", null)));
             return;
         }
 

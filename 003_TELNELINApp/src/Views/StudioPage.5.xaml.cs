@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using TELNELIN.App.Controls;
 using TELNELIN.App.Services;
-using TELNELIN.App.UiTesting;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.Telemetry;
@@ -186,7 +185,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         if (unlisted is { Count: > 0 } && await ShowEditionDroppedAsync(
                 edition, EditionLossCopy.Lines(_strings, unlisted), packageSwitch))
             // Apply gated is exactly the one-click undo the dialog promised.
-            History.RunGated();
+            History.RunGated(redo: false);
     }
 
     /// <summary>Asks before an edition switch: the measured limit lines when the preview had
@@ -219,7 +218,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         };
         // Only the primary button counts as consent. Close is the default, so Enter or Escape
         // cancels the switch.
-        return await confirm.TryShowAsync() == ContentDialogResult.Primary;
+        return await DialogGate.TryShowAsync(confirm) == ContentDialogResult.Primary;
     }
 
     private void AddPackageUndoLine(StackPanel body, bool packageSwitch)
@@ -253,7 +252,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         };
         // Only the primary button returns true. Close is the default here too, so dismissing the
         // dialog never triggers the undo.
-        return await note.TryShowAsync() == ContentDialogResult.Primary;
+        return await DialogGate.TryShowAsync(note) == ContentDialogResult.Primary;
     }
 
     private void OnBaseCardMenuOpening(object sender, object e)
@@ -285,7 +284,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         {
             SelectionMode = ListViewSelectionMode.Single,
             MaxHeight = 280,
-            ItemsSource = (listed ?? row.Asset.Detection!.CandidateSceneRoots).Select(root => new TextBlock
+            ItemsSource = (listed ?? row.Asset.Detection!.CandidateSceneRoots.ToList()).Select(root => new TextBlock
             {
                 Text = SceneRootPaths.Label(root),
                 Tag = root,
@@ -317,7 +316,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         };
         // Any result other than primary, including a dismissal, counts as a cancel. A confirmed
         // dialog with no selected item yields a null root, not a cancel.
-        return await dialog.TryShowAsync() != ContentDialogResult.Primary
+        return await DialogGate.TryShowAsync(dialog) != ContentDialogResult.Primary
             ? (true, null)
             : (false, (list.SelectedItem as FrameworkElement)?.Tag as string);
     }
@@ -445,9 +444,9 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         };
         // A confirmed dialog with nothing selected falls back to `none` rather than counting as a
         // cancel.
-        return await dialog.TryShowAsync() != ContentDialogResult.Primary
+        return await DialogGate.TryShowAsync(dialog) != ContentDialogResult.Primary
             ? (true, none)
-            : (false, (list.SelectedItem as FrameworkElement)?.Tag as BaseVersionRow? ?? none);
+            : (false, (list.SelectedItem as FrameworkElement)?.Tag as BaseVersionRow ?? none);
     }
 
 }

@@ -9,6 +9,7 @@ using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core.Customization;
 using TELNELIN.Core.Domain;
+using TELNELIN.Core.Import;
 using TELNELIN.Core.Wardrobe;
 using TELNELIN.Core.Storage;
 using Microsoft.Extensions.DependencyInjection;
@@ -182,7 +183,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             return;
         }
 
-        await ConfirmAndApplyPiecesAsync(row, [.. picked], takeOff, worn);
+        await WearOutfitPiecesAsync(row, worn, takeOff, [.. picked]);
     }
 
     private List<RetextureSlotChoice> RetextureSlotChoices(CustomizeMaterialViewModel material)

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using TELNELIN.App.Localization;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core;
 using TELNELIN.Core.Domain;
@@ -15,6 +14,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
 
 using TELNELIN.App.Controls;
 using TELNELIN.App.DesignSystem;
@@ -254,7 +254,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
         {
             // While dragging, the hue is applied without a live commit. The single commit happens
             // on pointer release, which keeps history to one step per drag.
-            material.SetHue(e.NewValue, commitLive: false);
+            material.SetHue(e.NewValue, commit: false);
             // Refreshes the module's override markers, which the hue change alone does not raise.
             module.NotifyOverridesChanged();
         }
@@ -280,7 +280,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
         {
             // Drag updates are uncommitted. CommitBlendshapes on release records the whole drag as
             // one change.
-            shape.SetWeight(e.NewValue, commitLive: false);
+            shape.SetWeight(e.NewValue, commit: false);
         }
     }
 
@@ -407,6 +407,30 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
         });
     }
 
+    /// <summary>
+    /// The row that realizes <paramref name="target"/> inside a material group's container: the
+    /// first list under the container holds the group's material rows. Null when the group or the
+    /// row isn't realized.
+    /// </summary>
+    private static FrameworkElement? MaterialRowIn(DependencyObject? groupContainer, object target)
+    {
+        if (groupContainer is null)
+        {
+            return null;
+        }
+
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(groupContainer); i++)
+        {
+            var child = VisualTreeHelper.GetChild(groupContainer, i);
+            if ((child is ItemsControl list ? list.ContainerFromItem(target) as FrameworkElement : MaterialRowIn(child, target)) is { } row)
+            {
+                return row;
+            }
+        }
+
+        return null;
+    }
+
     /// <summary>The XAML-side element that realizes the target, or null when it isn't realized.</summary>
     private FrameworkElement? PickedContainer(object target)
     {
@@ -477,7 +501,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
         {
             // Same drag/commit split as the hue slider: many slider updates, one Commit on
             // release.
-            control.SetSliderValue(e.NewValue, commitLive: false);
+            control.SetSliderValue(e.NewValue, commit: false);
         }
     }
 
@@ -524,7 +548,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
 
         // The library is reloaded only when the wardrobe or root domains changed, since the other
         // domains do not affect its lists.
-        if (changed.Any(d => d is RecipeDomain.Wardrobe or RecipeDomain.Root))
+        if (changed.Any(d => d is RecipeDomain.Outfits or RecipeDomain.Base))
         {
             Library.Load();
         }
@@ -533,9 +557,9 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
         // *recipe's* preferred root, not the still-displayed pre-undo row.
         if (StageRealign.ReplacesRoot(changed))
         {
-            // forceRestyle makes the stage restyle even if the base looks unchanged, because the
+            // rootReplaced makes the stage restyle even if the base looks unchanged, because the
             // restored root may differ from the one shown.
-            SyncStageToBaseAsync(forceRestyle: true).FireAndForget("stage realign after restore");
+            SyncStageToBaseAsync(rootReplaced: true).FireAndForget("stage realign after restore");
         }
     }
 

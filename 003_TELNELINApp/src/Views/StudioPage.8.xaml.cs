@@ -254,8 +254,8 @@ public sealed partial class StudioPage : Page, ITitleBarHost
                     Name = row.Name,
                     Page = Core.Toggles.MenuPaths.Parent(row.Node.Path),
                     Kind = row.Node.Item.Type == "radialPuppet"
-                        ? Core.Domain.ToggleKind.Radial
-                        : Core.Domain.ToggleKind.Animation,
+                        ? Core.Domain.ToggleKind.Slider
+                        : Core.Domain.ToggleKind.Toggle,
                     IconSourcePath = row.Node.Override?.IconSourcePath is { Length: > 0 } ic ? ic : null,
                     DefaultOn = true,
                     Saved = true,
@@ -264,9 +264,9 @@ public sealed partial class StudioPage : Page, ITitleBarHost
                 // row it came from.
                 await Controls.DialogGate.TryShowAsync(new AbilityEditorDialog(
                     Abilities, _strings, converted, isNew: true,
-                    preview: () => Vm.StartPreviewAsync(),
-                    resetTarget: null,
-                    revertCreationTarget: row) { XamlRoot = XamlRoot });
+                    loadProjectAsync: () => Vm.StartPreviewAsync(),
+                    materialize: null,
+                    convertFrom: row) { XamlRoot = XamlRoot });
             }
         }
         else if (row.IsImplicitMenu)
@@ -279,7 +279,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
                 Kind = Core.Domain.ToggleKind.Menu,
             };
             await Controls.DialogGate.TryShowAsync(new AbilityEditorDialog(Abilities, _strings, menuDraft, isNew: true,
-                preview: null, resetTarget: row, revertCreationTarget: null) { XamlRoot = XamlRoot });
+                loadProjectAsync: null, materialize: row, convertFrom: null) { XamlRoot = XamlRoot });
         }
         else
         {
@@ -295,7 +295,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         if (Abilities.SelectedAvatar is null)
             return;
         await Controls.DialogGate.TryShowAsync(new AbilityEditorDialog(Abilities, _strings, toggle, isNew,
-            preview: () => Vm.StartPreviewAsync()) { XamlRoot = XamlRoot });
+            loadProjectAsync: () => Vm.StartPreviewAsync()) { XamlRoot = XamlRoot });
     }
 
     private async void OnTestAbilitiesClicked(object sender, RoutedEventArgs e)
@@ -322,11 +322,11 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             return;
         }
         // Pieces the ability hid: ask whether to show them again; a cancel aborts the removal.
-        var rest = Core.Toggles.RemovedPieceRest.KeptVisible;
+        var rest = Core.Toggles.RemovedPieceRest.KeepHidden;
         var hiddenPieces = Abilities.RestHiddenPiecesOnRemove(row);
         if (hiddenPieces.Count > 0)
         {
-            var answer = await AskRemovedPiecesAsync(row.DisplayName, hiddenPieces);
+            var answer = await AskRemovedPiecesAsync(row.DisplayName, hiddenPieces.Select(p => p.PartName).ToList());
             // A null answer means the dialog was cancelled, and the removal is abandoned.
             if (answer is null)
                 return;
@@ -366,8 +366,8 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         };
         return await Controls.DialogGate.TryShowAsync(dialog) switch
         {
-            ContentDialogResult.Primary => Core.Toggles.RemovedPieceRest.Visible,
-            ContentDialogResult.Secondary => Core.Toggles.RemovedPieceRest.KeptVisible,
+            ContentDialogResult.Primary => Core.Toggles.RemovedPieceRest.Show,
+            ContentDialogResult.Secondary => Core.Toggles.RemovedPieceRest.KeepHidden,
             _ => null,
         };
     }

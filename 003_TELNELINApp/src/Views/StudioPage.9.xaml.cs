@@ -8,9 +8,9 @@ using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.Customization;
-using TELNELIN.Core.Protocol;
 using TELNELIN.Core.Bridge;
 using Windows.System;
+using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 using Windows.UI.Core;
 using Windows.UI.Input;
 using Windows.Storage;
@@ -183,7 +183,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         // before it starts.
         if (e.Items is { Count: 1 } &&
             e.Items[0] is TreeViewNode { Content: TransformObjectRowViewModel row } &&
-            row.CanAttach && row.Kind == TransformSelectionKind.Object)
+            row.CanAttach && row.Kind == TransformSelectionKind.SceneObject)
         {
             // The row is held in a field because drop targets are bone rows in another tree and
             // read it from here, not from the data package.
@@ -458,8 +458,9 @@ public sealed partial class StudioPage : Page, ITitleBarHost
                 Abilities.GetProjectThumbnailAsync,
                 Array.Empty<string>(),
                 Abilities.TextureLibrary,
-                Abilities.Thumbnails);
-            var pick = await TexturePickerDialog.PickAsync(XamlRoot, _strings, sources);
+                Abilities.Thumbnails,
+                null!);
+            var pick = await TexturePickerDialog.PickAsync(XamlRoot, _strings, sources, string.Empty);
             // A cancelled or unrecognised pick yields null and leaves the icon unchanged.
             var path = pick switch
             {
@@ -524,7 +525,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         // Any tag other than "Origin" selects the model centre as pivot.
         Transform.GizmoPivot = (string?)((FrameworkElement)sender).Tag == "Origin"
             ? BridgeGizmoPivot.Origin
-            : BridgeGizmoPivot.ModelCenter;
+            : BridgeGizmoPivot.Center;
         MirrorGizmoChoice();
     }
     #endregion

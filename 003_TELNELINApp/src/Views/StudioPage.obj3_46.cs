@@ -307,7 +307,7 @@ namespace TELNELIN.App.Views
         [global::System.Diagnostics.DebuggerNonUserCode]
         [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IDataTemplateExtension")]
         [global::WinRT.WinRTExposedType(typeof(global::WinRT.TELNELIN_AppVtableClasses.TELNELIN_App_Views_StudioPage_StudioPage_obj452_BindingsWinRTTypeDetails))]
-        private class StudioPage_obj339_Bindings : global::Microsoft.UI.Xaml.IDataTemplateExtension,
+        private partial class StudioPage_obj339_Bindings : global::Microsoft.UI.Xaml.IDataTemplateExtension,
             global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent, global::Microsoft.UI.Xaml.Markup.IComponentConnector, IStudioPage_Bindings
         {
             /// <summary>

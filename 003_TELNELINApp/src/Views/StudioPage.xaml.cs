@@ -7,15 +7,10 @@ using Microsoft.UI.Xaml.Input;
 using Windows.Foundation;
 using TELNELIN.App.Controls;
 using TELNELIN.App.Services;
-using TELNELIN.App.Shell;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Composition;
 using TELNELIN.Core.Customization;
 using TELNELIN.Core.Settings;
-using TELNELIN.Core.UI;
-using TELNELIN.Core.Vrc.Model;
-using TELNELIN.Core.Vrc.Upload;
 using Windows.Storage.Pickers;
 
 namespace TELNELIN.App.Views;
@@ -54,7 +49,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     /// Null means no baseline has been taken yet; the tour step compares the current pair against
     /// this captured pair to tell whether the gesture happened.
     /// </summary>
-    private (int, int)? _tourGestureBaseline;
+    private (int Left, int Right)? _tourGestureBaseline;
     /// <summary>
     /// Guards the finale so its celebration runs once per tour.
     /// </summary>

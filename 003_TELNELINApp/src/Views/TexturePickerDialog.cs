@@ -133,7 +133,7 @@ internal static class TexturePickerDialog
                     row.DisplayName,
                     row.DisplayName + "\n" + row.SourceHint,
                     () => sources.Thumbnails is { } thumbnails
-                        ? thumbnails.GetFileThumbnailAsync(path, 72, CancellationToken.None)
+                        ? thumbnails.GetFileThumbnailAsync(path, 72)
                         : Task.FromResult<string?>(null),
                     row);
                 var remove = new MenuFlyoutItem { Text = strings["Studio_TexturePickerRemoveFromLibrary"] };

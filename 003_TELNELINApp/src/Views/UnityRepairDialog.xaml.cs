@@ -105,7 +105,7 @@ public sealed partial class UnityRepairDialog : ContentDialog
     {
         // The session decides whether the dialog is already on screen. Otherwise the dialog is
         // hidden later, in OnOpened, once it appears.
-        if (_session.Abandon() == UnityRepairSession.Departure.Hide)
+        if (_session.Abandon() == UnityRepairSession.AbandonStep.Hide)
         {
             Hide();
         }
@@ -171,7 +171,7 @@ public sealed partial class UnityRepairDialog : ContentDialog
             if (p.LeftoverMovedTo is { } leftover) { _leftoverMovedTo = leftover; return; }
             // Waiting for hub sign-in is handled by SetupSteps.WaitForHubSignInAsync, so it must
             // not overwrite the recorded stage used in failure copy and the journal.
-            if (p.Stage == SetupStage.WaitingForHubSignIn) { return; }
+            if (p.Stage == SetupStage.WaitingForUnityHubSignIn) { return; }
             _session.Stage = p.Stage;
             SetupSteps.Report(p);
             // An empty CloseButtonText hides the button, which removes cancel during stages the

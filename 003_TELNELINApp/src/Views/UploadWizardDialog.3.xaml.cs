@@ -28,7 +28,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
         var offered = LiteVersionPlan.OfferedRanks(ReachedRank);
         // CanOffer is checked after OfferedRanks is computed but before offered[0] is read below,
         // so the indexing relies on CanOffer refusing when no rank is offered.
-        if (!LiteVersionPlan.CanOffer(_project, AvatarUploadOutcome.Uploaded, ReachedRank, await BridgeHonorsTargetRankAsync()))
+        if (!LiteVersionPlan.CanOffer(_project, AvatarUploadOutcome.Succeeded, ReachedRank, await BridgeHonorsTargetRankAsync()))
         {
             return;
         }

@@ -431,6 +431,35 @@ public sealed partial class UploadWizardDialog : ContentDialog
 
     private string Say(ReasonKey? reason) => ReasonText.Of(reason, _strings);
 
+    /// <summary>
+    /// Holds every setting that depends on the optimization switch while it is off, and each
+    /// group of sliders while its own switch is off too, saying why on each.
+    /// </summary>
+    private void RefreshOptimizationReasons()
+    {
+        var optimizeOn = _project.OptimizeOnUpload;
+        var held = UploadWizardWhyNot.Optimization(optimizeOn);
+        foreach (var option in new Control[]
+        {
+            DecimationBox, PhysBoneTrimCheck, DormantPhysBonesCheck, SkinnedMeshMergeCheck, LegacyDpsLightsCheck,
+            AudioVariantTrimCheck, SocketBudgetCheck, OffAtRestCheck, CompressTexturesCheck,
+        })
+        {
+            Hold(option, held);
+        }
+
+        Hold(PhysBoneWeightExpander, UploadWizardWhyNot.PhysBoneTrimSteer(optimizeOn, _project.PhysBoneTrimOnUpload));
+        Hold(DecimationAdvancedExpander, UploadWizardWhyNot.DecimationSliders(optimizeOn, DecimationBox.SelectedIndex > 0));
+        Hold(TextureAdvancedExpander, UploadWizardWhyNot.TextureSliders(optimizeOn, _project.CompressTexturesOnUpload));
+        Hold(SocketWeightExpander, UploadWizardWhyNot.SocketSliders(optimizeOn, _project.SocketBudgetOnUpload));
+    }
+
+    private void Hold(Control control, ReasonKey? reason)
+    {
+        control.IsEnabled = reason is null;
+        DisabledReason.SetText(control, Say(reason));
+    }
+
     // ---- decimation advanced: per-renderer quality bias ----
 
     private async Task<BridgeDecimationInventory?> LoadDecimationInventoryAsync()

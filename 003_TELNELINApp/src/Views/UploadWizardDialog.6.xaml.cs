@@ -120,6 +120,30 @@ public sealed partial class UploadWizardDialog : ContentDialog
     private InterfaceSettingsStore InterfaceStore =>
         _interfaceStore ??= new InterfaceSettingsStore(App.Services.GetRequiredService<AppPaths>());
 
+    /// <summary>
+    /// Sets the height controls from the saved target and the display-unit preference; with no
+    /// target the boxes start at the default seed. The box writes are not edits.
+    /// </summary>
+    private void SeedHeight()
+    {
+        // "auto" (the default) follows the UI culture; "imperial" and "metric" are the user's choice.
+        _heightUnits = InterfaceStore.Load().HeightUnits switch
+        {
+            "imperial" => HeightUnitSystem.Imperial,
+            "metric" => HeightUnitSystem.Metric,
+            _ => HeightUnits.DefaultFor(CultureInfo.CurrentUICulture),
+        };
+        _heightWriting = true;
+        HeightImperialRadio.IsChecked = _heightUnits == HeightUnitSystem.Imperial;
+        HeightMetricRadio.IsChecked = _heightUnits == HeightUnitSystem.Metric;
+        WriteHeightBoxes(_project.TargetHeightMeters ?? DefaultSeedMetres);
+        _heightWriting = false;
+        HeightCheck.IsChecked = _project.TargetHeightMeters.HasValue;
+        ApplyHeightUnitVisibility();
+        UpdateHeightEnabled();
+        UpdateHeightCaption();
+    }
+
     private void UpdateHeightEnabled()
     {
         var on = HeightCheck.IsChecked == true;
@@ -301,7 +325,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
         {
             _scenePerformance = await _bridge.MeasureAvatarPerformanceAsync(
                 _project.BaseInstanceName!,
-                AvatarUploadService.OffAtRestKeepPaths(_project, animatorsDisabled: true),
+                AvatarUploadService.OffAtRestKeepPaths(_project, optimizing: true),
                 _lifetime.Token);
         }
         catch (Exception exception) when (

@@ -419,6 +419,44 @@ public sealed partial class UploadWizardDialog : ContentDialog
         await AdvanceFromAttestAsync();
     }
 
+    /// <summary>
+    /// Leaves the agreement step as one advance: the editor is made ready, the SDK panel opened and
+    /// the login read. Signed in starts the upload; stored credentials show the login step checking,
+    /// none show its instructions; a failure shows the failed step. A superseded advance, or one the
+    /// closing dialog cut off, does nothing.
+    /// </summary>
+    private async Task AdvanceFromAttestAsync()
+    {
+        AttestOutcome outcome;
+        try
+        {
+            var running = _attest.RunAsync(EnsureEditorAsync, _bridge.OpenSdkPanelAsync, _bridge.GetLoginStatusAsync);
+            RefreshPrimaryReason();
+            outcome = await running;
+        }
+        catch (OperationCanceledException) when (_lifetime.IsClosed)
+        {
+            return;
+        }
+
+        RefreshPrimaryReason();
+        switch (outcome.Next)
+        {
+            case AttestNext.ReadyToUpload:
+                StartUpload();
+                break;
+            case AttestNext.AskPassword:
+                ShowLoginChecking();
+                break;
+            case AttestNext.LoginFailed:
+                ShowLogin();
+                break;
+            case AttestNext.Failed when outcome.Failure is { } failure:
+                ShowFailure(failure);
+                break;
+        }
+    }
+
     private async void OnShowUnityClicked(object sender, RoutedEventArgs e)
     {
         try

@@ -1,30 +1,12 @@
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
-using TELNELIN.App.Diagnostics;
 using TELNELIN.App.Services;
-using TELNELIN.Core.Boundary;
 using TELNELIN.Core.Bridge;
-using TELNELIN.Core.Creator;
 using TELNELIN.Core.Domain;
-using TELNELIN.Core.Health;
-using TELNELIN.Core.Packages;
-using TELNELIN.Core.Patching.FilterSetup;
-using TELNELIN.Core.Render;
 using TELNELIN.Core.Telemetry;
 using TELNELIN.Detection;
-using TELNELIN.Detection.Fix;
-using TELNELIN.Detection.Sidebar;
 using TELNELIN.Licensing;
-using TELNELIN.Core.Editing;
-using TELNELIN.Core.Persistence;
-using TELNELIN.Core.Preview;
-using TELNELIN.Core.Stamp;
-using TELNELIN.Core.Text;
-using TELNELIN.Core.Toolkit.Abi;
-using TELNELIN.Core.Toolkit.Assets;
-using TELNELIN.Core.Toolkit.Versions;
 using TELNELIN.Core.Upload;
-using TELNELIN.Core.Versioning;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
@@ -81,11 +63,11 @@ namespace TELNELIN.App.Views
                 {
                     AvatarUploadStage.InstallingPackages => _strings["Upload_StageInstallingPackages"],
                     AvatarUploadStage.StartingEditor => _strings["Upload_StageStartingEditor"],
-                    AvatarUploadStage.Locking => _strings["Upload_StageLocking"],
+                    AvatarUploadStage.LockingMaterials => _strings["Upload_StageLocking"],
                     AvatarUploadStage.Building => _strings["Upload_StageBuilding"],
                     AvatarUploadStage.Uploading => _strings["Upload_StageUploading"],
-                    AvatarUploadStage.TestingStop => _strings["Preview_StatusTestStopping"],
-                    AvatarUploadStage.Details => _strings["Upload_StageDetails"],
+                    AvatarUploadStage.StoppingTest => _strings["Preview_StatusTestStopping"],
+                    AvatarUploadStage.UpdatingDetails => _strings["Upload_StageDetails"],
                     _ => _strings["Upload_StagePreparing"],
                 };
                 // A null detail leaves the current line showing, and once cancel is requested the
@@ -147,9 +129,9 @@ namespace TELNELIN.App.Views
         private string? ProgressDetailText(BridgeBuildProgress? p) => p?.Phase switch
         {
             BridgeBuildPhase.Status => !string.IsNullOrEmpty(p.Subject) ? p.Subject : null,
-            BridgeBuildPhase.OptimizingAvatar => !string.IsNullOrEmpty(p.Diagnostic) ? _strings.Format("Upload_PhaseOptimizingFormat", p.Diagnostic) : _strings["Upload_PhaseOptimizing"],
+            BridgeBuildPhase.Optimizing => !string.IsNullOrEmpty(p.Diagnostic) ? _strings.Format("Upload_PhaseOptimizingFormat", p.Diagnostic) : _strings["Upload_PhaseOptimizing"],
             BridgeBuildPhase.FinalPass => !string.IsNullOrEmpty(p.Diagnostic) ? _strings.Format("Upload_PhaseBuildingFormat", p.Diagnostic) : null,
-            BridgeBuildPhase.UploadingImage => p.Percent is { } n ? _strings.Format("Upload_PhaseUploadingPercent", (int)Math.Round(n)) : null,
+            BridgeBuildPhase.Uploading => p.Percent is { } n ? _strings.Format("Upload_PhaseUploadingPercent", (int)Math.Round(n)) : null,
             BridgeBuildPhase.UpdatingImage => p.Percent is { } pc ? _strings.Format("Upload_PhaseUpdatingImagePercent", (int)Math.Round(pc)) : _strings["Upload_PhaseUpdatingImage"],
             BridgeBuildPhase.DialogBlocked => !string.IsNullOrEmpty(p.Diagnostic) ? _strings.Format("Upload_PhaseDialogBlockedFormat", p.Diagnostic) : _strings["Upload_PhaseDialogBlocked"],
             BridgeBuildPhase.SavingScene => _strings["Upload_PhaseSavingScene"],

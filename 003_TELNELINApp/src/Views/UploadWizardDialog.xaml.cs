@@ -12,27 +12,6 @@ namespace TELNELIN.App.Views;
 public sealed partial class UploadWizardDialog : ContentDialog
 {
     /// <summary>
-    /// Services injected once; readonly keeps them fixed for the dialog's lifetime.
-    /// </summary>
-    private readonly IAvatarUploadService _upload;
-    private readonly IUnityBridgeClient _bridge;
-    private readonly IUnityEditorHost _editorHost;
-    private readonly ILocalizedStrings _strings;
-    private readonly IUploadSettingsService _settings;
-    /// <summary>
-    /// Nullable, so any code that reads it must handle the dialog being built without it.
-    /// </summary>
-    private readonly IAssetRepository? _assets;
-    /// <summary>
-    /// Nullable like the asset repository; code that reads it must allow for no project.
-    /// </summary>
-    private readonly AvatarProject? _project;
-    /// <summary>
-    /// The wizard always opens on the Details step.
-    /// </summary>
-    private Step _step = Step.Details;
-    private string? _thumbnailPath;
-    /// <summary>
     /// A value-type field, so before any assignment it holds the type's default value.
     /// </summary>
     private UploadWizardWhyNot.Agreement _agreement;
@@ -44,7 +23,6 @@ public sealed partial class UploadWizardDialog : ContentDialog
     /// Also set only at construction; it cannot be swapped for another instance later.
     /// </summary>
     private bool _tryAgainRunsUpload;
-    private readonly AttestAdvance _attest;
     private bool _detailsOnlyRun;
     /// <summary>
     /// Three states: null means not yet known, while true and false are settled answers. Treat null
@@ -226,9 +204,4 @@ public sealed partial class UploadWizardDialog : ContentDialog
     private CheckBox OptimizeCheck;
     private TextBlock OptimizeHint;
 
-    /// <summary>
-    /// The declaration order fixes each member's underlying integer value (Details = 0, Fail = 4).
-    /// Reordering changes those values and the enum's default.
-    /// </summary>
-    private enum Step { Details, Progress, Login, Done, Fail }
 }
