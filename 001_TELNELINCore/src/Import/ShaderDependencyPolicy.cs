@@ -37,6 +37,63 @@ public static class ShaderDependencyPolicy
     }
 
     /// <summary>
+    /// One advisory per shader family the payload depends on, checked in order: an unknown family; a Pro
+    /// edition; a family with no package (converted to lilToon); a package with no pin; a bundled copy that
+    /// is left out; a Poiyomi version other than the pin, or none (variant mismatch); another family's older
+    /// version (stale). A family at its pinned version gives nothing.
+    /// </summary>
+    public static IEnumerable<ShaderAdvisory> AdvisoriesFor(DetectionResult? detection, IReadOnlyDictionary<string, string> vpmPackages)
+    {
+        ArgumentNullException.ThrowIfNull(vpmPackages);
+        foreach (var dependency in (detection?.ShaderDependencies ?? []).DistinctBy(d => d.Family))
+        {
+            var family = dependency.Family;
+            if (family == ShaderFamily.Unknown)
+            {
+                yield return new ShaderAdvisory(ShaderAdvisoryKind.Unknown, family, dependency.Version, null);
+                continue;
+            }
+
+            if (dependency.IsPro)
+            {
+                yield return new ShaderAdvisory(ShaderAdvisoryKind.Pro, family, dependency.Version, null);
+                continue;
+            }
+
+            if (VpmPackageIdFor(family) is not { } packageId)
+            {
+                vpmPackages.TryGetValue(VpmPackageIdFor(ShaderFamily.LilToon)!, out var lilToon);
+                yield return new ShaderAdvisory(ShaderAdvisoryKind.Converted, family, dependency.Version, lilToon);
+                continue;
+            }
+
+            if (!vpmPackages.TryGetValue(packageId, out var pin))
+            {
+                yield return new ShaderAdvisory(ShaderAdvisoryKind.Unpinned, family, dependency.Version, null);
+                continue;
+            }
+
+            if (dependency.Kind == ShaderDependencyKind.BundledPackage)
+            {
+                yield return new ShaderAdvisory(ShaderAdvisoryKind.Stripped, family, dependency.Version, pin);
+                continue;
+            }
+
+            var known = Version.TryParse(dependency.Version, out var version);
+            var pinned = Version.TryParse(pin, out var pinnedVersion) ? pinnedVersion : null;
+            if (family == ShaderFamily.Poiyomi)
+            {
+                if (!known || pinned is null || version != pinned)
+                    yield return new ShaderAdvisory(ShaderAdvisoryKind.VariantMismatch, family, dependency.Version, pin);
+            }
+            else if (known && pinned is not null && version < pinned)
+            {
+                yield return new ShaderAdvisory(ShaderAdvisoryKind.Stale, family, dependency.Version, pin);
+            }
+        }
+    }
+
+    /// <summary>
     /// Whether the payload's Poiyomi materials may be older than the pinned Poiyomi: it depends on
     /// Poiyomi at a version below the pin, or at a version nobody knows.
     /// </summary>

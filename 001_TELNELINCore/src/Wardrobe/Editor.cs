@@ -15,9 +15,8 @@ public enum MissingMaterialEvidence
     /// <summary>Both. An outfit's blend shapes are tuned against its blender, and a material that was there needs to come back 
     /// whether or not the mesh references it.</summary>
     BrokenCompanionLink,
-    /// <summary>The materials' shaders come as a separate download, one the library flags as harmful.</summary>
+    /// <summary>The materials' shaders are not in the outfit: they come separately (the App names each case).</summary>
     SeparateToxicShaders,
-    /// <summary>The materials' shaders come in a separate package.</summary>
     SeparatePackageShaders
 }
 

@@ -569,7 +569,7 @@ public sealed partial class AbilitiesViewModel : BoundObject
     /// <summary>The worn outfits a toggle can target, by asset id and name.</summary>
     public IReadOnlyList<(Guid AssetId, string Name)> AppliedOutfitChoices =>
         Fresh() is { } project
-            ? [.. project.AppliedOutfits.Select(o => (o.AssetId, AssetName(o.AssetId) ?? o.InstanceName))]
+            ? [.. project.AppliedOutfits.Select(o => (o.AssetId, OutfitOwnership.DisplayName(o, AssetName)))]
             : [];
 
     // ---- selection and loading ---------------------------------------
@@ -748,9 +748,25 @@ public sealed partial class AbilitiesViewModel : BoundObject
             }
         }
 
-        OnPropertyChanged(string.Empty);
+        foreach (var name in Derived)
+        {
+            OnPropertyChanged(name);
+        }
+
         TreeChanged?.Invoke(this, EventArgs.Empty);
     }
+
+    /// <summary>The properties read off the rows, the shipped read and the stored project.</summary>
+    private static readonly string[] Derived =
+    [
+        nameof(Roots), nameof(NotInMenuRows), nameof(DirtyVisibility), nameof(BudgetValue), nameof(BudgetMax),
+        nameof(IsOverBudget), nameof(BudgetText), nameof(BudgetBarVisibility), nameof(BudgetBreakdownText),
+        nameof(BudgetBreakdownVisibility), nameof(EmptyHintVisibility), nameof(GoGoLocoBuiltInVisibility),
+        nameof(GoGoLocoStatusText), nameof(GoGoLocoStatusVisibility), nameof(GoGoLocoWhyNot), nameof(SyncWhyNot),
+        nameof(TestAbilitiesWhyNot), nameof(OutfitSwitchDisabledReason), nameof(NotInMenuHeaderText),
+        nameof(NotInMenuVisibility), nameof(ShippedGateVisibility), nameof(ShippedStaleVisibility),
+        nameof(AppliedOutfitChoices),
+    ];
 
     private List<AbilityRowViewModel> RowsOf(MenuTreeNode node, AbilityRowViewModel? parent, HashSet<string> seen)
     {
@@ -1099,7 +1115,7 @@ public sealed partial class AbilitiesViewModel : BoundObject
             ? PiecePlan(project, toggle).DrivenSwitchPaths
             : [];
 
-    /// <summary>Where a shipped item comes from: the base or the outfit whose object holds it.</summary>
+    /// <summary>Where a shipped item comes from: the worn item whose object holds it, else the base.</summary>
     internal string ProvenanceFor(BridgeMenuItem item) => ProvenanceForComponent(item.ComponentPath);
 
     internal string ProvenanceForComponent(string? componentPath)
@@ -1109,10 +1125,9 @@ public sealed partial class AbilitiesViewModel : BoundObject
             return string.Empty;
         }
 
-        var outfit = project.AppliedOutfits.FirstOrDefault(o => o.InstanceName.Length > 0
-            && (componentPath == o.InstanceName || componentPath.StartsWith(o.InstanceName + "/", StringComparison.Ordinal)
-                || componentPath.Contains("/" + o.InstanceName + "/", StringComparison.Ordinal)));
-        return outfit is null ? string.Empty : AssetName(outfit.AssetId) ?? outfit.InstanceName;
+        return OutfitOwnership.Owner(project, componentPath) is { } outfit
+            ? OutfitOwnership.DisplayName(outfit, AssetName)
+            : project.BaseAssetId is { } baseId ? AssetName(baseId) ?? string.Empty : string.Empty;
     }
 
     internal string EffectsTextFor(BridgeMenuItem item) =>
@@ -1123,7 +1138,7 @@ public sealed partial class AbilitiesViewModel : BoundObject
             .Concat(blendshapes.Select(b => b.Name))
             .Distinct(StringComparer.Ordinal));
 
-    internal string ObjectDisplayName(string path) => MenuText.Display(MenuPaths.Leaf(path));
+    internal string ObjectDisplayName(string path) => ScenePathSegments.Leaf(path);
 
     /// <summary>The custom toggle that drives a hidden shipped item's parameter.</summary>
     internal string? DrivenByToggleNameFor(BridgeMenuItem item) =>
@@ -1189,12 +1204,12 @@ public sealed partial class AbilitiesViewModel : BoundObject
 
         var parts = await _customization.GetAvatarPartsAsync(project.Id);
         var coverage = _effects?.BuildPieceCoverage(ShippedItems, project);
-        return [.. parts.GroupBy(p => p.OutfitName ?? string.Empty).Select(group =>
+        return [.. parts.GroupBy(part => OutfitOwnership.Owner(project, part.Path)).Select(group =>
         {
-            var outfit = project.AppliedOutfits.FirstOrDefault(o => o.InstanceName == group.Key);
+            var outfit = group.Key;
             return new AbilityPieceGroup(
                 outfit?.AssetId,
-                group.Key.Length > 0 ? (outfit is null ? null : AssetName(outfit.AssetId)) ?? group.Key : project.Name,
+                outfit is null ? project.Name : OutfitOwnership.DisplayName(outfit, AssetName),
                 [.. group.Select(part =>
                 {
                     PieceCoverage? cover = null;
@@ -1248,7 +1263,7 @@ public sealed partial class AbilitiesViewModel : BoundObject
         var inSwitch = OutfitSwitch.OutfitsInSwitch(project);
         var items = OutfitSwitch.Candidates(project).Select(o => new OutfitSwitchItem(
             o.AssetId,
-            AssetName(o.AssetId) ?? o.InstanceName,
+            OutfitOwnership.DisplayName(o, AssetName),
             OutfitSwitchOutfitWhyNot.Of(inSwitch.Contains(o.AssetId), OutfitSwitch.ClaimOf(project, o.AssetId)),
             null,
             OutfitSwitch.StartsAsOwnLook(o))).ToList();

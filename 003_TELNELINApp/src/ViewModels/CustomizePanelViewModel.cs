@@ -400,9 +400,15 @@ public sealed partial class CustomizePanelViewModel : BoundObject
 
         foreach (var group in OutfitPartGroups)
         {
+            // The group's worn item is the one that owns its pieces.
+            var owner = group.Parts.Select(part => OutfitOwnership.Owner(project, part.Path)).FirstOrDefault(o => o is not null);
+            if (owner is null)
+            {
+                continue;
+            }
+
             var pickers = new List<CustomizeAttachmentViewModel>();
-            foreach (var info in attachables.Where(a => a.IsAttachable
-                && OutfitOwnership.Owner(project, a.Path)?.InstanceName == group.Header))
+            foreach (var info in attachables.Where(a => a.IsAttachable && OutfitOwnership.Owner(project, a.Path) == owner))
             {
                 var picker = new CustomizeAttachmentViewModel(info.Path, ScenePathSegments.Leaf(info.Path));
                 picker.Load(AttachChoiceList.Build(Strings, project, bones), AttachChoiceList.CurrentOf(info, project));
@@ -411,7 +417,7 @@ public sealed partial class CustomizePanelViewModel : BoundObject
                 pickers.Add(picker);
             }
 
-            group.InstanceName = group.Header;
+            group.InstanceName = owner.InstanceName;
             group.SetAttachments(pickers);
         }
     }
@@ -825,7 +831,7 @@ public sealed partial class CustomizePanelViewModel : BoundObject
         }
         catch (ToggleException ex)
         {
-            StatusText = ex.Message;
+            StatusText = Strings["Abilities_Error" + ex.Error];
         }
         catch (Exception ex) when (ex is CustomizationException or BridgeException)
         {
@@ -1233,28 +1239,15 @@ public sealed partial class CustomizePanelViewModel : BoundObject
         }
     }
 
-    /// <summary>The body shapes an outfit instance pairs with (its shape names that the base's
-    /// renderers also carry), read before the outfit comes off.</summary>
+    /// <summary>The shapes the avatar's FX pairs with an outfit instance (raised with it), read
+    /// before the outfit comes off; empty when the editor can't list them.</summary>
     public async Task<IReadOnlyList<string>> CaptureOutfitPairedShapesAsync(Guid projectId, string instancePath)
     {
-        try
-        {
-            var renderers = await _customization.GetBlendshapesAsync(projectId);
-            var outfit = renderers.Where(r => r.RendererPath.StartsWith(instancePath + "/", StringComparison.Ordinal)
-                || r.RendererPath == instancePath)
-                .SelectMany(r => r.Shapes.Select(s => s.Name))
-                .ToHashSet(StringComparer.Ordinal);
-            return [.. renderers.Where(r => r.OutfitName is null)
-                .SelectMany(r => r.Shapes)
-                .Where(s => outfit.Contains(s.Name) && (s.OverrideWeight ?? s.CurrentWeight) > 0)
-                .Select(s => s.Name)
-                .Distinct(StringComparer.Ordinal)];
-        }
-        catch (Exception ex) when (ex is CustomizationException or BridgeException)
-        {
-            StatusText = DescribeError(ex);
-            return [];
-        }
+        var inventory = await _toggles.TryGetMenuInventoryAsync(projectId);
+        var abilities = await _toggles.TryGetAbilityEffectsAsync(projectId);
+        return inventory is null || abilities is null
+            ? []
+            : AbilityEffects.Build(inventory.Items, abilities).PairedBlendshapeNames(instancePath, sameOutfitFallback: true);
     }
 
     /// <summary>After an outfit came off, drops the base's shape edits that only served it (when

@@ -3,6 +3,7 @@ using TELNELIN.App.Controls;
 using TELNELIN.App.Services;
 using TELNELIN.App.ViewModels;
 using TELNELIN.Core.Domain;
+using TELNELIN.Core.History;
 using TELNELIN.Core.Telemetry;
 using TELNELIN.Core.Wardrobe;
 using Microsoft.Extensions.DependencyInjection;
@@ -57,8 +58,8 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         var fresh = Library.FindRow(row.Asset.Id) ?? row;
         (cancelled, sceneRoot) = await PickSceneRootIfNeededAsync(fresh, listed);
         if (cancelled) return;
-        await RunWardrobeOperationAsync(() => Library.InstallBaseAsync(
-            fresh, prefabPath, packagePath, sceneRoot));
+        await RunWardrobeOperationAsync(() => Library.ApplyBaseAsync(
+            fresh, prefabPath, sceneRoot, packagePath));
         await SyncStageToBaseAsync();
     }
 
@@ -128,9 +129,9 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     /// <summary>Edition switch preview → limits + consent → realign.</summary>
     private async Task SwitchBaseEditionAsync(WardrobeAssetViewModel row, BaseVersionRow pick, string? heldPackage)
     {
-        ViewportBaseEditionPreview? preview = null;
+        EditionPreview? preview = null;
         // The preview stays null when the wardrobe operation fails, and then no dialog is shown.
-        await RunWardrobeOperationAsync(async () => preview = await Library.PreviewBaseSwitchAsync(row, pick));
+        await RunWardrobeOperationAsync(async () => preview = await Library.PlanEditionSwitchAsync(row, pick));
         if (preview is null) return;
         var edition = EditionLossCopy.EditionName(pick, row.Name);
         // Crossing into another package switches that package's own materials — the held
@@ -155,25 +156,22 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         else if (!await ConfirmEditionSwitchAsync(edition, null, packageSwitch)) return;
         // Both outcomes are written inside the realign callback and read after it, so they stay
         // null if the operation throws or is skipped.
-        BaseEditionSwitchOutcome? switched = null;
-        BaseEditionSwitchOutcome? stoppedHalfWay = null;
+        RestoreResult? switched = null;
+        RestoreResult? stoppedHalfWay = null;
+        var projectId = Vm.SelectedAvatar?.Id ?? Guid.Empty;
         await StageRealign.FollowingAsync(
             () => RunWardrobeOperationAsync(async () =>
             {
                 // The commit runs only after consent, inside the realign, so the history edge
                 // brackets exactly the committed switch.
-                switched = await preview.CommitAsync();
-                // Cancel/Confirm (D014): after the probe stood down the scene holds the
-                // A-side mesh on the B base — the OUTFIT is gone. Fold the cached preview's
-                // current rows so the panel stops advertising swaps that no longer exist,
-                // then say exactly that: nothing changed, rebuild the look in one click.
+                // Cancel/Confirm (D014): a switch that stopped half way is handed back before
+                // its error is rethrown, so the panels still reload what it changed.
                 // Never split counts (a switch is atomic) and never embed strings in
                 // services — that is what the one-string catalog and the seam are for.
-                if (switched.Outcome == BaseSwitchOutcome.Refused)
-                    stoppedHalfWay = await preview.StoppedHalfWayAsync();
+                switched = await Library.SwitchBaseEditionAsync(row, pick, halfWay => stoppedHalfWay = halfWay);
             }),
-            () => History.ProgressEdge(),
-            outcome => History.RecordForward(outcome.Transaction));
+            () => StageRealign.EditionSwitchReload(switched, stoppedHalfWay),
+            outcome => OnProjectRestored(new ProjectRestoredEventArgs(projectId, outcome)));
         // A null outcome means the commit never completed. Nothing is reported, and there is no
         // drop dialog.
         if (switched is null || Vm.SelectedAvatar is null) return;

@@ -289,11 +289,10 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             slotBox.SelectedIndex = 0;
             // Visibility, not just content: a lone main-texture choice needs no picker.
             slotBox.Visibility = choices.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
-            // The scope picker needs three things: an asset with instanced skin materials, a
-            // selected material, and a non-opaque shader template.
-            var scope = InstancedSkinMaterials.Relevant(asset.Id)
-                && sel != null
-                && sel.Assignment.TemplateKind != ShaderTemplateKind.Opaque;
+            // The scope picker needs a selected material whose source is instanced on more
+            // than one of the avatar's skin slots.
+            var scope = sel != null
+                && Vm.Customize.LinkedMemberCount(sel) > 1;
             scopeLabel.Visibility = scope ? Visibility.Visible : Visibility.Collapsed;
             scopeBox.Visibility = scope ? Visibility.Visible : Visibility.Collapsed;
             if (scope)
@@ -460,6 +459,16 @@ public sealed partial class StudioPage : Page, ITitleBarHost
 
             // After one successful file apply the dialog is not shown again.
             break;
+        }
+    }
+
+    /// <summary>A this-part-only retexture unlinks the material first, so the change lands on
+    /// its own slot and the rest of its group keeps the shared look.</summary>
+    private static void ApplyRetextureScope(CustomizeMaterialViewModel material, bool separateOnly)
+    {
+        if (separateOnly)
+        {
+            material.Unlink();
         }
     }
 

@@ -447,7 +447,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
 
                 // A part that is not a top-level row is looked for inside its owning group's
                 // nested list. That only works when the group container itself is realized.
-                if (Vm.Customize.OutfitPartGroups.FirstOrDefault(groupViewModel => groupViewModel.Pieces.Contains(part)) is { } owning &&
+                if (Vm.Customize.OutfitPartGroups.FirstOrDefault(groupViewModel => groupViewModel.Parts.Contains(part)) is { } owning &&
                     EquippedGroupList.ContainerFromItem(owning) is FrameworkElement groupContainer &&
                     TELNELIN.App.Controls.VisualTree.FindNamedDescendant(groupContainer, "EquippedGroupPartList") is ItemsControl nested)
                 {
@@ -457,20 +457,20 @@ public sealed partial class StudioPage : Page, ITitleBarHost, IComponentConnecto
                 return null;
 
             case CustomizeMaterialViewModel material:
-                if (Vm.Customize.MaterialGroups.FirstOrDefault(candidate => candidate.Materials.Contains(material)) is { } materialGroup)
+                if (Vm.Customize.MaterialGroups.FirstOrDefault(candidate => candidate.Slots.Contains(material)) is { } materialGroup)
                 {
                     // A null container from an unrealized group is passed on, and MaterialRowIn is
                     // left to handle it.
                     return MaterialRowIn(MaterialGroupList.ContainerFromItem(materialGroup), target);
                 }
 
-                if (Vm.Customize.OutfitMaterialGroups.FirstOrDefault(outfit => outfit.Groups.Any(candidate => candidate.Materials.Contains(material))) is { } outfitGroup &&
+                if (Vm.Customize.OutfitMaterialGroups.FirstOrDefault(outfit => outfit.Groups.Any(candidate => candidate.Slots.Contains(material))) is { } outfitGroup &&
                     StyleOutfitSectionList.ContainerFromItem(outfitGroup) is FrameworkElement sectionContainer &&
                     TELNELIN.App.Controls.VisualTree.FindNamedDescendant(sectionContainer, "StyleOutfitGroupList") is ItemsControl nestedGroups)
                 {
                     // First cannot throw here, because outfitGroup was chosen for having a group
                     // that holds this material.
-                    return MaterialRowIn(nestedGroups.ContainerFromItem(outfitGroup.Groups.First(candidate => candidate.Materials.Contains(material))), target);
+                    return MaterialRowIn(nestedGroups.ContainerFromItem(outfitGroup.Groups.First(candidate => candidate.Slots.Contains(material))), target);
                 }
 
                 return null;

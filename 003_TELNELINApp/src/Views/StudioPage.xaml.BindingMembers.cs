@@ -1014,11 +1014,17 @@ namespace TELNELIN.App.Views
         {
             private void Update_AlphaBarWidth(double obj, int phase)
             {
-                // No element of the page's markup binds AlphaBarWidth, so the compiler has no target to set.
+                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
+                {
+                    global::TELNELIN.App.Views.StudioPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_FrameworkElement_Width(this.obj68, obj);
+                }
             }
             private void Update_OpaqueColor(global::Windows.UI.Color obj, int phase)
             {
-                // No element of the page's markup binds OpaqueColor, so the compiler has no target to set.
+                if ((phase & ((1 << 0) | NOT_PHASED | DATA_CHANGED)) != 0)
+                {
+                    global::TELNELIN.App.Views.StudioPage.XamlBindingSetters.Set_Microsoft_UI_Xaml_Media_SolidColorBrush_Color(this.obj69, obj);
+                }
             }
             private void UpdateFallback_Texture(int phase)
             {
