@@ -218,8 +218,8 @@ public sealed partial class AbilityRowViewModel : BoundObject
     {
         get
         {
-            // An attach-socket toggle has no drives to list; its row reads like its item's.
-            if (Node.Toggle is { } toggle && toggle.Kind != ToggleKind.AttachSocket)
+            // A toggle on a socket entry has no drives to list; its row reads like its item's.
+            if (Node.Toggle is { } toggle && !IsSocket)
             {
                 var parts = new List<string>();
                 parts.AddRange(_owner.DrivenSwitchPathsFor(toggle)
@@ -264,9 +264,9 @@ public sealed partial class AbilityRowViewModel : BoundObject
     {
         get
         {
-            // An attach-socket toggle falls through to the item's parameter bits, matching
+            // A toggle on a socket entry falls through to the item's parameter bits, matching
             // DetailText's treatment of it.
-            if (Node.Toggle is { } toggle && toggle.Kind != ToggleKind.AttachSocket)
+            if (Node.Toggle is { } toggle && !IsSocket)
             {
                 var cost = ParameterBudget.CostOf(toggle);
                 // Zero or negative cost shows no text rather than "0".

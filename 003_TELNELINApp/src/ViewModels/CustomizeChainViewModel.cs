@@ -5,7 +5,7 @@ using TELNELIN.Core.Domain;
 namespace TELNELIN.App.ViewModels;
 
 /// <summary>One PhysBone strand as the operator can retune it: a catalog preset plus the full
-/// eight-value tuning surface, seeded from the chain's detected values or its preset. Picking a
+/// eight-value tuning surface, seeded from its stored custom values or its preset. Picking a
 /// named preset hides the knobs; Custom shows them and emits the operator's own values.</summary>
 public sealed partial class CustomizeChainViewModel : BoundObject
 {
@@ -31,24 +31,30 @@ public sealed partial class CustomizeChainViewModel : BoundObject
         // Setting the preset and knobs raises change handlers; the flag keeps construction from
         // seeding knobs or notifying the owner.
         _suppress = true;
-        // First throws unless some option's id equals the selection's preset id, so a detected
-        // selection must name a listed preset or the custom option.
-        SelectedPreset = PresetOptions.First(o => string.Equals(o.PresetId, view.Selection?.PresetId, StringComparison.Ordinal));
-        // The selection is assumed non-null from here on; a null selection has already failed the
-        // lookup above.
-        Pull = view.Selection!.Pull;
-        Spring = view.Selection.Spring;
-        Immobile = view.Selection.Immobile;
-        Gravity = view.Selection.Gravity;
-        // A preset with no angle still needs a knob value; 45 is shown if the operator later
-        // switches the limit on.
-        LimitAngle = view.Selection.LimitAngle ?? FallbackLimitAngle;
-        // The detected chain's own gate: an empty mask carries its grab flag but is not grabbable.
-        AllowGrabbing = view.Selection.AllowGrabbing && view.MaskIndices.Count > 0;
-        AllowPosing = true;
-        HasLimitKnob = string.Equals(view.Selection.LimitType, LimitType.Angle, StringComparison.Ordinal);
+        // A chain with no stored selection shows no preset picked, and nothing is written until the
+        // operator picks one.
+        SelectedPreset = PresetOptions.FirstOrDefault(o => string.Equals(o.PresetId, view.Selection?.PresetId, StringComparison.Ordinal))!;
+        // The knobs start from the selection's own custom values, else from its preset (or the
+        // chain's first preset when none is picked).
+        var custom = view.Selection?.Custom;
+        var basis = (SelectedPreset is { } picked ? PhysBonePresetCatalog.Find(picked.PresetId) : null)
+                    ?? (view.Presets.Count > 0 ? view.Presets[0] : PhysBonePresetCatalog.Presets[0]);
+        Pull = custom?.Pull ?? basis.Pull;
+        Spring = custom?.Spring ?? basis.Spring;
+        Immobile = custom?.Immobile ?? basis.Immobile;
+        Gravity = custom?.Gravity ?? basis.Gravity;
+        // Custom values carry a limit only as an angle (null = no limit); a preset names its limit
+        // type. Without an angle the knob still shows 45 should the operator switch the limit on.
+        HasLimitKnob = custom is not null
+            ? custom.LimitAngle is not null
+            : string.Equals(basis.LimitType, "angle", StringComparison.Ordinal);
+        LimitAngle = custom is not null
+            ? custom.LimitAngle ?? FallbackLimitAngle
+            : HasLimitKnob ? basis.MaxAngleX : FallbackLimitAngle;
+        AllowGrabbing = custom?.AllowGrabbing ?? basis.AllowGrabbing;
+        AllowPosing = custom?.AllowPosing ?? true;
         // Radius has no knob, so it is kept aside and emitted unchanged with custom values.
-        _radius = view.Selection.Radius;
+        _radius = custom?.Radius ?? basis.Radius;
         _suppress = false;
     }
 

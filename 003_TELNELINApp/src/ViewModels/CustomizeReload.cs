@@ -11,10 +11,11 @@ public static class CustomizeReload
     public static bool AfterRestore(IEnumerable<RecipeDomain> changed)
     {
         ArgumentNullException.ThrowIfNull(changed);
-        // Compares underlying enum values, so every domain numbered at or below ExpressionLinks
-        // counts, plus MaterialSetup. Casting to uint makes any negative value compare large, so
-        // it is excluded. A null argument throws.
-        return changed.Any(d => (uint)d <= (uint)RecipeDomain.ExpressionLinks || d == RecipeDomain.MaterialSetup);
+        // Compares underlying enum values (the replay order), so every domain up to PhysBones
+        // counts: base, outfits, materials, built-ins, blendshapes and physics are what the page
+        // lists. Casting to uint makes any negative value compare large, so it is excluded. A null
+        // argument throws.
+        return changed.Any(d => (uint)d <= (uint)RecipeDomain.PhysBones);
     }
 
     /// <summary>Did the Avatar's ability bundles change (an edit session's save / its apply)?</summary>

@@ -340,19 +340,19 @@ public sealed partial class HistoryViewModel : BoundObject
     {
         string detail = step.Kind switch
         {
-            HistoryStepKind.ControlShown
+            HistoryStepKind.PartRest
                 => _strings[step.Detail == "shown" ? "History_DetailShown" : "History_DetailHidden"],
             // Component carries the transform component's name.
-            HistoryStepKind.Transform => ComponentLabel(step.Detail),
+            HistoryStepKind.TransformResetComponent => ComponentLabel(step.Detail),
             HistoryStepKind.PhysicsPresetSet => PresetLabel(step.Detail),
-            HistoryStepKind.CustomizationBatch => FieldLabel(step.Detail),
+            HistoryStepKind.UploadBiasSet => FieldLabel(step.Detail),
             _ => step.Detail
         };
         string subject = step.Kind switch
         {
-            HistoryStepKind.Customization => FieldLabel(step.Subject),
+            HistoryStepKind.UploadOptionSet => FieldLabel(step.Subject),
             HistoryStepKind.GoGoLocoSet => GoGoLocoLabel(step.Subject),
-            HistoryStepKind.HostToggle or HistoryStepKind.WardrobeToggle
+            HistoryStepKind.MenuEdit or HistoryStepKind.MenuReset
                 => MenuText.Display(step.Subject),
             _ => step.Subject,
         };

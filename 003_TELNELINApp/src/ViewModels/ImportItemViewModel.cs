@@ -250,13 +250,11 @@ public sealed partial class ImportItemViewModel : BoundObject
         Item is { Page: null, MetadataConfidence: MetadataConfidence.None };
 
     /// <summary>
-    /// Hidden while work or a download is running; otherwise hidden only when the metadata came
-    /// from inside the archive.
+    /// Hidden while work or a download is running.
     /// </summary>
     public Visibility MetadataVisibility =>
         Phase is ImportRowPhase.Working or ImportRowPhase.Downloading ? Visibility.Collapsed
-        : Item.MetadataConfidence != MetadataConfidence.ArchiveMember ? Visibility.Visible
-        : Visibility.Collapsed;
+        : Visibility.Visible;
 
     /// <summary>
     /// With no page and unknown confidence the button offers to add a link; otherwise it offers a

@@ -52,24 +52,17 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 _attachables.Select(info => new TransformCarrierInput
                 {
                     Path = info.Path,
-                    TargetOwnerPath = info.TargetOwnerPath,
-                    AncestorOwnerPaths = info.AncestorOwnerPaths,
+                    CanAttach = info.IsAttachable,
                 }),
                 project.TransformOverrides.Select(o => o.Path),
                 project.Sockets.Select(socket => new TransformSocketInput
                 {
-                    Path = socket.Path,
+                    Path = OwnedSocketScenePath(socket),
                     OwnedId = socket.Id,
-                    OwnerPath = socket.OwnerPath,
-                    AncestorOwnerPaths = socket.AncestorOwnerPaths,
-                    NeighborPath = socket.BonePath,
                 })
                 .Concat(_bones.Sockets.Where(s => s.Path.Length > 0).Select(socket => new TransformSocketInput
                 {
                     Path = socket.Path,
-                    OwnerPath = socket.OwnerPath,
-                    AncestorOwnerPaths = socket.AncestorOwnerPaths,
-                    NeighborPath = socket.BonePath,
                 }))
                 .Concat(removedSockets.Where(p => !sceneSockets.Contains(p)).Select(p => new TransformSocketInput
                 {
@@ -79,9 +72,6 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 _bones.Plugs.Select(plug => new TransformPlugInput
                 {
                     Path = plug.Path,
-                    OwnerPath = plug.OwnerPath,
-                    AncestorOwnerPaths = plug.AncestorOwnerPaths,
-                    NeighborPath = plug.BonePath,
                 })
                 .Concat(removedPlugs.Where(p => !scenePlugs.Contains(p)).Select(p => new TransformPlugInput
                 {
@@ -96,7 +86,8 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
                 {
                     Path = i.Path,
                     ItemPath = i.ItemPath,
-                    BackStop = i.Slot == TELNELIN.Core.Bridge.BridgeItemBoneSlot.Bone,
+                    ParentPath = i.ParentPath,
+                    IsItemRoot = i.IsItemRoot,
                 }),
                 ShowItemBones))
             {

@@ -136,8 +136,14 @@ public sealed class DataLayerTests : IDisposable
 
         using var services = Start(s => s.AddTelnelinDetection());
         var intake = services.GetRequiredService<IImportIntakeService>();
+        // The import is done when its activity ends: pairing still reads the library after the item is saved.
+        var items = services.GetRequiredService<IImportItemRepository>();
         var settled = new TaskCompletionSource<ImportItem>(TaskCreationOptions.RunContinuationsAsynchronously);
-        intake.ItemChanged += (_, e) => { if (e.Item.Status is ImportStatus.Ready or ImportStatus.Failed) settled.TrySetResult(e.Item); };
+        intake.ItemActivityChanged += (_, e) =>
+        {
+            if (e.Activity == ImportActivity.None && items.Find(e.ItemId) is { Status: ImportStatus.Ready or ImportStatus.Failed } done)
+                settled.TrySetResult(done);
+        };
 
         intake.RecordManualImport(zip);
         var item = await settled.Task.WaitAsync(TimeSpan.FromSeconds(60));
