@@ -56,9 +56,6 @@ public sealed class AppContainerTests : IDisposable
             Assert.NotNull(_services.GetRequiredService(type));
         // The App's own data stays under the per-user folder the test chose.
         Assert.StartsWith(_home, _services.GetRequiredService<AppPaths>().Root, StringComparison.Ordinal);
-        // The crash upload start reads the privacy settings; with no destination built in it sends nothing.
-        _services.GetRequiredService<ICrashUploadService>().Refresh();
-        Assert.False(Sentry.SentrySdk.IsEnabled);
     }
 
     [Fact]

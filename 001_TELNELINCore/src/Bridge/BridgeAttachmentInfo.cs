@@ -44,7 +44,11 @@ public enum BridgeAttachmentReason
     ToolOwnsSelection,
 
     /// <summary>A positional component type LaSuite does not recognize.</summary>
-    UnverifiedComponent
+    UnverifiedComponent,
+
+    /// <summary>An item root whose bones a merge reorganized into the avatar's armature: the
+    /// root itself no longer carries the item, so it is not edited in place.</summary>
+    MergeReorganized
 }
 
 /// <summary>

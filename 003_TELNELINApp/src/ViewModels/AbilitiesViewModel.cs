@@ -83,6 +83,15 @@ public sealed partial class AbilityRowViewModel : BoundObject
 
     public string Name => Node.Name;
 
+    /// <summary>Who the row belongs to: the worn item or base its shipped entry comes from, else
+    /// the avatar (custom rows and folders).</summary>
+    public string OwnerKey => Node.Item is { } item && _owner.ProvenanceFor(item) is { Length: > 0 } provenance
+        ? provenance
+        : _owner.SelectedAvatar?.Name ?? string.Empty;
+
+    /// <summary>The custom toggle the row edits, null for shipped rows and folders.</summary>
+    public Guid? BaseToolId => Node.Toggle?.Id;
+
     public string DisplayName => MenuText.Display(Node.Name);
 
     /// <summary>
@@ -460,6 +469,11 @@ public sealed partial class AbilitiesViewModel : BoundObject
     [ObservableProperty]
     public partial AvatarProject? SelectedAvatar { get; set; }
 
+    /// <summary>The panel's heading, naming the avatar whose menu it shows.</summary>
+    public string TitleText => SelectedAvatar is { } avatar
+        ? _strings.Format("Abilities_TitleFormat", avatar.Name)
+        : _strings["Abilities_Title"];
+
     /// <summary>The menu's top-level rows.</summary>
     public IReadOnlyList<AbilityRowViewModel> Roots { get; private set; } = [];
 
@@ -759,7 +773,7 @@ public sealed partial class AbilitiesViewModel : BoundObject
     /// <summary>The properties read off the rows, the shipped read and the stored project.</summary>
     private static readonly string[] Derived =
     [
-        nameof(Roots), nameof(NotInMenuRows), nameof(DirtyVisibility), nameof(BudgetValue), nameof(BudgetMax),
+        nameof(TitleText), nameof(Roots), nameof(NotInMenuRows), nameof(DirtyVisibility), nameof(BudgetValue), nameof(BudgetMax),
         nameof(IsOverBudget), nameof(BudgetText), nameof(BudgetBarVisibility), nameof(BudgetBreakdownText),
         nameof(BudgetBreakdownVisibility), nameof(EmptyHintVisibility), nameof(GoGoLocoBuiltInVisibility),
         nameof(GoGoLocoStatusText), nameof(GoGoLocoStatusVisibility), nameof(GoGoLocoWhyNot), nameof(SyncWhyNot),

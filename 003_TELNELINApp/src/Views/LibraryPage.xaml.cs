@@ -347,9 +347,9 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         {
             var isNew = basePicker.IsNewBaseSelected;
             newBasePanel.Visibility = isNew ? Visibility.Visible : Visibility.Collapsed;
-            // Primary stays disabled while "new base" is chosen and the typed name fails
-            // HasValidBaseName. With any other base option it is always enabled.
-            dialog.IsPrimaryButtonEnabled = !isNew || TextureFamilyNames.HasValidBaseName(newBaseNameBox.Text);
+            // Primary stays disabled while "new base" is chosen and the typed name is blank
+            // (LibraryWhyNot.Assign). With any other base option it is always enabled.
+            dialog.IsPrimaryButtonEnabled = LibraryWhyNot.Assign(false, false, isNew, newBaseNameBox.Text) is null;
         }
 
         basePicker.SelectionChanged += (_, _) => RefreshPrimaryState();

@@ -153,10 +153,8 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         }
 
         RuntimeServices.Instance.SetModeLens(Composite.AddMod);
-        // With no frame controller the navigation is skipped, but the mode lens above has already
-        // switched.
-        App.FrameController?.ShowItem(session.Value.SessionId, $"tool:{id}",
-            openEditorForTemplateId: id);
+        // This program has no frame controller, so there is no navigation to the editor; the mode
+        // lens above has already switched.
     }
 
     private void OnHideRowClick(object sender, RoutedEventArgs e)

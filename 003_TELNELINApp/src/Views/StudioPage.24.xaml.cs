@@ -47,4 +47,10 @@ public sealed partial class StudioPage : Page, ITitleBarHost
             RedrawCuPainterOverlay();
         }
     }
+
+    // There is no painter grid to draw in this program.
+    private void RebuildCuPainterGrid() { }
+
+    // There is no painter overlay to draw in this program.
+    private void RedrawCuPainterOverlay() { }
 }

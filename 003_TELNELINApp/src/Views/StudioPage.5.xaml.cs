@@ -39,8 +39,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         IReadOnlyList<string> listed = Array.Empty<string>();
         await RunWardrobeOperationAsync(async () =>
         {
-            listed = await Library.PromptAttachChanges();
-            if (listed.Count > 0) await Library.AutoAttachMatchingAsync();
+            await Library.ApplyBaseAsync(row, prefabPath, sceneRoot, packagePath);
         });
         // An empty list means no attach sweep ran, so nothing new needs a scene root and only the
         // stage is re-synced.

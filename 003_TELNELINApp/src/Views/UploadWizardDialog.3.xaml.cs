@@ -264,10 +264,10 @@ public sealed partial class UploadWizardDialog : ContentDialog
         PerfOffNote.Visibility = _project.OptimizeOnUpload ? Visibility.Collapsed : Visibility.Visible;
 
         // The decimation note, plus the entries that weren't held and the triangles they cut.
-        var projected = decimation?.Entries?.Where(e => !e.Held).ToList() ?? new();
+        var projected = decimation?.Entries?.Where(e => e.Allocated < e.Before).ToList() ?? new();
         // Entries that weren't held were decimated to help the PhysBone/skin limit; their cut
         // triangles are summed here. Example: two such entries cutting 1,200 and 800 give 2,000.
-        long decimatedForPhysSkin = projected.Sum(e => e.ReductionTriangles);
+        long decimatedForPhysSkin = projected.Sum(e => (long)e.Before - e.Allocated);
         // What remains of the ineligible triangles after those cuts, clamped at zero. Example:
         // 3,000 ineligible minus 2,000 cut gives 1,000; 1,500 minus 2,000 gives 0, not -500. With
         // no decimation summary this is 0.
@@ -279,7 +279,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
         {
             PerfDecimationNote.Text += " " + _strings.Format(
                 "Upload_PerfDecimationHeldFormat",
-                string.Join(", ", projected.Select(e => e.SelectedName)),
+                string.Join(", ", projected.Select(e => ScenePathSegments.Leaf(e.Path))),
                 decimatedForPhysSkin.ToString("N0", CultureInfo.CurrentCulture));
         }
         // Visibility follows the summary, not the text, so a reported decimation always shows its
