@@ -611,6 +611,7 @@ public sealed class ImportIntakeService : IImportIntakeService, IDisposable
     /// <summary>
     /// Pairs the new asset with the library items it is a mesh or material half of, where
     /// pairing is joined: the mesh keeps the linked companions, the material remembers its mesh.
+    /// Then with the same product's items that supply models to it or get them from it.
     /// </summary>
     private void PairCompanions(Asset asset)
     {
@@ -649,6 +650,40 @@ public sealed class ImportIntakeService : IImportIntakeService, IDisposable
             _assets.Upsert(mesh);
             _assets.Upsert(material);
             CompanionPaired?.Invoke(this, new CompanionPairedEventArgs(mesh.Id, material.Id));
+        }
+
+        // The needy asset keeps the companions that supply its models, and its prefabs they
+        // repair no longer read as missing a model (the ledger raises that again on unlinking).
+        foreach (var supply in _pairing.FindModelSuppliers(subject, candidates))
+        {
+            if (_assets.Find(supply.NeedyAssetId) is not { Detection: { } needyDetection } needy)
+            {
+                continue;
+            }
+
+            for (var i = needyDetection.LinkedCompanions.Count - 1; i >= 0; i--)
+            {
+                var link = needyDetection.LinkedCompanions[i];
+                if (link.SuppliesModels && supply.Companions.Any(c => c.AssetId == link.AssetId))
+                {
+                    needyDetection.LinkedCompanions.RemoveAt(i);
+                }
+            }
+
+            foreach (var companion in supply.Companions)
+            {
+                needyDetection.LinkedCompanions.Add(companion);
+            }
+
+            foreach (var index in supply.ResolvedPrefabPaths.Select(needyDetection.CandidatePrefabPaths.IndexOf))
+            {
+                if (index >= 0 && index < needyDetection.CandidatePrefabHealth.Count)
+                {
+                    needyDetection.CandidatePrefabHealth[index] = PrefabHealth.Ok;
+                }
+            }
+
+            _assets.Upsert(needy);
         }
     }
 
