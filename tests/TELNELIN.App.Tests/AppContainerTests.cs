@@ -14,20 +14,25 @@ namespace TELNELIN.App.Tests;
 /// <summary>
 /// The App's own container, built by <c>App.ConfigureServices</c> as the App's constructor builds it.
 /// Each test points the per-user data folder at a temp folder first (AppPaths roots there), so the
-/// tests run one after another in this class.
+/// tests run one after another in this collection.
 /// </summary>
+[Collection(Collection)]
 public sealed class AppContainerTests : IDisposable
 {
+    internal const string Collection = "App container";
+
     private readonly string _home = Directory.CreateTempSubdirectory("telnelin-app-").FullName;
     private readonly ServiceProvider _services;
 
     public AppContainerTests()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _home);
-        _services = (ServiceProvider)typeof(App)
-            .GetMethod("ConfigureServices", BindingFlags.NonPublic | BindingFlags.Static)!
-            .Invoke(null, null)!;
+        _services = ConfigureServices();
     }
+
+    internal static ServiceProvider ConfigureServices() => (ServiceProvider)typeof(App)
+        .GetMethod("ConfigureServices", BindingFlags.NonPublic | BindingFlags.Static)!
+        .Invoke(null, null)!;
 
     public void Dispose()
     {
