@@ -430,17 +430,21 @@ public partial class App : Application, IXamlMetadataProvider
     }
 
     /// <summary>
-    /// Production uses the release default; the TELNELIN_LICENSING_WORKER environment variable
-    /// overrides the endpoint (diagnostics aid, not a settings feature). A malformed value
-    /// silently falls back to the default rather than failing startup.
+    /// Production uses the release default; the TELNELIN_LICENSING_WORKER and TELNELIN_LICENSING_POLAR_API
+    /// environment variables override the endpoints (diagnostics aid, not a settings feature). A malformed
+    /// value silently falls back to the default rather than failing startup.
     /// </summary>
     private static TELNELIN.Licensing.LicensingOptions CreateLicensingOptions()
     {
-        var raw = Environment.GetEnvironmentVariable("TELNELIN_LICENSING_WORKER");
-        // A null, relative or malformed value fails TryCreate, so options use their defaults.
-        return Uri.TryCreate(raw, UriKind.Absolute, out var uri)
-            ? new TELNELIN.Licensing.LicensingOptions { WorkerBase = uri }
-            : new TELNELIN.Licensing.LicensingOptions();
+        var defaults = new TELNELIN.Licensing.LicensingOptions();
+        // A null, relative or malformed value fails TryCreate, so that endpoint keeps its default.
+        return new TELNELIN.Licensing.LicensingOptions
+        {
+            WorkerBase = Uri.TryCreate(Environment.GetEnvironmentVariable("TELNELIN_LICENSING_WORKER"), UriKind.Absolute, out var worker)
+                ? worker : defaults.WorkerBase,
+            PolarApiBase = Uri.TryCreate(Environment.GetEnvironmentVariable("TELNELIN_LICENSING_POLAR_API"), UriKind.Absolute, out var polar)
+                ? polar : defaults.PolarApiBase,
+        };
     }
 
     /// <summary>
