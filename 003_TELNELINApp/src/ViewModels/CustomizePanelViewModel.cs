@@ -154,11 +154,11 @@ public sealed partial class CustomizePanelViewModel : BoundObject
 
     internal string PresetLabel(string presetId) => Strings["Customize_Preset_" + presetId];
 
-    internal string ChainCountLabel(int count) => Strings.Format("Studio_GroupCountFormat", count);
+    internal string ChainCountLabel(int count) => count.ToString(CultureInfo.CurrentCulture);
 
-    internal string MaterialCountLabel(int count) => Strings.Format("Studio_GroupCountFormat", count);
+    internal string MaterialCountLabel(int count) => count.ToString(CultureInfo.CurrentCulture);
 
-    internal string ShapeCountLabel(int count) => Strings.Format("Studio_GroupCountFormat", count);
+    internal string ShapeCountLabel(int count) => count.ToString(CultureInfo.CurrentCulture);
 
     /// <summary>A reserved shape (driven by the avatar's own systems) or one a toggle drives warns
     /// that an edit may be overwritten.</summary>
