@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using TELNELIN.Core.Setup;
+using TELNELIN.Core.Storage;
 using TELNELIN.Core.Telemetry;
 
 namespace TELNELIN.Core.Bridge;
@@ -31,6 +32,9 @@ public sealed class UnityEditorHost : IUnityEditorHost
     private readonly TimeProvider _time;
     private readonly IEditorStopSave? _stopSave;
     private readonly ISessionJournal? _journal;
+    private readonly IUnityMissingRecovery? _recovery;
+    private readonly IEditorLowDiskPrompt? _lowDiskPrompt;
+    private readonly IFreeSpaceReader _freeSpace;
 
     private readonly ConcurrentDictionary<string, Tracked> _sessions = new(StringComparer.OrdinalIgnoreCase);
 
@@ -51,7 +55,10 @@ public sealed class UnityEditorHost : IUnityEditorHost
         IProjectDoctor doctor,
         TimeProvider? time = null,
         IEditorStopSave? stopSave = null,
-        ISessionJournal? journal = null)
+        ISessionJournal? journal = null,
+        IUnityMissingRecovery? recovery = null,
+        IEditorLowDiskPrompt? lowDiskPrompt = null,
+        IFreeSpaceReader? freeSpace = null)
     {
         _locator = locator;
         _versions = versions;
@@ -67,6 +74,9 @@ public sealed class UnityEditorHost : IUnityEditorHost
         _time = time ?? TimeProvider.System;
         _stopSave = stopSave;
         _journal = journal;
+        _recovery = recovery;
+        _lowDiskPrompt = lowDiskPrompt;
+        _freeSpace = freeSpace ?? DriveSpace.Default;
     }
 
     /// <inheritdoc />
@@ -284,8 +294,8 @@ public sealed class UnityEditorHost : IUnityEditorHost
         EditorRestartAttempt? restart,
         CancellationToken cancellationToken)
     {
-        var editor = _locator.FindRequired(_versions)
-            ?? throw Failed(EditorStartReason.UnityMissing, $"Unity {_versions.Unity.Version} is not installed");
+        var editor = await FindEditorAsync(progress, restart, cancellationToken).ConfigureAwait(false);
+        await ConfirmDiskRoomAsync(projectPath, cancellationToken).ConfigureAwait(false);
 
         if (_bridgeInstaller.NeedsInstall(projectPath))
         {
@@ -295,6 +305,9 @@ public sealed class UnityEditorHost : IUnityEditorHost
 
         var logFile = EditorStartupLogMonitor.PrepareLogFile(projectPath);
         Narrate(progress, restart is null ? EditorNarrationStep.StartingUnity : EditorNarrationStep.RestartingEditor, restart: restart);
+        // Editor prefs the SDK and VRCFury read at start (Windows registry; no-op elsewhere).
+        VrcSdkFirstRunPrefs.EnsureSeeded();
+        VrcFuryCompressorPrefs.PinToCompress();
         var process = _processes.Launch(editor.EditorExecutable, projectPath, options.Minimized,
             ["-logFile", logFile, .. options.ExtraArguments]);
         _hubGuard.OnEditorLaunched(process.ProcessId);
@@ -328,6 +341,61 @@ public sealed class UnityEditorHost : IUnityEditorHost
         _journal?.Record(JournalEventKind.Milestone, "EditorStartSucceeded");
         Narrate(progress, EditorNarrationStep.UnityReady, restart: restart);
         return process;
+    }
+
+    /// <summary>
+    /// The known-good editor. A missing one is offered to the recovery for a reinstall, and one missing a
+    /// part it needs for a repair, once each, and looked for again after a fix; without a recovery, or
+    /// when it makes no fix, a missing editor fails the start as before.
+    /// </summary>
+    private async Task<UnityInstallation> FindEditorAsync(
+        IProgress<EditorStartupNarration>? progress,
+        EditorRestartAttempt? restart,
+        CancellationToken cancellationToken)
+    {
+        var editor = _locator.FindRequired(_versions);
+        if (editor is null && _recovery is not null)
+        {
+            Narrate(progress, EditorNarrationStep.WaitingOnUnityRepair, restart: restart);
+            if (await _recovery.TryReinstallAsync(cancellationToken).ConfigureAwait(false))
+                editor = _locator.FindRequired(_versions);
+        }
+        if (editor is not null && _recovery is not null && UnityEditorIntegrity.MissingPart(editor) is { } missingPart)
+        {
+            Narrate(progress, EditorNarrationStep.WaitingOnUnityRepair, restart: restart);
+            if (await _recovery.TryRepairBrokenAsync(editor, missingPart, cancellationToken).ConfigureAwait(false))
+                editor = _locator.FindRequired(_versions);
+        }
+        return editor ?? throw Failed(EditorStartReason.UnityMissing, $"Unity {_versions.Unity.Version} is not installed");
+    }
+
+    /// <summary>
+    /// With a low-disk prompt, asks it while the project's drive has less room than the editor needs to
+    /// open the project: Try again checks again, Open anyway goes on, any other answer fails the start.
+    /// The App's dialog answers its Try again and Open anyway buttons as ClearAndContinue and
+    /// ContinueWithoutRecording.
+    /// </summary>
+    private async Task ConfirmDiskRoomAsync(string projectPath, CancellationToken cancellationToken)
+    {
+        if (_lowDiskPrompt is null)
+            return;
+        var neededBytes = EditorDiskCheck.NeededBytes(projectPath);
+        var shortfall = DriveSpace.Shortfall(_freeSpace, projectPath, neededBytes);
+        while (shortfall is not null)
+        {
+            switch (await _lowDiskPrompt.AskAsync(shortfall, cancellationToken).ConfigureAwait(false))
+            {
+                case EditorLowDiskAnswer.TryAgain or EditorLowDiskAnswer.ClearAndContinue:
+                    shortfall = DriveSpace.Shortfall(_freeSpace, projectPath, neededBytes);
+                    break;
+                case EditorLowDiskAnswer.OpenAnyway or EditorLowDiskAnswer.ContinueWithoutRecording:
+                    return;
+                default:
+                    throw Failed(EditorStartReason.LowDisk,
+                        $"The drive {shortfall.Drive} has {shortfall.FreeBytes} bytes free; Unity needs {shortfall.NeededBytes} to open the project",
+                        lowDisk: shortfall);
+            }
+        }
     }
 
     private async Task WaitForBridgeAsync(
@@ -410,9 +478,9 @@ public sealed class UnityEditorHost : IUnityEditorHost
     }
 
     private static BridgeException Failed(string reason, string message, string? dialog = null,
-        EditorDialogContent? dialogContent = null, string? packageFailure = null) =>
+        EditorDialogContent? dialogContent = null, string? packageFailure = null, DiskShortfall? lowDisk = null) =>
         new(BridgeErrorCode.EditorStartFailed, message, reason: reason, dialog: dialog, dialogContent: dialogContent,
-            packageFailure: packageFailure);
+            packageFailure: packageFailure, lowDisk: lowDisk);
 
     private static string Key(string projectPath) => Path.TrimEndingDirectorySeparator(Path.GetFullPath(projectPath));
 }
