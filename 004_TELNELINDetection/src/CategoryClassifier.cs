@@ -11,14 +11,14 @@ public static partial class CategoryClassifier
     [
         // The category word itself is a strong signal.
         (AssetCategory.Hair, ["hair", "髪", "ヘア"]),
-        (AssetCategory.Clothing, ["uniform", "制服", "dress", "ドレス", "swimsuit", "水着", "costume", "衣装", "fashion", "coat", "jacket", "jeans"]),
+        (AssetCategory.Outfit, ["uniform", "制服", "dress", "ドレス", "swimsuit", "水着", "costume", "衣装", "fashion", "coat", "jacket", "jeans"]),
         (AssetCategory.Shoes, ["shoes", "靴", "boots", "ブーツ"]),
         (AssetCategory.Boots, ["ブーツ"]),
         (AssetCategory.Earring, ["earring", "イヤリング", "ピアス"]),
         (AssetCategory.FaceAccessory, ["glasses", "眼鏡", "メガネ", "サングラス", "headphones", "ヘッドホン", "マスク"]),
         (AssetCategory.Headwear, ["headwear", "hat", "帽子"]),
         (AssetCategory.Gloves, ["gloves", "手袋"]),
-        (AssetCategory.Hairstyle, ["hairstyle", "パーマ", "ウェーブ"]),
+        (AssetCategory.Hair, ["hairstyle", "パーマ", "ウェーブ"]),
         // Facial parts are separate from face tattoos.
         (AssetCategory.FaceTattoo, ["faceing", "faceshine", "faceeyeshine", "face-eye", "triangle", "☆", "☆", "focus", "<3", "<<3", "toshiki", "acne"]),
         (AssetCategory.Blushing, ["blushing", "照れ"]),
@@ -37,7 +37,7 @@ public static partial class CategoryClassifier
     // Garment slots can be glued to the model.
     private static readonly AssetCategory[] WearableCategories =
     [
-        AssetCategory.Hair, AssetCategory.Hairstyle, AssetCategory.Clothing,
+        AssetCategory.Hair, AssetCategory.Hairstyle, AssetCategory.Outfit,
         AssetCategory.Shoes, AssetCategory.Boots, AssetCategory.Earring, AssetCategory.FaceAccessory,
         AssetCategory.Headwear, AssetCategory.Gloves,
     ];

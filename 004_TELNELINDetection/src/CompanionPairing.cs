@@ -163,7 +163,7 @@ public sealed class CompanionPairing : ICompanionPairing
 
     private static bool IsMeshSide(DetectionResult detection) =>
         detection.Category is AssetCategory.Base or AssetCategory.Prop
-            or AssetCategory.Poiyomi or AssetCategory.ModifiedFile or AssetCategory.Clothing;
+            or AssetCategory.Poiyomi or AssetCategory.ModifiedFile or AssetCategory.Outfit;
 
     /// A mesh already tied to this material by a non-model link is not paired again.
     private static bool IsEligibleMeshCandidate(PairingItem materialSubject, PairingItem candidate) =>

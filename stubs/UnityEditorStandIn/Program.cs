@@ -5,11 +5,13 @@
 // process's id, the project folder's name, the Unity version of the install folder it runs from), every other
 // method with a plain success and an empty result. Where a job checks the answer, it answers from what it holds:
 // a package import unpacks the .unitypackage into the project and an asset exists when its file does there; one
-// scene is open (untitled until the workspace scene is opened) and holds the roots instantiated into it, each
-// named after its prefab; an avatar test it is asked to start reads as ready until it is stopped, a build it is
+// scene is open (untitled until the workspace scene is opened) and holds the objects instantiated into it, each
+// named after its prefab, at the root or under the parent named; objects are queried and deleted there; saving
+// writes the scene into the project as a Unity scene file (an untitled scene is saved as the workspace scene) and
+// opening reads it back; an avatar test it is asked to start reads as ready until it is stopped, a build it is
 // asked for reads as done, and a deferred command as settled. It writes nothing into the project that Unity would
-// not: the log file it is given and an imported package's files. Each request and answer is logged there and to
-// stderr.
+// not: the log file it is given, an imported package's files and the saved scene. Each request and answer is logged
+// there and to stderr.
 using System.Formats.Tar;
 using System.IO.Compression;
 using System.IO.Pipes;
@@ -230,7 +232,7 @@ internal static class Program
             // The one open scene: its path and the names of its root objects.
             "debugSceneState" => Scene(s => new JsonObject { ["path"] = s.Path, ["dirty"] = false, ["loaded"] = new JsonArray(s.Path) }),
             "openScene" => Scene(s => new JsonObject { ["opened"] = s.Open() }),
-            "saveScene" => Scene(s => new JsonObject { ["path"] = s.Path, ["saved"] = true }),
+            "saveScene" => Scene(s => new JsonObject { ["path"] = s.Save(), ["saved"] = true }),
             "listRoots" => Scene(s => new JsonObject
             {
                 ["roots"] = new JsonArray([.. s.Roots.Select(r => (JsonNode)r)]),
@@ -239,7 +241,8 @@ internal static class Program
             }),
             // An instance is named after its prefab, as Unity names it; without a parent it is a root of the scene.
             "instantiatePrefab" => Scene(s => new JsonObject { ["name"] = s.Instantiate(Text(request, "path"), Text(request, "parent")) }),
-            "deleteObject" => Scene(s => s.Delete(Text(request, "name") ?? (Text(request, "path") is "" ? Text(request, "root") : null))),
+            "queryObject" => Scene(s => s.Query(Text(request, "name"), Text(request, "root"), Text(request, "path"))),
+            "deleteObject" => Scene(s => s.Delete(Text(request, "name") ?? OpenScene.Address(Text(request, "root"), Text(request, "path")))),
             // A build ends as soon as it starts: nothing is built.
             "buildAvatar" or "buildAndUpload" => Set(ref _built, true),
             "buildStatus" => new JsonObject { ["state"] = _built ? "done" : "idle", ["detail"] = "" },
@@ -336,14 +339,17 @@ internal static class Program
             return read(TheScene);
     }
 
-    /// <summary>The editor's one open scene: untitled until the workspace scene is opened, then its root objects.</summary>
+    /// <summary>The editor's one open scene: untitled until the workspace scene is opened, then its objects, each under
+    /// its parent. It is kept in the project as Unity keeps it: saving writes the scene file, opening reads it.</summary>
     private sealed class OpenScene
     {
         public const string WorkspacePath = "Assets/TELNELIN.unity";
 
+        private readonly List<SceneObject> _roots = [];
+
         public string Path { get; private set; } = "";
 
-        public List<string> Roots { get; } = [];
+        public IEnumerable<string> Roots => _roots.Select(r => r.Name);
 
         /// <summary>False when the workspace scene is already the open one.</summary>
         public bool Open()
@@ -351,24 +357,146 @@ internal static class Program
             if (Path == WorkspacePath)
                 return false;
             Path = WorkspacePath;
-            Roots.Clear();
+            _roots.Clear();
+            if (File.Exists(FileOf(Path)))
+                Read(File.ReadAllText(FileOf(Path)));
             return true;
+        }
+
+        /// <summary>Writes the scene where its path says; an untitled scene becomes the workspace scene.</summary>
+        public string Save()
+        {
+            if (Path.Length == 0)
+                Path = WorkspacePath;
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(FileOf(Path))!);
+            File.WriteAllText(FileOf(Path), Write());
+            return Path;
         }
 
         public string Instantiate(string? prefab, string? parent)
         {
             var name = System.IO.Path.GetFileNameWithoutExtension(prefab ?? "");
-            if (parent is null)
-                Roots.Add(name);
+            var under = parent is null ? _roots
+                : Locate(parent)?.Object.Children ?? throw new InvalidOperationException($"no object '{parent}' in the scene");
+            under.Add(new SceneObject(name));
             return name;
         }
 
-        public JsonObject Delete(string? root)
+        /// <summary>The objects at a path under the named roots, or of a name under them (every root when none is
+        /// named); a path is relative to its root, the root itself at "".</summary>
+        public JsonObject Query(string? name, string? root, string? path)
         {
+            var roots = _roots.Where(r => root is null || r.Name == root).ToList();
+            var matches = new JsonArray();
+            foreach (var r in roots)
+            {
+                foreach (var (found, at) in Walk(r, ""))
+                {
+                    if (path is not null ? at == path : found.Name == name)
+                    {
+                        matches.Add(new JsonObject
+                        {
+                            ["root"] = r.Name,
+                            ["path"] = at,
+                            ["activeSelf"] = true,
+                            ["activeInHierarchy"] = true,
+                            ["childNames"] = new JsonArray([.. found.Children.Select(c => (JsonNode)c.Name)]),
+                            ["componentTypes"] = new JsonArray("Transform"),
+                        });
+                    }
+                }
+            }
+
+            var result = new JsonObject { ["matchCount"] = matches.Count, ["exists"] = matches.Count > 0, ["matches"] = matches };
             if (root is not null)
-                Roots.Remove(root);
+                result["rootMatchCount"] = roots.Count;
+            return result;
+        }
+
+        public JsonObject Delete(string? address)
+        {
+            if (address is not null && Locate(address) is var (siblings, found))
+                siblings.Remove(found);
             return new JsonObject();
         }
+
+        /// <summary>A root's name, then a path under it ("Body/Jacket").</summary>
+        public static string? Address(string? root, string? path) =>
+            root is null ? null : string.IsNullOrEmpty(path) ? root : root + "/" + path;
+
+        private (List<SceneObject> Siblings, SceneObject Object)? Locate(string address)
+        {
+            var siblings = _roots;
+            SceneObject? found = null;
+            foreach (var name in address.Split('/'))
+            {
+                siblings = found?.Children ?? siblings;
+                found = siblings.FirstOrDefault(o => o.Name == name);
+                if (found is null)
+                    return null;
+            }
+
+            return (siblings, found!);
+        }
+
+        private static IEnumerable<(SceneObject Object, string Path)> Walk(SceneObject from, string path)
+        {
+            yield return (from, path);
+            foreach (var child in from.Children)
+            {
+                foreach (var below in Walk(child, path.Length == 0 ? child.Name : path + "/" + child.Name))
+                    yield return below;
+            }
+        }
+
+        private static string FileOf(string scenePath) => System.IO.Path.Combine(_projectPath, scenePath);
+
+        /// <summary>Unity's scene text: a GameObject and its Transform per object, each Transform naming its
+        /// parent's (m_Father, 0 at the root); a parent comes before its children.</summary>
+        private string Write()
+        {
+            var text = new StringBuilder("%YAML 1.1\n%TAG !u! tag:unity3d.com,2011:\n");
+            var next = 1;
+            void Add(SceneObject obj, int father)
+            {
+                int gameObject = next++, transform = next++;
+                text.Append($"--- !u!1 &{gameObject}\nGameObject:\n  m_Name: {obj.Name}\n  m_Component:\n  - component: {{fileID: {transform}}}\n");
+                text.Append($"--- !u!4 &{transform}\nTransform:\n  m_GameObject: {{fileID: {gameObject}}}\n  m_Father: {{fileID: {father}}}\n");
+                foreach (var child in obj.Children)
+                    Add(child, transform);
+            }
+
+            foreach (var root in _roots)
+                Add(root, 0);
+            return text.ToString();
+        }
+
+        private void Read(string text)
+        {
+            var names = new Dictionary<string, string>();
+            var transforms = new Dictionary<string, SceneObject>();
+            string id = "", gameObject = "";
+            foreach (var line in text.Split('\n'))
+            {
+                if (line.StartsWith("--- ", StringComparison.Ordinal))
+                    id = line[(line.IndexOf('&') + 1)..].Trim();
+                else if (line.StartsWith("  m_Name: ", StringComparison.Ordinal))
+                    names[id] = line["  m_Name: ".Length..].TrimEnd('\r');
+                else if (line.StartsWith("  m_GameObject: ", StringComparison.Ordinal))
+                    gameObject = FileId(line);
+                else if (line.StartsWith("  m_Father: ", StringComparison.Ordinal) && names.TryGetValue(gameObject, out var name))
+                    (FileId(line) is "0" ? _roots : transforms[FileId(line)].Children).Add(transforms[id] = new SceneObject(name));
+            }
+
+            static string FileId(string line) => line[(line.IndexOf("fileID: ", StringComparison.Ordinal) + 8)..].TrimEnd('}', ' ', '\r');
+        }
+    }
+
+    private sealed class SceneObject(string name)
+    {
+        public string Name { get; } = name;
+
+        public List<SceneObject> Children { get; } = [];
     }
 
     private static JsonObject Set(ref bool flag, bool value)

@@ -6,7 +6,7 @@ public static class AssetCategoryExtensions
     /// Only these four categories count as wearable. Every other category, including any added
     /// later, reports false.
     /// </summary>
-    private static readonly HashSet<AssetCategory> Wearables = new() { AssetCategory.Clothing, AssetCategory.Hairstyle, AssetCategory.Accessories, AssetCategory.Plug };
+    private static readonly HashSet<AssetCategory> Wearables = new() { AssetCategory.Outfit, AssetCategory.Hair, AssetCategory.Accessory, AssetCategory.Plug };
     public static bool IsWearable(this AssetCategory category) => Wearables.Contains(category);
 }
 

@@ -28,7 +28,7 @@ public static class OutfitSwitch
         return
         [
             .. project.AppliedOutfits
-                .Where(o => o.Category is null or AssetCategory.Outfit or AssetCategory.Avatar or AssetCategory.Body)
+                .Where(o => o.Category is null or AssetCategory.Outfit or AssetCategory.Base or AssetCategory.Body)
                 .DistinctBy(o => o.AssetId),
         ];
     }
@@ -131,7 +131,7 @@ public static class OutfitSwitch
             .Select(p => p.Path).ToHashSet(StringComparer.Ordinal);
         // Only items that replace the look (uncategorised, outfit or avatar) can be the wear that
         // covered a part. Body items cannot.
-        var replacing = project.AppliedOutfits.Where(o => o.Category is null or AssetCategory.Outfit or AssetCategory.Avatar).ToList();
+        var replacing = project.AppliedOutfits.Where(o => o.Category is null or AssetCategory.Outfit or AssetCategory.Base).ToList();
         return
         [
             .. project.BuiltInOverrides.Where(o => o.Kind is BuiltInPartOverrideKind.Removed or BuiltInPartOverrideKind.RestShown

@@ -116,7 +116,7 @@ public sealed partial class WardrobeAssetViewModel : BoundObject
     /// Base is hidden.
     /// </summary>
     public Visibility ApplyBaseVisibility =>
-        Asset.Category == AssetCategory.Avatar && AvatarSelected && !AvatarHasBase && HasPrefab && IsPresent
+        Asset.Category == AssetCategory.Base && AvatarSelected && !AvatarHasBase && HasPrefab && IsPresent
             ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>
@@ -151,7 +151,7 @@ public sealed partial class WardrobeAssetViewModel : BoundObject
 
     /// <summary>Gates the "Choose version…" item: a present, non-legacy base with 2+ editions.</summary>
     public Visibility ChooseVersionVisibility =>
-        Asset.Category == AssetCategory.Avatar && AvatarSelected && IsPresent && !IsGhost && Asset.Detection is { } bd && !IsLegacySdk2Base && BaseVersionChoices.Editions(bd).Count >= 2
+        Asset.Category == AssetCategory.Base && AvatarSelected && IsPresent && !IsGhost && Asset.Detection is { } bd && !IsLegacySdk2Base && BaseVersionChoices.Editions(bd).Count >= 2
             ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>Why choosing a version is refused here: another base is current. Null otherwise.</summary>
@@ -189,7 +189,7 @@ public sealed partial class WardrobeAssetViewModel : BoundObject
     public bool IsLegacySdk2Base => Asset.Detection?.IsLegacySdk2Base() == true;
 
     /// <summary>An avatar asset whose detection found no avatar.</summary>
-    public bool HasNoAvatar => Asset.Category == AssetCategory.Avatar && (Asset.Detection?.HasNoAvatar() ?? false);
+    public bool HasNoAvatar => Asset.Category == AssetCategory.Base && (Asset.Detection?.HasNoAvatar() ?? false);
 
     public Visibility LegacySdk2BadgeVisibility =>
         IsLegacySdk2Base ? Visibility.Visible : Visibility.Collapsed;

@@ -195,10 +195,7 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
         Items.Clear();
 
         foreach (var asset in _assets.GetAll()
-                     .Where(a => a.Category is AssetCategory.Outfit or AssetCategory.BaseModel
-                         or AssetCategory.Ability or AssetCategory.WaveAnimation or AssetCategory.MotionPack
-                         or AssetCategory.Expression or AssetCategory.Hair or AssetCategory.Texture
-                         or AssetCategory.Lollipop)
+                     .Where(a => Lists(a.Category))
                      .OrderByDescending(a => a.ImportedAt))
         {
             var row = Wrap(asset);
@@ -225,6 +222,12 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
         // Started last, so the sweep sees the finished row list, ghost rows included but skipped.
         StartBackgroundRowSweep();
     }
+
+    /// <summary>The categories the wardrobe's rows are loaded from.</summary>
+    public static bool Lists(AssetCategory category) => category is AssetCategory.Outfit or AssetCategory.Base
+        or AssetCategory.Ability or AssetCategory.WaveAnimation or AssetCategory.MotionPack
+        or AssetCategory.Expression or AssetCategory.Hair or AssetCategory.Accessory or AssetCategory.Texture
+        or AssetCategory.Lollipop;
 
     /// <summary>Whether the avatar can take this clothing.</summary>
     public OutfitCompatibility EvaluateCompatibility(WardrobeAssetViewModel row)
@@ -854,7 +857,7 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
 
         var referenced = project.AppliedOutfits.Select(o => (o.AssetId, AssetCategory.Outfit));
         // The base comes first, so a missing base is added before missing outfits.
-        if (project.BaseAssetId is { } base0) referenced = referenced.Prepend((base0, AssetCategory.BaseModel));
+        if (project.BaseAssetId is { } base0) referenced = referenced.Prepend((base0, AssetCategory.Base));
         foreach (var (assetId, category) in referenced)
         {
             if (_assets.Find(assetId) is not null) continue;

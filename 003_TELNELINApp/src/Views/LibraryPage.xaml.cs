@@ -303,7 +303,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
             // Unknown is deliberately absent from the choices, so the user can only move an asset
             // to a concrete category.
             foreach (var category in new[]
-                     { AssetCategory.Clothing, AssetCategory.Pose, AssetCategory.Hair, AssetCategory.Accessories, AssetCategory.Weapon, AssetCategory.Pet, AssetCategory.World, AssetCategory.Vehicle, AssetCategory.Texture2D })
+                     { AssetCategory.Outfit, AssetCategory.Pose, AssetCategory.Hair, AssetCategory.Accessory, AssetCategory.Weapon, AssetCategory.Pet, AssetCategory.World, AssetCategory.Vehicle, AssetCategory.Texture2D })
             {
                 // The resource key is built from the enum name, e.g. AssetCategory.Pose looks up
                 // "Wardrobe_CategoryPose". A renamed enum member therefore needs a matching
@@ -324,10 +324,10 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         // here. At this point it reflects the combo's initial selection, or the row's own category
         // when the combo is absent or still empty.
         basePicker.Initialize(_fingerprints.Current, verdict?.TargetBaseCandidates ?? new List<string>(),
-            ReviewBaseAnswer.ForStored(storedSlug, verdict, SelectedCategory()), needsNewBase, SelectedCategory() == AssetCategory.Clothing);
+            ReviewBaseAnswer.ForStored(storedSlug, verdict, SelectedCategory()), needsNewBase, SelectedCategory() == AssetCategory.Outfit);
         if (categoryBox is not null)
             categoryBox.SelectionChanged += (_, _) => basePicker.Restart(
-                ReviewBaseAnswer.ForStored(storedSlug, verdict, SelectedCategory()), SelectedCategory() == AssetCategory.Clothing);
+                ReviewBaseAnswer.ForStored(storedSlug, verdict, SelectedCategory()), SelectedCategory() == AssetCategory.Outfit);
         var newBaseNameBox = new TextBox { Header = _strings["Wardrobe_ReviewNewBaseNameLabel"], Text = needsNewBase ? verdict!.SuggestedBaseName ?? string.Empty : string.Empty, MinWidth = 260 };
         var newBasePanel = new StackPanel { Spacing = 4, Visibility = Visibility.Collapsed, Children = { newBaseNameBox, new TextBlock { Text = _strings["Wardrobe_ReviewNewBaseHint"], TextWrapping = TextWrapping.Wrap, Opacity = 0.7 } } };
         panel.Children.Add(basePicker);
@@ -357,7 +357,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         if (categoryBox is not null)
             categoryBox.SelectionChanged += (_, _) =>
             {
-                newBaseNameBox.PlaceholderText = SelectedCategory() == AssetCategory.Clothing
+                newBaseNameBox.PlaceholderText = SelectedCategory() == AssetCategory.Outfit
                     ? _strings["General_BaseNamePlaceholderClothing"] : _strings["General_BaseNamePlaceholderOptional"];
             };
         // Run once before showing, so the new-base panel visibility and the button state are right
@@ -392,7 +392,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
             return;
         }
         // ADR-0097: an asset assigned this way with no avatar is said once, after the change lands.
-        if (resolution.Category == AssetCategory.Clothing)
+        if (resolution.Category == AssetCategory.Outfit)
         {
             // Re-read after the reassign so HasNoAvatar reflects the stored result, not the row as
             // it was before.

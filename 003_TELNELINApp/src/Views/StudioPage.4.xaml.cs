@@ -146,7 +146,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         if (TELNELIN.App.Services.UiLifetime.App.Ended("studioWardrobe")) return;
         string baseFilter = BaseSearch.Text?.Trim() ?? string.Empty;
         FilteredBases.Clear();
-        foreach (WardrobeAssetViewModel item in Library.Items.Where(i => i.Asset.Category == AssetCategory.Avatar &&
+        foreach (WardrobeAssetViewModel item in Library.Items.Where(i => ListsAsBase(i.Asset.Category) &&
                      i.MatchesSearch(baseFilter)))
             FilteredBases.Add(item);
 
@@ -154,7 +154,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         bool showIncompatible = ShowIncompatibleCheck.IsChecked == true;
         WardrobeGroups.Clear();
         foreach (var group in Library.Items
-                     .Where(i => (i.Asset.Category.IsWearable() || i.Asset.Category == AssetCategory.Preset) &&
+                     .Where(i => ListsInWardrobe(i.Asset.Category) &&
                                  i.MatchesSearch(filter))
                      .Where(i => showIncompatible || i.IsApplied ||
                                  Library.EvaluateCompatibility(i) != OutfitCompatibility.Incompatible)
@@ -169,6 +169,12 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         }
         WardrobeEmpty.Visibility = WardrobeGroups.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
     }
+
+    /// <summary>The base list's rows: avatar bases.</summary>
+    public static bool ListsAsBase(AssetCategory category) => category == AssetCategory.Base;
+
+    /// <summary>The wardrobe grid's rows: what is worn on a base, and presets.</summary>
+    public static bool ListsInWardrobe(AssetCategory category) => category.IsWearable() || category == AssetCategory.Preset;
 
     private void OnBaseSearchChanged(AutoSuggestBox sender, AutoSuggestBoxTextChangedEventArgs args)
         => ScheduleRebuildLibraryViews();

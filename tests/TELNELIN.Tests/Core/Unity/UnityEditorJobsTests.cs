@@ -55,8 +55,8 @@ public sealed class UnityEditorJobsTests(ITestOutputHelper output)
     public async Task Wearing_a_base_and_then_an_outfit_from_the_library_imports_each_and_places_it_in_the_scene()
     {
         await using var unity = StandInEditor.Create();
-        var body = unity.AddToLibrary("Body", AssetCategory.Avatar);
-        var jacket = unity.AddToLibrary("Jacket", AssetCategory.Clothing);
+        var body = unity.AddToLibrary("Body", AssetCategory.Base);
+        var jacket = unity.AddToLibrary("Jacket", AssetCategory.Outfit);
         var wardrobe = unity.Get<IWardrobeService>();
 
         await wardrobe.ApplyBaseAsync(unity.Project.Id, body.Id).WaitAsync(Patience);
