@@ -44,6 +44,8 @@ internal static class Program
 
     private static async Task<int> Main(string[] args)
     {
+        if (args is ["--", "--headless", .. var hub])
+            return await HubMode.RunAsync(hub);
         var projectPath = Argument(args, "-projectPath");
         if (string.IsNullOrEmpty(projectPath) || !Directory.Exists(projectPath))
         {

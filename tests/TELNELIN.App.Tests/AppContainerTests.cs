@@ -16,6 +16,7 @@ namespace TELNELIN.App.Tests;
 /// Each test points the per-user data folder at a temp folder first (AppPaths roots there), so the
 /// tests run one after another in this class.
 /// </summary>
+[Collection(NewAvatarTests.PerUserFolders)]
 public sealed class AppContainerTests : IDisposable
 {
     private readonly string _home = Directory.CreateTempSubdirectory("telnelin-app-").FullName;
