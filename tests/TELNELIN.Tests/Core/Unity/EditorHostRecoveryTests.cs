@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using TELNELIN.Core.Bridge;
 using TELNELIN.Core.Settings;
@@ -18,24 +19,23 @@ public sealed class EditorHostRecoveryTests
     private static readonly TimeSpan Patience = TimeSpan.FromMinutes(2);
 
     [Fact]
-    public async Task A_missing_editor_is_offered_for_reinstall_and_one_missing_its_package_manager_server_for_repair()
+    public async Task A_missing_editor_is_reinstalled_and_one_missing_its_package_manager_server_repaired_through_the_recovery()
     {
         await using var unity = StandInEditor.Create();
-        var executable = unity.Get<IAppSettingsService>().Current.UnityEditorPath!;
-        var editorFolder = Path.GetDirectoryName(executable)!;
-        var server = UnityEditorIntegrity.PackageManagerServerPath(new UnityInstallation("", executable));
-        if (File.Exists(server))
-            File.Delete(server);
-        var removed = Path.Combine(Path.GetDirectoryName(editorFolder)!, "removed");
-        Directory.Move(editorFolder, removed);
-        var reinstalls = false;
-        // What the repair dialog's install leaves: the stand-in editor back where the Hub lays it out.
-        var recovery = new Recovery(() =>
+        var settings = unity.Get<IAppSettingsService>();
+        var versionFolder = Path.GetDirectoryName(Path.GetDirectoryName(settings.Current.UnityEditorPath))!;
+        // The Hub stand-in installs where the Hub's user-data folder says: where the editor was.
+        var config = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(versionFolder)))!, "config");
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(config, "UnityHub")).FullName, "secondaryInstallPath.json"),
+            JsonSerializer.Serialize(Path.GetDirectoryName(versionFolder)));
+        var userConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+        settings.Update(s => s with
         {
-            if (reinstalls)
-                Directory.Move(removed, editorFolder);
-            return reinstalls;
+            UnityHubPath = Path.Combine(AppContext.BaseDirectory, "UnityEditorStandIn", UnityEditorExecutable.FileName),
         });
+        Directory.Delete(versionFolder, recursive: true);
+        var recovery = new Recovery(unity.Get<IUnityInstaller>());
         var host = ActivatorUtilities.CreateInstance<UnityEditorHost>(unity.Services, recovery);
         try
         {
@@ -43,15 +43,22 @@ public sealed class EditorHostRecoveryTests
             Assert.Equal(EditorStartReason.UnityMissing, refused.Reason);
             Assert.Equal(["reinstall"], recovery.Asked);
 
-            reinstalls = true;
+            recovery.Reinstalls = true;
             var session = await host.StartAsync(unity.ProjectPath).WaitAsync(Patience);
-
-            Assert.Equal(["reinstall", "reinstall", UnityEditorIntegrity.PackageManagerServer], recovery.Asked);
+            Assert.Equal(["reinstall", "reinstall"], recovery.Asked);
             Assert.Equal(session.ProcessId, (await unity.Get<IUnityBridgeClient>().HelloAsync()).ProcessId);
+            host.StopTrackedEditor(unity.ProjectPath);
+
+            var editor = unity.Get<IUnityLocator>().FindRequired(unity.Get<KnownGoodVersions>())!;
+            File.Delete(UnityEditorIntegrity.PackageManagerServerPath(editor));
+            await host.StartAsync(unity.ProjectPath).WaitAsync(Patience);
+            Assert.Equal(["reinstall", "reinstall", UnityEditorIntegrity.PackageManagerServer], recovery.Asked);
+            Assert.Null(UnityEditorIntegrity.MissingPart(editor));
         }
         finally
         {
             host.StopTrackedEditors();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", userConfig);
         }
     }
 
@@ -100,24 +107,28 @@ public sealed class EditorHostRecoveryTests
         }
     }
 
-    /// <summary>Answers as the repair dialog would: reinstalls as told; lays the missing server in place.</summary>
-    private sealed class Recovery(Func<bool> reinstall) : IUnityMissingRecovery
+    /// <summary>Answers as the App's repair dialog does (UnityRepairSession): removes a broken editor first, then
+    /// installs the pinned one through the installer; a reinstall only once told to.</summary>
+    private sealed class Recovery(IUnityInstaller installer) : IUnityMissingRecovery
     {
         public List<string> Asked { get; } = [];
 
-        public Task<bool> TryReinstallAsync(CancellationToken cancellationToken)
+        public bool Reinstalls { get; set; }
+
+        public async Task<bool> TryReinstallAsync(CancellationToken cancellationToken)
         {
             Asked.Add("reinstall");
-            return Task.FromResult(reinstall());
+            if (Reinstalls)
+                await installer.EnsureEditorInstalledAsync(cancellationToken: cancellationToken);
+            return Reinstalls;
         }
 
-        public Task<bool> TryRepairBrokenAsync(UnityInstallation editor, string missingPart, CancellationToken cancellationToken)
+        public async Task<bool> TryRepairBrokenAsync(UnityInstallation editor, string missingPart, CancellationToken cancellationToken)
         {
             Asked.Add(missingPart);
-            var server = UnityEditorIntegrity.PackageManagerServerPath(editor);
-            Directory.CreateDirectory(Path.GetDirectoryName(server)!);
-            File.WriteAllBytes(server, []);
-            return Task.FromResult(true);
+            await installer.RemoveBrokenEditorAsync(editor, cancellationToken);
+            await installer.EnsureEditorInstalledAsync(cancellationToken: cancellationToken);
+            return true;
         }
     }
 
