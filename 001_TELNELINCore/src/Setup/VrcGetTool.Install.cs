@@ -16,7 +16,7 @@ public sealed partial class VrcGetTool
 
         var url = _versions.VrcGet.WindowsX64Url;
         var bytes = await _retry.DownloadAsync("vrcGetDownload",
-            ct => _retry.WithStallGuardAsync((guarded, touch) => DownloadOnceAsync(url, touch, guarded), ct),
+            ct => _retry.WithStallGuardAsync((guarded, touch) => DownloadOnceAsync(_httpClient, url, touch, guarded), ct),
             cancellationToken).ConfigureAwait(false);
 
         if (_versions.VrcGet.Sha256 is { Length: > 0 } pinned

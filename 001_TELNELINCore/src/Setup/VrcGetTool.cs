@@ -89,11 +89,11 @@ public sealed partial class VrcGetTool : IVrcGetTool
 
     // Reads the response body in chunks, calling touch after the headers and after every chunk so a stall guard
     // can tell a slow download from a stalled one.
-    private async Task<byte[]> DownloadOnceAsync(Uri url, Action touch, CancellationToken cancellationToken)
+    internal static async Task<byte[]> DownloadOnceAsync(HttpClient httpClient, Uri url, Action touch, CancellationToken cancellationToken)
     {
         // Reading headers first lets touch fire before the body arrives, so a large body is not
         // mistaken for a stall.
-        using var response = await _httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
+        using var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         touch();
         await using var source = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
