@@ -1,4 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.UI.Xaml;
+using TELNELIN.App.Services;
+using TELNELIN.App.ViewModels;
 using TELNELIN.Core.Domain;
 using TELNELIN.Core.Import;
 using TELNELIN.Core.Samples;
@@ -34,6 +37,13 @@ public sealed class SampleAvatarTests : IDisposable
             Assert.Equal(("Otto", AssetCategory.Base), (otto!.Name, otto.Category));
             Assert.Equal(("Traffic Cone Hat", AssetCategory.Outfit), (hat!.Name, hat.Category));
             first = [otto.Id, hat.Id];
+
+            // Each carries its prefab, so the Studio's cards offer Apply base and wear at once.
+            Assert.Equal("Assets/otto_avatar/otto_avatar.prefab", otto.Detection!.MainPrefabPath);
+            Assert.Equal("Assets/traffic_cone_hat/traffic_cone_hat.prefab", hat.Detection!.MainPrefabPath);
+            var strings = services.GetRequiredService<ILocalizedStrings>();
+            Assert.Equal(Visibility.Visible, new WardrobeAssetViewModel(otto, strings) { AvatarSelected = true }.ApplyBaseVisibility);
+            Assert.Equal(Visibility.Visible, new WardrobeAssetViewModel(hat, strings) { AvatarSelected = true, AvatarHasBase = true }.ApplyVisibility);
         }
 
         // A second start (the App started again, the tour replayed) finds both and imports nothing.

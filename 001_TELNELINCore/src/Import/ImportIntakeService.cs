@@ -265,6 +265,22 @@ public sealed class ImportIntakeService : IImportIntakeService, IDisposable
             if (resolution is not null)
             {
                 detection.TargetBase = TargetBaseOf(resolution, extracted ?? archive) ?? detection.TargetBase;
+                if (_analyzer is not null)
+                {
+                    // Detection reads what the resolution leaves open, ranked for its category.
+                    var verdict = await _analyzer.AnalyzeAsync(new AnalysisRequest
+                    {
+                        Path = (extracted ?? archive)!,
+                        DisplayName = item.Page?.Title ?? Path.GetFileNameWithoutExtension(item.FileName),
+                        PreferredBase = detection.TargetBase,
+                        RankAs = resolution.Category,
+                    }, cancellationToken).ConfigureAwait(false);
+                    verdict.Category = resolution.Category ?? verdict.Category;
+                    verdict.TargetBase = detection.TargetBase ?? verdict.TargetBase;
+                    verdict.MainPrefabPath = resolution.MainPrefabPath ?? verdict.MainPrefabPath;
+                    verdict.ResolvedByUser = true;
+                    detection = verdict;
+                }
             }
 
             detection.AssetId = assetId;
