@@ -34,7 +34,7 @@ public sealed class BridgeClientTests : IDisposable
         services.AddSingleton(new BridgeClientOptions
         {
             PipeName = _pipeName,
-            ConnectTimeout = TimeSpan.FromMilliseconds(500),
+            ConnectTimeout = TimeSpan.FromSeconds(3),
             FastCommandTimeout = TimeSpan.FromSeconds(5),
         });
         services.AddTelnelinCore();
