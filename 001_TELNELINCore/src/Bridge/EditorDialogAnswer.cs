@@ -17,7 +17,7 @@ public sealed record EditorDialogAnswer(
     /// <summary>
     /// <c>Ignore</c>, one of safe mode's three buttons.
     /// </summary>
-    public static EditorDialogAnswer SafeModeIgnore { get; } = new("ignore", "Ignore", 1, 3);
+    public static EditorDialogAnswer SafeModeIgnore { get; } = new("safeMode", "Ignore", 1, 3);
 
     /// <summary>
     /// The answer a kind is safe to resolve alone, or null when a decision belongs to a person. Only
