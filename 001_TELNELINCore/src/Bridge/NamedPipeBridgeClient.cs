@@ -579,7 +579,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
                 // Completion takes two steps. First a generation above the starting one must be
                 // seen, then a later hello from the same process. Seeing the new generation alone
                 // does not end the wait.
-                if (hello.Generation > generation)
+                if (hello.Generation > generation && !observedGeneration)
                 {
                     observedGeneration = true;
                 }

@@ -27,7 +27,7 @@ public sealed class BridgeClientTests : IDisposable
         try { Directory.Delete(_root, recursive: true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
     }
 
-    private IUnityBridgeClient Client()
+    private IUnityBridgeClient Client(TimeSpan? retryBackoff = null)
     {
         var services = new ServiceCollection();
         services.AddSingleton(new AppPaths(Path.Combine(_root, "app")));
@@ -36,6 +36,8 @@ public sealed class BridgeClientTests : IDisposable
             PipeName = _pipeName,
             ConnectTimeout = TimeSpan.FromSeconds(3),
             FastCommandTimeout = TimeSpan.FromSeconds(5),
+            RefreshWaitTimeout = TimeSpan.FromSeconds(5),
+            RetryBackoff = retryBackoff ?? TimeSpan.FromSeconds(1),
         });
         services.AddTelnelinCore();
         return services.BuildServiceProvider().GetRequiredService<IUnityBridgeClient>();
@@ -148,6 +150,38 @@ public sealed class BridgeClientTests : IDisposable
         var ex = await Assert.ThrowsAsync<BridgeException>(() => Client().HelloAsync(_stop.Token));
 
         Assert.Equal(BridgeErrorCode.VersionTooNew, ex.Code);
+    }
+
+    [Fact]
+    public async Task A_refresh_that_compiles_ends_its_wait_at_the_second_hello_after_the_reload()
+    {
+        var hellosAfterRefresh = 0;
+        var reloaded = false;
+        IEnumerable<string> Answer(JsonObject request)
+        {
+            if (request["method"]!.GetValue<string>() == "refresh")
+            {
+                reloaded = true;
+                return [Reply(request, new JsonObject { ["refreshed"] = true, ["compiling"] = true }) + "\n"];
+            }
+
+            if (reloaded)
+                Interlocked.Increment(ref hellosAfterRefresh);
+            return [Reply(request, new JsonObject
+            {
+                ["protocolMajor"] = 1,
+                ["processId"] = 7,
+                ["generation"] = reloaded ? 2 : 1,
+                ["refreshGeneration"] = 1,
+            }) + "\n"];
+        }
+
+        // Two serving loops, so the refresh sent right after the first hello finds a pipe waiting.
+        _ = Serve(Answer);
+        _ = Serve(Answer);
+
+        Assert.True(await Client(TimeSpan.FromMilliseconds(50)).RefreshAssetsAndWaitAsync(_stop.Token));
+        Assert.Equal(2, hellosAfterRefresh);
     }
 
     [Fact]
