@@ -28,7 +28,7 @@ public sealed class ViewportClickCycle
                      && cameraRevision == _cameraRevision
                      && mapping.HasFrame
                      && mapping.PixelDistance(last, point) <= SameSpotPixels;
-        // The depth grows without bound here; it is Answered, clamping to the panel's layer count,
+        // The depth grows without bound here; it is Answered, checking the panel's layer count,
         // that turns the next repeat into a wrap back to the top.
         _depth = repeat ? _depth + 1 : 0;
         _last = point;
@@ -50,9 +50,9 @@ public sealed class ViewportClickCycle
             Reset();
             return;
         }
-        // Example: asked for depth 3 with 2 layers, depth becomes 1, so the next repeat asks for 2
-        // and the panel's short answer clamps it back down.
-        _depth = Math.Clamp(depth, 0, depthCount - 1);
+        // Example: asked for depth 3 with 2 layers, the deepest layer was reached, so depth becomes
+        // -1 and the next repeat asks for 0, the top of the stack again.
+        _depth = depth >= depthCount - 1 ? -1 : Math.Clamp(depth, 0, depthCount - 1);
     }
 
     /// <summary>A click landed outside the viewport — the spot is gone; the next one starts fresh.</summary>
