@@ -140,9 +140,9 @@ public static class WorkspaceScene
         try
         {
             var opened = await bridge.OpenSceneAsync(cancellationToken).ConfigureAwait(false);
-            // A false reply from the open is read as the assembly scene already being active, not
+            // A false reply from the open is read as there being no saved assembly scene to open, not
             // as a failure.
-            return new WorkspaceSceneStep(sceneClass, dirty, count, opened ? WorkspaceSceneOutcome.Opened : WorkspaceSceneOutcome.AlreadyActive);
+            return new WorkspaceSceneStep(sceneClass, dirty, count, opened ? WorkspaceSceneOutcome.Opened : WorkspaceSceneOutcome.NoSavedScene);
         }
         catch (BridgeException exception)
         {
