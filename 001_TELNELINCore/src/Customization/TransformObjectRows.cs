@@ -116,12 +116,13 @@ public static class TransformObjectRows
             AppendItemTree(carrier.Path);
         }
 
-        // Item roots already listed as carriers were handled above, with their tree; the rest
-        // follow in input order.
+        // Item roots already listed only get their tree appended, which adds nothing already
+        // listed; the rest follow in input order.
         foreach (TransformItemBoneInput root in itemRoots)
         {
             if (!listed.Add(root.Path))
             {
+                AppendItemTree(root.Path);
                 continue;
             }
 
