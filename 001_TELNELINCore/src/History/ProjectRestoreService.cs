@@ -124,7 +124,7 @@ public sealed partial class ProjectRestoreService : IProjectRestoreService
         target.BasePrefabPath = detection is null
             ? edition.PrefabPath ?? project.BasePrefabPath
             : BaseVersionChoices.PrefabFor(edition, detection, project);
-        target.BasePackagePath = edition.PackagePath;
+        target.BasePackagePath = edition.PackagePath ?? project.BasePackagePath;
 
         var history = histories.HistoryOf(projectId);
         var wardrobe = WardrobeDiff.Compare(project, target, PickedPackage);
