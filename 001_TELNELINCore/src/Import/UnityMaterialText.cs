@@ -244,10 +244,11 @@ public sealed class UnityMaterialText
 	}
 
 	/// <summary>
-	/// Renders the document with its shader and keyword header lines replaced from the rewrite,
-	/// the invalid keyword list emptied, the custom render queue replaced when the rewrite names
-	/// one, and the saved-properties block regenerated from the rewrite's textures, floats and
-	/// colors. Lines before and after are kept as they were.
+	/// Renders the document with its shader and keyword header lines replaced from the rewrite
+	/// when it names them, the invalid keyword list emptied, the custom render queue replaced when
+	/// the rewrite names one, and the saved-properties block regenerated from the rewrite's
+	/// textures, floats and colors, or the read ones where the rewrite has none. Lines before and
+	/// after are kept as they were.
 	/// </summary>
 	public string Write(MaterialRewrite rewrite)
 	{
@@ -263,11 +264,11 @@ public sealed class UnityMaterialText
 			if (skippingValidKeywords && line.StartsWith("  - ", StringComparison.Ordinal))
 				continue; // the old block sequence under a replaced keyword list is dropped
 			skippingValidKeywords = false;
-			if (line.StartsWith(ShaderLinePrefix, StringComparison.Ordinal))
+			if (line.StartsWith(ShaderLinePrefix, StringComparison.Ordinal) && rewrite.ShaderGuid is not null)
 				line = "  m_Shader: {fileID: 4800000, guid: " + rewrite.ShaderGuid + ", type: 3}";
-			else if (line.StartsWith(ShaderKeywordsPrefix, StringComparison.Ordinal))
+			else if (line.StartsWith(ShaderKeywordsPrefix, StringComparison.Ordinal) && rewrite.Keywords is not null)
 				line = "  m_ShaderKeywords: " + string.Join(' ', rewrite.Keywords);
-			else if (line.StartsWith(ValidKeywordsPrefix, StringComparison.Ordinal))
+			else if (line.StartsWith(ValidKeywordsPrefix, StringComparison.Ordinal) && rewrite.Keywords is not null)
 			{
 				skippingValidKeywords = true;
 				// The multi-line value is appended as one line, so the keyword items take the
@@ -292,7 +293,7 @@ public sealed class UnityMaterialText
 		b.Append("    m_TexEnvs:").Append(_newline);
 		// Ordinal sorting makes the output order stable across cultures; for example "_Color"
 		// sorts before "_MainTex" because '_' then 'C' < 'M'.
-		foreach ((string name, MaterialTextureSlot slot) in rewrite.Textures.OrderBy(kv => kv.Key, StringComparer.Ordinal))
+		foreach ((string name, MaterialTextureSlot slot) in (rewrite.Textures ?? Textures).OrderBy(kv => kv.Key, StringComparer.Ordinal))
 		{
 			b.Append("    - ").Append(name).Append(':').Append(_newline);
 			b.Append("        m_Texture: ").Append(slot.Reference).Append(_newline);
@@ -306,10 +307,10 @@ public sealed class UnityMaterialText
 		if (HasInts)
 			b.Append("    m_Ints: []").Append(_newline);
 		b.Append("    m_Floats:").Append(_newline);
-		foreach ((string name, float value) in rewrite.Floats.OrderBy(kv => kv.Key, StringComparer.Ordinal))
+		foreach ((string name, float value) in (rewrite.Floats ?? Floats).OrderBy(kv => kv.Key, StringComparer.Ordinal))
 			b.Append("    - ").Append(name).Append(": ").Append(Format(value)).Append(_newline);
 		b.Append("    m_Colors:").Append(_newline);
-		foreach ((string name, MaterialColor c) in rewrite.Colors.OrderBy(kv => kv.Key, StringComparer.Ordinal))
+		foreach ((string name, MaterialColor c) in (rewrite.Colors ?? Colors).OrderBy(kv => kv.Key, StringComparer.Ordinal))
 		{
 			b.Append("    - ").Append(name).Append(": {r: ").Append(Format(c.R)).Append(", g: ")
 				.Append(Format(c.G)).Append(", b: ").Append(Format(c.B)).Append(", a: ")
