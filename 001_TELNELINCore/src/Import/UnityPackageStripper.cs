@@ -326,7 +326,17 @@ public static partial class UnityPackageStripper
             // stripped.
             if (!TrySplit(entry.Name, out var guid, out var member))
             {
-                writer.WriteEntry(entry);
+                if (entry.DataStream is { CanSeek: false } raw)
+                {
+                    using var spooledRaw = Spool(raw, entry.Length);
+                    entry.DataStream = spooledRaw;
+                    writer.WriteEntry(entry);
+                }
+                else
+                {
+                    writer.WriteEntry(entry);
+                }
+
                 continue;
             }
 
