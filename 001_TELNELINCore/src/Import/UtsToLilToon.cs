@@ -95,7 +95,7 @@ public static class UtsToLilToon {
         var h2 = Div(shade2, color);
         var step2 = target.F("_ShadeColor_Step") ?? 0.25f;
         var lower2 = step2 - (target.F("_1st2nd_Shades_Feather") ?? 0.125f);
-        var shade2Map = target.Toggle("_Use_1stAs2nd") ? null : target.Tex("_2nd_ShadeMap");
+        var shade2Map = target.Toggle("_Use_1stAs2nd") ? shade1Map : target.Tex("_2nd_ShadeMap");
 
         var normalStrength = target.F("_Is_NormalMapToBase");
         target.Set("_ShadowNormalStrength", normalStrength);
