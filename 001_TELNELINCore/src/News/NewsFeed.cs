@@ -177,15 +177,23 @@ public sealed class NewsFeed : INewsFeed
         // The same URL always hashes to the same file, so a hit skips the network entirely.
         if (File.Exists(cached)) return cached;
 
-        using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-        cts.CancelAfter(Timeout);
-        using var response = await _http.GetAsync(source, HttpCompletionOption.ResponseHeadersRead, cts.Token)
-            .ConfigureAwait(false);
-        if (!response.IsSuccessStatusCode) return null;
-        if (response.Content.Headers.ContentLength is { } declared && declared > MaxImageBytes) return null;
+        try
+        {
+            using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            cts.CancelAfter(Timeout);
+            using var response = await _http.GetAsync(source, HttpCompletionOption.ResponseHeadersRead, cts.Token)
+                .ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode) return null;
+            if (response.Content.Headers.ContentLength is { } declared && declared > MaxImageBytes) return null;
 
-        var bytes = await ReadCappedAsync(response.Content, MaxImageBytes, cts.Token).ConfigureAwait(false);
-        return bytes is not null && TryWriteAtomic(cached, bytes) ? cached : null;
+            var bytes = await ReadCappedAsync(response.Content, MaxImageBytes, cts.Token).ConfigureAwait(false);
+            return bytes is not null && TryWriteAtomic(cached, bytes) ? cached : null;
+        }
+        catch (Exception ex) when (ex is HttpRequestException or IOException
+                                   || (ex is OperationCanceledException && !cancellationToken.IsCancellationRequested))
+        {
+            return null;
+        }
     }
 
     private bool IsOwnHost(Uri source)

@@ -73,4 +73,12 @@ public sealed class NewsFeedServerTests : IDisposable
         Assert.Equal(GoodFeed, File.ReadAllText(
             Path.Combine(broken.GetRequiredService<AppPaths>().NewsCacheDirectory, "news.en.json")));
     }
+
+    [Fact]
+    public async Task An_image_the_feed_host_does_not_answer_for_is_null()
+    {
+        // Nothing listens on port 1, so the image fetch fails as it does offline.
+        using var offline = Start("https://127.0.0.1:1/");
+        Assert.Null(await offline.GetRequiredService<INewsFeed>().GetImageAsync(new Uri("https://127.0.0.1:1/img/cover.png")));
+    }
 }
