@@ -1,5 +1,7 @@
 using System.Globalization;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using TELNELIN.Core.Storage;
 
 namespace TELNELIN.Core.Setup;
@@ -55,9 +57,17 @@ public sealed class LaunchHandoff : IDisposable
     internal static string WakeNameFor(AppPaths paths) => DefaultWakeName + RootSuffix(paths.Root);
 
     /// <summary>
-    /// Always empty: every data directory shares one mutex and one wake event.
+    /// A stable per-root part: each data directory gets its own mutex and wake event.
     /// </summary>
-    internal static string RootSuffix(string root) => string.Empty;
+    internal static string RootSuffix(string root)
+    {
+        var normalized = Path.TrimEndingDirectorySeparator(Path.GetFullPath(root));
+        if (OperatingSystem.IsWindows())
+        {
+            normalized = normalized.ToUpperInvariant();
+        }
+        return "." + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(normalized)));
+    }
 
     internal static LaunchHandoff? TryBecomeMain(
         string inboxDirectory, string mutexName, string wakeName)
