@@ -324,7 +324,7 @@ public sealed class AbilityEffects
                 // itemByPath only holds items that have a component path, so an item with a null
                 // ComponentPath can never match here.
                 if (ability.MenuPath is { Length: > 0 } trigger &&
-                    itemByPath.TryGetValue((ability.ComponentPath, trigger), out var pathMatched))
+                    itemByPath.TryGetValue((DescriptorScoped(ability.Source) ? string.Empty : ability.ComponentPath, trigger), out var pathMatched))
                 {
                     foreach (var item in pathMatched)
                     {

@@ -1,0 +1,23 @@
+using TELNELIN.Core.Bridge;
+using TELNELIN.Core.Domain;
+using TELNELIN.Core.Toggles;
+using TELNELIN.Core.Wardrobe;
+using Xunit;
+
+namespace TELNELIN.Tests.Core.Studio;
+
+/// <summary>The menu and ability rules the toggles build on, read from plain shipped rows.</summary>
+public sealed class TogglesTests
+{
+    [Fact]
+    public void ALayerlessModularAvatarAbilityBelongsToItsMenuItem()
+    {
+        BridgeMenuItem[] shipped = [new("Hat", "Hat", "toggle", "modularAvatar", "Avatar/Hat", false, "HatOn", 1)];
+        BridgeFxAbility hat = new("modularAvatar", null!, "Avatar/Hat", "Hat", [], ["Avatar/Hat/Mesh"], []);
+
+        var effects = AbilityEffects.Build(shipped, [hat]);
+
+        Assert.Empty(effects.NotInMenu);
+        Assert.Equal(["Hat"], effects.MenuItemsFor(hat).Select(i => i.Path));
+    }
+}
