@@ -144,12 +144,22 @@ public static class MenuTree
             // Example: "A/B/c" has shipped parent "A/B" and leaf "c". If "A/B" was moved to "X",
             // the child resolves to "X/c".
             var leaf = shippedParent.Length == 0 ? i.Path : i.Path[(shippedParent.Length + 1)..];
-            // If the shipped parent has no row of its own, the fallback is its shipped path. In
-            // that case a child of a moved but row-less menu keeps its shipped location.
-            var parent = effective.GetValueOrDefault(shippedParent, shippedParent);
+            // If the shipped parent has no row of its own, its path is resolved through the nearest
+            // ancestor that has one, so a child below a row-less menu still follows a moved ancestor.
+            var parent = ResolveShippedPath(effective, shippedParent);
             effective[i.Path] = parent.Length == 0 ? leaf : parent + "/" + leaf;
         }
         return effective;
+    }
+
+    private static string ResolveShippedPath(Dictionary<string, string> effective, string shippedPath)
+    {
+        if (shippedPath.Length == 0) return shippedPath;
+        if (effective.TryGetValue(shippedPath, out var resolved)) return resolved;
+        var up = MenuPaths.Parent(shippedPath);
+        var upResolved = ResolveShippedPath(effective, up);
+        var leaf = up.Length == 0 ? shippedPath : shippedPath[(up.Length + 1)..];
+        return upResolved.Length == 0 ? leaf : upResolved + "/" + leaf;
     }
 
     private static MenuTreeNode EnsureMenu(Dictionary<string, MenuTreeNode> menus, string path)

@@ -10,6 +10,22 @@ namespace TELNELIN.Tests.Core.Studio;
 public sealed class TogglesTests
 {
     [Fact]
+    public void RowsBelowARowlessMenuFollowAMovedAncestor()
+    {
+        BridgeMenuItem[] shipped =
+        [
+            new("Clothes", "Clothes", "subMenu", "vrcfury", "Avatar/Clothes", false, "", null),
+            new("Clothes/Tops/Shirt", "Shirt", "toggle", "vrcfury", "Avatar/Clothes", false, "ShirtOn", 1),
+        ];
+
+        var root = MenuTree.Build([], shipped, [new MenuOverride { Path = "Clothes", MoveTo = "Wardrobe" }]);
+
+        var moved = Assert.Single(root.Children);
+        Assert.Equal("Wardrobe", moved.Path);
+        Assert.Equal("Wardrobe/Tops/Shirt", Assert.Single(Assert.Single(moved.Children).Children).Path);
+    }
+
+    [Fact]
     public void ALayerlessModularAvatarAbilityBelongsToItsMenuItem()
     {
         BridgeMenuItem[] shipped = [new("Hat", "Hat", "toggle", "modularAvatar", "Avatar/Hat", false, "HatOn", 1)];
