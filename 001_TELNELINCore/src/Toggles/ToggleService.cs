@@ -738,10 +738,10 @@ public sealed partial class ToggleService : IToggleService
                 toggles.Add((toggle, paths));
         if (toggles.Count == 0)
             return null;
-        // Coverage is built only when no plain toggle has piece targets or the base needs
+        // Coverage is built only when a plain toggle has piece targets or the base needs
         // forward-only indices; otherwise just the menu items are read, with no coverage and no
         // trace.
-        if (!toggles.Any(tp => tp.Toggle.Kind == ToggleKind.Toggle) || BaseAwareness.IndicesForForwardOnly(project) is not null)
+        if (toggles.Any(tp => tp.Toggle.Kind == ToggleKind.Toggle) || BaseAwareness.IndicesForForwardOnly(project) is not null)
         {
             var inventory = await _bridge.ListMenuItemsAsync(project.BaseInstanceName!, cancellationToken).ConfigureAwait(false);
             var runtimes = await _bridge.TraceFxAbilitiesAsync(project.BaseInstanceName!, cancellationToken).ConfigureAwait(false);
