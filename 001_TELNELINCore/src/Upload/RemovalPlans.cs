@@ -71,7 +71,7 @@ public static class RemovalPlanning
             if (hiddenPaths.Count > 0)
             {
                 var menu = await bridge.ListMenuItemsAsync(root, cancellationToken).ConfigureAwait(false);
-                exemptions = ShippedToggleExemptions.Compute(trace, menu.Items, hiddenPaths, movedPaths);
+                exemptions = ShippedToggleExemptions.Compute(traced, menu.Items, hiddenPaths, movedPaths);
 
                 // EPIC-009 O5, freeable budget: parameters the build could GIVE BACK — ones it leaves
                 // synced but acts on outside its planner scope (modular absorbed switches, hide-switch
