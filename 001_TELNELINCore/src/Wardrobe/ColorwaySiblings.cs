@@ -106,12 +106,12 @@ public static class ColorwaySiblings
         var hide = hideA.Count(hideB.Contains);
         // The number of hide entries only one side carries.
         var hideDisjoint = (hideA.Count + hideB.Count - 2 * hide);
-        // Union of the real paths, less the shared hide count. Worked example with no hide
+        // Union of the real paths, plus the shared hide count. Worked example with no hide
         // entries: 176 paths against 171 that all appear among them gives a union of 176.
-        var union = pathsA.Count + pathsB.Count(p => !pathsA.Contains(p)) - hide;
-        // Shared real paths, less both hide counts. In the same example this is 171, and 171 >=
+        var union = pathsA.Count + pathsB.Count(p => !pathsA.Contains(p)) + hide;
+        // Shared real paths, plus the shared hide count, less the one-sided hide count. In the same example this is 171, and 171 >=
         // 0.8 * 176 = 140.8, so the pair matches.
-        var shared = pathsA.Count(pathsB.Contains) - hide - hideDisjoint;
+        var shared = pathsA.Count(pathsB.Contains) + hide - hideDisjoint;
         // A union of zero or less, for example two empty listings, never matches, so two shapeless
         // packages are not called siblings.
         return union > 0 && shared >= MinimumOverlap * union;

@@ -36,4 +36,12 @@ public sealed class TogglesTests
         Assert.Empty(effects.NotInMenu);
         Assert.Equal(["Hat"], effects.MenuItemsFor(hat).Select(i => i.Path));
     }
+
+    [Fact]
+    public void IdenticalShapesWithAsManyHidesAsPathsAreSiblings()
+    {
+        string[] shape = ["Body", "Hair", ColorwaySiblings.UnplacedHide("guid:1"), ColorwaySiblings.UnplacedHide("guid:2")];
+
+        Assert.True(ColorwaySiblings.AreSiblings(new("Yuki_Vai.prefab", shape), new("Yuki_Snow.prefab", shape), null));
+    }
 }
