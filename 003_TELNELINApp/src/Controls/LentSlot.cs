@@ -64,7 +64,7 @@ internal sealed class LentSlot
 
     /// <summary>
     /// The owner wrote this slot while we were lending, and the write was not ours. Adopt
-    /// the host's value as what to put back, so the value returns edited rather than lost.
+    /// the host's value as what to put back (a saved binding is kept), so the value returns edited rather than lost.
     /// Returns false when the write <i>was</i> ours (or nothing was lent), so the caller
     /// knows whether this was the owner speaking.
     /// </summary>
@@ -74,7 +74,8 @@ internal sealed class LentSlot
         // saved.
         if (!IsLent || Equals(value, ours))
             return false;
-        (Held, Saved) = (Kind.Value, value);
+        if (Held != Kind.Binding)
+            (Held, Saved) = (Kind.Value, value);
         return true;
     }
 
