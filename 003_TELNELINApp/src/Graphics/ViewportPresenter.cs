@@ -258,16 +258,19 @@ internal sealed partial class ViewportPresenter : IDisposable
                 // The mapping is republished before the buffers change so AspectFitViewport in the
                 // same present already uses the new panel size.
                 PublishMappingLocked();
-                // ClearState unbinds the back buffer from the output merger, and the view is
-                // released before ResizeBuffers, which fails while any reference to the old
-                // buffers remains.
-                _context!.ClearState();
-                _backBufferView?.Dispose();
-                _backBufferView = null;
-                // Zero buffers and Format.Unknown keep the existing buffer count and format; only
-                // the size changes.
-                _swapChain!.ResizeBuffers(0, (uint)geometry.Width, (uint)geometry.Height, Format.Unknown);
-                CreateBackBufferViewLocked();
+                using (_presentGate.EnterScope())
+                {
+                    // ClearState unbinds the back buffer from the output merger, and the view is
+                    // released before ResizeBuffers, which fails while any reference to the old
+                    // buffers remains.
+                    _context!.ClearState();
+                    _backBufferView?.Dispose();
+                    _backBufferView = null;
+                    // Zero buffers and Format.Unknown keep the existing buffer count and format; only
+                    // the size changes.
+                    _swapChain!.ResizeBuffers(0, (uint)geometry.Width, (uint)geometry.Height, Format.Unknown);
+                    CreateBackBufferViewLocked();
+                }
             }
             if (scaleChanged)
             {
