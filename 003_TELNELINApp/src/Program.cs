@@ -50,9 +50,10 @@ public static class Program
             .SetAutoApplyOnStartup(false)
             .OnBeforeUninstallFastCallback(version =>
             {
-                // This call sits outside the try block, so an exception here propagates out of the
+                // Best effort, like the marker cleanup below: an exception here must not escape the
                 // hook.
-                TelnelinFileAssociation.Unregister();
+                try { TelnelinFileAssociation.Unregister(); }
+                catch (Exception) { /* best effort */ }
                 // Without this the tombstone from a real crash survives the uninstall, and
                 // reinstalling into the same per-user data folder replays an experience the
                 // user has already walked away from.
