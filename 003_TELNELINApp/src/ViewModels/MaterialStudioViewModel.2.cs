@@ -139,10 +139,10 @@ public sealed partial class AdvancedRowViewModel : BoundObject
     /// <summary>Live drag path (panel throttles it; changes don't spam the undo history).</summary>
     public void SetSliderValue(double value, bool commit)
     {
-        // Equal values are dropped so a throttled drag that lands on the same number adds no
+        // Equal live values are dropped so a throttled drag that lands on the same number adds no
         // write; _suppress is set around the assignment so OnValueChanged does not push a second,
         // committing write for a range row.
-        if (_suppress || _row.Control != "range" || value.Equals(Value)) return;
+        if (_suppress || _row.Control != "range" || (!commit && value.Equals(Value))) return;
         _suppress = true;
         Value = value;
         _suppress = false;
