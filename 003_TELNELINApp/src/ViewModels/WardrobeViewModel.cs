@@ -26,11 +26,11 @@ public sealed class WardrobeViewModel : BoundObject
         => Items.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>
-    /// Shown while any row has not failed. Re-raised on every change to the list
+    /// Shown while any row has not finished. Re-raised on every change to the list
     /// and on every row refresh.
     /// </summary>
     public Visibility ImportingStripVisibility
-        => Items.Any(i => i.Item.Status != ImportStatus.Failed)
+        => Items.Any(i => !IsFinished(i.Item))
             ? Visibility.Visible
             : Visibility.Collapsed;
 
