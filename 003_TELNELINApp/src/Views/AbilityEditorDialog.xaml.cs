@@ -862,9 +862,15 @@ public sealed partial class AbilityEditorDialog : ContentDialog
         LoadProjectButton.Content = _strings["Abilities_DialogLoadingProject"];
         try
         {
-            // A failed load throws out of this async void handler; the finally still puts the
+            // A failed load shows its error and skips the re-read; the finally still puts the
             // button's label and reason back.
             await _loadProjectAsync();
+        }
+        catch (Exception ex)
+        {
+            ErrorText.Text = _abilities.DescribeError(ex);
+            ErrorText.Visibility = Visibility.Visible;
+            return;
         }
         finally
         {
@@ -1115,7 +1121,7 @@ public sealed partial class AbilityEditorDialog : ContentDialog
             if (_isNew) _abilities.AddToggle(_toggle);
             else _abilities.UpdateToggle(_toggle);
         }
-        catch (ToggleException ex)
+        catch (Exception ex) when (ex is ToggleException or CustomizationException)
         {
             ErrorText.Text = _abilities.DescribeError(ex);
             ErrorText.Visibility = Visibility.Visible;
