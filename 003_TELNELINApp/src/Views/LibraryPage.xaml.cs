@@ -285,6 +285,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         }
         catch (Exception)
         {
+            await ShowNoticeAsync(_strings["Library_RedetectFailedTitle"], _strings["Library_RedetectFailedBody"]);
         }
     }
 
