@@ -120,7 +120,7 @@ public sealed partial class StandardSocketsDialog : ContentDialog
                 Version = _plan.Version ?? string.Empty,
                 SoundEffects = SoundEffectsCheck.IsChecked == true,
                 BodyMeshPath = mesh?.Path,
-                HeadMeshPath = _plan.HeadMeshPath ?? (blowjob is null ? null : mesh?.Path),
+                HeadMeshPath = blowjob is null ? _plan.HeadMeshPath : HeadMesh?.Path,
                 BlowjobBlendshape = blowjob,
                 PussyBlendshape = SelectedBlendshape(PussyPicker),
                 AnalBlendshape = SelectedBlendshape(AnalPicker),
