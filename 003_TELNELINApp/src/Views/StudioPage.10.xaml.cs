@@ -600,11 +600,12 @@ public sealed partial class StudioPage : Page, ITitleBarHost
     /// </summary>
     private async Task<bool> OfferWardrobeCompileCulpritAsync(CompileCulprit culprit, CompileCulpritOffer offer, Guid? takesOff)
     {
-        // This dialog has no XamlRoot set here, unlike the other dialogs on this page.
+        // This dialog sets its XamlRoot here, like the other dialogs on this page.
         var merge = new ContentDialog
         {
             Tag = "StudioCompileImportMerge",
             RequestedTheme = ThemeSettings.EffectiveElementTheme,
+            XamlRoot = XamlRoot,
             Title = takesOff is null ? "Import the piece into this avatar?" : "Import the piece anyway?",
             Content = new TextBlock
             {
