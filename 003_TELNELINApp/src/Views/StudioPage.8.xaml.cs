@@ -453,9 +453,13 @@ public sealed partial class StudioPage : Page, ITitleBarHost
                 }
                 else if (!ReferenceEquals(nodes[i], node))
                 {
-                    // IndexOf relies on the surviving node being at this level, which holds only
-                    // while a row stays under the same parent between reconciles.
-                    nodes.RemoveAt(nodes.IndexOf(node));
+                    // A surviving node is taken from this level, or from the parent it still
+                    // sits under when its row moved to another level between reconciles.
+                    var index = nodes.IndexOf(node);
+                    if (index >= 0)
+                        nodes.RemoveAt(index);
+                    else
+                        node.Parent?.Children.Remove(node);
                     nodes.Insert(i, node);
                 }
                 // Recurses into each row's children after the row is in place, so every level
