@@ -71,7 +71,7 @@ public static partial class BaseNameSuggester
     /// Only a trailing version is removed; the number needs no prefix, so "Model2" also becomes
     /// "Model".
     /// </summary>
-    [GeneratedRegex(@"[\s_\-.]*(?:ver\.?|version|v)?[\s_\-.]*\d+(?:[._]\d+)*[a-z]?$",
+    [GeneratedRegex(@"[\s_\-.]*(?:(?<![a-z])(?:ver\.?|version|v))?[\s_\-.]*\d+(?:[._]\d+)*[a-z]?$",
         RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
     private static partial Regex VersionSuffix();
 

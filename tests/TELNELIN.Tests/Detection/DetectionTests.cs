@@ -189,4 +189,11 @@ public sealed class DetectionTests : IDisposable
 
         Assert.Equal(["com.example.gizmos"], scan.PackageIds);
     }
+
+    [Fact]
+    public void TheSuggestedBaseNameKeepsAWordThatEndsInVerBeforeItsNumber()
+    {
+        Assert.Equal("Silver", BaseNameSuggester.Suggest(null, ["Silver2.unitypackage"]));
+        Assert.Equal("ルーシュ", BaseNameSuggester.Suggest(null, ["ルーシュver1.0.unitypackage"]));
+    }
 }
