@@ -200,9 +200,9 @@ public sealed partial class StudioControlViewModel : BoundObject
     /// <summary>Drag commit from the slider thumb.</summary>
     public void SetSliderValue(double value, bool commit)
     {
-        // Dragging the thumb back to the value already held writes nothing, and a re-entrant call
+        // A live drag back to the value already held writes nothing, and a re-entrant call
         // during a suppressed update is dropped.
-        if (_suppress || !IsSlider || value.Equals(Value)) return;
+        if (_suppress || !IsSlider || (!commit && value.Equals(Value))) return;
         // Value is set under suppress so the bound slider echoing it back into SetSliderValue
         // cannot start a second write.
         _suppress = true;
