@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+
 namespace TELNELIN.Detection;
 
 /// <summary>
@@ -65,7 +67,7 @@ internal sealed class PrefabStructures
         List<string> paths = [];
         paths.AddRange(TELNELIN.Core.Wardrobe.ColorwaySiblings.ActiveAsAuthored(renderers));
         paths.AddRange(built.Hides.Values.Distinct(StringComparer.Ordinal).Order(StringComparer.Ordinal));
-        return new ReadOnlyListView<string>(paths);
+        return new ReadOnlyCollection<string>(paths);
     }
 
     /// <summary>
