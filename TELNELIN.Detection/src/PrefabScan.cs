@@ -638,7 +638,7 @@ public static partial class PrefabScan
                 sceneRank.TryAdd(key, i);
         }
 
-        List<(string Key, string Name, int Rank, int You)> tops = [];
+        List<(string Key, string Name, int Rank, int Document)> tops = [];
         foreach (string gameObject in parentless)
         {
             if (!gameObjects.TryGetValue(gameObject, out var root)
@@ -646,29 +646,29 @@ public static partial class PrefabScan
                 continue;
 
             string key = ObjectKey(gameObject);
-            var (order, you) = rootOrders[gameObject];
+            var (order, document) = rootOrders[gameObject];
             // With a scene root list, its position ranks the root and unlisted roots go last;
             // without one, m_RootOrder ranks it, and a missing order sorts last.
             tops.Add((key, root.Name,
                     sceneRoots.Count > 0
                             ? sceneRank.GetValueOrDefault(key, int.MaxValue)
                             : order ?? int.MaxValue,
-                    you));
+                    document));
         }
 
-        foreach ((string instance, (string name, _, int? order, int you)) in rootInstances)
+        foreach ((string instance, (string name, _, int? order, int document)) in rootInstances)
             if (name is { Length: > 0 })
             {
                 string key = InstanceKey(instance);
                 tops.Add((key, name,
                         sceneRoots.Count > 0 ? sceneRank.GetValueOrDefault(key, int.MaxValue)
-                                : order ?? int.MaxValue, you));
+                                : order ?? int.MaxValue, document));
             }
 
         Dictionary<string, string> segments = new(StringComparer.Ordinal);
         Dictionary<string, int> used = new(StringComparer.Ordinal);
         // Ties in rank fall back to document order, so the result is stable for a given file.
-        foreach ((string key, string name, _, _) in tops.OrderBy(t => t.Rank).ThenBy(t => t.You))
+        foreach ((string key, string name, _, _) in tops.OrderBy(t => t.Rank).ThenBy(t => t.Document))
             segments[key] = SceneRootPaths.Segment(name, used[name] = used.GetValueOrDefault(name) + 1);
 
         return segments;
