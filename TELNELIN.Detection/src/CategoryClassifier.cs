@@ -240,7 +240,7 @@ public static partial class CategoryClassifier
         var evidenced = heads.Any(p => p.MeshRendererCount > 0);
         // An FBX tree of eight nodes or fewer also counts as rigid-mesh evidence when no prefab
         // has a MeshRenderer.
-        var staticMeshNodes = !survey.FbxNames.IsEmpty && survey.FbxNames.Nodes.Count <= 8;
+        var staticMeshNodes = !survey.FbxNames.IsEmpty && survey.FbxNames.Nodes.Count <= MaxStaticPropNodes;
         if (!evidenced && !staticMeshNodes)
         {
             return false;
@@ -282,8 +282,7 @@ public static partial class CategoryClassifier
     // Control count that names a facial set by count alone.
     private const int FacialSetByCount = 100;
     /// <summary>
-    /// The facial and node thresholds are declared here for the classifier as a whole;
-    /// IsBonelessStaticProp uses its own literal eight.
+    /// The facial and node thresholds are declared here for the classifier as a whole.
     /// </summary>
     private const int MinFaceControls = 3;
     private const int MaxStaticPropNodes = 8;
