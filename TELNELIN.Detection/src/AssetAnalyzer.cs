@@ -228,7 +228,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
             MainScenePackage = ranking.Scene?.PackagePath,
             MainSceneRoot = ranking.Scene?.Roots is [var solo] ? solo : null,
             CandidateSceneRoots = ranking.Scene?.Roots.Count > 1 ? ranking.Scene.Roots.ToList() : [],
-            SceneScan = 1,
+            SceneScan = DetectionResult.CurrentSceneScan,
             RankedAs = rank,
             CandidatePrefabPaths = ranking.Candidates.Select(c => c.ProjectPath).ToList(),
             CandidatePrefabPackages = ranking.Candidates.Select(c => c.PackagePath).ToList(),
@@ -242,7 +242,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
             CandidatePrefabSourceModels = ranking.Candidates.Select(c => c.SourceModelName ?? string.Empty).ToList(),
             CandidatePrefabMissingModelGuids = ranking.Candidates.Select(c => string.Join(' ', c.MissingModelGuids)).ToList(),
             CandidatePrefabStructures = ranking.Candidates.Select(c => TELNELIN.Core.Domain.DetectionResult.StoredStructure(structures.StructureOf(c.ProjectPath))).ToList(),
-            StructureScan = 1,
+            StructureScan = DetectionResult.CurrentStructureScan,
             PackageChoices = ranking.PackageChoices.ToList(),
             BaseUnknown = baseUnknown,
             LegacySdk2 = legacySdk2,
@@ -258,7 +258,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
             EmbeddedPackages = survey.EmbeddedPackages.ToList(),
             AssemblyDefinitionGuids = survey.AssemblyDefinitionGuids.ToList(),
             SpsPlugCount = survey.SpsPlugCount,
-            PackageScan = 2,
+            PackageScan = DetectionResult.CurrentPackageScan,
             Shape = new DetectionShape
             {
                 Packages = survey.Packages.Count,
