@@ -190,7 +190,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
             if (smallRungs.Count > 0) applyable = smallRungs;
         }
         // Resource provenance from the materials the applyable prefabs
-        // actually reference (issue #253).
+        // actually reference.
         var materialRefs = survey.CrossReferenceMaterials(
             applyable.Select(c => (c.PackagePath, c.ProjectPath)));
         if (materialRefs.UnresolvedCount > 0)
@@ -304,7 +304,7 @@ public sealed class AssetAnalyzer : IAssetAnalyzer
 
     /// <summary>
     /// The prefab paths carrying a legacy SDK2 avatar descriptor, distinct,
-    /// sorted and capped. Scenes stay out (issue #1523).
+    /// sorted and capped. Scenes stay out.
     /// </summary>
     private static IEnumerable<string> LegacySdk2PrefabPaths(ExtractedAssetSurvey survey)
         => survey.Packages
