@@ -76,7 +76,7 @@ public sealed class PayloadPackageScanner : IPayloadPackageScanner
         return new PayloadPackageScan(
             ids.Order(StringComparer.Ordinal).Take(MaxReferencedPackageIds).ToArray(),
             embedded,
-            references.Order(StringComparer.Ordinal).Take(64).ToArray());
+            references.Order(StringComparer.Ordinal).Take(AssemblyDefinitionScan.MaxAssemblyDefinitionGuids).ToArray());
     }
 
     /// <inheritdoc />
