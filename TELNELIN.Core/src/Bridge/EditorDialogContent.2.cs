@@ -1,1 +1,0 @@
-namespace TELNELIN.Core.Bridge;
