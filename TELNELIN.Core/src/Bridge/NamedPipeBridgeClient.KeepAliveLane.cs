@@ -32,7 +32,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             // Reuse the open pipe only while it is still connected and has been idle for less than
             // KeepAliveIdleLimit. Otherwise fall through and reconnect, even if the pipe still
             // reports IsConnected.
-            if (pipe is { IsConnected: true } && ncp._time.GetElapsedTime(_lastUsed) < ncp._options.KeepAliveIdleLimit)
+            if (pipe is { IsConnected: true } && _client._time.GetElapsedTime(_lastUsed) < _client._options.KeepAliveIdleLimit)
             {
                 return true;
             }
@@ -40,7 +40,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             // Drop any stale reader and pipe before connecting, so a failed connect leaves the
             // fields null and the next call tries again.
             Close();
-            var p = await ncp.ConnectAsync(cancellationToken, callerToken).ConfigureAwait(false);
+            var p = await _client.ConnectAsync(cancellationToken, callerToken).ConfigureAwait(false);
             _pipe = p;
             // No UTF-8 byte order mark, so the first request line starts with plain JSON.
             // AutoFlush pushes each write onto the pipe right away. leaveOpen keeps the writer
@@ -49,7 +49,7 @@ public sealed partial class NamedPipeBridgeClient : IUnityBridgeClient, IDisposa
             _writer = new StreamWriter(p, new UTF8Encoding(encoderShouldEmitUTF8Identifier: false), bufferSize: -1, leaveOpen: true) { AutoFlush = true };
             _reader = new BridgeLineReader(p);
             // A fresh connection counts as just used, so the idle window starts here.
-            _lastUsed = ncp._time.GetTimestamp();
+            _lastUsed = _client._time.GetTimestamp();
             return false;
         }
 
