@@ -104,9 +104,9 @@ public static class DecimationEntryTable
                 debug = debug[..pieceStart];
                 if (bothPieces.Length != 2 ||
                     !double.TryParse(bothPieces[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double builtPiece) ||
-                    !double.TryParse(bothPieces[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double trialized))
+                    !double.TryParse(bothPieces[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double parsedTrialPiece))
                     continue;
-                piece = builtPiece; trialPiece = trialized;
+                piece = builtPiece; trialPiece = parsedTrialPiece;
             }
             int trial = debug.IndexOf('$', StringComparison.Ordinal);
             int? trialTriangles = null, trialShells = null, beforeShells = null, afterShells = null;
@@ -129,12 +129,12 @@ public static class DecimationEntryTable
                 {
                     if (!double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double builtArea) ||
                         !double.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double builtVolume) ||
-                        !double.TryParse(parts[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double trialized) ||
+                        !double.TryParse(parts[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double parsedTrialArea) ||
                         !double.TryParse(parts[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double trialVol))
                     {
                         continue;
                     }
-                    area = builtArea; volume = builtVolume; trialArea = trialized; trialVolume = trialVol;
+                    area = builtArea; volume = builtVolume; trialArea = parsedTrialArea; trialVolume = trialVol;
                 }
             }
             double? thinness = null;
