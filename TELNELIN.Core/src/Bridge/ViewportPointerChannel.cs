@@ -1,7 +1,6 @@
 namespace TELNELIN.Core.Bridge;
 
 using System.Globalization;
-using S = System.Threading.Tasks;
 
 
 /// <summary>
@@ -84,7 +83,7 @@ public sealed class ViewportPointerChannel
     /// completion, a new hover move and a click must never tear each other
     /// apart.
     /// </summary>
-    private S.Task _tail = System.Threading.Tasks.Task.CompletedTask;
+    private Task _tail = Task.CompletedTask;
 
     /// <summary>Initializes a channel over the editor host's pointer sink.</summary>
     public ViewportPointerChannel(IViewportPointerSink sink, Action<BridgeViewportHover> hoverChanged)
@@ -147,7 +146,7 @@ public sealed class ViewportPointerChannel
     /// and any other button cancels it.
     /// </para>
     /// </summary>
-    public async S.Task<BridgeViewportPointerResult?> DownAsync(
+    public async Task<BridgeViewportPointerResult?> DownAsync(
         ViewportFramePoint point, ViewportFrameMapping mapping, int button,
         BridgePointerModifiers modifiers)
     {
@@ -239,7 +238,7 @@ public sealed class ViewportPointerChannel
     /// menu instead of committing to a button that can never work (DOD
     /// 010-02, Milestone E).
     /// </summary>
-    public S.Task<BridgeViewportPointerResult?> MoveNowAsync(
+    public Task<BridgeViewportPointerResult?> MoveNowAsync(
         ViewportFramePoint point, BridgePointerModifiers modifiers)
     {
         if (Resolve(point, modifiers) is { } pending)
@@ -248,7 +247,7 @@ public sealed class ViewportPointerChannel
             return SendAndShowAsync(pending.Kind, pending.Point, pending.Modifiers);
         }
 
-        return S.Task.FromResult<BridgeViewportPointerResult?>(null);
+        return Task.FromResult<BridgeViewportPointerResult?>(null);
     }
 
     /// <summary>
@@ -258,7 +257,7 @@ public sealed class ViewportPointerChannel
     /// click selects from (or, over empty space, clears by) the hover captured
     /// at the press.
     /// </summary>
-    public async S.Task<BridgeViewportPointerResult?> UpAsync(
+    public async Task<BridgeViewportPointerResult?> UpAsync(
         ViewportFramePoint point, BridgePointerModifiers modifiers)
     {
         if (_modal is not null)
@@ -334,7 +333,7 @@ public sealed class ViewportPointerChannel
     }
 
     /// <summary>Aborts the current gesture (release outside the viewport).</summary>
-    public async S.Task CancelAsync()
+    public async Task CancelAsync()
     {
         if (_modal is { } modal)
         {
@@ -368,7 +367,7 @@ public sealed class ViewportPointerChannel
     /// Unity's by declining, exactly as <see cref="TakesPress"/> declines
     /// presses it cannot serve.
     /// </summary>
-    public async S.Task<BridgeViewportPointerResult?> SecondaryPressAsync(ViewportFramePoint point)
+    public async Task<BridgeViewportPointerResult?> SecondaryPressAsync(ViewportFramePoint point)
     {
         if (_gesture is not { Consumed: true } gesture)
         {
@@ -421,7 +420,7 @@ public sealed class ViewportPointerChannel
     /// card's refusal reason. Absorbs the current hover input and feeds the
     /// cursor as the modal's live delta until confirm/cancel.
     /// </summary>
-    public async S.Task<BridgeViewportModalState?> StartModalAsync(BridgeModalKind kind, ViewportFramePoint point)
+    public async Task<BridgeViewportModalState?> StartModalAsync(BridgeModalKind kind, ViewportFramePoint point)
     {
         if (!_sink.IsPointerEditing)
         {
@@ -453,7 +452,7 @@ public sealed class ViewportPointerChannel
     /// entry, Backspace edits it, Enter confirms, Escape cancels; every key's
     /// send rides the same serialized round trips as pointer input.
     /// </summary>
-    public async S.Task HandleModalKeyAsync(ViewportModalKey key, bool shift)
+    public async Task HandleModalKeyAsync(ViewportModalKey key, bool shift)
     {
         if (_modal is not { } modal)
         {
@@ -493,7 +492,7 @@ public sealed class ViewportPointerChannel
     /// selection is not asserted for a modal edit (Unity keeps the target
     /// selected through it).
     /// </summary>
-    private async S.Task<BridgeViewportPointerResult?> ConfirmModalAsync(
+    private async Task<BridgeViewportPointerResult?> ConfirmModalAsync(
         ViewportFramePoint point, BridgePointerModifiers modifiers)
     {
         _pending = null;
@@ -619,7 +618,7 @@ public sealed class ViewportPointerChannel
     /// parked meanwhile rides with the next request instead of being
     /// overwritten or stranded.
     /// </summary>
-    private async S.Task PumpAsync()
+    private async Task PumpAsync()
     {
         try
         {
@@ -643,7 +642,7 @@ public sealed class ViewportPointerChannel
     /// <summary>
     /// Sends one wire message and shows its hover.
     /// </summary>
-    private async S.Task<BridgeViewportPointerResult?> SendAndShowAsync(
+    private async Task<BridgeViewportPointerResult?> SendAndShowAsync(
         BridgePointerKind kind, ViewportFramePoint point, BridgePointerModifiers modifiers)
     {
         var result = await SendSerializedAsync(kind, point, _gesture?.Button ?? 0, modifiers);
@@ -666,7 +665,7 @@ public sealed class ViewportPointerChannel
     /// <summary>
     /// Performs one round trip after every earlier one completes.
     /// </summary>
-    private S.Task<BridgeViewportPointerResult?> SendSerializedAsync(
+    private Task<BridgeViewportPointerResult?> SendSerializedAsync(
         BridgePointerKind kind, ViewportFramePoint point, int button, BridgePointerModifiers modifiers)
         => SerializedAsync(() => _sink.SendPointerAsync(kind, point, button, modifiers));
 
@@ -676,10 +675,10 @@ public sealed class ViewportPointerChannel
     /// releases. Callers that need completion order per-exchange await their
     /// own result rather than serialising through the return value.
     /// </summary>
-    private async S.Task<T?> SerializedAsync<T>(Func<S.Task<T?>> send) where T : class
+    private async Task<T?> SerializedAsync<T>(Func<Task<T?>> send) where T : class
     {
         var previous = _tail;
-        var signal = new S.TaskCompletionSource();
+        var signal = new TaskCompletionSource();
         _tail = signal.Task; // the next exchange waits for THIS one's reply
         try
         {
