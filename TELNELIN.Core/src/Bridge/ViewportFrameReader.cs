@@ -24,8 +24,8 @@ public sealed unsafe partial class ViewportFrameReader : IDisposable
     /// <summary>
     /// Counters are read at fixed byte offsets 32 and 40 of the shared mapping's header.
     /// </summary>
-    public long PublishedFrames => ReadInt64(32);
-    public long DroppedFrames => ReadInt64(40);
+    public long PublishedFrames => ReadInt64(ViewportFrameRing.PublishedFramesOffset);
+    public long DroppedFrames => ReadInt64(ViewportFrameRing.DroppedFramesOffset);
 
     private ViewportFrameReader(
         MemoryMappedFile mmf,
