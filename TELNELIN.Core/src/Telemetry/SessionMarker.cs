@@ -217,7 +217,7 @@ public sealed class SessionMarker
             TryDelete(WritingFile);
 
             // Retried briefly: a scanner or indexer may hold the file for a moment.
-            for (var attempt = 1; attempt <= 3; attempt++)
+            for (var attempt = 1; attempt <= DeleteAttempts; attempt++)
             {
                 if (TryDelete(_file))
                 {
@@ -226,7 +226,7 @@ public sealed class SessionMarker
                 }
                 // No sleep after the last attempt; at most two pauses of DeleteRetry, about 200 ms
                 // in all.
-                if (attempt < 3) Thread.Sleep(DeleteRetry);
+                if (attempt < DeleteAttempts) Thread.Sleep(DeleteRetry);
             }
 
             // Begin never ran, so there is no session id to record as clean.
