@@ -22,7 +22,7 @@ public static class UploadSettingEdits
         // Bias 1.0 is the default quality. Any other value is stored as an override.
         var entry = FindDecimationBias(biases, rendererPath);
         // 1.0 with a Hold outstanding stays an entry.
-        if (bias == 1.0)
+        if (bias == DecimationPresets.NeutralBias)
         {
             if (entry is null) return false;
             // Without a Hold, a 1.0 entry is redundant, so it is dropped.
@@ -53,7 +53,7 @@ public static class UploadSettingEdits
             if (entry is null)
             {
                 // A hold needs an entry to live on, so it is created at the default bias.
-                biases.Add(new DecimationBias { Path = rendererPath, QualityBias = 1.0, Hold = true });
+                biases.Add(new DecimationBias { Path = rendererPath, QualityBias = DecimationPresets.NeutralBias, Hold = true });
                 return true;
             }
             if (entry.Hold) return false;
@@ -62,7 +62,7 @@ public static class UploadSettingEdits
         // Clearing a hold that is absent is a no-op and reports no change.
         if (entry is null || !entry.Hold) return false;
         // The entry is kept only if it still carries a non-default bias.
-        if (entry.QualityBias == 1.0) biases.Remove(entry);
+        if (entry.QualityBias == DecimationPresets.NeutralBias) biases.Remove(entry);
         else entry.Hold = false;
         return true;
     }
@@ -82,7 +82,7 @@ public static class UploadSettingEdits
     {
         var entry = FindTextureBias(biases, rendererPath, slot);
         // Texture bias has no hold, so 1.0 always removes the entry.
-        if (bias == 1.0)
+        if (bias == TextureQualityPresets.NeutralBias)
         {
             if (entry is null) return false;
             biases.Remove(entry); return true;
@@ -113,7 +113,7 @@ public static class UploadSettingEdits
         var entry = FindSocketWeight(weights, path);
         // When owned is true, a 1.0 entry is kept or created, and it never reports a change just
         // because of the mark.
-        if (weight == 1.0 && !owned)
+        if (weight == SocketWeightPresets.NeutralWeight && !owned)
         {
             if (entry is null) return false;
             weights.Remove(entry); return true;
@@ -144,7 +144,7 @@ public static class UploadSettingEdits
     {
         var entry = FindPhysBoneWeight(weights, rootPath);
         // When handTuned is true, a 1.0 weight is stored rather than removed.
-        if (weight == 1.0 && !handTuned)
+        if (weight == PhysBoneWeightPresets.NeutralWeight && !handTuned)
         {
             if (entry is null) return false;
             weights.Remove(entry); return true;
