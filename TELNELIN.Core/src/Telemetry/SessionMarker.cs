@@ -357,7 +357,7 @@ public sealed class SessionMarker
     }
 
     private static PreviousSession Unreadable()
-        => new("unreadable", null, null, null, (long?)null, (bool?)null);
+        => new("unreadable", null, null, null, null, null);
 
     /// <summary>A word a build could have written: nonempty, at most 64 characters, ASCII letters
     /// and digits only. Version strings additionally allow '+', '-' and '.'.</summary>
