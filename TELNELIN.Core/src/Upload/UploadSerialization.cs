@@ -413,10 +413,9 @@ public static class UploadCause
     {
         // An unrecognised wire cause becomes Unknown rather than falling back to the detail text.
         // Detail is consulted only when no wire cause was given.
-        var cause = wireCause is not null
+        return wireCause is not null
             ? (All.Contains(wireCause) ? wireCause : Unknown)
             : FromDetail(detail) ?? Unknown;
-        return cause;
     }
 
     /// <summary>Phrases of transport error texts and the cause each one means, checked
