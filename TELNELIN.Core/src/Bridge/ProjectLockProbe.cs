@@ -5,7 +5,7 @@ namespace TELNELIN.Core.Bridge;
 
 /// <summary>
 /// One process holding a project open, in the shape the ownership vocabulary speaks:
-/// kind, and when known when it began (#44). Names live on the Unity surface, not here —
+/// kind, and when known when it began. Names live on the Unity surface, not here —
 /// <c>TELNELIN.Core</c> carries no launcher DTOs.
 /// </summary>
 /// <param name="ProcessId">The holder's pid.</param>
@@ -19,7 +19,7 @@ public sealed record ProjectLockHolder(
 /// <summary>
 /// Whether anything has a project open — the evidence behind "Unity is not running". A file on
 /// disk is not that evidence: Unity never deletes its lock file, the lock belongs to the process
-/// and is gone the instant the process is (#62).
+/// and is gone the instant the process is.
 /// </summary>
 [SupportedOSPlatform("windows")]
 public sealed class ProjectLockProbe : IProjectLockProbe

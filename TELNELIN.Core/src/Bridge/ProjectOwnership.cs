@@ -1,6 +1,6 @@
 namespace TELNELIN.Core.Bridge;
 
-/// <summary>Whether this editor serves this project folder — the identity rule every consumer inherits (#57).</summary>
+/// <summary>Whether this editor serves this project folder — the identity rule every consumer inherits.</summary>
 /// <remarks>
 /// The answering editor's project name is compared with the name of the project folder,
 /// ignoring case.

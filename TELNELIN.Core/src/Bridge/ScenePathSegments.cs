@@ -5,7 +5,7 @@ namespace TELNELIN.Core.Bridge;
 /// <summary>
 /// How one GameObject path names things. A path is segments joined on <c>/</c>, and every
 /// segment that holds a <c>#</c> or a backslash spells that character with a backslash.
-/// One operation for writers, one for readers: the whole family derives from this pair (#24).
+/// One operation for writers, one for readers: the whole family derives from this pair.
 /// </summary>
 public static class ScenePathSegments
 {
@@ -20,7 +20,7 @@ public static class ScenePathSegments
 
     /// <summary>
     /// The last segment as its clients read it: the '#N' index dropped, the backslash escaping
-    /// un-escaped — what hierarchy members and match results print (#49). A path whose reading
+    /// un-escaped — what hierarchy members and match results print. A path whose reading
     /// would be empty is kept verbatim.
     /// </summary>
     public static string Leaf(string path)
@@ -84,7 +84,7 @@ public static class ScenePathSegments
 
     /// <summary>
     /// Whether <paramref name="path"/> is the object at <paramref name="objectPath"/> or anything
-    /// under it — the rule that scopes warnings and compile errors to the instance under test (#17).
+    /// under it — the rule that scopes warnings and compile errors to the instance under test.
     /// The match is structural, on the segments: a prefix test alone would call
     /// <c>Sol_Decoy</c> within <c>Sol</c>.
     /// </summary>

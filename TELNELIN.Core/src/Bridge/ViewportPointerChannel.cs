@@ -50,7 +50,7 @@ public sealed class ViewportPointerChannel
     private ViewportPointerChannel.Gesture? _gesture;
 
     /// <summary>
-    /// The active modal transform (DOD 010-03): G/R/S, started from a local menu
+    /// The active modal transform: G/R/S, started from a local menu
     /// item. While set, pointer motion and clicks feed the modal session, not the
     /// gesture machine — so a modal that started from an <i>empty</i> selection
     /// genuinely claims the viewport without needing the bridge. Null when idle.
@@ -93,8 +93,8 @@ public sealed class ViewportPointerChannel
     }
 
     /// <summary>
-    /// The reach a selection click has with the bridge dormant (DOD 010-02
-    /// Milestone D, read from the committed DataStore by the editor host).
+    /// The reach a selection click has with the bridge dormant (read from the
+    /// committed DataStore by the editor host).
     /// </summary>
     public IViewportClickSink? ClickSink { get; set; }
 
@@ -107,8 +107,7 @@ public sealed class ViewportPointerChannel
     /// session preview or the committed scene lens resolves the press. A viewport
     /// press with neither does nothing and never reports handled, so the panel
     /// stays inert (husk editor, or a card nothing selects from — nothing to
-    /// preview there) and the context menu stays the default host Unity menu
-    /// (DOD 010-02 Milestones A/C/E hand back).
+    /// preview there) and the context menu stays the default host Unity menu.
     /// </summary>
     public bool TakesPress => _sink.IsPointerEditing || (ClickSink?.AcceptsClicks ?? false);
 
@@ -141,7 +140,7 @@ public sealed class ViewportPointerChannel
     /// latches when the click sink accepts clicks.
     ///
     /// <para>
-    /// While a modal is running (DOD 010-03) a primary press <i>confirms</i> it —
+    /// While a modal is running a primary press <i>confirms</i> it —
     /// the result is returned so the host applies the committed drag transform —
     /// and any other button cancels it.
     /// </para>
@@ -167,8 +166,8 @@ public sealed class ViewportPointerChannel
         {
             return null;
         }
-        // The editor yields the viewport only while Unity Editor is running
-        // (DOD 010, product directive): off, no bridge group is activated, no
+        // The editor yields the viewport only while Unity Editor is running:
+        // off, no bridge group is activated, no
         // press latches (its Up/Cancel would reach no one), and every port in
         // this panel is inert too. ClickOnly presses (a session preview or the
         // committed scene lens) keep their path — no bridge involved.
@@ -235,8 +234,7 @@ public sealed class ViewportPointerChannel
     /// in-flight one may be as much as a frame old, so parking it would leave
     /// Unity's edit-rights report a frame behind) and its settled report is
     /// returned — how a press landing on open-plane white declines to its
-    /// menu instead of committing to a button that can never work (DOD
-    /// 010-02, Milestone E).
+    /// menu instead of committing to a button that can never work.
     /// </summary>
     public Task<BridgeViewportPointerResult?> MoveNowAsync(
         ViewportFramePoint point, BridgePointerModifiers modifiers)
@@ -280,7 +278,7 @@ public sealed class ViewportPointerChannel
 
         if (gesture.ClickOnly)
         {
-            // The session-preview path (DOD 010-02 Milestone C): a press never
+            // The session-preview path: a press never
             // dragged resolves through the click sink; releases judged as drags
             // leave the view as it was. No wire involved.
             if (!gesture.Dragged && gesture.Button == 0 && ClickSink is { } clicks)
@@ -302,8 +300,8 @@ public sealed class ViewportPointerChannel
 
         if (gesture.Consumed)
         {
-            // A drag's outcome is the manipulated Transform (DOD 010-02
-            // Milestone B): the host adopts and applies it in one call. Absent
+            // A drag's outcome is the manipulated Transform: the host
+            // adopts and applies it in one call. Absent
             // for suspended strokes and failures — the edit already happened
             // (or didn't) Unity-side, and the apply path idles on nulls.
             if (result?.Transform is { } drag)
@@ -337,8 +335,8 @@ public sealed class ViewportPointerChannel
     {
         if (_modal is { } modal)
         {
-            // Escape / right-click restores the first transform and dismisses
-            // (DOD 010-03); the modal answered instantly, so the walk is cheap.
+            // Escape / right-click restores the first transform and dismisses;
+            // the modal answered instantly, so the walk is cheap.
             _pending = null;
             EndModal();
             await SendSerializedAsync(BridgePointerKind.Cancel, modal.Anchor, 0, BridgePointerModifiers.None);
@@ -415,7 +413,7 @@ public sealed class ViewportPointerChannel
     }
 
     /// <summary>
-    /// Starts a modal transform (DOD 010-03): G/R/S, entered from a menu item.
+    /// Starts a modal transform: G/R/S, entered from a menu item.
     /// With no editable editor nothing starts, and the caller surfaces the
     /// card's refusal reason. Absorbs the current hover input and feeds the
     /// cursor as the modal's live delta until confirm/cancel.
@@ -651,8 +649,7 @@ public sealed class ViewportPointerChannel
             ShowHover(result.Hover);
 
             // A modal whose send is no longer consumed by the child ends here
-            // too; the channel follows rather than animating stale input
-            // (DOD 010-03).
+            // too; the channel follows rather than animating stale input.
             if (_modal is not null && !result.Consumed)
             {
                 EndModal();
@@ -719,7 +716,7 @@ public sealed class ViewportPointerChannel
         public ViewportFrameMapping Mapping { get; }
 
         /// <summary>
-        /// True for a session-preview gesture (DOD 010-02 Milestone C): no wire
+        /// True for a session-preview gesture: no wire
         /// traffic happens anywhere in the gesture — the release resolves
         /// through <see cref="IViewportClickSink"/> after the drag check.
         /// </summary>
@@ -747,7 +744,7 @@ public sealed class ViewportPointerChannel
     private const double ClickThresholdPixels = 6;
 
     /// <summary>
-    /// The local half of a running modal transform (DOD 010-03): the last
+    /// The local half of a running modal transform: the last
     /// action the panel asked — for the status cue, chosen axis, amount, space
     /// — while the child owns the live value. The typed text accumulates digits,
     /// at most one '.', and an optional leading '-'.
