@@ -1,7 +1,7 @@
 namespace TELNELIN.Core.Ledger;
 
 /// <summary>
-/// The answer to "if I roll this asset back, will its payload actually still be there to put back?" (#100)
+/// The answer to "if I roll this asset back, will its payload actually still be there to put back?"
 /// — the payload <c>Asset.Integrity</c> recorded, measured against what is there right now. Pure data;
 /// producers and surfaces live elsewhere, so an integrity check never needs an active Workspace.
 /// </summary>

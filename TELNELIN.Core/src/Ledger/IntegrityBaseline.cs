@@ -4,7 +4,7 @@ using TELNELIN.Core.Domain;
 namespace TELNELIN.Core.Ledger;
 
 /// <summary>
-/// The single place an asset's integrity payload is captured (ADR-033, v0.11.0): the payload's total
+/// The single place an asset's integrity payload is captured: the payload's total
 /// size and each file under it as seen on disk right now. <see cref="Capture"/> reads what is there at
 /// that moment — it is not a before/after comparison.
 /// </summary>
@@ -12,8 +12,7 @@ public static class IntegrityBaseline
 {
     /// <summary>
     /// <see cref="Capture"/> for callers where the baseline is decoration around an install that
-    /// otherwise succeeded: null rather than an exception when the payload cannot be read
-    /// (ADR-038 boundary a).
+    /// otherwise succeeded: null rather than an exception when the payload cannot be read.
     /// </summary>
     public static AssetIntegrity? TryCapture(string payloadPath)
     {
@@ -32,7 +31,7 @@ public static class IntegrityBaseline
     /// <summary>
     /// The payload at <paramref name="payloadPath"/> — its file, or every file under it — with a size and
     /// SHA-256 each. Ordinally sorted, so the baseline is stable and diffable. This is the only place an
-    /// <see cref="AssetIntegrity"/> is constructed (ADR-033).
+    /// <see cref="AssetIntegrity"/> is constructed.
     /// </summary>
     public static AssetIntegrity Capture(string payloadPath)
     {
@@ -70,9 +69,9 @@ public static class IntegrityBaseline
 
     /// <summary>
     /// Records the container the asset came from onto its <see cref="AssetIntegrity"/> —
-    /// <see cref="AssetIntegrity.ArchiveLength"/> and <see cref="AssetIntegrity.ArchiveSha256"/> (#181): hashing
+    /// <see cref="AssetIntegrity.ArchiveLength"/> and <see cref="AssetIntegrity.ArchiveSha256"/>: hashing
     /// the container is what <see cref="ArchiveFingerprint"/> compares, so the next import of the same
-    /// download replaces this asset's record under <c>--on-exists=replace</c> (v0.9.0, #160) instead of
+    /// download replaces this asset's record under <c>--on-exists=replace</c> instead of
     /// landing on top of it. A no-op when the container is no longer there — the baseline then simply
     /// carries no fingerprint.
     /// </summary>
@@ -95,10 +94,9 @@ public static class IntegrityBaseline
     }
 
     /// <summary>
-    /// The container fingerprint stamped onto an asset's integrity baseline (#181) — the length and
+    /// The container fingerprint stamped onto an asset's integrity baseline — the length and
     /// SHA-256 of the archive the asset was installed from — or null when no such container is recorded
-    /// (imported before v0.11.0, or an asset that was never installed from one). One place owns the rule
-    /// (ADR-027).
+    /// (imported before v0.11.0, or an asset that was never installed from one). One place owns the rule.
     /// </summary>
     public static (long Length, string Sha256)? ArchiveFingerprint(Asset asset)
     {
