@@ -12,7 +12,7 @@ namespace TELNELIN.Core.Upload;
 /// What the upload wizard will remove from the avatar(s) it writes: the planned shrink removal and the
 /// hidden-geometry removal, per selected avatar, plus the shipped toggles left on deliberately and
 /// any parameters the build can give back to the synced-parameter budget (
-/// <see cref="Parameters"/> — the freeable-budget idea, EPIC-009 O5). Planned once and handed to the
+/// <see cref="Parameters"/> — the freeable-budget idea). Planned once and handed to the
 /// wizard's removals page and then to the upload.
 /// </summary>
 public sealed record RemovalPlans(
@@ -21,13 +21,13 @@ public sealed record RemovalPlans(
     ShippedToggleExemptions Exemptions,
     FreeableParameters Freeable = null)
 {
-    /// <summary>Empty plans: upload nothing. Step A's wizard reduction uses this (bug 012).</summary>
+    /// <summary>Empty plans: upload nothing. Step A's wizard reduction uses this.</summary>
     public static RemovalPlans None { get; } = new(null, null, ShippedToggleExemptions.None);
 }
 
 /// <summary>
 /// Builds the upload removal plans from the Unity bridge — the <c>UploadCommands.RemovalPlansAsync</c>
-/// logic, lifted into Core so the wizard can plan the upload during Step A's mesh inspection (bug 012)
+/// logic, lifted into Core so the wizard can plan the upload during Step A's mesh inspection
 /// instead of only around publish. Bridge failures upload everything as-is.
 /// </summary>
 public static class RemovalPlanning
@@ -51,9 +51,9 @@ public static class RemovalPlanning
             var renderers = await bridge.ListBlendshapeStateAsync(root, cancellationToken).ConfigureAwait(false);
             var parts = await bridge.ListAvatarPartsAsync(root, cancellationToken).ConfigureAwait(false);
 
-            // Reactive rows drive shapes only through FxLayerEdits' "obsolete (menu off)" auto-flip
-            // (EPIC-013.1b / W4) — the renderer-side animation-traversal trick belongs to studio
-            // actors alone, on BOTH planning paths (bug 014).
+            // Reactive rows drive shapes only through FxLayerEdits' "obsolete (menu off)" auto-flip —
+            // the renderer-side animation-traversal trick belongs to studio
+            // actors alone, on BOTH planning paths.
             var traced = await bridge.TraceFxAbilitiesAsync(root, cancellationToken).ConfigureAwait(false);
             // The planners get the trace without reactive rows, while exemptions and freeable
             // parameters below still receive the full traced list.
@@ -73,7 +73,7 @@ public static class RemovalPlanning
                 var menu = await bridge.ListMenuItemsAsync(root, cancellationToken).ConfigureAwait(false);
                 exemptions = ShippedToggleExemptions.Compute(traced, menu.Items, hiddenPaths, movedPaths);
 
-                // EPIC-009 O5, freeable budget: parameters the build could GIVE BACK — ones it leaves
+                // Freeable budget: parameters the build could GIVE BACK — ones it leaves
                 // synced but acts on outside its planner scope (modular absorbed switches, hide-switch
                 // raw ops). Skipped when the avatar's layout read fails — freeing is an optimisation,
                 // and uploading as-is beats a planning hole.
@@ -116,7 +116,7 @@ public static class RemovalPlanning
     }
 
     /// <summary>
-    /// <paramref name="trace"/> minus reactive rows — what the planners read (O1): their renderer
+    /// <paramref name="trace"/> minus reactive rows — what the planners read: their renderer
     /// drive is the animation-traversal trick, which merely observes these rows and writes nothing;
     /// the parameter side still runs over the full trace.
     /// </summary>

@@ -13,7 +13,7 @@ using TELNELIN.Core.Telemetry;
 namespace TELNELIN.Core.Upload;
 
 /// <summary>
-/// The upload's shared-Blueprint question (docs/17 §3): the other projects in the catalog still carrying
+/// The upload's shared-Blueprint question: the other projects in the catalog still carrying
 /// the same <see cref="AvatarProject.BlueprintId"/> in a different Unity project. Projects in the same
 /// Unity project are not here: those are one avatar, not two avatars sharing an identity.
 /// <see cref="Others"/> are sorted by name so the wizard renders them deterministically.
@@ -23,7 +23,7 @@ public sealed record SharedBlueprintQuestion(
     IReadOnlyList<AvatarProject> Others);
 
 /// <summary>
-/// The three answers of the shared-Blueprint decision (docs/17 §3). Keep-updating is the safe default:
+/// The three answers of the shared-Blueprint decision. Keep-updating is the safe default:
 /// the project stays linked, and — because the other projects still carry the id — the trust check is
 /// vacuously satisfied (0.10.0 multi-trust extension). New-Blueprint severs the project from the shared
 /// identity: fresh id, fresh upload gate, its own history scope.
@@ -50,7 +50,7 @@ public interface ISharedBlueprintService
 }
 
 /// <summary>The shared-Blueprint question's service. Saves go through the committer — never the
-/// catalog directly (ADR-013 A9).</summary>
+/// catalog directly.</summary>
 public sealed class SharedBlueprintService : ISharedBlueprintService
 {
     private readonly IAvatarProjectRepository _projects;

@@ -38,7 +38,7 @@ public sealed record UploadPlan(bool DetailsOnly, UploadPlanReason Reason, IRead
 /// </summary>
 public static class UploadPlanner
 {
-    /// Whether the shown plan runs as the details-only upload (roadmap §6) rather than a full
+    /// Whether the shown plan runs as the details-only upload rather than a full
     /// build.
     /// <param name="shown">The tier the wizard settled on, null when nothing is uploaded yet.</param>
     /// <param name="rebuildTicked">Whether the creator asked for a fresh build anyway.</param>
@@ -84,8 +84,7 @@ public static class UploadPlanner
         // unsynced even when the build files are also unreadable.
         if (unsynced.Count > 0)
         {
-            // An item still waiting to reach the CDN must not stay on the details-only path
-            // (roadmap §6).
+            // An item still waiting to reach the CDN must not stay on the details-only path.
             return UploadPlan.Full(UploadPlanReason.Unsynced);
         }
 

@@ -6,7 +6,7 @@ using TELNELIN.Core.Storage;
 namespace TELNELIN.Core.Upload;
 
 /// <summary>
-/// The per-project records behind the avatar wizard's upload step (roadmap §4.30), sole owner of
+/// The per-project records behind the avatar wizard's upload step, sole owner of
 /// each.
 ///
 /// <para>Every write here names its subject and goes through the project committer, so each change
@@ -23,7 +23,7 @@ public sealed class UploadSettingsService(
     private readonly IProjectCommitter _committer = committer ?? new ProjectCommitter(projects, new ProjectHistories(), timeProvider);
 
     /// <summary>
-    /// The upload-time mesh decimation switch (roadmap §3, §4.30) -- reduce a mesh before it is
+    /// The upload-time mesh decimation switch -- reduce a mesh before it is
     /// sent.
     ///
     /// <para>Skipped when it changes nothing, because a no-op commit would rewrite the project for
@@ -59,7 +59,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The skinned-merge upload switch (roadmap §6) -- combines skinned meshes that share one
+    /// The skinned-merge upload switch -- combines skinned meshes that share one
     /// skeleton at upload.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
@@ -90,7 +90,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The audio-variant trim upload switch (roadmap §6).
+    /// The audio-variant trim upload switch.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
     /// <param name="enabled">The new value.</param>
@@ -105,7 +105,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The attachment-socket budget upload switch (roadmap §6 Sockets).
+    /// The attachment-socket budget upload switch.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
     /// <param name="enabled">The new value.</param>
@@ -120,7 +120,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The off-at-rest upload switch (roadmap §6).
+    /// The off-at-rest upload switch.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
     /// <param name="enabled">The new value.</param>
@@ -135,7 +135,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The skip-dormant PhysBones upload switch (roadmap §6).
+    /// The skip-dormant PhysBones upload switch.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
     /// <param name="enabled">The new value.</param>
@@ -150,7 +150,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The texture-compression upload switch (roadmap §6).
+    /// The texture-compression upload switch.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
     /// <param name="enabled">The new value.</param>
@@ -198,7 +198,7 @@ public sealed class UploadSettingsService(
     });
 
     /// <summary>
-    /// The decimation bias of one renderer (CLAUDE.md §4, Techniques).
+    /// The decimation bias of one renderer.
     /// </summary>
     public bool SetDecimationBias(Guid projectId, string rendererPath, double bias) => Edit(
         projectId,
@@ -218,7 +218,7 @@ public sealed class UploadSettingsService(
         project => UploadSettingEdits.ApplyDecimationHold(project.DecimationBiases, rendererPath, hold));
 
     /// <summary>
-    /// The texture tradeoff weight of one map slot (CLAUDE.md §4, Techniques).
+    /// The texture tradeoff weight of one map slot.
     /// </summary>
     /// <param name="projectId">The project whose record changes.</param>
     /// <param name="rendererPath">The renderer, by path.</param>
@@ -231,8 +231,7 @@ public sealed class UploadSettingsService(
         project => UploadSettingEdits.ApplyTextureBias(project.TextureBiases, rendererPath, slot, bias));
 
     /// <summary>
-    /// The physbone upload weight of one bone set and whether it has been deliberately set
-    /// (CLAUDE.md §4, Techniques).
+    /// The physbone upload weight of one bone set and whether it has been deliberately set.
     /// </summary>
     public bool SetPhysBoneWeight(Guid projectId, string rootPath, double weight, bool handTuned) => Edit(
         projectId,
@@ -241,7 +240,7 @@ public sealed class UploadSettingsService(
 
     /// <summary>
     /// The attachment-socket score of one absolute hierarchy path and whether it has been
-    /// deliberately set (CLAUDE.md §4, Techniques: Sockets).
+    /// deliberately set.
     /// </summary>
     public bool SetSocketWeight(Guid projectId, string path, double weight, bool owned) => Edit(
         projectId,

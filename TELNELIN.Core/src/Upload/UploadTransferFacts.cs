@@ -1,7 +1,7 @@
 namespace TELNELIN.Core.Upload;
 
 /// <summary>
-/// How a failed upload got as far as it did (<a href="Http/SPEC.md">SPEC.md</a> §A.7a–7b)
+/// How a failed upload got as far as it did
 /// -- the bundle's size class plus how far the creator's transfer got, as coarse classes rather
 /// than exact bytes and seconds.
 ///
@@ -12,14 +12,12 @@ namespace TELNELIN.Core.Upload;
 public sealed record UploadTransferFacts(string? BundleSizeClass, int? TransferSeconds, string? Bundle, bool? TransferStarted = null)
 {
     /// <summary>
-    /// The <see cref="Bundle" /> value for a failure that worked a fresh bundle
-    /// (<a href="Http/SPEC.md">SPEC.md</a> §A.7b).
+    /// The <see cref="Bundle" /> value for a failure that worked a fresh bundle.
     /// </summary>
     public const string Fresh = "fresh";
 
     /// <summary>
-    /// The <see cref="Bundle" /> value for a details-only failure, where no bundle was built
-    /// (<a href="Http/SPEC.md">SPEC.md</a> §A.10b).
+    /// The <see cref="Bundle" /> value for a details-only failure, where no bundle was built.
     /// </summary>
     public const string NoBundle = "none";
 
@@ -75,7 +73,7 @@ public sealed record UploadTransferFacts(string? BundleSizeClass, int? TransferS
     /// <summary>
     /// What to attach for a failure, given the already-resolved
     /// <paramref name="bundleSizeBytes"/> and how long ago the transfer began. For a details-only
-    /// failure (roadmap §6) no bundle was built, so <see cref="BundleSizeClass" /> stays absent,
+    /// failure no bundle was built, so <see cref="BundleSizeClass" /> stays absent,
     /// <see cref="TransferStarted" /> too, and <see cref="Bundle" /> is <see cref="NoBundle" />.
     /// </summary>
     /// <param name="detailsOnly">Whether the failure is a details-only upload's.</param>
