@@ -71,11 +71,11 @@ public sealed record AppSettings
     public bool ProblemContactOfferEnabled { get; init; } = true;
 
     /// <summary>Whether the first-run privacy prompt has been shown.</summary>
-    // bool flags load-default false — no initializer (INV-12).
+    // bool flags load-default false — no initializer.
     public bool PrivacyPromptSeen { get; init; }
 
     /// <summary>Whether the one-time onboarding wizard has been answered.</summary>
-    // bool flags load-default false — no initializer (INV-12).
+    // bool flags load-default false — no initializer.
     public bool OnboardingWizardSeen { get; init; }
 
     /// <summary>Whether the one-time Hub terms notice has been acknowledged.</summary>
