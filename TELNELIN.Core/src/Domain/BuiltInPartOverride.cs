@@ -20,20 +20,20 @@ public sealed class BuiltInPartOverride
 public static class BuiltInOverrideLists
 {
     /// <summary>Split the ordered overrides into the three lists Patch and BuiltInPartState take separately.</summary>
-    public static (List<string> Hidden, List<string> Shown, List<string> Restored) Split(
+    public static (List<string> Hidden, List<string> RestHidden, List<string> RestShown) Split(
         IEnumerable<BuiltInPartOverride> overrides)
     {
-        List<string> hidden = [], shown = [], restored = [];
+        List<string> hidden = [], restHidden = [], restShown = [];
         foreach (var o in overrides)
         {
             (o.Kind switch
             {
-                BuiltInPartOverrideKind.RestHidden => shown,
-                BuiltInPartOverrideKind.RestShown => restored,
+                BuiltInPartOverrideKind.RestHidden => restHidden,
+                BuiltInPartOverrideKind.RestShown => restShown,
                 _ => hidden,
             }).Add(o.Path);
         }
-        return (hidden, shown, restored);
+        return (hidden, restHidden, restShown);
     }
 
     /// <summary>The instance roots of applied outfits whose every listed part is hidden and that carry no override of their own.</summary>

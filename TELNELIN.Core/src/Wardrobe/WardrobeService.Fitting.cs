@@ -678,7 +678,7 @@ public sealed partial class WardrobeService : IWardrobeService
         IReadOnlyList<BridgeAvatarPart> parts,
         CancellationToken cancellationToken)
     {
-        var (hidden, shown, restored) = BuiltInOverrideLists.Split(project.BuiltInOverrides);
+        var (hidden, restHidden, restShown) = BuiltInOverrideLists.Split(project.BuiltInOverrides);
         // Roots of worn outfits that hide parts are added to the hidden list, so the instance
         // hides them too.
         hidden.AddRange(BuiltInOverrideLists.DeriveHiddenOutfitRoots(
@@ -686,7 +686,7 @@ public sealed partial class WardrobeService : IWardrobeService
             parts.Select(p => p.Path),
             project.AppliedOutfits.Select(o => o.InstanceName)));
         var result = await _bridge.SyncBuiltinOverridesAsync(
-            project.BaseInstanceName, hidden, shown, restored, cancellationToken).ConfigureAwait(false);
+            project.BaseInstanceName, hidden, restHidden, restShown, cancellationToken).ConfigureAwait(false);
         // The count is the number of rows the applied outcome changed; the caller bumps the
         // revision only when it is above zero.
         return BuiltInSyncOutcome.Apply(project, result, _journal).Count;
