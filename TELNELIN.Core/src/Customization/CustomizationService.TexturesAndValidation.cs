@@ -48,7 +48,7 @@ public sealed partial class CustomizationService : ICustomizationService
         return count;
     }
 
-    internal static bool cql<T>(IList<T> list, Func<T, bool> match)
+    internal static bool RemoveAny<T>(IList<T> list, Func<T, bool> match)
     {
         var changed = false;
         // Same backward walk as RemoveWhere, but it only reports whether anything was removed, not
@@ -71,7 +71,7 @@ public sealed partial class CustomizationService : ICustomizationService
     /// True only for a value that is present and is NaN or infinite. Null means the component was
     /// left unset and passes.
     /// </summary>
-    internal static bool cqn(double? v) => v != null && !double.IsFinite(v.Value);
+    internal static bool IsNonFinite(double? v) => v != null && !double.IsFinite(v.Value);
 
     /// <summary>Some but not all four tiling values are set; a tiling is sent only whole.</summary>
     private static bool PartialTiling(MaterialTextureEntry t)
@@ -312,7 +312,7 @@ public sealed partial class CustomizationService : ICustomizationService
 
         // Tiling components may be null, but any value given must be finite. Vectors, by contrast,
         // need all four components finite.
-        if (entry.Textures.Any(t => PartialTiling(t) || cqn(t.ScaleX) || cqn(t.ScaleY) || cqn(t.OffsetX) || cqn(t.OffsetY))
+        if (entry.Textures.Any(t => PartialTiling(t) || IsNonFinite(t.ScaleX) || IsNonFinite(t.ScaleY) || IsNonFinite(t.OffsetX) || IsNonFinite(t.OffsetY))
             || entry.Vectors.Any(v => string.IsNullOrEmpty(v.Name) || !double.IsFinite(v.X) || !double.IsFinite(v.Y) || !double.IsFinite(v.Z) || !double.IsFinite(v.W))
             || entry.KeywordsOn.Any(string.IsNullOrWhiteSpace) || entry.KeywordsOff.Any(string.IsNullOrWhiteSpace)
             || (entry.ShaderName is not null && entry.ShaderName.Length == 0)

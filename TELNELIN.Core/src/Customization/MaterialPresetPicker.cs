@@ -370,20 +370,20 @@ public static partial class MaterialPresetPicker
     /// matching kind first, else the same-named entry in the preset's lists.</summary>
     private sealed class SavedValues : ValueReader
     {
-        private MaterialPreset mmt;
-        public SavedValues(MaterialPreset preset) => mmt = preset;
+        private MaterialPreset _preset;
+        public SavedValues(MaterialPreset preset) => _preset = preset;
 
         public override double? Float(string property) =>
             (ControlFor(property, kind => kind is UnifiedControlKind.Toggle or UnifiedControlKind.Range or UnifiedControlKind.HdrIntensity)?.Value is { } bound
                 && double.IsFinite(bound) ? bound : (double?)null)
-            ?? mmt.Floats.FirstOrDefault(e => e is not null && string.Equals(e.Name, property, StringComparison.Ordinal) && double.IsFinite(e.Value))?.Value;
+            ?? _preset.Floats.FirstOrDefault(e => e is not null && string.Equals(e.Name, property, StringComparison.Ordinal) && double.IsFinite(e.Value))?.Value;
 
         public override string? Color(string property)
             => ControlFor(property, kind => kind == UnifiedControlKind.Color)?.Hex is { Length: > 0 } bound ? bound
-            : mmt.Colors.FirstOrDefault(e => e is not null && string.Equals(e.Name, property, StringComparison.Ordinal) && e.Hex.Length > 0)?.Hex;
+            : _preset.Colors.FirstOrDefault(e => e is not null && string.Equals(e.Name, property, StringComparison.Ordinal) && e.Hex.Length > 0)?.Hex;
 
-        public override double[]? Vector(string property) => VectorOf(mmt.Vectors, property);
-        public override double[]? Tiling(string property) => VectorOf(mmt.TextureTilings, property);
+        public override double[]? Vector(string property) => VectorOf(_preset.Vectors, property);
+        public override double[]? Tiling(string property) => VectorOf(_preset.TextureTilings, property);
 
         public override double? Intensity(string property) =>
             ControlFor(property, kind => kind == UnifiedControlKind.HdrIntensity)?.Value is { } bound
@@ -391,7 +391,7 @@ public static partial class MaterialPresetPicker
 
         public override LilRenderingMode? Mode()
         {
-            if (mmt.SourceFamily != ShaderFamily.LilToon) return null;
+            if (_preset.SourceFamily != ShaderFamily.LilToon) return null;
             // The stored value is a double, so it must be finite, whole and within int range
             // before the cast. A NaN or out-of-range double has no defined int conversion.
             // Enum.IsDefined then rejects integers that name no mode, so a corrupt preset yields
@@ -406,14 +406,14 @@ public static partial class MaterialPresetPicker
 
         private MaterialPresetControlValue? ControlFor(string property, Func<UnifiedControlKind, bool> kinds)
         {
-            foreach (var entry in mmt.Controls)
+            foreach (var entry in _preset.Controls)
             {
                 if (entry is null) continue;
                 // Entries whose module or control id is no longer known are skipped, not an error.
                 var module = UnifiedModules.All.FirstOrDefault(m => string.Equals(m.Id, entry.ModuleId, StringComparison.Ordinal));
                 var control = module?.Controls.FirstOrDefault(c => string.Equals(c.Id, entry.ControlId, StringComparison.Ordinal));
                 // The binding is resolved for the preset's own family, not the material's.
-                if (control?.For(mmt.SourceFamily) is { } binding && kinds(binding.Kind)
+                if (control?.For(_preset.SourceFamily) is { } binding && kinds(binding.Kind)
                     && string.Equals(binding.Property, property, StringComparison.Ordinal))
                     return entry;
             }

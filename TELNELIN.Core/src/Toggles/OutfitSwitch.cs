@@ -277,12 +277,12 @@ public static class OutfitSwitch
         // Only the parts the request still ticks for the base clothing
         IReadOnlyList<BuiltInPartOverride> hit = request.IncludeBaseClothing ? [.. HiddenBaseParts(project, union, request.Coverage)
             .Where(p => request.BaseParts?.Contains(p.Path) ?? true)] : Array.Empty<BuiltInPartOverride>();
-        var base0 = BaseClothingEntry(Entries(project));
+        var baseBefore = BaseClothingEntry(Entries(project));
         // The base clothing is kept when it gets new parts, or when it already holds a part that
         // is still ticked.
         var baseClothingNow = request.IncludeBaseClothing
-            && (hit.Count > 0 || (base0 is not null
-                && base0.PieceTargets.Any(p => request.BaseParts?.Contains(p.Path) ?? true)));
+            && (hit.Count > 0 || (baseBefore is not null
+                && baseBefore.PieceTargets.Any(p => request.BaseParts?.Contains(p.Path) ?? true)));
         // One Look plus the base clothing counts as two, so it is enough. Two Looks are enough
         // without the base clothing. A single Look alone throws.
         if (plan.Count + (baseClothingNow ? 1 : 0) < 2)
@@ -334,7 +334,7 @@ public static class OutfitSwitch
         // one.
         foreach (var row in clones) row.Entry!.Name = UniqueName(project, row.Entry.Page,
             row.Look.Name.Trim(), row.Entry);
-        int converted = 0, created2 = 0;
+        int addedCount = 0, adoptedCount = 0;
         var ended = new Dictionary<PlanRow, AbilityToggle>(ReferenceEqualityComparer.Instance);
         foreach (var row in plan)
         {
@@ -356,8 +356,8 @@ public static class OutfitSwitch
                 adopted.ExclusiveTag = ExclusiveTag;
                 adopted.SwitchRole = OutfitSwitchRole.Adopted;
                 ended[row] = adopted;
-                // created2 counts adopted toggles; converted counts newly made entries.
-                created2++;
+                // adoptedCount counts adopted toggles; addedCount counts newly made entries.
+                adoptedCount++;
                 continue;
             }
             var toggle = new AbilityToggle
@@ -373,7 +373,7 @@ public static class OutfitSwitch
             };
             project.Toggles.Add(toggle);
             ended[row] = toggle;
-            converted++;
+            addedCount++;
         }
         var baseEntry = BaseClothingEntry(Entries(project));
         if (baseClothingNow)
@@ -387,7 +387,7 @@ public static class OutfitSwitch
                     SwitchRole = OutfitSwitchRole.BaseClothing,
                 };
                 project.Toggles.Add(baseEntry);
-                converted++;
+                addedCount++;
             }
             // Pieces no longer ticked leave the base clothing, their rest hidden again
             var stale = baseEntry.PieceTargets
@@ -440,7 +440,7 @@ public static class OutfitSwitch
         // parts and tracked hides are checked against what is still held.
         SettleLeftPieces(project, heldBefore, LeftRest.Restore);
         RevertShippedParts(project);
-        return new OutfitSwitchResult(created, folder, converted, created2, forgotten, Entries(project));
+        return new OutfitSwitchResult(created, folder, addedCount, adoptedCount, forgotten, Entries(project));
     }
 
     // One row per Look. A Look naming an existing entry, or one that is more than a single whole

@@ -48,7 +48,7 @@ public sealed record PieceCoverage(
         ArgumentNullException.ThrowIfNull(pieces);
         if (StatedLayers is null) return SwitchDrive.Shown;
         var most = 0;
-        var bershe = 0;
+        var inverse = 0;
         foreach (var layer in StatedLayers)
         {
             var bound = pieces.Where(p => layer.ToggledObjects.Any(o => ScenePaths.Overlap(o, p))).ToList();
@@ -61,7 +61,7 @@ public sealed record PieceCoverage(
             if (layer.States is not null && !SwitchStates.DrivesShown(layer.States, bound)) return SwitchDrive.Backwards;
             switch (Exact(layer, bound))
             {
-                case SwitchDirection.Inverse: bershe++; break;
+                case SwitchDirection.Inverse: inverse++; break;
                 // A wrong direction counts as backwards only when the inventory can prove it;
                 // otherwise the layer is counted but neither inverse nor backwards.
                 case SwitchDirection.Wrong when ProvableBefore1600(layer): return SwitchDrive.Backwards;
@@ -69,7 +69,7 @@ public sealed record PieceCoverage(
         }
         // Inverted needs every counted layer to read inverse; with no bound layer at all, most is
         // zero and the result is shown.
-        return most > 0 && bershe == most ? SwitchDrive.Inverted : SwitchDrive.Shown;
+        return most > 0 && inverse == most ? SwitchDrive.Inverted : SwitchDrive.Shown;
     }
 
     /// <summary>

@@ -66,11 +66,11 @@ public static class ColorwaySiblings
         // Both AUTHORED and twins or not (view #1012). The pair COLOR_PREVIEW ships is Yuki Vai and STRIP of it - 76 of 82
         // paths shared, both shaped with hide-proof. Judging by twins wore STRIP through the proof for a character whose
         // prefab the old set never counted, and fought through View Requests #1002 for the following.
-        if (takenOff.RendererPaths is { } af && worn.RendererPaths is { } ah)
+        if (takenOff.RendererPaths is { } takenOffPaths && worn.RendererPaths is { } wornPaths)
         {
             // When both shapes carry their own renderer paths, those decide alone and the
             // detection's stored listings are never consulted, even if they would disagree.
-            return SameStructure(af, ah);
+            return SameStructure(takenOffPaths, wornPaths);
         }
 
         // Otherwise from the listings the library already holds (#1023).

@@ -201,7 +201,7 @@ namespace TELNELIN.Core.Wardrobe
         {
             // Runs only for assets that have a main scene and have not yet been scene-scanned with
             // SceneScan at 1 or above.
-            if (_packageScanner is null || asset.Detection is not { } detection0 || !detection0.HasSceneMain() || detection0.SceneScan >= 1)
+            if (_packageScanner is null || asset.Detection is not { } scanned || !scanned.HasSceneMain() || scanned.SceneScan >= 1)
             {
                 return;
             }
@@ -210,8 +210,8 @@ namespace TELNELIN.Core.Wardrobe
             {
                 return;
             }
-            var scenePath = detection0.MainScenePath;
-            var scenePackage = detection0.MainScenePackage;
+            var scenePath = scanned.MainScenePath;
+            var scenePackage = scanned.MainScenePackage;
 
             var measured = await Task.Run(() => _packageScanner.SceneRoots(files, scenePath, scenePackage, cancellationToken), cancellationToken).ConfigureAwait(false);
             // A null result means the scan gave no answer, so nothing is stamped and the next call
@@ -223,9 +223,9 @@ namespace TELNELIN.Core.Wardrobe
 
             // When the scene roots are absent from the payload, the roots already known are kept,
             // so "changed" comes out false.
-            var roots = measured.Absent ? SceneRootsOf(detection0) : measured.Roots;
-            var changed = !roots.SequenceEqual(SceneRootsOf(detection0), StringComparer.Ordinal);
-            Stamp(detection0);
+            var roots = measured.Absent ? SceneRootsOf(scanned) : measured.Roots;
+            var changed = !roots.SequenceEqual(SceneRootsOf(scanned), StringComparer.Ordinal);
+            Stamp(scanned);
 
             var current = _assets.Find(asset.Id);
             // The stored record is stamped only if its main scene path still matches the one
