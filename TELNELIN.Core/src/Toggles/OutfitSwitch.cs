@@ -90,7 +90,7 @@ public static class OutfitSwitch
         ArgumentNullException.ThrowIfNull(project);
         return Entries(project)
             .Where(t => t.Kind == ToggleKind.Toggle && t.SwitchRole != OutfitSwitchRole.BaseClothing)
-            .SelectMany(t => (IEnumerable<Guid>)t.TargetAssetIds)
+            .SelectMany(t => t.TargetAssetIds)
             .ToHashSet();
     }
 

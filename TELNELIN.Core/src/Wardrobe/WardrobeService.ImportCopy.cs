@@ -42,10 +42,9 @@ public sealed partial class WardrobeService : IWardrobeService
 
         var customPaths = ImportedPairsOf(importPath);
         var createdPaths = customPaths.Select(entry => entry.Item2).ToList();
-        var created = (IReadOnlyList<string>)createdPaths;
 
         var footprint = project.UnityProjectPath is not null
-            ? ImportFootprint.Measure(project.UnityProjectPath, created)
+            ? ImportFootprint.Measure(project.UnityProjectPath, createdPaths)
             : ImportFootprint.Unknown;
         // Older footprints for this project are dropped first, so only the latest import's
         // footprint is looked up by project plus import path.
@@ -68,7 +67,7 @@ public sealed partial class WardrobeService : IWardrobeService
 
         if (project.UnityProjectPath is { } stagingPath)
         {
-            ImportLedger.Record(stagingPath, packagePath, packageAssetId, footprint.Created, created);
+            ImportLedger.Record(stagingPath, packagePath, packageAssetId, footprint.Created, createdPaths);
         }
 
         if (project.UnityProjectPath is { } metaPath)

@@ -56,7 +56,7 @@ namespace TELNELIN.Core.Wardrobe
                 {
                     await EnsureCompanionImportedAsync(project, companion, progress, cancellationToken).ConfigureAwait(false);
                 }
-                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "LinkedCompanionsImported", (System.Collections.Generic.Dictionary<string, string>?)null);
+                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "LinkedCompanionsImported", null);
             }
             finally
             {
@@ -88,7 +88,7 @@ namespace TELNELIN.Core.Wardrobe
                 var companion = new CompanionImport(packageRelativePath, packagePath, probeAssetPath, StripRootsFor(packageRelativePath, asset.Detection, embedded), embedded);
                 await EnsureEditorAsync(project, progress, cancellationToken).ConfigureAwait(false);
                 await EnsureCompanionImportedAsync(project, companion, progress, cancellationToken).ConfigureAwait(false);
-                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "AssetPackageImported", (System.Collections.Generic.Dictionary<string, string>?)null);
+                _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "AssetPackageImported", null);
             }
             finally
             {
@@ -299,7 +299,7 @@ namespace TELNELIN.Core.Wardrobe
                 }
                 var list = new List<PayloadPackageFile>();
                 // Sorting ignores case, so every scan gets the same order on any file system.
-                list.AddRange(from file in Directory.EnumerateFiles(extracted, "*.unitypackage", SearchOption.AllDirectories).Order((System.Collections.Generic.IComparer<string>)StringComparer.OrdinalIgnoreCase)
+                list.AddRange(from file in Directory.EnumerateFiles(extracted, "*.unitypackage", SearchOption.AllDirectories).Order(StringComparer.OrdinalIgnoreCase)
                               select new PayloadPackageFile(file, Path.GetRelativePath(extracted, file)));
                 result = [.. list];
                 return result;

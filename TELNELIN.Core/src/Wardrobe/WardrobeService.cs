@@ -156,7 +156,7 @@ public sealed partial class WardrobeService : IWardrobeService
         var entryDetection = asset.Detection;
         // The scene roots are captured before the rescan so that a root picked against the old
         // scan can be mapped onto the new one.
-        var rootsBefore = entryDetection == null ? (IReadOnlyList<string>)Array.Empty<string>() : SceneRootsOf(entryDetection);
+        var rootsBefore = entryDetection == null ? Array.Empty<string>() : SceneRootsOf(entryDetection);
         await RefreshSceneScanAsync(asset, cancellationToken).ConfigureAwait(false);
         // Only a root the user picked is remapped; roots from other sources are taken as given.
         if (sceneRootSource == "picked") sceneRoot = RemapPickedRoot(sceneRoot, rootsBefore, asset.Detection);
