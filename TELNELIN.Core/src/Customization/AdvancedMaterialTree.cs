@@ -500,8 +500,7 @@ public static class AdvancedMaterialTree
             // Color". An empty label is returned as "", not null.
             if (attribute.StartsWith("Header(", StringComparison.Ordinal) && attribute.EndsWith(')'))
             {
-                var section = attribute[7..^1].Trim();
-                return section;
+                return attribute[7..^1].Trim();
             }
         }
 

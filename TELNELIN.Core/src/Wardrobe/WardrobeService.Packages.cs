@@ -251,16 +251,13 @@ namespace TELNELIN.Core.Wardrobe
         private static System.Collections.Generic.IReadOnlyList<string> SceneRootsOf(DetectionResult detection)
         {
             var main = detection.MainSceneRoot;
-            System.Collections.Generic.IReadOnlyList<string> result;
             // A non-empty main root wins outright; otherwise the candidate roots are used, copied
             // in their order, and the result may be empty.
             if (!(main is null || main.Length <= 0))
             {
-                result = [main];
-                return result;
+                return [main];
             }
-            result = [.. detection.CandidateSceneRoots];
-            return result;
+            return [.. detection.CandidateSceneRoots];
         }
 
         /// <summary>
@@ -287,35 +284,30 @@ namespace TELNELIN.Core.Wardrobe
         private static System.Collections.Generic.IReadOnlyList<PayloadPackageFile> PayloadPackagesOf(TELNELIN.Core.Domain.Asset asset)
         {
             var extracted = asset.ExtractedPath;
-            System.Collections.Generic.IReadOnlyList<PayloadPackageFile> result;
             if (extracted is not null)
             {
                 // A set extraction path that is missing gives no packages; the code does not fall
                 // back to the archive.
                 if (!Directory.Exists(extracted))
                 {
-                    result = Array.Empty<PayloadPackageFile>();
-                    return result;
+                    return Array.Empty<PayloadPackageFile>();
                 }
                 var list = new List<PayloadPackageFile>();
                 // Sorting ignores case, so every scan gets the same order on any file system.
                 list.AddRange(from file in Directory.EnumerateFiles(extracted, "*.unitypackage", SearchOption.AllDirectories).Order(StringComparer.OrdinalIgnoreCase)
                               select new PayloadPackageFile(file, Path.GetRelativePath(extracted, file)));
-                result = [.. list];
-                return result;
+                return [.. list];
             }
             else
             {
                 var archive = asset.ArchivePath;
                 if (archive is null || !File.Exists(archive))
                 {
-                    result = Array.Empty<PayloadPackageFile>();
-                    return result;
+                    return Array.Empty<PayloadPackageFile>();
                 }
                 // Without an extraction the archive itself is the package, named by its main scene
                 // package or else by its file name.
-                result = [new PayloadPackageFile(archive, asset.Detection?.MainScenePackage ?? Path.GetFileName(archive))];
-                return result;
+                return [new PayloadPackageFile(archive, asset.Detection?.MainScenePackage ?? Path.GetFileName(archive))];
             }
         }
         public System.Collections.Generic.IReadOnlyList<EmbeddedPackageDecision> PlanEmbeddedPackages(System.Guid projectId, System.Guid assetId)

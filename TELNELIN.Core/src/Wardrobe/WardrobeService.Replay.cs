@@ -497,8 +497,7 @@ public sealed partial class WardrobeService : IWardrobeService
         {
             // Ordinal-ignore-case comparison keeps lookups consistent with the guid set used
             // elsewhere.
-            IReadOnlySet<string> none = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            return none;
+            return new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         }
         return TELNELIN.Core.Import.AssemblyDefinitions.ProjectGuids(path);
     }
