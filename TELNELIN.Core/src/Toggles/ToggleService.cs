@@ -411,7 +411,7 @@ public sealed partial class ToggleService : IToggleService
             }
         }
         // Unmeasured budget: zero used bits against a fixed cap of 256.
-        return new ToggleBudget(0, projected, 256, false);
+        return new ToggleBudget(0, projected, ParameterBudget.DefaultMaxBits, false);
     }
 
     public async Task<ToggleSyncResult> SyncAsync(Guid projectId, IProgress<ToggleStage>? progress = null, bool adoptOnly = false, CancellationToken cancellationToken = default)
@@ -796,7 +796,7 @@ public sealed partial class ToggleService : IToggleService
                 ["usedBits"] = (parameters?.UsedBits ?? 0).ToString(System.Globalization.CultureInfo.InvariantCulture),
                 ["projectedToggleBits"] = projectedCost.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 ["buildTimeBits"] = ParameterBudget.BuildTimeBits(reads.Items, OutfitSwitch.LiftedParts(project, false)).ToString(System.Globalization.CultureInfo.InvariantCulture),
-                ["maxBits"] = (parameters?.MaxBits ?? 256).ToString(System.Globalization.CultureInfo.InvariantCulture),
+                ["maxBits"] = (parameters?.MaxBits ?? ParameterBudget.DefaultMaxBits).ToString(System.Globalization.CultureInfo.InvariantCulture),
             });
         return denied;
     }

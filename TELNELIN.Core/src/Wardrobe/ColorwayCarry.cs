@@ -710,7 +710,7 @@ public static class ColorwayCarry
         }
         // The parameter cost is checked only when a toggle was inserted. Updates to existing
         // toggles are not checked here.
-        bool overBudget = inserted > 0 && ParameterBudget.ProjectedCost(project.Toggles) > 256;
+        bool overBudget = inserted > 0 && ParameterBudget.ProjectedCost(project.Toggles) > ParameterBudget.DefaultMaxBits;
         return new ColorwayAbilityResult(adopted, inserted, refused, withheld, overBudget, droppedPieces, restsDropped);
     }
 

@@ -186,7 +186,7 @@ public sealed class PrefabStructureBackfill(
             ];
             // Marks the decision as scanned so Needs stops asking, unless the fingerprint below
             // changes later.
-            storedDetection.StructureScan = 1;
+            storedDetection.StructureScan = DetectionResult.CurrentStructureScan;
             // Empty means settled for good. Otherwise the fingerprint of the readable packages is
             // stored, and a different set on disk later makes Needs true again.
             storedDetection.StructurePackages =
@@ -212,7 +212,7 @@ public sealed class PrefabStructureBackfill(
     private static bool Needs(Asset asset, DetectionResult detection) =>
         detection.CandidatePrefabPaths.Count(path => !detection.IsFullAvatarPrefab(path)) >= 2
         && (detection.StructureScan
-                < 1
+                < DetectionResult.CurrentStructureScan
             || (detection.StructurePackages.Length > 0
                 && !string.Equals(
                     detection.StructurePackages,

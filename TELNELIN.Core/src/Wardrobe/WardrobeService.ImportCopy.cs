@@ -147,7 +147,7 @@ public sealed partial class WardrobeService : IWardrobeService
         // the editor sends it, and otherwise from the number of errors received.
         var failure = new WardrobeCompileFailure(
             packagePath,
-            [.. response.Errors.Take(8)],
+            [.. response.Errors.Take(WardrobeCompileFailure.MaxNamedErrors)],
             response.CompileErrors ?? response.Errors.Count,
             footprint.Created)
         {
@@ -270,7 +270,7 @@ public sealed partial class WardrobeService : IWardrobeService
     private async Task RemoveProbeAsync(string probe)
     {
         BridgeException? last = null;
-        for (var attempt = 0; attempt < 3; attempt++)
+        for (var attempt = 0; attempt < ProbeDeleteAttempts; attempt++)
         {
             try
             {

@@ -81,7 +81,7 @@ public sealed partial class WardrobeService : IWardrobeService
             {
                 return await _bridge.ImportPackageAsync(importPath, cancellationToken).ConfigureAwait(false);
             }
-            catch (BridgeException ex) when (ex.Code == BridgeErrorCode.DialogBlocked && attempt < 3)
+            catch (BridgeException ex) when (ex.Code == BridgeErrorCode.DialogBlocked && attempt < MaxResendAttempts)
             {
                 held = ex;
             }
@@ -334,7 +334,7 @@ public sealed partial class WardrobeService : IWardrobeService
             var ledger = await _bridge.ListCompileErrorsAsync(cancellationToken).ConfigureAwait(false);
             // Only the first 8 errors are carried for display; the full list and count are kept
             // separately.
-            errors = [.. ledger.Errors.Take(8)];
+            errors = [.. ledger.Errors.Take(WardrobeCompileFailure.MaxNamedErrors)];
             count = ledger.CompileErrors;
             allNamed = ledger.Errors;
         }

@@ -158,7 +158,7 @@ namespace TELNELIN.Core.Wardrobe
             // Skips when no package scanner is set, when nothing was detected, or when this
             // asset's package scan is already at version 2 or higher, so a payload is rescanned at
             // most once per version.
-            if (_packageScanner is null || asset.Detection is not { PackageScan: < 2 })
+            if (_packageScanner is null || asset.Detection is not { PackageScan: < DetectionResult.CurrentPackageScan })
             {
                 return;
             }
@@ -181,7 +181,7 @@ namespace TELNELIN.Core.Wardrobe
             asset.Detection.AssemblyDefinitionGuids = new List<string>(scan.AssemblyDefinitionGuids);
             // The stamp is set only after all three lists are written, so a cancelled scan leaves
             // the asset marked for rescanning.
-            asset.Detection.PackageScan = 2;
+            asset.Detection.PackageScan = DetectionResult.CurrentPackageScan;
 
             // The stored record can be a different object from the asset passed in, so it is
             // updated and saved separately; an asset no longer in the library is only updated in
@@ -192,7 +192,7 @@ namespace TELNELIN.Core.Wardrobe
                 detection.ReferencedPackageIds = new List<string>(scan.PackageIds);
                 detection.EmbeddedPackages = new List<EmbeddedPackage>(scan.EmbeddedPackages);
                 detection.AssemblyDefinitionGuids = new List<string>(scan.AssemblyDefinitionGuids);
-                detection.PackageScan = 2;
+                detection.PackageScan = DetectionResult.CurrentPackageScan;
                 _assets.Upsert(current);
             }
             _journal?.Record(TELNELIN.Core.Telemetry.JournalEventKind.Milestone, "PayloadPackagesRescanned", new System.Collections.Generic.Dictionary<string, string> { ["packages"] = onDisk.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["count"] = scan.PackageIds.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), ["embedded"] = scan.EmbeddedPackages.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) });
@@ -201,7 +201,7 @@ namespace TELNELIN.Core.Wardrobe
         {
             // Runs only for assets that have a main scene and have not yet been scene-scanned with
             // SceneScan at 1 or above.
-            if (_packageScanner is null || asset.Detection is not { } scanned || !scanned.HasSceneMain() || scanned.SceneScan >= 1)
+            if (_packageScanner is null || asset.Detection is not { } scanned || !scanned.HasSceneMain() || scanned.SceneScan >= DetectionResult.CurrentSceneScan)
             {
                 return;
             }

@@ -346,8 +346,8 @@ public sealed partial class WardrobeService : IWardrobeService
             // Any asset that is missing, not yet scanned to level 2 when _packageScanner is set, or that
             // references 32 or more packages makes the whole answer null (unknown) rather than
             // partial.
-            if (d == null || (_packageScanner is not null && d.PackageScan < 2)
-                || d.ReferencedPackageIds.Count >= 32)
+            if (d == null || (_packageScanner is not null && d.PackageScan < DetectionResult.CurrentPackageScan)
+                || d.ReferencedPackageIds.Count >= DetectionResult.MaxReferencedPackageIds)
                 return null;
             unrepairable.Add(PayloadPackagePolicy.PlanFor(d, _versions, projectAssemblyGuids: null));
         }
