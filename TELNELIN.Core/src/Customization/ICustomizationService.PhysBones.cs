@@ -3,7 +3,7 @@ using TELNELIN.Core.Domain;
 
 namespace TELNELIN.Core.Customization;
 
-/// <summary>Phase 7: applies PhysBone selections into the project's Unity project
+/// <summary>Applies PhysBone selections into the project's Unity project
 /// as real components, additions first then per-guid toggles. Mirrors the base
 /// services' progress and state-invalidation rules exactly: the Unity editor
 /// launches (or is confirmed running) first, verification runs through the

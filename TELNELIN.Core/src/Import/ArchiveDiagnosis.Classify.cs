@@ -4,7 +4,7 @@ using TELNELIN.Core.Setup;
 namespace TELNELIN.Core.Import;
 
 // Reading the container - which format answered, and whether the part TELNELIN cannot read is something it
-// could in principle handle once released (ADR-036 v1.0.0).
+// could in principle handle once released.
 internal static partial class ArchiveDiagnosis
 {
     // Entry methods TELNELIN cannot decompress at all. SharpCompress reports an entry with any of these
@@ -102,7 +102,7 @@ internal static partial class ArchiveDiagnosis
         path,
         FileMode.Open,
         FileAccess.Read,
-        FileShare.ReadWrite | FileShare.Delete); // the archive-in-use case still boundary-C (#145)
+        FileShare.ReadWrite | FileShare.Delete); // the archive-in-use case still boundary-C
 
     private static bool ZipEndsEarly(FileStream stream)
     {
@@ -112,7 +112,7 @@ internal static partial class ArchiveDiagnosis
 
         // No central directory anywhere near the end. Which it was is the thing to say: truncated out
         // of the download is not damaged on disk, so the boundary that hands work to the operator is
-        // wrong for it (ADR-036 (v1.0.0)). The directory walk runs only once the cheap search has
+        // wrong for it. The directory walk runs only once the cheap search has
         // already failed; it can still meet a first bad patch and answer corrupt truthfully.
         Span<byte> header = stackalloc byte[ZipCentralHeaderLength];
         var length = stream.Length;
@@ -224,7 +224,7 @@ internal static partial class ArchiveDiagnosis
         return table;
     }
 
-    // The checksum .7z stores in front of its start header (ADR-043).
+    // The checksum .7z stores in front of its start header.
     private static uint Crc32(ReadOnlySpan<byte> data)
     {
         var value = uint.MaxValue;

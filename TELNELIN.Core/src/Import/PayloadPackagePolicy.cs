@@ -5,7 +5,7 @@ namespace TELNELIN.Core.Import;
 
 /// <summary>
 /// The policy that decides which VPM packages a storefront build needs but
-/// does not ship (DEVELOPMENT.md §8.4.5).
+/// does not ship.
 ///
 /// A payload carries its assets and their scripts but none of the packages
 /// they build on. The policy resolves the referenced package ids against the
@@ -28,7 +28,7 @@ public static class PayloadPackagePolicy
     /// The VPM packages a build of this asset needs beyond what ships with it.
     /// A referenced package the toolchain already provides is left to the
     /// toolchain; every other referenced package is installed at its pin, or
-    /// named as unresolved when no pin is known (§8.4.5).
+    /// named as unresolved when no pin is known.
     /// </summary>
     /// <remarks>
     /// The payload's embedded packages add to the plan: one with a known pin

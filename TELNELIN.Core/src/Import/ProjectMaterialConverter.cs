@@ -5,7 +5,7 @@ using TELNELIN.Core.Storage;
 namespace TELNELIN.Core.Import;
 
 /// <summary>
-/// Converts a project's UTS2 materials to lilToon (§8.4.8).
+/// Converts a project's UTS2 materials to lilToon.
 ///
 /// A material is converted only when its shader is recognised as UTS2, so a
 /// material already converted matches nothing and a later pass finds no work.

@@ -8,7 +8,7 @@ public static class ProjectPackages
 
     /// <summary>
     /// A project's packages, read from manifest.json, vpm-manifest.json and
-    /// Packages (§8.4.5): every installed package's folder name, its declared
+    /// Packages: every installed package's folder name, its declared
     /// name, and every id the two manifests list.
     /// 
     /// Null unless the project is readable in full: the caller declines rather

@@ -2,7 +2,7 @@ namespace TELNELIN.Core.Import;
 
 /// <summary>
 /// The public-package classifier package ids are filtered through before
-/// they are offered (DEVELOPMENT.md §8.4.5).
+/// they are offered.
 ///
 /// An id counts as public when it is well formed and either starts with a
 /// known publisher prefix or is one of the known exact ids.
@@ -10,7 +10,7 @@ namespace TELNELIN.Core.Import;
 public static class PublicPackageIds
 {
     /// <summary>
-    /// Publisher prefixes of packages treated as public (§8.4.5). An id must
+    /// Publisher prefixes of packages treated as public. An id must
     /// be longer than its prefix to match.
     /// </summary>
     private static readonly string[] PublisherPrefixes =
@@ -22,7 +22,7 @@ public static class PublicPackageIds
     ];
 
     /// <summary>
-    /// Exact ids of public packages with no shared publisher prefix (§8.4.5).
+    /// Exact ids of public packages with no shared publisher prefix.
     /// </summary>
     private static readonly HashSet<string> ExactIds = new(StringComparer.Ordinal)
     {

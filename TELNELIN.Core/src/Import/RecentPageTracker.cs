@@ -3,7 +3,7 @@ using TELNELIN.Core.Domain;
 namespace TELNELIN.Core.Import;
 
 /// <summary>
-/// The in-memory recent-pages store (§9.3.3).
+/// The in-memory recent-pages store.
 /// Page metadata only; one entry per store and product id, compared
 /// case-insensitively, ordered oldest-first and capped at Capacity entries.
 /// </summary>

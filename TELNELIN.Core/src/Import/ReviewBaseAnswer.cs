@@ -3,7 +3,7 @@ using TELNELIN.Core.Domain;
 namespace TELNELIN.Core.Import;
 
 /// <summary>
-/// The base question's answer (DEVELOPMENT.md §9.5.4.2): the slug an import
+/// The base question's answer: the slug an import
 /// will stamp, and the choice that produced it. Choice is carried beside the
 /// slug because an empty slug can come from more than one choice.
 /// </summary>
@@ -17,7 +17,7 @@ public readonly record struct ReviewBaseAnswer(ReviewBaseChoice Choice, string? 
 
     /// <summary>
     /// No answer given; the answer for a Base whose slug is universal or
-    /// cannot be settled from the candidates (§8.4.2).
+    /// cannot be settled from the candidates.
     /// </summary>
     public static ReviewBaseAnswer Unanswered { get; } = new(ReviewBaseChoice.Unanswered);
 
@@ -39,7 +39,7 @@ public readonly record struct ReviewBaseAnswer(ReviewBaseChoice Choice, string? 
     public static bool OffersDetectedBases(DetectionResult? verdict, AssetCategory? category) =>
         category != AssetCategory.Base && Candidates(verdict).Count > 1;
 
-    /// <summary>A fresh verdict is authoritative (§16.1.4.9).</summary>
+    /// <summary>A fresh verdict is authoritative.</summary>
     public static ReviewBaseAnswer ForReview(DetectionResult verdict, AssetCategory? category)
     {
         ArgumentNullException.ThrowIfNull(verdict);

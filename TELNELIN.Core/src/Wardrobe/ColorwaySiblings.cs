@@ -8,8 +8,8 @@ namespace TELNELIN.Core.Wardrobe;
 /// Yuki_Prefab + Yuki_Scene). They are two packages for ONE person, and everything that keeps that person TIDY rests on
 /// spotting the pair - Take-off of a sibling cannot strip the clothing an Apply worked into that body (that is how Yuki's
 /// shoes survived a SNOW Take-off), and a second avatar identified as "your existing one" through a colorway is missed
-/// too (view #1002). Their shape is IDENTICAL - same parts, same colliders, same struck-ness; only materials and
-/// textures differ - which tells a retexture apart from a Clone outfit, whose shape is the clothes (view #1011). The
+/// too. Their shape is IDENTICAL - same parts, same colliders, same struck-ness; only materials and
+/// textures differ - which tells a retexture apart from a Clone outfit, whose shape is the clothes. The
 /// scene-tree step of the proof is not here (it needs a Unity project); --hide-proof asked who owns which colliders.
 /// </summary>
 public static class ColorwaySiblings
@@ -17,7 +17,7 @@ public static class ColorwaySiblings
     /// <summary>
     /// The slice of a wardrobe asset that tells two AUTHORED packages apart: WHICH AVATAR the package is and WHAT IT IS
     /// SHAPED LIKE. Its own type, not the detection: detection identifies a package in the library, while candidate
-    /// REVIEW (#1002) works on packages that have never been extracted there.
+    /// REVIEW works on packages that have never been extracted there.
     /// </summary>
     public sealed record Shape(string PrefabPath, IReadOnlyCollection<string>? RendererPaths = null);
 
@@ -26,8 +26,8 @@ public static class ColorwaySiblings
 
     /// <summary>
     /// An "# hide-proof:" entry holds a renderer the asset ships struck yet can no longer be laid among the bone paths - the
-    /// renderer OFF the avatar (view #1009). Under the "#" namespace it can never equal a real Bridge path, so an entry that
-    /// is no longer shared for a species too damaged to lay (view #1010) cannot make a package's shape look like another's.
+    /// renderer OFF the avatar. Under the "#" namespace it can never equal a real Bridge path, so an entry that
+    /// is no longer shared for a species too damaged to lay cannot make a package's shape look like another's.
     /// </summary>
     private const string UnplacedHidePrefix = "#hide:";
 
@@ -35,13 +35,13 @@ public static class ColorwaySiblings
     /// A siblings EDGE: the two people are the same-named avatar, because two avatars sat under spines - one a prefab,
     /// one a scene - and that was all the evidence the old prefab-only rule used. Then two packages for one avatar but
     /// WITHOUT those folders, exactly what reviewing and installing a candidate produces, are the same person at a
-    /// stretch, and its siblings went blind (#1002). What still rules out one avatar shipping twice is that the first
+    /// stretch, and its siblings went blind. What still rules out one avatar shipping twice is that the first
     /// rule cannot connect two full avatars.
     ///
-    /// The shape rule connects them (view #1011). An AUTHORED avatar body and a retexture of it (Yuki SNOW against Yuki
+    /// The shape rule connects them. An AUTHORED avatar body and a retexture of it (Yuki SNOW against Yuki
     /// Vai) ship the same parts, the same colliders and the same struck-ness - 171 of 176 shared, 97% - while STRIP's
     /// --hide-proof structures for a character and its bundled clothes, though they share 76 paths, have each one to
-    /// themselves (View Requests.md #1002). Two avatars of ONE prefab ship the same sockets but named armature chains
+    /// themselves. Two avatars of ONE prefab ship the same sockets but named armature chains
     /// before their hash suffixes and bind meshes to different bones, so they take the NAMED route instead.
     /// </summary>
     /// <remarks>
@@ -58,14 +58,14 @@ public static class ColorwaySiblings
         ArgumentNullException.ThrowIfNull(worn);
 
         // The SAME PACKAGE twice is not a sibling, it is the same package - nothing to detach - and reading it as one
-        // would empty CandidatePrefabPackages and abort the install (#985). That includes a shape that names ITSELF: the
-        // shape rule's first stop is that both packages ship the same parts, and view #1011 would otherwise make a
+        // would empty CandidatePrefabPackages and abort the install. That includes a shape that names ITSELF: the
+        // shape rule's first stop is that both packages ship the same parts, and the shape rule would otherwise make a
         // package its own colorway.
         if (string.Equals(takenOff.PrefabPath, worn.PrefabPath, StringComparison.Ordinal)) return false;
 
-        // Both AUTHORED and twins or not (view #1012). The pair COLOR_PREVIEW ships is Yuki Vai and STRIP of it - 76 of 82
+        // Both AUTHORED and twins or not. The pair COLOR_PREVIEW ships is Yuki Vai and STRIP of it - 76 of 82
         // paths shared, both shaped with hide-proof. Judging by twins wore STRIP through the proof for a character whose
-        // prefab the old set never counted, and fought through View Requests #1002 for the following.
+        // prefab the old set never counted.
         if (takenOff.RendererPaths is { } takenOffPaths && worn.RendererPaths is { } wornPaths)
         {
             // When both shapes carry their own renderer paths, those decide alone and the
@@ -73,7 +73,7 @@ public static class ColorwaySiblings
             return SameStructure(takenOffPaths, wornPaths);
         }
 
-        // Otherwise from the listings the library already holds (#1023).
+        // Otherwise from the listings the library already holds.
         var a = detection?.StructureFor(takenOff.PrefabPath);
         // Both sides must have a stored structure; if either prefab has none in the detection, the
         // pair is not treated as siblings.
@@ -88,7 +88,7 @@ public static class ColorwaySiblings
     }
 
     /// <summary>
-    /// The parent-relative shape, and whether two packages have it - one from the listing, one from reading them (#1023).
+    /// The parent-relative shape, and whether two packages have it - one from the listing, one from reading them.
     /// </summary>
     public static bool SameStructure(IReadOnlyCollection<string> a, IReadOnlyCollection<string> b)
     {
@@ -119,16 +119,16 @@ public static class ColorwaySiblings
 
     /// <summary>
     /// The parent-relative structure of the distinct renderers among one prefab's colliders. Stored, not derived, so two
-    /// people's views can differ exactly where they should (#1002) - and equal where they must: both list the generic
+    /// people's views can differ exactly where they should - and equal where they must: both list the generic
     /// face and marker constraints as "# unplaced bone path", which is how AUTHORED colorway siblings are told apart from
-    /// STRIP's clothes bundled in the same character (View Requests #1009).
+    /// STRIP's clothes bundled in the same character.
     /// </summary>
     public static IReadOnlyCollection<string> StructureOf(IReadOnlyList<BridgeAvatarPart> parts)
     {
         // A null list is rejected; an empty list yields an empty structure, which SameStructure
         // never matches.
         ArgumentNullException.ThrowIfNull(parts);
-        // Ordered, not a set: the report FED THE HOT PATH (view #1019). Fingerprint now renders the structure in the
+        // Ordered, not a set: the report FED THE HOT PATH. Fingerprint now renders the structure in the
         // listing's pinned order, so with the set straddling the fast page's cut the permanent print flipped between
         // listings of the SAME library - 68 wardrobe pins and every bust verdict dropped, four renders a tab.
         IReadOnlyCollection<string> paths = [.. parts.GroupBy(p => ScenePathSegments.BaseName(ScenePathSegments.First(p.Path)), StringComparer.Ordinal)
@@ -141,21 +141,21 @@ public static class ColorwaySiblings
 
     /// <summary>
     /// What a renderer SAYS about itself. An armature ships THE SAME mesh names both authored and struck, so the name no
-    /// longer says whether the author left it in - and reading it did, for every person, at every timing (#850 tested every
-    /// detection, view #1014). Read NOW the activity tells StructureOf what the renderer is; root activity does not tell me
+    /// longer says whether the author left it in - and reading it did, for every person, at every timing (every
+    /// detection was tested). Read NOW the activity tells StructureOf what the renderer is; root activity does not tell me
     /// what the renderer says, and a bundled clothes bone hung on an authored chain travels UNDER the authored root while
-    /// strip's --hide-proof for that character names it: 170 captured pairs, one split (#1009). One tab's colour-on edit then
-    /// unclaimed an authored hide for every OTHER TAB of its person (#1064): the "taken off" half of an authored struck pair.
+    /// strip's --hide-proof for that character names it: 170 captured pairs, one split. One tab's colour-on edit then
+    /// unclaimed an authored hide for every OTHER TAB of its person: the "taken off" half of an authored struck pair.
     /// What the renderer SAYS about itself: the paths whose authored activity is ON, or all of them when the prefab
-    /// ships none on - the contract BOTH struck-structure scanners (shape and Remove's names, #1053) keep satisfying.
+    /// ships none on - the contract BOTH struck-structure scanners (shape and Remove's names) keep satisfying.
     /// </summary>
     public static IEnumerable<string> ActiveAsAuthored(IEnumerable<(string Path, bool AuthoredActive)> renderers)
     {
         // The input is enumerated once into a list so both the Any check and the selection read
         // the same items.
         ArgumentNullException.ThrowIfNull(renderers);
-        // The fallback lets AUTHORED snapshots signal off, in either common way (#1064): an AUTHORING snapshot has no
-        // m_IsActive column at all (Hatsune Miku, view #1067), and a capture that did not carry the flags used to drop the
+        // The fallback lets AUTHORED snapshots signal off, in either common way: an AUTHORING snapshot has no
+        // m_IsActive column at all (Hatsune Miku), and a capture that did not carry the flags used to drop the
         // renderer from the listing and with it the whole structure.
         var all = renderers.ToList();
         // If at least one renderer is authored active, only the active ones are returned. If none
@@ -185,7 +185,7 @@ public static class ColorwaySiblings
     internal static bool IsUnplacedHide(string entry) => entry.StartsWith(UnplacedHidePrefix, StringComparison.Ordinal);
 
     /// <summary>
-    /// Does any wardrobe candidate's avatar prefab ship colliders the worn package's hide-proof protects (#1011)? Hiding
+    /// Does any wardrobe candidate's avatar prefab ship colliders the worn package's hide-proof protects? Hiding
     /// uses this WHERE STRIP IS USELESS, reboot aside: an authored siblings pair is one whose merge left the skinned
     /// sibling-twin behind, and that twin's cloth skirt swaps the x.avatar and breaks the pair. An outfit shipped alone
     /// hides cleanly without STRIP - decided from libraries that mix colorway siblings in with real Clone outfits.

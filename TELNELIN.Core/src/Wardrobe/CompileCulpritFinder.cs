@@ -8,11 +8,11 @@ namespace TELNELIN.Core.Wardrobe;
 
 /// <summary>
 /// Picks, after a finished compile surfaced a compile-error marker path, the one thing that made the knowledge
-/// out of date (view #500): the head's folder, matched to the library item that wrote the pinned package behind it.
+/// out of date: the head's folder, matched to the library item that wrote the pinned package behind it.
 /// Most precise signal first - the confirmed pending import - then the bunch the library says belongs to each
 /// recorded outfit; never guesses a named culprit out of hand-placed files.
 /// When the finder NEEDS MORE THAN PATHS - the breaker was one bone among 45 types, at 18 different bones, and
-/// only the type's values said whose it was (View Requests #1013) - the HOST looks further: ledger records (#897)
+/// only the type's values said whose it was - the HOST looks further: ledger records
 /// and the entry lists the library caches, both with the transactional package still in place. Asking the host
 /// costs a round trip; every path the finder resolves saves a package parse that no listing cache may exist for.
 /// </summary>
@@ -70,14 +70,14 @@ public sealed class CompileCulpritFinder
         // is non-empty.
         IReadOnlyList<string> roots = [.. brokenPaths.Select(ProjectRoots.OwningRoot).Distinct(StringComparer.OrdinalIgnoreCase)];
 
-        // The PINNED package is the breaker the SCRIPTS put there, and STRIP's plan made #962 the failure case: two
+        // The PINNED package is the breaker the SCRIPTS put there, and STRIP's plan made this the failure case: two
         // SKIRT_PHYSBONE scripts cannot merge. A finder reading only per-root evidence - the pending import, the ledger's
         // own_files - names SKIRT_WEAR whenever its package also wrote the breaker, so Take-off undid the WEARING that fixed
-        // it while SKIRT_PHYSBONE kept breaking the compile (#1007).
+        // it while SKIRT_PHYSBONE kept breaking the compile.
         var pinned = project.UnityProjectPath is { } pinnedPath ? ImportLedger.PinnedRoots(pinnedPath) : _ => false;
 
         // 1. The confirmed pending import, while it is still its evidence. An unpinned root only: a pinned one is the
-        //    package holding the pin, never the thing the owner put in (#1007).
+        //    package holding the pin, never the thing the owner put in.
         var pending = _pendingImports?.Read(project.Id);
         if (pending is not null)
         {
@@ -97,11 +97,11 @@ public sealed class CompileCulpritFinder
             }
         }
 
-        // 1b. The ledger, by archive identity (#897): reapplying the SAME file after a restart finds its package nowhere,
-        //     but the ledger wrote down which library item it came from. ITS OWN FILES ONLY - #947 moved merged.files into
+        // 1b. The ledger, by archive identity: reapplying the SAME file after a restart finds its package nowhere,
+        //     but the ledger wrote down which library item it came from. ITS OWN FILES ONLY - merged.files moved into
         //     its own rosters - so a package that RAN in another outfit's process no longer says 17 roots
-        //     mean 17 makers. Then the same rule 1 earned later (#697), under that item's NAME rather than as "unclaimed".
-        //     Pinned roots are presumed to have SOMEONE else's name on them (#1007): a stale import looks for the wearing
+        //     mean 17 makers. Then the same rule 1 earned later, under that item's NAME rather than as "unclaimed".
+        //     Pinned roots are presumed to have SOMEONE else's name on them: a stale import looks for the wearing
         //     the cull dropped, and with it the wrong thing is "in the way".
         var named = FromLedger(project, brokenPaths, roots, pinned);
         // A ledger match is returned before any outfit package is read, which saves a package
@@ -111,11 +111,11 @@ public sealed class CompileCulpritFinder
             return named;
         }
 
-        // 2. Every ARCHIVE package a recorded outfit stands on (#984), one ledger read each and cached across the
+        // 2. Every ARCHIVE package a recorded outfit stands on, one ledger read each and cached across the
         //    outfits and the roots of this scan. Deliberately the PACKAGES, not their extracted folders: a package
         //    that RAN in the compile cull was stripped to its <Name>.Scripts/ subtree, and its extraction no longer
-        //    lists what it wrote. Why pinned roots are never a culprit's name - neither here nor in Unclaimed (#1007).
-        //    ITS OWN FILES ONLY for the same reason #ledger-merged.files closed for 1b (#947): merged.files names
+        //    lists what it wrote. Why pinned roots are never a culprit's name - neither here nor in Unclaimed.
+        //    ITS OWN FILES ONLY for the same reason as 1b: merged.files names
         //    everything ANY cull run deployed, so a package that only re-deployed what its process baked earlier -
         //    a headless pass re-carrying another outfit's AccessorySkirt255_Prefab files - named that process's culprit
         //    when the real breaker was its own. The OUTFIT stays attributed: its own line in the panel says so.
@@ -154,8 +154,8 @@ public sealed class CompileCulpritFinder
 
     /// <summary>
     /// The folder's Project window name, else WHAT IT IS called - a folder holding invisible bones has no name to give,
-    /// and "left out" was reached naming a head holding twenty-six bones (#500). A folder the INSTALL wrote is pinned:
-    /// saying WHICH package it belongs to is the whole point of it (#1004).
+    /// and "left out" was reached naming a head holding twenty-six bones. A folder the INSTALL wrote is pinned:
+    /// saying WHICH package it belongs to is the whole point of it.
     /// </summary>
     private static CompileCulprit Unclaimed(AvatarProject project, string folder, IReadOnlyList<string> roots)
     {
@@ -175,7 +175,7 @@ public sealed class CompileCulpritFinder
 
     /// <summary>
     /// Should the probe walk also ask the library? Yes while the host's answer left the folder UNRESOLVED: no culprit, or
-    /// a package the install wrote (#1004) - where the library may know the avatar whose package it was. A named host
+    /// a package the install wrote - where the library may know the avatar whose package it was. A named host
     /// answer decides with no round trip, the common case the cost contract protects.
     /// </summary>
     public static bool ShouldAskLibrary(CompileCulprit? fromHost) =>
@@ -184,7 +184,7 @@ public sealed class CompileCulpritFinder
     /// <summary>
     /// The library's answer becomes the panel's name only when it is one. Without one the host's stands unchanged - a
     /// folder nobody ever saw written by a package is still a named gap somebody put there. Host UNRESOLVED, not host
-    /// ABSENT (#1006): a host answered "pinnedPackage" is not the project speaking, and with no host answer at all the
+    /// ABSENT: a host answered "pinnedPackage" is not the project speaking, and with no host answer at all the
     /// library's answer stands even when it is "none".
     /// </summary>
     public static CompileCulprit? Choose(CompileCulprit? fromHost, CompileCulprit? fromLibrary) =>
@@ -193,14 +193,14 @@ public sealed class CompileCulpritFinder
             : (fromHost ?? CompileCulprit.Nothing);
 
     /// <summary>
-    /// Which library item the pinned packages came from, read from the ledger (#897): every record whose file list names
+    /// Which library item the pinned packages came from, read from the ledger: every record whose file list names
     /// one of the broken paths is tried against its own archive's bunch. A package with no asset any more (the box was
     /// wiped) never matches and the gap stays with "unmapped" - the signal this records came from.
     /// </summary>
     private CompileCulprit? FromLedger(AvatarProject project, IReadOnlyList<string> brokenPaths,
         IReadOnlyList<string> roots, Func<string, bool> pinned)
     {
-        // The broken paths are project paths, so the ledger is the PROJECT'S - never the application's (#948).
+        // The broken paths are project paths, so the ledger is the PROJECT'S - never the application's.
         if (project.UnityProjectPath is not { } projectRoot)
         {
             // Without a project path there is no project ledger to read, and the finder moves on
@@ -215,7 +215,7 @@ public sealed class CompileCulpritFinder
             return null;
         }
 
-        // Each broken path is ITS OWN culprit (#1007): a bust with BOTH mesh names missing is two problems, and resolving
+        // Each broken path is ITS OWN culprit: a bust with BOTH mesh names missing is two problems, and resolving
         // only the first left the second wearing the RIGHT outfit's name.
         foreach (var path in brokenPaths.Where(p => !pinned(ProjectRoots.OwningRoot(p))))
         {
@@ -229,12 +229,12 @@ public sealed class CompileCulpritFinder
                 }
 
                 // Only something the project still stands on - its base avatar or an outfit it wears - is named from
-                // its ledger record (#1011).
+                // its ledger record.
                 if (project.BaseAssetId == asset.Id
                     || project.AppliedOutfits.Any(o => o.AssetId == asset.Id))
                 {
                     // Its OWN files, never the bunch: the bunch includes the shared companions that BOTH outfits deployed, and
-                    // naming the one removed beside a wearer that shares them is the same error the cull fix closed (#947/#1011).
+                    // naming the one removed beside a wearer that shares them is the same error the cull fix closed.
                     var ownFiles = ImportLedger.OwnFiles(records, asset.Id, pinned);
                     // The path must be among the asset's own files, not merely in the record's
                     // created list, before it is named.
@@ -253,7 +253,7 @@ public sealed class CompileCulpritFinder
 
     /// <summary>
     /// A culprit that IS a named library item: its own name over the found folder, and the entries the project's copy of
-    /// it deployed - captured while the file still EXISTED, so the hint can list a gesture the cull took (#947/#962).
+    /// it deployed - captured while the file still EXISTED, so the hint can list a gesture the cull took.
     /// </summary>
     private static CompileCulprit Named(AvatarProject project, Asset asset, string folder,
         IReadOnlyList<string> roots, IReadOnlyList<string> entries)
@@ -270,7 +270,7 @@ public sealed class CompileCulpritFinder
 
     /// <summary>
     /// Resolves a wardrobe entry's package path back to the library item written under a root that contains it —
-    /// the archive itself, or any extracted root beneath an ALREADY-EXTRACTED one (the descendant case #628 leaves).
+    /// the archive itself, or any extracted root beneath an ALREADY-EXTRACTED one (the descendant case).
     /// </summary>
     public static Asset? AssetForPackage(IAssetRepository assets, string packagePath)
     {
@@ -298,17 +298,17 @@ public sealed class CompileCulpritFinder
             .Where(h => h.Relative is not null)
             .ToList();
 
-        // A file that is itself a .unitypackage is the destination the library recorded at install (#699): its hit
+        // A file that is itself a .unitypackage is the destination the library recorded at install: its hit
         // belongs ONE PER CANDIDATE, each naming a structure - a shared archive with two knowledges (SHARED_SKIRT's
-        // skirt and wig) still did not name which pin belonged to which knowledge until the naming rule below (#985).
+        // skirt and wig) still did not name which pin belonged to which knowledge until the naming rule below.
         return hits.FirstOrDefault(h => h.Relative!.Length > 0 && Names(h.Asset.Detection, h.Relative!)).Asset
                ?? hits.FirstOrDefault().Asset;
     }
 
     /// <summary>
     /// When an asset's ARCHIVE path was renamed or moved since the project recorded the package, the entry's path is gone
-    /// with it - but installing extracts into ONE canonical folder per archive (#628), so the archive's NEW venue still
-    /// contains the package at its old archive-relative position. One armature reached #985; 131 reached this.
+    /// with it - but installing extracts into ONE canonical folder per archive, so the archive's NEW venue still
+    /// contains the package at its old archive-relative position.
     /// </summary>
     private static string? RelativeUnder(Asset asset, string full)
     {
@@ -337,7 +337,7 @@ public sealed class CompileCulpritFinder
 
     /// <summary>
     /// Does a project package path name one of the pair's structures - the carrier (Yuki_Vai_Yuki_Hair.unitypackage) or
-    /// its main avatar package (Yuki_Vai.unitypackage) - rather than the pair's companion archives (View Requests #985).
+    /// its main avatar package (Yuki_Vai.unitypackage) - rather than the pair's companion archives.
     /// </summary>
     private static bool Names(DetectionResult? detection, string relative) =>
         detection is not null && new[] { detection.MainPrefabPackage, detection.MainScenePackage }

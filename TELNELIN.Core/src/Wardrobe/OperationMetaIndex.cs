@@ -3,7 +3,7 @@ using System.Threading;
 namespace TELNELIN.Core.Wardrobe;
 
 /// <summary>
-/// Run-scoped access to project meta indices (spec 29 PERF-2, 30 PERF-5): within one operation,
+/// Run-scoped access to project meta indices: within one operation,
 /// consumers that otherwise rebuild the same project's index — bootstrap reconciliation, decision
 /// resolution, placement, per-line guid lookup — get one built index. Builds happen on the
 /// consumer's thread, not the task's, so cancellation stops them; a task that leaves scope loses
@@ -82,7 +82,7 @@ internal static class OperationMetaIndex
         }
     }
 
-    /// <summary>Records the placements a seed import just wrote into this scope's build (PERF-2; see ProjectMetaIndex.Record).</summary>
+    /// <summary>Records the placements a seed import just wrote into this scope's build (see ProjectMetaIndex.Record).</summary>
     public static void Record(string projectPath, IEnumerable<(string Guid, string ProjectAssetPath)> imported)
     {
         // Null is rejected even outside a scope.

@@ -5,7 +5,7 @@ using TELNELIN.Core.Toggles;
 namespace TELNELIN.Core.Wardrobe;
 
 /// <summary>
-/// Pruning the ability toggles an outfit leaves behind when it goes (spec §5.2).
+/// Pruning the ability toggles an outfit leaves behind when it goes.
 ///
 /// A toggle may reference several outfits, and its switch entries do too, so taking one outfit off
 /// strands that toggle's references to <b>only that outfit</b> — not the toggle. A toggle keeps the
@@ -62,7 +62,7 @@ public static class OutfitAbilities
     }
 
     /// <summary>
-    /// Prunes a set of orphans previously reported by <see cref="Find"/> (spec §5.2).
+    /// Prunes a set of orphans previously reported by <see cref="Find"/>.
     ///
     /// A toggle that lost every reference goes; one that lost some is stripped of those references and
     /// keeps whatever it still names. Takes the already-computed orphans so a caller that previewed

@@ -3,7 +3,7 @@ using TELNELIN.Core.Domain;
 namespace TELNELIN.Core.Wardrobe;
 
 /// <summary>
-/// Which bone an outfit group is worn from: Head for hair, Hips for everything else (spec §5.2).
+/// Which bone an outfit group is worn from: Head for hair, Hips for everything else.
 /// </summary>
 public static class OutfitBoneChoice
 {

@@ -5,7 +5,7 @@ using TELNELIN.Core.Storage;
 namespace TELNELIN.Core.Wardrobe;
 
 /// <summary>
-/// Changing outfits as an ordinary project edit (spec §5.2).
+/// Changing outfits as an ordinary project edit.
 /// </summary>
 public sealed class OutfitSwapper
 {

@@ -1,7 +1,7 @@
 namespace TELNELIN.Core.Wardrobe;
 
 /// <summary>
-/// One file or folder an outfit asset owns in the project (spec §16.3).
+/// One file or folder an outfit asset owns in the project.
 /// </summary>
 public sealed record OwnFileEntry(
     string AssetGuid,

@@ -74,7 +74,7 @@ public sealed class PrefabStructureBackfill(
     /// Completes after correction, or without doing anything when the decision
     /// is already settled or a package cannot be read. Callers must treat the
     /// library as settled either way— a missing package cannot become readable
-    /// by retrying—and never reload on the wait's return (#735).
+    /// by retrying—and never reload on the wait's return.
     /// </summary>
     public Task<bool> RefreshAsync(Asset asset, CancellationToken cancellationToken = default)
     {
@@ -292,7 +292,7 @@ public enum WardrobeTapRefusal
     /// <summary>Avatar has no known single-avatar prefab or name.</summary>
     NoBase,
 
-    /// <summary>Prefab reads as avatar data but carries no wardrobe tag (#646).</summary>
+    /// <summary>Prefab reads as avatar data but carries no wardrobe tag.</summary>
     NotPrepared,
 
     /// <summary>Candidate is the avatar itself, not a component to wear.</summary>

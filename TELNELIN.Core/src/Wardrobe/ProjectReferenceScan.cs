@@ -204,7 +204,7 @@ public static class ProjectReferenceScan
     /// may name folders whose walk stops at a sibling's nested project.</summary>
     /// <param name="complete">False when any folder's guid could not be read:
     /// an unreadable record means somebody else's identity goes unexcluded,
-    /// and that decides the candidacy outright (#631).</param>
+    /// and that decides the candidacy outright.</param>
     public static IReadOnlySet<string> GuidsOf(
         string projectPath, IEnumerable<string> ownEntries, out bool complete)
     {

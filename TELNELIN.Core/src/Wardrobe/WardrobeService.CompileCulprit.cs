@@ -262,7 +262,7 @@ public sealed partial class WardrobeService : IWardrobeService
 
     /// <summary>Whether the applied recipe's material customizations for
     /// this asset still name any of the asset's own files; such a file
-    /// stays in place (plan §Why).</summary>
+    /// stays in place.</summary>
     private static bool RecipeUsesFiles(
         AvatarProject project, Guid assetId, IReadOnlyList<string> entries)
     {

@@ -62,7 +62,7 @@ public readonly record struct ColorwayAbilityResult(
     // counted separately so a caller can still say "nothing granted" when every target was gated,
     // rather than conflating this with a genuine, unauthored refusal.
     int Gated = 0,
-    // Unrested (Phase 1, not a hard Gated, not an over-budget refusal) -- remainder past this
+    // Unrested (not a hard Gated, not an over-budget refusal) -- remainder past this
     // progress discipline's own per-session slice, held rather than granted; counted separately so
     // a caller can say "give it a rest" and hand back the unused part later, rather than conflating
     // this with a genuine refusal or a permanent drop it would otherwise have to settle.
@@ -71,12 +71,12 @@ public readonly record struct ColorwayAbilityResult(
 
 /// <summary>
 /// The where-to-re-attach plan for carrying attachments forward to a colorway's own authored
-/// floater list (Phase II-F): one entry per authored outer-tree floater, naming its saved resources
+/// floater list: one entry per authored outer-tree floater, naming its saved resources
 /// path (matching what WearResource would have seeded natively), the specific taken-off piece the
 /// player actually left this floater in to be carried from (null when no ring piece carries this
 /// profile -- a brand-new floater the colorway itself adds, not an update of any specific piece;
 /// spawned with no slot preselection at all), every DISTINCT taken-off piece that also left this
-/// floater in (Phase II-H: usually one, but two outfits genuinely can both be taken off on the very
+/// floater in (usually one, but two outfits genuinely can both be taken off on the very
 /// same floater -- both are recorded and both restored, never collapsed to just one and dropping
 /// the other unrestorable), and the host bone path it
 /// carries -- or AlreadyThere, set when the outgoing colorway still wears something already parked
@@ -91,7 +91,7 @@ public sealed record ColorwayAttachmentPlan(
     string Path,
     Guid? AnchorId,
     string? BonePath,
-    // Phase III-A.6: empty (not null) when the player's own choice left this floater worn with no
+    // Empty (not null) when the player's own choice left this floater worn with no
     // on-disk outfit to carry over -- a deliberately buildable, permission-less, parameter-less
     // attachment family -- so RestoreColorwayAttachmentsAsync can rebuild it from the colorway's
     // own authored definition instead of dropping it with "outfit data is no longer on disk".
