@@ -15,7 +15,7 @@ using TELNELIN.Core.Telemetry;
 namespace TELNELIN.App.ViewModels
 {
     /// <summary>
-    /// Move / Rotate / Scale のスライダー状態。
+    /// The commit debounce, error display, and the handling of failed, busy or unanswered reads.
     /// </summary>
     public sealed partial class TransformViewModel : BoundObject, IViewportPointerSink
     {
