@@ -210,14 +210,14 @@ public sealed partial class TransformViewModel
             var holdsPrimary = HoldsPrimaryByPath(bones.Bones, byPath);
 
             // Sockets and plugs get their own nodes below, never bone nodes.
-            var nope = new HashSet<string>(SocketPaths(bones), StringComparer.Ordinal);
-            var nopePlug = new HashSet<string>(PlugPaths(bones), StringComparer.Ordinal);
+            var socketPaths = new HashSet<string>(SocketPaths(bones), StringComparer.Ordinal);
+            var plugPaths = new HashSet<string>(PlugPaths(bones), StringComparer.Ordinal);
             // Bones are assumed listed parents before children: the parent walk only finds nodes
             // already built, and otherwise the bone becomes a root.
             foreach (var bone in bones.Bones)
             {
                 if (PrimaryOnly && !bone.Primary) continue;
-                if (nope.Contains(bone.Path) || nopePlug.Contains(bone.Path)) continue;
+                if (socketPaths.Contains(bone.Path) || plugPaths.Contains(bone.Path)) continue;
                 // The nearest ancestor on a shown path, not the parent itself: hiding a non-primary bone must
                 // not strand its primary descendants as second roots.
                 var parent = bone.ParentPath;

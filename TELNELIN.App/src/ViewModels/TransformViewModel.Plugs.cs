@@ -92,7 +92,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
 
     /// <summary>The six headers in the order the strip lists them.</summary>
     public IReadOnlyList<PlugSettingHeaderViewModel> PlugSettingHeaders =>
-        azr ??=
+        _plugSettingHeaders ??=
         [
             PlugHeader(PlugSetting.Deformation, "Transform_PlugDeformationLabel"),
             PlugHeader(PlugSetting.Autorig, "Transform_PlugAutorigLabel"),

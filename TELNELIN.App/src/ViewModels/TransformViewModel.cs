@@ -68,7 +68,6 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private int _objectReadToken;
     private const int SizeDecimals = 4;
     private bool _loadingPlug;
-    private IReadOnlyList<PlugSettingHeaderViewModel> _plugSettingHeaders;
     private bool _panelActive;
     private bool _loadingSurface;
     private bool _syncingSelectedObject;
@@ -96,9 +95,9 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     private int _thumbnailToken;
     private bool _isThumbnailLoading;
 
-    private string aza = string.Empty;
-    private string azb = string.Empty;
-    private IReadOnlyList<PlugSettingHeaderViewModel>? azr;
+    private string _anchorName = string.Empty;
+    private string _anchorStateText = string.Empty;
+    private IReadOnlyList<PlugSettingHeaderViewModel>? _plugSettingHeaders;
 
     /// <summary>The avatar whose rig the panel edits; null when none is open.</summary>
     [ObservableProperty]
@@ -118,20 +117,20 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
 
     public string AnchorName
     {
-        get => aza;
-        set => SetProperty(ref aza, value);
+        get => _anchorName;
+        set => SetProperty(ref _anchorName, value);
     }
 
     public string AnchorStateText
     {
-        get => azb;
+        get => _anchorStateText;
         set
         {
             // Change notifications and the change hook run only when the text actually differs.
-            if (!EqualityComparer<string>.Default.Equals(azb, value))
+            if (!EqualityComparer<string>.Default.Equals(_anchorStateText, value))
             {
                 OnPropertyChanging(nameof(AnchorStateText));
-                azb = value;
+                _anchorStateText = value;
                 OnAnchorStateTextChanged(value);
                 OnPropertyChanged(nameof(AnchorStateText));
             }
