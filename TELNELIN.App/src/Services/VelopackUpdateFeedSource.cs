@@ -47,7 +47,7 @@ public sealed class VelopackUpdateFeedSource : IUpdateFeedSource
         public string Version => update.TargetFullRelease.Version.ToString();
 
         public Task DownloadAsync(CancellationToken cancellationToken) =>
-            manager.DownloadUpdatesAsync(update, (Action<int>?)null, cancellationToken);
+            manager.DownloadUpdatesAsync(update, null, cancellationToken);
 
         public void WaitExitThenApply(bool restart) =>
             manager.WaitExitThenApplyUpdates(update, silent: true, restart: restart);

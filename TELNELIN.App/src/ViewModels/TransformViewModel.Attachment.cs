@@ -87,7 +87,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
             scene?.Path ?? AnchorSpecLists.ScenePath(anchor), anchor.Name, anchor.BonePath, depth,
             (string?)null, false,
             ToBridge(anchor.Position), ToBridge(anchor.Rotation), ToBridge(anchor.Scale),
-            (BridgeAuthoredTransform?)null,
+            null,
             scene?.WorldPosition, scene?.WorldRotation, scene?.WorldScale);
 
     private static BridgeVector3 ToBridge(TransformVector v) => new BridgeVector3(v.X, v.Y, v.Z);
