@@ -176,13 +176,12 @@ public sealed class StudioClickPicker : IViewportClickSink
 
         // A piece row is tried before the item group, so the group stands in only when no row
         // matched.
-        object? target = (object?)ViewportPickTargets.PartRow(
+        return (object?)ViewportPickTargets.PartRow(
                 pick, PartsOf(customize.Parts, customize.OutfitPartGroups), row => row.Path)
             ?? ViewportPickTargets.ItemGroup(
                 pick,
                 customize.OutfitPartGroups,
                 group => group.Parts.Select(part => part.Path));
-        return target;
     }
 
     private ViewportClickResult ApplyEquipped(BridgeViewportPick pick, object? target)

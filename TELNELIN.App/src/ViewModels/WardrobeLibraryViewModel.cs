@@ -1071,12 +1071,11 @@ public sealed partial class WardrobeLibraryViewModel : BoundObject
 
     private WardrobeAssetViewModel Wrap(Asset asset)
     {
-        var row = new WardrobeAssetViewModel(asset, _strings, slug => _fingerprints.Current.DisplayNameFor(slug), id => _assets.Find(id)?.Name)
+        return new WardrobeAssetViewModel(asset, _strings, slug => _fingerprints.Current.DisplayNameFor(slug), id => _assets.Find(id)?.Name)
         {
             BaseSearchTerms = BaseSearchTermsFor(asset),
             FileSearchTerms = LibrarySearch.FileSearchTermsFor(asset),
         };
-        return row;
     }
 
     /// <summary>Filing names and their display names, both, so the library search
