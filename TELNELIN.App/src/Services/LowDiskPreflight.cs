@@ -73,7 +73,7 @@ internal static class LowDiskPreflight
             ["tries"] = tries.ToString(CultureInfo.InvariantCulture),
             ["freeMb"] = (shortfall.FreeBytes / (1024 * 1024)).ToString(CultureInfo.InvariantCulture),
             ["neededMb"] = (shortfall.NeededBytes / (1024 * 1024)).ToString(CultureInfo.InvariantCulture),
-            ["firstOpen"] = shortfall.NeededBytes == 5L * 1024 * 1024 * 1024 ? "true" : "false",
+            ["firstOpen"] = shortfall.NeededBytes == EditorDiskCheck.FirstOpenBytes ? "true" : "false",
         });
     }
 }

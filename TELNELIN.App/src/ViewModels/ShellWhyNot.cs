@@ -40,9 +40,9 @@ public static class ShellWhyNot
         // Any whitespace inside the trimmed text is reported before length, so a long address with
         // a space gets the space wording.
         if (trimmed.Any(char.IsWhiteSpace)) return new ReasonKey(EmailSpaceKey);
-        // 254 is the length past which the too-long wording is chosen; anything shorter that still
+        // MaxEmailLength is the length past which the too-long wording is chosen; anything shorter that still
         // failed is called incomplete.
-        return trimmed.Length > 254 ? new ReasonKey(EmailTooLongKey) : new ReasonKey(EmailIncompleteKey);
+        return trimmed.Length > ProblemContactRules.MaxEmailLength ? new ReasonKey(EmailTooLongKey) : new ReasonKey(EmailIncompleteKey);
     }
 
     /// <summary>

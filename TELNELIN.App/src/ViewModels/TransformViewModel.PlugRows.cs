@@ -439,7 +439,7 @@ public sealed partial class TransformViewModel : BoundObject, IViewportPointerSi
     // The committed field in metres, straight from the shipped value — the one
     // display form, rounded off the unit scale's float round-trip.
     private static double SizeField(BridgePlugInfo? scene, double? units, double measuredMetres)
-        => Math.Round(units is > 0 ? units.Value * (scene?.MetresPerUnit ?? 1.0) : measuredMetres, 4);
+        => Math.Round(units is > 0 ? units.Value * (scene?.MetresPerUnit ?? 1.0) : measuredMetres, SizeDecimals);
 
     private static string Metres(double value)
         => value.ToString("0.###", System.Globalization.CultureInfo.CurrentCulture);
