@@ -340,7 +340,7 @@ public sealed class BasePickerState
         return true;
     }
 
-    /// <summary>Reconciles with a destination-kind change (spec 8.7.1): before the student touches the
+    /// <summary>Reconciles with a destination-kind change: before the student touches the
     /// destination the picker reopens on the new kind's own start; once touched, a still-valid choice holds
     /// and one the new kind no longer offers moves off. The caller re-renders from the new state.</summary>
     public void KindChanged(ReviewBaseAnswer start, bool kindIsBase)

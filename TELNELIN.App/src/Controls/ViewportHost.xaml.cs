@@ -17,7 +17,7 @@ using Stopwatch = System.Diagnostics.Stopwatch;
 namespace TELNELIN.App.Controls;
 
 /// <summary>
-/// The embedded interactive viewport (§7.6). Input is forwarded to the host,
+/// The embedded interactive viewport. Input is forwarded to the host,
 /// which owns the camera.
 /// </summary>
 public sealed partial class ViewportHost : UserControl
@@ -56,7 +56,7 @@ public sealed partial class ViewportHost : UserControl
     }
 
     /// <summary>
-    /// The pointer channel to the host (§7.6.6). Setting a sink creates a
+    /// The pointer channel to the host. Setting a sink creates a
     /// channel for it; clearing it drops the channel.
     /// </summary>
     public IViewportPointerSink? PointerSink
@@ -75,7 +75,7 @@ public sealed partial class ViewportHost : UserControl
     private IViewportPointerSink? _pointerSink;
 
     /// <summary>
-    /// Per-click digest-time measurements (§7.6.7). Survives PointerSink
+    /// Per-click digest-time measurements. Survives PointerSink
     /// swaps and assignment order, like the rest of the bridge wiring.
     /// </summary>
     public IViewportClickSink? ClickSink
@@ -104,7 +104,7 @@ public sealed partial class ViewportHost : UserControl
     }
 
     /// <summary>
-    /// Whether scripted pointer replay (§7.9.3.1) can deliver input here: a
+    /// Whether scripted pointer replay can deliver input here: a
     /// pointer sink is attached and a host frame has been accepted, so the
     /// replayed coordinates inside the viewport rectangle would actually
     /// place markers rather than reading as outside.
@@ -113,7 +113,7 @@ public sealed partial class ViewportHost : UserControl
 
     /// <summary>
     /// The repaint color behind the frame: the effective viewport background
-    /// named by the host at activation and on Apply (§7.16.3.1). Matches the
+    /// named by the host at activation and on Apply. Matches the
     /// framebuffer clear, so the letterbox reads as part of the viewport.
     /// Drawn behind the swap chain, not through it: a composition visual
     /// above the swap chain would steal the input hit-test from the surface
@@ -128,7 +128,7 @@ public sealed partial class ViewportHost : UserControl
 
     /// <summary>
     /// Requests the panel's pixel resolution immediately, when the panel
-    /// already has a size (§7.8.2.1). A layout-driven request still happens
+    /// already has a size. A layout-driven request still happens
     /// when the size arrives, so this only shortens the wait for a layout
     /// that is already done.
     /// </summary>
@@ -139,7 +139,7 @@ public sealed partial class ViewportHost : UserControl
     }
 
     /// <summary>
-    /// Scripted pointer replay (§7.9.3.1): each step is sent through the
+    /// Scripted pointer replay: each step is sent through the
     /// channel in frame pixels and awaited, and its result is recorded with
     /// the elapsed time and, for a release, the click it produced.
     /// </summary>
@@ -360,7 +360,7 @@ public sealed partial class ViewportHost : UserControl
         e.Handled = true;
     }
 
-    // The press decision is asynchronous (§7.6.6.4): while the host answers,
+    // The press decision is asynchronous: while the host answers,
     // orbit drags are deferred so a glancing handle press never orbits the
     // camera, and a press the host does not consume flushes the deltas back.
     private bool _decisionPending;
@@ -534,7 +534,7 @@ public sealed partial class ViewportHost : UserControl
     }
 
     /// <summary>
-    /// Keys while focused (§7.6.6.5): a live modal takes G/R/S and its modal
+    /// Keys while focused: a live modal takes G/R/S and its modal
     /// keys; otherwise Escape cancels an active gesture or clears the
     /// selection, G/R/S start a modal and T selects the transform gizmo.
     /// </summary>
@@ -654,7 +654,7 @@ public sealed partial class ViewportHost : UserControl
     private const Windows.System.VirtualKey OemMinus = (Windows.System.VirtualKey)189;
     private const Windows.System.VirtualKey OemPeriod = (Windows.System.VirtualKey)190;
 
-    /// <summary>State of the live modal, if any (§7.6.6.6).</summary>
+    /// <summary>State of the live modal, if any.</summary>
     public ViewportModalStatus? ModalStatus => _channel?.ModalStatus;
 
     private ViewportFramePoint ModalAnchor()

@@ -38,7 +38,7 @@ internal sealed partial class ViewportPresenter : IDisposable
         SamplerState LinearClamp : register(s0);
 
         // Linear in (the sRGB SRV decodes on sample), linear out - the sRGB RTV encodes on write.
-        // (ASCII only in this source: see CompileShader / issue #231.)
+        // (ASCII only in this source: see CompileShader.)
         float4 PSMain(VSOut i) : SV_Target
         {
             return float4(Frame.Sample(LinearClamp, i.uv).rgb, 1.0);
@@ -353,7 +353,7 @@ internal sealed partial class ViewportPresenter : IDisposable
         return true;
     }
 
-    /// <summary>Aspect-fit viewport (issue #196): the shared mapping's letterbox rect, gutters show the host backdrop.</summary>
+    /// <summary>Aspect-fit viewport: the shared mapping's letterbox rect, gutters show the host backdrop.</summary>
     private Viewport AspectFitViewport()
     {
         (double x, double y, double w, double h) = _mapping.Letterbox();
@@ -436,7 +436,7 @@ internal sealed partial class ViewportPresenter : IDisposable
 
     private static unsafe ReadOnlyMemory<byte> CompileShader(string entryPoint, string profile)
     {
-        // ASCII only (issue #231): this HLSL has no non-ASCII today.
+        // ASCII only: this HLSL has no non-ASCII today.
         byte[] utf8 = Encoding.UTF8.GetBytes(ShaderSource);
         fixed (byte* source = utf8)
         {

@@ -33,7 +33,7 @@ public sealed partial class AdvancedRowViewModel : BoundObject
     private bool _suppress;
     private readonly DispatcherQueue _dispatcher = DispatcherQueue.GetForCurrentThread();
 
-    /// <summary>Last enum index actually applied to the model (filtered, ⑫a), so a filtered-out
+    /// <summary>Last enum index actually applied to the model (filtered), so a filtered-out
     /// selection can be rolled back instead of keeping the UI and the shader out of sync.</summary>
     private int _appliedEnumIndex = -1;
 
@@ -85,7 +85,7 @@ public sealed partial class AdvancedRowViewModel : BoundObject
     /// </summary>
     public double AlphaBarWidth => 14 * Color.A / 255.0;
 
-    /// <summary>Index of the selected enum value (union order (15v); filtering only restricts the pickable subset).</summary>
+    /// <summary>Index of the selected enum value (union order; filtering only restricts the pickable subset).</summary>
     [ObservableProperty] private int _selectedEnumIndex;
 
     [ObservableProperty] private double _vectorX;
@@ -121,7 +121,7 @@ public sealed partial class AdvancedRowViewModel : BoundObject
     internal Action? OverridesChanged { get; set; }
 
     /// <summary>Re-asserts the enum selection last applied to the model for this row, so a
-    /// selection clamped away while async texture work settled is restored. (P4-ASYNC-INIT-RACE)</summary>
+    /// selection clamped away while async texture work settled is restored.</summary>
     public void ReapplyEnumSelection()
     {
         if (_appliedEnumIndex < 0) return;
@@ -309,7 +309,7 @@ public sealed partial class AdvancedRowViewModel : BoundObject
         }
         else if (!_suppress && _appliedEnumIndex >= 0)
         {
-            // ⑫a/P4-OUTLINE-MODE-ABSENT: the model filtered this selection out.
+            // The model filtered this selection out.
             // Roll the ComboBox back to the value actually applied.
             _dispatcher.TryEnqueue(() =>
             {
@@ -334,7 +334,7 @@ public sealed partial class AdvancedRowViewModel : BoundObject
     partial void OnOffsetYChanged(double value) => PushTiling();
 }
 
-/// <summary>One article of the 最新情報 / News modal list (Part.M8b-6-header-rich).</summary>
+/// <summary>One article of the 最新情報 / News modal list.</summary>
 public sealed partial class NewsCardItem : BoundObject
 {
     public NewsCardItem(NewsPost post, string kindText, string dateText, bool isNew, UIElement body)

@@ -170,7 +170,7 @@ public sealed partial class MaterialStudioViewModel : BoundObject
         // The committed reading, as CustomizeSearch defines it: anything that
         // does not commit — blank, or a lone term the forms floor discards —
         // yields to the plain tree, so no caller can strand the trees behind
-        // an empty filter (I53).
+        // an empty filter.
         var query = value.Trim();
         if (!CustomizeSearch.Engages(query))
         {
@@ -257,7 +257,7 @@ public sealed partial class StudioModuleViewModel : BoundObject
 
     /// <summary>
     /// The writer just wrote a property its siblings display: re-show them the
-    /// new value by their own rule (I54). Reapplying instead would write the
+    /// new value by their own rule. Reapplying instead would write the
     /// material a second time, which is what thrashes the view.
     /// </summary>
     internal void ReseedSharing(StudioControlViewModel writer)

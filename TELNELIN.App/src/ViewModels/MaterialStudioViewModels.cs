@@ -17,7 +17,7 @@ using Windows.UI;
 
 namespace TELNELIN.App.ViewModels;
 
-// Material Studio (spec §Material Studio): the contract-driven material editor shown after
+// Material Studio: the contract-driven material editor shown after
 // a measure. StudioControlViewModel replaces CustomizeControlViewModel — one adapter per
 // FamilyBinding, identical across families, color changes fan out to every packed channel.
 public sealed partial class StudioControlViewModel : BoundObject
@@ -66,7 +66,7 @@ public sealed partial class StudioControlViewModel : BoundObject
     public string Label { get; }
     internal string Property => _binding.Property;
 
-    /// <summary>Every SOURCE property this control owns (CUS-3-2): the FamilyBinding plus,
+    /// <summary>Every SOURCE property this control owns: the FamilyBinding plus,
     /// for a fallback binding (optimizer absent), the lilToon binding this control was
     /// built from — reset, the override fan-out and the Reseed round-trip must speak the
     /// same DTO the UnifiedControlKind contract does, otherwise the four writers disagree
@@ -74,21 +74,21 @@ public sealed partial class StudioControlViewModel : BoundObject
     internal IReadOnlyList<string> OwnedProperties { get; }
 
     /// <summary>True while any owned source property carries an override for the loaded
-    /// material (CUS-3-4) — one whole control, not one of its four surfaces. The Shared
+    /// material — one whole control, not one of its four surfaces. The Shared
     /// checkbox / Reset affordance is the binding's own, independent of the grouping
-    /// heuristic: CUS-TGRP-2's 30% rule only decides which controls EXIST, not how a
+    /// heuristic: the grouping's 30% rule only decides which controls EXIST, not how a
     /// control shared across materials behaves once built.</summary>
     public bool HasOverride => _binding.Kind != UnifiedControlKind.Texture && HoldsOverride;
 
     /// <summary>Whether the control holds an override, independent of its texture veto
-    /// — the Panel flow's grouping keys on it to build a material's Overridden group (CUS-3-9).</summary>
+    /// — the Panel flow's grouping keys on it to build a material's Overridden group.</summary>
     internal bool HoldsOverride => OwnedProperties.Any(_material.HasOverrideFor);
 
     /// <summary>Called after any override change so the panel can refresh its
     /// per-section Overridden counts.</summary>
     internal Action? OverridesChanged { get; set; }
 
-    /// <summary>Raised by Push for the panel's Shared fan-out (CUS-3). The control
+    /// <summary>Raised by Push for the panel's Shared fan-out. The control
     /// that announced the write also announces WHEN shared is on — Push is the one
     /// place that checks the toggle, so no call site can forget to.</summary>
     internal Action<StudioControlViewModel>? SharedChanged { get; set; }
@@ -235,7 +235,7 @@ public sealed partial class StudioControlViewModel : BoundObject
     }
 
     /// <summary>Every user-initiated write funnels through here: bubble to the panel (which
-    /// recomputes per-material differ counts) and re-signal HasOverride (CUS-3-4 — a write
+    /// recomputes per-material differ counts) and re-signal HasOverride (a write
     /// creates the override this checkbox reports; the fan-out makes the controls of OTHER
     /// materials check too). SharedChanged is Push's one exit, so every control announces
     /// its shared group exactly when the shared flag is live.</summary>
@@ -251,7 +251,7 @@ public sealed partial class StudioControlViewModel : BoundObject
         SharedChanged?.Invoke(this);
     }
 
-    /// <summary>Drop the override and re-seed the live state from the module (CUS-3-5's
+    /// <summary>Drop the override and re-seed the live state from the module (the
     /// per-control Reset affordance — the whole OwnedProperties set goes, reverting the
     /// material to its effective source without rebuilding or collapsing anything).</summary>
     public void ResetOverride()
@@ -267,7 +267,7 @@ public sealed partial class StudioControlViewModel : BoundObject
     }
 
     /// <summary>Overwrite the bound state in place from the material's CURRENT module values
-    /// (the override engine's source of truth, CUS-4-5) — the suppress guard keeps every
+    /// (the override engine's source of truth) — the suppress guard keeps every
     /// bound write inert. The rendering-mode enum seeds from the effective shader and packed
     /// sliders from their HDR intensity; HasOverride change notifies.</summary>
     internal void Reseed()
@@ -311,7 +311,7 @@ public sealed partial class StudioControlViewModel : BoundObject
     }
 
     /// <summary>Production seeding: live value from the loaded material's module through
-    /// the contract's UnifiedModule — the ONE reader behind both tiers (CUS-MOD-2). A
+    /// the contract's UnifiedModule — the ONE reader behind both tiers. A
     /// missing property component, an absent module, or an option-less/unmatched enum
     /// yields null: the surface is omitted, never a fabricated editor.</summary>
     internal static StudioControlViewModel? TryCreate(
@@ -334,8 +334,8 @@ public sealed partial class StudioControlViewModel : BoundObject
         }
         if (binding.Kind == UnifiedControlKind.Texture)
         {
-            // CUS-TEXM-4: an absent property writes nothing (lilToon owns _TessEdgeLength ⇔
-            // Poiyomi's _TessMaxDisp — no mirror write), so the surface is omitted (CUS-STD-1).
+            // An absent property writes nothing (lilToon owns _TessEdgeLength ⇔
+            // Poiyomi's _TessMaxDisp — no mirror write), so the surface is omitted.
             var texture = StudioTextureViewModel.TryCreate(material, binding.Property);
             if (texture == null) return null;
             return new StudioControlViewModel(
@@ -384,9 +384,9 @@ public sealed partial class StudioControlViewModel : BoundObject
     }
 }
 
-// Per-material texture layer (spec §Material Studio): the batch metadata's current
-// source, local-only replacement (CUS-MM-3 — lifted to a batch-wide Use in Panel mode),
-// Clear (blank TEXTURE REFERENCE, LIR-0009) and the real bitmap as a 96-px thumbnail.
+// Per-material texture layer: the batch metadata's current
+// source, local-only replacement (lifted to a batch-wide Use in Panel mode),
+// Clear (blank TEXTURE REFERENCE) and the real bitmap as a 96-px thumbnail.
 public sealed partial class StudioTextureViewModel : BoundObject
 {
     private readonly CustomizeMaterialViewModel _material;
@@ -416,13 +416,13 @@ public sealed partial class StudioTextureViewModel : BoundObject
             return new StudioTextureViewModel(material, property, isMain: true);
         // Non-main properties exist only when LiveTextures holds the property; a null LiveTextures
         // also omits them.
-        if (material.View.LiveTextures?.ContainsKey(property) != true) return null;  // CUS-TEXM-4
+        if (material.View.LiveTextures?.ContainsKey(property) != true) return null;
         return new StudioTextureViewModel(material, property, isMain: false);
     }
     internal string Property { get; }
 
     /// <summary>Main: the lifted batch Use path or the material's own (toolbar override
-    /// included); others: the Use proposal (TexturePropOverrides, LIR-0011) or the
+    /// included); others: the Use proposal (TexturePropOverrides) or the
     /// material's own default carried by LiveTextures.</summary>
     public string CurrentAssetPath => _isMain
         ? _material.TextureOverride ?? _material.View.MainTexture!.CurrentPath
@@ -447,7 +447,7 @@ public sealed partial class StudioTextureViewModel : BoundObject
     private bool HasOverride => _isMain ? _material.TextureOverride != null : _material.TexturePropOverrides.ContainsKey(Property);
 
     /// <summary>Drop this property's local texture override and fall back to the material's
-    /// own default (CUS-3-5's texture Reset affordance — main's local Use, LIR-0011, or the
+    /// own default (the texture Reset affordance — main's local Use or the
     /// other property's Use proposal).</summary>
     internal void ResetToDefault()
     {
@@ -458,7 +458,7 @@ public sealed partial class StudioTextureViewModel : BoundObject
     /// per-section Overridden counts (parity with the spectrum controls).</summary>
     internal Action? OverridesChanged { get; set; }
 
-    /// <summary>Clear this material's texture only (blank TEXTURE REFERENCE, LIR-0009) — any
+    /// <summary>Clear this material's texture only (blank TEXTURE REFERENCE) — any
     /// fallback line is dropped so the block is drawn. The same path's multi-material Clear
     /// goes through <c>CustomizePanelViewModel.ClearMainTextureAsync</c>.</summary>
     internal void Clear() => _material.SetTextureProp(Property, string.Empty);
@@ -479,8 +479,8 @@ public sealed partial class StudioTextureViewModel : BoundObject
 
     internal async Task LoadThumbnailAsync(Func<string, Task<string?>> loadThumbnail)
     {
-        // CUS-4-20: the same three-check seam protocol as the panel's other
-        // awaits (B3 seam: no ternaries in awaits).
+        // The same three-check seam protocol as the panel's other
+        // awaits (no ternaries in awaits).
         try
         {
             // An empty path clears any old thumbnail before anything is loaded.
