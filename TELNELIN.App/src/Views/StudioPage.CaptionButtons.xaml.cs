@@ -20,12 +20,7 @@ using Windows.Foundation;
 
 namespace TELNELIN.App.Views;
 
-/// <summary>The Studio page. Owns its viewmodel and session.
-/// Opening a recording discovers and loads its camera tracks headlessly (INV-RP-5) -
-/// without switching the app's active camera. That is exactly the bridge the subject
-/// timeline needs: the active camera can stay on subject #1 while subject #2 keeps
-/// recording, because Studio reads tracks on demand instead of through the app's
-/// single shared camera manager.
+/// <summary>The Studio page's inline caption buttons, and the repaint a system color change asks for.
 /// </summary>
 public sealed partial class StudioPage : Page, ITitleBarHost
 {

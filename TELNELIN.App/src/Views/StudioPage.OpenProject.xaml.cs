@@ -25,8 +25,7 @@ namespace TELNELIN.App.Views;
 
 /// <summary>
 /// The main avatar studio screen — 3D preview (left) + category rail / panels /
-/// editable details (right), wired to <see cref="StudioViewModel"/>. Employees
-/// get the full surface; consumers get the render-only variant (no rail, no tray).
+/// editable details (right), wired to <see cref="StudioViewModel"/>.
 /// </summary>
 public sealed partial class StudioPage : Page, ITitleBarHost
 {
