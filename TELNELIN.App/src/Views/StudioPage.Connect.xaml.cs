@@ -15,8 +15,6 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using WinRT;
-using ColorHelper = Microsoft.UI.Colors;
-using NumericsVector3 = System.Numerics.Vector3;
 
 namespace TELNELIN.App.Views;
 
