@@ -58,16 +58,16 @@ public sealed partial class AppShell : Page, ITitleBarHost
     private readonly HomePage _home = new();
     private TitleBarRegionKeeper? _dragRegion;
 
-    /// <summary>A News post is waiting to open on its own once the shell is quiet (#589).</summary>
+    /// <summary>A News post is waiting to open on its own once the shell is quiet.</summary>
     private bool _newsAutoOpenPending;
 
-    /// <summary>Set while an avatar is opening (§3.18) so a second click can't start a second open (#587).
+    /// <summary>Set while an avatar is opening so a second click can't start a second open.
     /// The id says WHICH one — a click on a different avatar while this one loads is refused with a message
-    /// that names the avatar that's still coming up, not silently swallowed (the #619 report).</summary>
+    /// that names the avatar that's still coming up, not silently swallowed.</summary>
     private Guid? _avatarOpenInFlightId;
 
-    /// <summary>Where the library's Back returns (#236): home by default; the workspace's library
-    /// button (§15.1) sets this and shows the library from inside the workspace, so Back comes home.</summary>
+    /// <summary>Where the library's Back returns: home by default; the workspace's library
+    /// button sets this and shows the library from inside the workspace, so Back comes home.</summary>
     private bool _libraryBackToStudio;
 
     private readonly IBundleLaunchInbox _bundleInbox;
@@ -124,7 +124,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         SettingsOverlay.CloseRequested += (_, _) => HideAppSettings();
         _home.NewsRequested += (_, _) => ShowNews();
         NewsOverlay.CloseRequested += (_, _) => HideNews();
-        // Nothing opens the overlay, so nothing else would tell the library its read state changed (#688).
+        // Nothing opens the overlay, so nothing else would tell the library its read state changed.
         NewsOverlay.ReadChanged += (_, _) => _home.RefreshNewsDot();
         _home.UpgradeRequested += (_, _) => ShowPurchase();
         SettingsOverlay.UpgradeRequested += (_, _) => ShowPurchase();
@@ -136,7 +136,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         FontSize = SettingsOverlay.TextSize;
         SettingsOverlay.ViewportFrameRateChanged += (_, _) =>
             _studio?.ApplyViewportFrameRate(SettingsOverlay.ViewportFrameRate);
-        // Home is the resting view from the first frame (#540).
+        // Home is the resting view from the first frame.
         ViewHost.Content = _home;
 
         _storeNavigator = App.Services.GetRequiredService<IStoreNavigator>();
@@ -188,7 +188,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
     {
         var settings = App.Services.GetRequiredService<IAppSettingsService>();
         await ReportDatabaseRecoveryAsync();
-        // Privacy prompt first if it hasn't been asked yet (#618: crash reports are the user's choice, and
+        // Privacy prompt first if it hasn't been asked yet (crash reports are the user's choice, and
         // nothing may be sent before they answer).
         if (!settings.Current.PrivacyPromptSeen)
         {
@@ -196,7 +196,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
             // back on the next launch.
             await ShowPrivacyPromptAsync(settings);
         }
-        // Then the onboarding wizard's offer (#88).
+        // Then the onboarding wizard's offer.
         if (!settings.Current.OnboardingWizardSeen)
         {
             await OfferOnboardingTourAsync(settings);
@@ -217,7 +217,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         // The flag is set only after every startup prompt has finished. Bundles enqueued before
         // this point wait in the inbox, and the drain right after picks them up.
         _startupSequenceDone = true;
-        // The library is the front door now (#364), so whatever a launch queued shows up over it.
+        // The library is the front door now, so whatever a launch queued shows up over it.
         await DrainBundleInboxAsync();
     }
 
@@ -309,7 +309,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         _problems.Answer(report, send, ProblemToastRememberCheck.IsChecked == true);
     }
 
-    // ========================================================================== post-apply notices (#695.8) ==
+    // ========================================================================== post-apply notices ==
 
     private void OnPostApplyNoticesChanged(object? sender, EventArgs e)
     {
@@ -477,7 +477,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
     }
 
     /// <summary>Someone handed a bundle to the already-running copy: import it through the home page's own
-    /// flow (#364).</summary>
+    /// flow.</summary>
     private async void OnBundleEnqueued(object? sender, EventArgs e)
     {
         await DrainBundleInboxAsync();
@@ -509,7 +509,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         }
     }
 
-    /// <summary>A corrupt catalog was rebuilt at launch (#287) — one calm ContentDialog (#270) carries the one
+    /// <summary>A corrupt catalog was rebuilt at launch — one calm ContentDialog carries the one
     /// option a user has for taking a second look: the quarantined files, opened in the file manager.</summary>
     private async Task ReportDatabaseRecoveryAsync()
     {
@@ -571,7 +571,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
             });
     }
 
-    /// <summary>One calm offer on first launch (#88) — Yes starts the tour; No records the decision and leaves
+    /// <summary>One calm offer on first launch — Yes starts the tour; No records the decision and leaves
     /// the app in its ordinary empty-library state.</summary>
     private async Task OfferOnboardingTourAsync(IAppSettingsService settings)
     {
@@ -599,7 +599,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         }
     }
 
-    /// <summary>Settings → Replay onboarding (#88): restart on command, no guard or prompt.</summary>
+    /// <summary>Settings → Replay onboarding: restart on command, no guard or prompt.</summary>
     private async void OnTourRequestedFromSettings(object? sender, EventArgs e)
     {
         HideAppSettings();
@@ -623,7 +623,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         DispatcherQueue.TryEnqueue(RefreshUpdateBanner);
     }
 
-    /// <summary>Every signal the update manager has (#371.T3.11) — a ready download, a
+    /// <summary>Every signal the update manager has — a ready download, a
     /// newer release, or a newer build on the other channel.</summary>
     private void RefreshUpdateBanner()
     {
@@ -648,11 +648,11 @@ public sealed partial class AppShell : Page, ITitleBarHost
     }
 
     /// <summary>Records what the update toast is busy with; the button then says why it can't be pressed
-    /// while it is (#415).</summary>
+    /// while it is.</summary>
     private void SetUpdateWork(UpdateWork? work)
     {
         _updateWork = work;
-        // Work landing after the window ended (#635).
+        // Work landing after the window ended.
         if (UiLifetime.App.Ended("updateToast"))
         {
             return;
@@ -683,7 +683,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
     private void ShowUpdateBanner(UpdateToastAction action, string buttonText, string title, string message)
     {
         // A click in flight owns the toast — a later background check asking the same question can't
-        // relabel an action already under way (#415.T4.5).
+        // relabel an action already under way.
         if (_updateWork is null)
         {
             _updateToastAction = action;
@@ -720,7 +720,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
             UpdateToastAction.CheckAgain => UpdateWork.Checking,
             _ => UpdateWork.Downloading,
         });
-        // Availability → acquisition → staging (#320.T3.3): the SAME button fetches the package after the
+        // Availability → acquisition → staging: the SAME button fetches the package after the
         // check found a newer build.
         UpdateCheckResult outcome;
         try
@@ -772,17 +772,17 @@ public sealed partial class AppShell : Page, ITitleBarHost
         return checked_.State == UpdateState.Available ? await _updates.DownloadAndStageAsync() : checked_;
     }
 
-    /// <summary>The quit-apply-relaunch seam (#647) — called only from the Restart button.</summary>
+    /// <summary>The quit-apply-relaunch seam — called only from the Restart button.</summary>
     private void RestartToUpdate()
     {
-        // The #415 race: the staged update can be gone by the time of the click; restarting then would reopen
+        // A race: the staged update can be gone by the time of the click; restarting then would reopen
         // the same old build, so the toast just closes.
         if (!_updates.UpdatePendingOnExit)
         {
             UpdateBanner.IsOpen = false;
             return;
         }
-        // A double click would hand off twice (#415).
+        // A double click would hand off twice.
         SetUpdateWork(UpdateWork.Restarting);
         _restartAfterUpdate = true;
         _window?.Close();
@@ -880,7 +880,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         PurchaseOverlay.FocusOverlay();
     }
 
-    /// <summary>Settings → Your subscription (#349): the same panel, pointed at the customer portal.</summary>
+    /// <summary>Settings → Your subscription: the same panel, pointed at the customer portal.</summary>
     private void ShowPortal(Uri portalUrl)
     {
         ShowOverlay(PurchaseOverlay);
@@ -894,7 +894,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         HideOverlay(PurchaseOverlay);
     }
 
-    /// <summary>The "What's new" overlay (#235) — opened by the home page's news button or automatically
+    /// <summary>The "What's new" overlay — opened by the home page's news button or automatically
     /// after an update.</summary>
     private void ShowNews(string trigger = "button")
     {
@@ -927,7 +927,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         FadeIn(overlay);
     }
 
-    /// <summary>Every overlay fades its opacity out on the way down (#301 #5), so the close action can
+    /// <summary>Every overlay fades its opacity out on the way down, so the close action can
     /// be seen.</summary>
     private void HideOverlay(FrameworkElement overlay)
     {
@@ -959,8 +959,8 @@ public sealed partial class AppShell : Page, ITitleBarHost
         storyboard.Begin();
     }
 
-    /// <summary>Fetch the news and open News when its newest headline is still unread (#589) — otherwise
-    /// mark the version heard straight away, which is what #235 always did.</summary>
+    /// <summary>Fetch the news and open News when its newest headline is still unread — otherwise
+    /// mark the version heard straight away.</summary>
     private async Task PrepareNewsAutoOpenAsync(IAppSettingsService settings, bool firstLaunch)
     {
         var version = AppVersion.Current;
@@ -993,7 +993,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
     }
 
     /// <summary>Waits for a quiet window — home showing, nothing else open, no dialog up — so News never
-    /// stacks over a wizard or another overlay (#589).</summary>
+    /// stacks over a wizard or another overlay.</summary>
     private void TryAutoOpenNews()
     {
         // The open is deferred while any view other than home is up, an overlay is open, the tour
@@ -1014,10 +1014,10 @@ public sealed partial class AppShell : Page, ITitleBarHost
         ShowNews("afterUpdate");
     }
 
-    /// <summary>The library manages the whole bank, seated and unseated alike (#364).</summary>
+    /// <summary>The library manages the whole bank, seated and unseated alike.</summary>
     public void ShowLibrary() => ShowLibrary(backToStudio: false);
 
-    /// <summary>The workspace's library button (§15.1) — Back returns to the workspace, not home.</summary>
+    /// <summary>The workspace's library button — Back returns to the workspace, not home.</summary>
     public void ShowLibraryFromStudio() => ShowLibrary(backToStudio: true);
 
     private void ShowLibrary(bool backToStudio)
@@ -1037,7 +1037,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         // Opening the library cancels a pending review toast and closes any that is showing.
         _reviewToastTimer?.Stop();
         ReviewBanner.IsOpen = false;
-        // The library owns the viewport now (#250).
+        // The library owns the viewport now.
         _studio?.SetPresenting(false);
         Swap(_library);
     }
@@ -1088,7 +1088,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         TryAutoOpenNews();
     }
 
-    /// <summary>An avatar card's open action (#287.2) — the same open as the workspace button, picking
+    /// <summary>An avatar card's open action — the same open as the workspace button, picking
     /// up an opened project where the user left it. Switch-confirmed: nothing previously opened is
     /// closed before the user agrees.</summary>
     private async void OnAvatarOpened(object? sender, EventArgs e)
@@ -1103,8 +1103,8 @@ public sealed partial class AppShell : Page, ITitleBarHost
     /// refused, cancelled or failed open, so no caller can mistake "ran this" for a confirmed open.</summary>
     private async Task<bool> OpenAvatarAsync(Guid projectId, bool confirmSwitch)
     {
-        // A click on ANOTHER avatar while this one loads says which avatar holds the launcher up (#619).
-        // A click on the avatar that is ALREADY coming up just brings the workspace back (#585).
+        // A click on ANOTHER avatar while this one loads says which avatar holds the launcher up.
+        // A click on the avatar that is ALREADY coming up just brings the workspace back.
         if (_avatarOpenInFlightId is { } openingId)
         {
             // A repeat click on the avatar already opening only re-presents the workspace. It
@@ -1129,7 +1129,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
             if (_studio is { } studio && studio.ActiveProjectId is { } activeId && activeId != projectId)
             {
                 var activeName = studio.ActiveProjectName ?? string.Empty;
-                // "Loading blocks navigation" (#324.7) — say so rather than offering the switch.
+                // "Loading blocks navigation" — say so rather than offering the switch.
                 if (studio.IsProjectLoading)
                 {
                     await ShowProjectLoadingDialogAsync(activeName);
@@ -1190,7 +1190,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         RunLiteVersionAsync(request).FireAndForget("lighter version");
     }
 
-    /// <summary>The Create path (#570.6): when the new version lands, open it in the workspace the way a
+    /// <summary>The Create path: when the new version lands, open it in the workspace the way a
     /// click on its card would, and bring up the upload wizard for it.</summary>
     private async Task RunLiteVersionAsync(LiteVersionRequest request)
     {
@@ -1236,7 +1236,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         UpdateLiteVersionAsync(liteId).FireAndForget("update lighter version");
     }
 
-    /// <summary>The update journey (#570.6): a view-only version gets the cap prompt; otherwise it opens
+    /// <summary>The update journey: a view-only version gets the cap prompt; otherwise it opens
     /// and the upload wizard comes up for it.</summary>
     private async Task UpdateLiteVersionAsync(Guid liteId)
     {
@@ -1259,8 +1259,8 @@ public sealed partial class AppShell : Page, ITitleBarHost
         }
     }
 
-    /// <summary>The "Delete…" from a workspace card (#300.T4.2): home comes up first, and then the
-    /// library's own removal (#364) runs against the card.</summary>
+    /// <summary>The "Delete…" from a workspace card: home comes up first, and then the
+    /// library's own removal runs against the card.</summary>
     private void OnDeleteProjectRequested(object? sender, Guid projectId)
     {
         DeleteFromStudioAsync(projectId).FireAndForget("delete from studio");
@@ -1349,7 +1349,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         // handledEventsToo is needed because controls that consume PrintScreen mark the key-up as
         // handled. Without it the screenshot shortcut would depend on which control has focus.
         AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(OnShellKeyUp), handledEventsToo: true);
-        // Undo/redo shortcuts (#300.T1): the shell sees the keys whatever control is focused, so focus
+        // Undo/redo shortcuts: the shell sees the keys whatever control is focused, so focus
         // never decides reachability.
         KeyDown += OnShellKeyDown;
     }
@@ -1369,7 +1369,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         {
             return;
         }
-        // A text field in ANY view keeps the keys — Ctrl+Z and Ctrl+Y are its own undo and redo (#336.10).
+        // A text field in ANY view keeps the keys — Ctrl+Z and Ctrl+Y are its own undo and redo.
         if (FocusManager.GetFocusedElement(XamlRoot) is TextBox or PasswordBox or RichEditBox)
         {
             return;
@@ -1382,7 +1382,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         studio.History.RunGated(redo);
     }
 
-    /// <summary>Shift+PrintScreen saves a clean screenshot (#300.T7); the confirmation names the path and
+    /// <summary>Shift+PrintScreen saves a clean screenshot; the confirmation names the path and
     /// can reveal it.</summary>
     private async void OnShellKeyUp(object sender, KeyRoutedEventArgs e)
     {
@@ -1401,7 +1401,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         try
         {
             var path = await CleanScreenshot.SaveAsync(WinRT.Interop.WindowNative.GetWindowHandle(_window));
-            // The save may finish after the window has closed (#635).
+            // The save may finish after the window has closed.
             if (UiLifetime.App.Ended("screenshotToast"))
             {
                 return;
@@ -1522,7 +1522,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         }
         catch (Exception)
         {
-            // Clicking close must still close the window (#238).
+            // Clicking close must still close the window.
             _window?.Close();
         }
     }
@@ -1549,7 +1549,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
         // Only the app's main window ends the session.
         if (ReferenceEquals(App.MainWindow, _window))
         {
-            // Every editor this client launched this session is stopped on the user's quit (#385).
+            // Every editor this client launched this session is stopped on the user's quit.
             App.Services.GetRequiredService<IUnityEditorHost>().StopTrackedEditors();
             // The journal line is written before the hand-off. After ApplyStagedOnExit the process
             // may be on its way out, and nothing later would get recorded.
@@ -1565,7 +1565,7 @@ public sealed partial class AppShell : Page, ITitleBarHost
     }
 
     /// <summary>100% is the window's resting state; the zoom setting scales everything below that,
-    /// refitting each bounds box to the same outer rectangle — the window never resizes (#292).</summary>
+    /// refitting each bounds box to the same outer rectangle — the window never resizes.</summary>
     public double ZoomPercent
     {
         get => _zoomPercent;
@@ -1603,15 +1603,15 @@ public sealed partial class AppShell : Page, ITitleBarHost
         HostRoot.HorizontalAlignment = HorizontalAlignment.Left;
         HostRoot.VerticalAlignment = VerticalAlignment.Top;
         // Layout runs in outer/scale units and the ScaleTransform lays it back out across exactly the
-        // window's bounds, so nothing ends up past the window's edges (#219, #339.T1.2).
+        // window's bounds, so nothing ends up past the window's edges.
         HostRoot.Width = ActualWidth / scale;
         HostRoot.Height = ActualHeight / scale;
         HostZoom.ScaleX = scale;
         HostZoom.ScaleY = scale;
     }
 
-    /// <summary>Fades a view in on swap — motion that fits the nav, not a hard cut (#104). Reduced motion
-    /// (#290) swaps instantly instead.</summary>
+    /// <summary>Fades a view in on swap — motion that fits the nav, not a hard cut. Reduced motion
+    /// swaps instantly instead.</summary>
     internal void Swap(FrameworkElement view)
     {
         // Swapping to the current view is a no-op: no journal entry, no drag-region refresh, no

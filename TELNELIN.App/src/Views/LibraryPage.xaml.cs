@@ -61,14 +61,14 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
             });
     }
 
-    /// <summary>ADR-0117: open the imported file's catalog listing.</summary>
+    /// <summary>Open the imported file's catalog listing.</summary>
     private void OnViewOnStoreClicked(object sender, RoutedEventArgs e)
     {
         if (sender is FrameworkElement { DataContext: ImportItemViewModel item })
             Intake.OpenInStore(item);
     }
 
-    /// <summary>ADR-0117: open the owning pack's catalog listing.</summary>
+    /// <summary>Open the owning pack's catalog listing.</summary>
     private void OnViewOnStoreMenuClicked(object sender, RoutedEventArgs e)
     {
         if ((sender as FrameworkElement)?.Tag is WardrobeAssetViewModel row)
@@ -99,7 +99,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         {
             if ((sender as FrameworkElement)?.Tag is not WardrobeAssetViewModel row)
                 return;
-            // ADR-0100 §5: an archive-backed row resolves to its .dk3d (reveals), otherwise the
+            // An archive-backed row resolves to its .dk3d (reveals), otherwise the
             // legacy flat mod folder (ExtractedPath may be null for a v1 row) — still a folder.
             if (row.Asset.ArchivePath is { } archive && File.Exists(archive))
             {
@@ -121,7 +121,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
     }
 
     /// <summary>Re-link a Downstation/Forge-sourced mod to its catalog listing — rows imported
-    /// from a local file never had a link to re-derive (ADR-0107).</summary>
+    /// from a local file never had a link to re-derive.</summary>
     private async void OnUpdateFromStoreLinkClicked(object sender, RoutedEventArgs e)
     {
         if ((sender as FrameworkElement)?.Tag is not WardrobeAssetViewModel row)
@@ -153,7 +153,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
                         TextWrapping = TextWrapping.Wrap,
                     },
                     urlBox,
-                    // ADR-0119: a user's own paste was the hard blocker — concrete shape cues
+                    // A user's own paste was the hard blocker — concrete shape cues
                     // show right under the field before they reach for the download button.
                     new TextBlock
                     {
@@ -203,7 +203,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         {
             if ((sender as FrameworkElement)?.Tag is not WardrobeAssetViewModel row)
                 return;
-            // ADR-0100 §4: the action fits a no-verdict row too (fingerprint.cs, ADR-0036); a
+            // The action fits a no-verdict row too (fingerprint.cs); a
             // dialog failure closes here and a later click retries cleanly.
             var resolution = await AskVerdictAsync(row, includeCategory: false, hint: _strings["Library_AssignBaseHint"]);
             // A null resolution means the user cancelled, so nothing is reassigned.
@@ -221,7 +221,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         {
             if ((sender as FrameworkElement)?.Tag is not WardrobeAssetViewModel row)
                 return;
-            // ADR-0103: a settled button chip can still be the wrong TYPE;
+            // A settled button chip can still be the wrong TYPE;
             // changing the asset to a clothing category reclassifies.
             var resolution = await AskVerdictAsync(row, includeCategory: true, hint: _strings["Library_ChangeTypeHint"]);
             if (resolution is not null)
@@ -250,7 +250,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
                     await ShowNoticeAsync(_strings["Library_RedetectFailedTitle"], _strings["Library_RedetectFailedBody"]);
                 return;
             }
-            // ADR-0113 (pass 2): one redetect result says everything the tag now says — re-read
+            // One redetect result says everything the tag now says — re-read
             // the row (the ResolveAsync repaint may have replaced it), and hand the verdict-gated
             // unknowns to the SAME review dialog the card's "✨ Naming..." click opens (variant
             // chooser when the bin jury fell silent, base/new name/variant cards otherwise).
@@ -316,7 +316,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
                 categoryBox.SelectedItem = categoryBox.Items.OfType<ComboBoxItem>().FirstOrDefault(item => Equals(item.Tag, row.Asset.Category));
             panel.Children.Add(categoryBox);
         }
-        // ADR-0106: the base slot gets the VISUAL picker (every pack's own button chip) instead of
+        // The base slot gets the VISUAL picker (every pack's own button chip) instead of
         // a text combo; row IDs ride the picker from the global pool ALREADY exclusion-filtered.
         var needsNewBase = includeCategory && verdict is not null && verdict.BaseUnknown && !verdict.ResolvedByUser;
         var storedSlug = WardrobeCompatibility.BaseSlug(row.Asset);
@@ -392,7 +392,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
                 _strings["Library_AssignBaseFailedTitle"], _strings["Library_AssignBaseFailedBody"]);
             return;
         }
-        // ADR-0097: an asset assigned this way with no avatar is said once, after the change lands.
+        // An asset assigned this way with no avatar is said once, after the change lands.
         if (resolution.Category == AssetCategory.Outfit)
         {
             // Re-read after the reassign so HasNoAvatar reflects the stored result, not the row as
@@ -412,7 +412,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         }
     }
 
-    /// <summary>One-button plain notice (assign failure, Phase 2) — no retry flow.</summary>
+    /// <summary>One-button plain notice (assign failure) — no retry flow.</summary>
     private async Task ShowNoticeAsync(string title, string body)
     {
         await DialogGate.TryShowAsync(new ContentDialog
@@ -426,7 +426,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         });
     }
 
-    /// <summary>A failed open MUST speak (ADR-0088, ADR-0099 — it used to vanish into the exception catch): the error
+    /// <summary>A failed open MUST speak (it used to vanish into the exception catch): the error
     /// dialog every action uses.</summary>
     private async void OnShowTextureOnDiskClicked(object sender, RoutedEventArgs e)
     {
@@ -458,7 +458,7 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         });
     }
 
-    /// <summary>Library's own plain confirm (Library plan) before a texture is removed.</summary>
+    /// <summary>Library's own plain confirm before a texture is removed.</summary>
     private async void OnRemoveTextureClicked(object sender, RoutedEventArgs e)
     {
         if ((sender as FrameworkElement)?.Tag is not LibraryTextureRowViewModel row)
@@ -512,8 +512,8 @@ public sealed partial class LibraryPage : Page, ITitleBarHost
         });
     }
 
-    /// <summary>Confirm, then delete (Library plan delete). The dependents warning lives inside
-    /// the same dialog (Base Detail plan) — the user confirms once with everything visible.</summary>
+    /// <summary>Confirm, then delete. The dependents warning lives inside
+    /// the same dialog — the user confirms once with everything visible.</summary>
     private async void OnDeleteAssetClicked(object sender, RoutedEventArgs e)
     {
         if ((sender as FrameworkElement)?.Tag is not WardrobeAssetViewModel row)

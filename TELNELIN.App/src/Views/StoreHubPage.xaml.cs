@@ -71,7 +71,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
         Intake = App.Services.GetRequiredService<WardrobeViewModel>();
         InitializeComponent();
         // The skin layers on this page's own chrome, same as the other
-        // reskinned pages (ADR-0067).
+        // reskinned pages.
         ThemeSettings.AttachSkin(Resources);
         // The star button shows only an icon, so it carries an automation
         // name of its own.
@@ -89,7 +89,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
     // Raised to return to the hub home screen.
     public event EventHandler? HomeRequested;
 
-    // ITitleBarHost (ADR-0015).
+    // ITitleBarHost.
     public UIElement TitleBarDragRegion => TitleBarArea;
 
     // The window opens without waiting on the WebView2 runtime: this
@@ -198,7 +198,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
             TextTrimming = TextTrimming.CharacterEllipsis,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        // Vertical tab rows (ADR-0074): a page glyph at the row's left
+        // Vertical tab rows: a page glyph at the row's left
         // edge, the title after it, the close X on the far edge; the row
         // fills the rail so every tab is the same width.
         var row = new Grid { ColumnSpacing = 6 };
@@ -240,7 +240,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
             Grid.SetColumn(closeButton, 2);
             row.Children.Add(closeButton);
         }
-        // Appended to the tab list under its own header (ADR-0074).
+        // Appended to the tab list under its own header.
         TabsHost.Children.Add(tabButton);
         // The tab joins the list before the await, so CloseTab, the Busy path and OpenPending can
         // all see it while its browser is still starting.
@@ -376,7 +376,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
     private void RefreshChrome()
     {
         var core = _activeTab?.View.CoreWebView2;
-        // The state chosen decides what each hover explains (ADR-0022).
+        // The state chosen decides what each hover explains.
         var state = core is not null
             ? StoreWhyNot.Browser.Ready
             : BrowserUnavailablePanel.Visibility == Visibility.Visible
@@ -402,7 +402,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
 
     // Words, or nothing. A nothing disables the control plainly, which is
     // turning forward on a page that has no forward history - not an
-    // excuse (ADR-0022).
+    // excuse.
     private string? Say(ReasonKey? reason) => ReasonText.Of(reason, _strings);
 
     private void ShowBrowserUnavailable(bool shown)
@@ -493,7 +493,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
     {
         if (sender is FrameworkElement { DataContext: ImportItemViewModel row })
         {
-            Intake.OpenInStore(row); // jump to the archive's own store page (ADR-0067)
+            Intake.OpenInStore(row); // jump to the archive's own store page
         }
     }
 
@@ -587,7 +587,7 @@ public sealed partial class StoreHubPage : Page, ITitleBarHost
         Uri? preview = null;
         try
         {
-            // Page content is untrusted (ADR-0012): ExecuteScriptAsync
+            // Page content is untrusted: ExecuteScriptAsync
             // returns its result as JSON, and an absent tag is an empty
             // string rather than an error.
             var json = await core.ExecuteScriptAsync(OgImageScript);

@@ -18,7 +18,7 @@ using Microsoft.Windows.ApplicationModel.Resources;
 
 namespace TELNELIN.App.Views;
 
-/// <summary>First viewport session (W-07).</summary>
+/// <summary>First viewport session.</summary>
 public sealed partial class StudioPage : Page, ITitleBarHost
 {
     /// <summary>
@@ -134,7 +134,7 @@ public sealed partial class StudioPage : Page, ITitleBarHost
         if (preview is null) return;
         var edition = EditionLossCopy.EditionName(pick, row.Name);
         // Crossing into another package switches that package's own materials — the held
-        // ones stay in the scene beside them, undo-able (W-03.5).
+        // ones stay in the scene beside them, undo-able.
         var package = pick.PackagePath;
         // The comparison is ordinal, so paths that differ only in case count as a package switch.
         // A pick with no package is never a package switch.

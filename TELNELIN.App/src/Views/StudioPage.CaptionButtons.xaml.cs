@@ -25,7 +25,7 @@ namespace TELNELIN.App.Views;
 public sealed partial class StudioPage : Page, ITitleBarHost
 {
     /// <summary>The inline caption buttons this page hosts on any version path
-    /// (button fallback, FEAT-UI-01 Slice 6d) - MainWindow hides them outside Studio
+    /// (button fallback) - MainWindow hides them outside Studio
     /// exactly as it hides the title-bar buttons.</summary>
     public StackPanel? CaptionButtonsElement => CaptionButtons;
 

@@ -16,7 +16,7 @@ using Windows.Storage.Pickers;
 namespace TELNELIN.App.Views;
 
 /// <summary>
-/// Studio: viewport + library strip + inspector tabs (FR-10/FR-23). The panel region is the
+/// Studio: viewport + library strip + inspector tabs. The panel region is the
 /// host each phase fills.
 /// </summary>
 public sealed partial class StudioPage : Page, ITitleBarHost

@@ -26,12 +26,12 @@ using System.Runtime.InteropServices;
 
 namespace TELNELIN.App.Views
 {
-    /// <summary>The low-friction upload wizard: validation → progress (on the unified title bar) → done-and-verified (22 §3).</summary>
+    /// <summary>The low-friction upload wizard: validation → progress (on the unified title bar) → done-and-verified.</summary>
     public sealed partial class UploadWizardDialog : ContentDialog
     {
         private async System.Threading.Tasks.Task RunUploadAsync()
         {
-            // Best-effort license refresh before the build (21a §4, 16 AD); the upload does not wait for it.
+            // Best-effort license refresh before the build; the upload does not wait for it.
             _ = App.Services.GetRequiredService<ILicenseService>().RefreshAsync();
             RestoreEditorTucked();
             ShowProgress();
@@ -89,7 +89,7 @@ namespace TELNELIN.App.Views
                 // it closes the dialog instead of reaching ShowDone.
                 if (result.Outcome == AvatarUploadOutcome.Cancelled)
                 {
-                    Hide();   // user-initiated abort — no failure card, no marker (19 #16)
+                    Hide();   // user-initiated abort — no failure card, no marker
                     return;
                 }
                 ShowDone(result.BlueprintId, result.Perf, result.Optimizations, result.Decimation, result.PhysBoneTrim, result.SkinnedMeshMerge,
@@ -125,7 +125,7 @@ namespace TELNELIN.App.Views
             _editorHost.MinimizeEditor(_project.UnityProjectPath);
         }
 
-        // The on-surface line for a bridge build phase; null keeps whatever line is showing (17 AD).
+        // The on-surface line for a bridge build phase; null keeps whatever line is showing.
         private string? ProgressDetailText(BridgeBuildProgress? p) => p?.Phase switch
         {
             BridgeBuildPhase.Status => !string.IsNullOrEmpty(p.Subject) ? p.Subject : null,
