@@ -99,8 +99,8 @@ public sealed partial class UploadWizardDialog : ContentDialog
         valueLabel.Text = BiasLabel(index);
         // Slider position 5 (or beyond) means keep as-is. The stored bias is then written as 1 and
         // the hold flag set. Any lower position clears the hold and uses that detent's bias.
-        var hold = index >= 5;
-        var bias = hold ? 1d : BiasDetents[System.Math.Clamp(index, 0, BiasDetents.Length - 1)];
+        var hold = index >= HoldDetent;
+        var bias = hold ? DecimationPresets.NeutralBias : BiasDetents[System.Math.Clamp(index, 0, BiasDetents.Length - 1)];
         // The bias and the hold are applied separately, and each reaches the settings store only
         // when the in-memory edit reports a change. Moving between two ordinary detents never
         // rewrites the hold.
@@ -244,7 +244,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
         // centimetre forms agree. The boxes are then read back, so the persisted value is the
         // clamped, box-rounded one.
         WriteHeightBoxes(System.Math.Clamp(
-            ReadHeightBoxes(), 0.1, 10d));
+            ReadHeightBoxes(), HeightUnits.MinMetres, HeightUnits.MaxMetres));
         _heightWriting = false;
         PersistTargetHeight(ReadHeightBoxes());
         UpdateHeightCaption();
@@ -538,7 +538,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
                 var biasIndex = TextureBiasIndexOf(
                     UploadSettingEdits.FindTextureBias(
                         _project.TextureBiases, renderer.Path, slot.Slot)?.QualityBias
-                    ?? 1.0);
+                    ?? TextureQualityPresets.NeutralBias);
                 var valueLabel = new TextBlock
                 {
                     VerticalAlignment = VerticalAlignment.Center,

@@ -135,15 +135,15 @@ public sealed partial class UploadWizardDialog : ContentDialog
         FailNdmfList.Visibility = blocking.Count == 0 ? Visibility.Collapsed : Visibility.Visible;
         // At most three entries are listed; with five blocking entries the list shows three and a
         // "more" line counting two.
-        foreach (var entry in blocking.Take(3))
+        foreach (var entry in blocking.Take(BlockingEntryCap))
         {
             FailNdmfList.Children.Add(new TextBlock { Text = BlockingEntryText(entry), TextWrapping = TextWrapping.Wrap, IsTextSelectionEnabled = true });
         }
-        if (blocking.Count > 3)
+        if (blocking.Count > BlockingEntryCap)
         {
             FailNdmfList.Children.Add(new TextBlock
             {
-                Text = _strings.Format("Upload_NdmfBlockedMoreFormat", Count(blocking.Count - 3)),
+                Text = _strings.Format("Upload_NdmfBlockedMoreFormat", Count(blocking.Count - BlockingEntryCap)),
                 TextWrapping = TextWrapping.Wrap,
             });
         }
@@ -166,10 +166,10 @@ public sealed partial class UploadWizardDialog : ContentDialog
 
         // Objects are capped at three the same way; seven objects read as three names plus a count
         // of four.
-        var objects = string.Join(", ", entry.Objects.Take(3));
-        if (entry.Objects.Count > 3)
+        var objects = string.Join(", ", entry.Objects.Take(BlockingObjectCap));
+        if (entry.Objects.Count > BlockingObjectCap)
         {
-            objects = _strings.Format("Upload_NdmfObjectsMoreFormat", objects, Count(entry.Objects.Count - 3));
+            objects = _strings.Format("Upload_NdmfObjectsMoreFormat", objects, Count(entry.Objects.Count - BlockingObjectCap));
         }
 
         return _strings.Format("Upload_NdmfBlockedAtFormat", step, objects);
@@ -603,7 +603,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
 
             var bias = UploadSettingEdits.FindDecimationBias(_project.DecimationBiases, renderer.Path);
             // A held piece sits on the last stop; otherwise the stop follows its stored quality bias.
-            var stop = bias?.Hold == true ? 5 : BiasIndexOf(bias?.QualityBias ?? 1);
+            var stop = bias?.Hold == true ? HoldDetent : BiasIndexOf(bias?.QualityBias ?? DecimationPresets.NeutralBias);
             // The readout sits beside the slider, in the same panel.
             var valueLabel = new TextBlock
             {

@@ -46,8 +46,8 @@ public sealed partial class UploadWizardDialog : ContentDialog
             // A saved weight wins; otherwise a hand-tuned chain starts at 2.0 and any other at
             // 1.0, then snaps to the nearest detent.
             double weight = UploadSettingEdits.FindPhysBoneWeight(_project.PhysBoneWeights, chain.Path)?.Weight ?? (handTuned
-                ? 2.0
-                : 1.0);
+                ? PhysBoneWeightPresets.HandTunedWeight
+                : PhysBoneWeightPresets.NeutralWeight);
             int index = WeightIndexOf(weight);
             var valueLabel = new TextBlock
             {
@@ -227,7 +227,7 @@ public sealed partial class UploadWizardDialog : ContentDialog
             // A saved weight wins; otherwise an owned object starts at 2.0,
             // everything else at 1.0.
             SocketWeight? saved = UploadSettingEdits.FindSocketWeight(_project.SocketWeights, item.Path);
-            double weight = saved?.Weight ?? (item.Owned ? 2.0 : 1.0);
+            double weight = saved?.Weight ?? (item.Owned ? SocketWeightPresets.OwnedWeight : SocketWeightPresets.NeutralWeight);
             int index = WeightIndexOf(weight);
             var valueLabel = new TextBlock
             {
