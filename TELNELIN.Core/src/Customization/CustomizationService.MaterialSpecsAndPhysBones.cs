@@ -362,6 +362,9 @@ public sealed partial class CustomizationService : ICustomizationService
         Dictionary<string, BridgeBoneChain> chainsByPath = (await ListRealBoneChainsAsync(avatarRoot, cancellationToken)
                 .ConfigureAwait(false))
             .ToDictionary(c => c.Path, StringComparer.Ordinal);
+        // Fetched again after the awaits, so edits made while the editor was adopted or the
+        // chains were read stay when the carry-over is saved.
+        project = RequireProject(projectId);
 
         // Edition carry-over first: drop selections whose chain the avatar no longer has.
         List<string> pruned = [];

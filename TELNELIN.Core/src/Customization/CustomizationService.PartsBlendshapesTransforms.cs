@@ -19,6 +19,9 @@ public sealed partial class CustomizationService : ICustomizationService
         await _editorHost.StartAsync(project.UnityProjectPath, cancellationToken: cancellationToken).ConfigureAwait(false);
         progress?.Report(CustomizationStage.Reading);
         var parts = await _bridge.ListAvatarPartsAsync(avatarRoot, cancellationToken).ConfigureAwait(false);
+        // Fetched again after the awaits, so edits made while the editor started or the parts
+        // were read stay when the retired overrides are saved.
+        project = RequireProject(projectId);
         // A rest override that the part's authored state already matches is retired.
         var syncedByRenderer = parts
             .Where(p =>
