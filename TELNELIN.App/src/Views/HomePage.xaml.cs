@@ -1530,7 +1530,8 @@ public sealed partial class HomePage : Page, ITitleBarHost
                     // the app hold back from the editor meanwhile.
                     using (_busy.Begin())
                     {
-                        await _bridge.SaveSceneAsync(cancellation.Token);
+                        if (!(await _bridge.SaveSceneAsync(cancellation.Token)).Saved)
+                            throw new BridgeException(BridgeErrorCode.CommandFailed, "the editor did not save the scene", method: "saveScene");
                     }
                 }
 
@@ -1997,7 +1998,8 @@ public sealed partial class HomePage : Page, ITitleBarHost
                     saving = true;
                     using (_busy.Begin())
                     {
-                        await _bridge.SaveSceneAsync(cancellation.Token);
+                        if (!(await _bridge.SaveSceneAsync(cancellation.Token)).Saved)
+                            throw new BridgeException(BridgeErrorCode.CommandFailed, "the editor did not save the scene", method: "saveScene");
                     }
 
                     // The flag is reset only when the save finished. A throwing save leaves it set

@@ -177,7 +177,8 @@ internal sealed class LiteVersionFlow
             // saves, not for the whole copy.
             using (_busy.Begin())
             {
-                await _bridge.SaveSceneAsync(cancellation.Token);
+                if (!(await _bridge.SaveSceneAsync(cancellation.Token)).Saved)
+                    throw new BridgeException(BridgeErrorCode.CommandFailed, "the editor did not save the scene", method: "saveScene");
             }
             saving = false;
 

@@ -268,7 +268,10 @@ public sealed partial class CustomizationService : ICustomizationService
     private async Task SaveSceneAfterSyncAsync(string command, CancellationToken cancellationToken)
     {
         var save = await _bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false);
-        _ = save.Saved;
+        if (!save.Saved)
+        {
+            throw new BridgeException(BridgeErrorCode.CommandFailed, $"the editor did not save the scene after {command}", method: "saveScene");
+        }
     }
 
     // === Material customization ===

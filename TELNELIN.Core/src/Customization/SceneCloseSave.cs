@@ -179,8 +179,9 @@ public sealed class SceneCloseSave(
             // as gone and nothing is saved into the wrong scene.
             if (hello.ProcessId != processId)
                 return SceneCloseSaveOutcome.EditorGone;
-            await bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false);
-            return SceneCloseSaveOutcome.Saved;
+            return (await bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false)).Saved
+                ? SceneCloseSaveOutcome.Saved
+                : SceneCloseSaveOutcome.Failed;
         }
         catch (Exception) when (cancellationToken.IsCancellationRequested)
         {

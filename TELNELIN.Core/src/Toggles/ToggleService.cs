@@ -531,7 +531,10 @@ public sealed partial class ToggleService : IToggleService
         }
 
         var saveResult = await _bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false);
-        _ = saveResult.Saved;
+        if (!saveResult.Saved)
+        {
+            throw new BridgeException(BridgeErrorCode.CommandFailed, "the editor did not save the scene", method: "saveScene");
+        }
 
         // An edit made while the bridge was mid-call has advanced the project past these
         // revisions; recording the ones read at the start keeps it visible to the next sync.

@@ -369,8 +369,8 @@ public sealed partial class WardrobeService : IWardrobeService
         CancellationToken cancellationToken)
     {
         progress?.Report(WardrobeStage.SavingScene);
-        _ = (await _bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false))
-            .Saved;
+        if (!(await _bridge.SaveSceneAsync(cancellationToken).ConfigureAwait(false)).Saved)
+            throw new BridgeException(BridgeErrorCode.CommandFailed, "the editor did not save the scene", method: "saveScene");
     }
 
     /// <summary>The recipe names the base instance; the active scene must
